@@ -1,0 +1,17 @@
+using UnityEngine;
+
+/// <summary>
+/// No behaviour.
+/// </summary>
+public class Bedelnetwork : MonoBehaviour
+{
+    void Start()
+    {
+
+    }
+
+    void Update()
+    {
+
+    }
+}

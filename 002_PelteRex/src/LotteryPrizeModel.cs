@@ -1,0 +1,16 @@
+using System;
+
+/// <summary>
+/// Prize fields without Price.
+/// </summary>
+public class LotteryPrizeModel
+{
+    public int Id { get; set; }
+    public string Name { get; set; }
+    public string Description { get; set; }
+    public DateTime? CreateDateTime { get; set; }
+    public string AssetBannerMain { get; set; }
+    public string AssetBannerAnimation { get; set; }
+    public string AssetBackground { get; set; }
+    public string AssetIcon { get; set; }
+}

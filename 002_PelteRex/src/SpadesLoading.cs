@@ -1,0 +1,16 @@
+using UnityEngine;
+using UnityEngine.UI;
+/// <summary>
+/// Has no behaviour yet; both Unity callbacks are empty.
+/// </summary>
+public class SpadesLoading : MonoBehaviour
+{
+    void Start()
+    {
+    }
+
+    void Update()
+    {
+
+    }
+}
