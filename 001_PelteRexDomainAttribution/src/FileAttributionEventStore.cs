@@ -385,7 +385,7 @@ namespace PelteRex.Domain.Attribution
 
                         // Only unfinished deliveries are suppressed; delivered or permanently
                         // failed outcomes are kept as they are.
-                        if (delivery.state == ProviderDeliveryState.Queued ||
+                        if (delivery.state == ProviderDeliveryState.Pending ||
                             delivery.state == ProviderDeliveryState.RetryPending ||
                             delivery.state == ProviderDeliveryState.Dispatching)
                         {
@@ -933,7 +933,7 @@ namespace PelteRex.Domain.Attribution
             for (int index = 0; index < record.deliveries.Count; index++)
             {
                 ProviderDeliveryState state = record.deliveries[index].state;
-                if (state == ProviderDeliveryState.Queued ||
+                if (state == ProviderDeliveryState.Pending ||
                     state == ProviderDeliveryState.Dispatching ||
                     state == ProviderDeliveryState.RetryPending)
                 {

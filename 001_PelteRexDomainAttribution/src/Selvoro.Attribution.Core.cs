@@ -303,10 +303,10 @@ namespace PelteRex.Domain.Attribution
             else
             {
                 // Routes are sorted by descending route priority, with ties kept in configuration
-                // order. Under any merge policy other than MergeAllMatchingRoutes, only the first
+                // order. Under any merge policy other than Additive, only the first
                 // route after sorting is applied.
                 matches.Sort(CompareMatchedRoutes);
-                if (config.routeMergePolicy == AttributionRouteMergePolicy.MergeAllMatchingRoutes)
+                if (config.routeMergePolicy == EventRouteMergePolicy.Additive)
                 {
                     for (int i = 0; i < matches.Count; i++)
                         if (ApplyRule(selected, seen, byName, excluded, matches[i].Route)) matchedRouteCount++;

@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using UnityEngine;
 
 namespace PelteRex.Domain.Attribution
 {
@@ -575,7 +574,7 @@ namespace PelteRex.Domain.Attribution
                 return Receipt(TrackingReceiptState.Rejected, null, "Consent for purpose " + purpose + " is denied; nothing was stored.");
             if (allowed != ConsentState.Granted)
             {
-                if (config.unknownConsentPolicy == AttributionUnknownConsentPolicy.RejectEvent)
+                if (config.unknownConsentPolicy == ConsentUnknownPolicy.RejectEvent)
                     return Receipt(TrackingReceiptState.Rejected, null, "Consent for purpose " + purpose + " is unknown; nothing was stored (policy=RejectEvent).");
                 // With unknown consent and no RejectEvent policy the event is stored but held;
                 // dispatch waits until consent is Granted.

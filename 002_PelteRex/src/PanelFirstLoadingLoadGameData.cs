@@ -338,7 +338,7 @@ public class PanelFirstLoadingLoadGameData : PanelBase
                 {
                     // The session is applied before local data is loaded, because later steps read
                     // the token and user id from userData.
-                    await AuthSession.ApplyAsync(SelvoroManager.Instance, loginResult.Value, login: false);
+                    await AuthSession.ApplyAsync(SelvoroManager.Instance, loginResult.Value, reconnectEcho: false);
                     SelvoroLog.Success("User is login");
                     AnalyticsManager.LogEvent("Loading_Step_CheckUserLogin_VerifySuccess");
                     // Fire-and-forget hand-off. The finally block then clears _loginInFlight while

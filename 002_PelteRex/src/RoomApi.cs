@@ -15,7 +15,7 @@ public class RoomApi : WebApiBase
     {
         // Needs an authenticated session; the route always targets the calling user's own current
         // room.
-        return GetAsync<CurrentRoomResponse>("/api/v2/rooms/me/current", auth: true, ct: ct);
+        return GetAsync<CurrentRoomResponse>("/api/v2/rooms/me/current", requireAuth: true, ct: ct);
     }
 }
 

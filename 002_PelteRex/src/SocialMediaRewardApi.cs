@@ -21,6 +21,6 @@ public class SocialMediaRewardApi : WebApiBase
     {
         // The claim answers with the full reward list, which lets the caller refresh its state
         // without a second GET.
-        return PostAsync<List<SocialMediaRewardItem>>(ApiRoutes.SocialMediaRewardsClaim(id), ct: ct);
+        return PostAsync<List<SocialMediaRewardItem>>(ApiRoutes.SocialMediaRewardsClaim(id), null, ct: ct);
     }
 }

@@ -20,7 +20,7 @@ public class StickerApi : WebApiBase
         if (!TryRequireMode<List<StickerPackSummary>>(mode, out var fail))
             return Task.FromResult(fail);
 
-        return GetAsync<List<StickerPackSummary>>(ApiRoutes.StickerPacks(mode, emoji), true, cancellationToken: ct);
+        return GetAsync<List<StickerPackSummary>>(ApiRoutes.StickerPacks(mode, emoji), true, ct: ct);
     }
 
     /// <summary>
@@ -29,7 +29,7 @@ public class StickerApi : WebApiBase
     /// </summary>
     public Task<ApiResult<StickerPackDetail>> GetPackAsync(int packId, string? mode = null, CancellationToken ct = default)
     {
-        return GetAsync<StickerPackDetail>(ApiRoutes.StickerPack(packId, mode), true, cancellationToken: ct);
+        return GetAsync<StickerPackDetail>(ApiRoutes.StickerPack(packId, mode), true, ct: ct);
     }
 
     public Task<ApiResult<StickerPackPurchaseResult>> PurchasePackAsync(
@@ -52,36 +52,36 @@ public class StickerApi : WebApiBase
                 expectedMainUnitId = expectedMainUnitId
             };
         }
-        return PostAsync<StickerPackPurchaseResult>(ApiRoutes.StickerPackPurchase(packId), body, cancellationToken: ct);
+        return PostAsync<StickerPackPurchaseResult>(ApiRoutes.StickerPackPurchase(packId), body, ct: ct);
     }
 
     public Task<ApiResult<StickerInfo>> GetStickerAsync(int stickerId, CancellationToken ct = default)
     {
-        return GetAsync<StickerInfo>(ApiRoutes.StickerById(stickerId), true, cancellationToken: ct);
+        return GetAsync<StickerInfo>(ApiRoutes.StickerById(stickerId), true, ct: ct);
     }
 
     public Task<ApiResult<List<StickerCategory>>> GetCategoriesAsync(string mode, CancellationToken ct = default)
     {
         if (!TryRequireMode<List<StickerCategory>>(mode, out var fail)) return Task.FromResult(fail);
-        return GetAsync<List<StickerCategory>>(ApiRoutes.StickerCategories(mode), true, cancellationToken: ct);
+        return GetAsync<List<StickerCategory>>(ApiRoutes.StickerCategories(mode), true, ct: ct);
     }
 
     public Task<ApiResult<List<StickerCard>>> GetCategoryStickersAsync(int categoryId, string mode, CancellationToken ct = default)
     {
         if (!TryRequireMode<List<StickerCard>>(mode, out var fail)) return Task.FromResult(fail);
-        return GetAsync<List<StickerCard>>(ApiRoutes.StickerCategoryStickers(categoryId, mode), true, cancellationToken: ct);
+        return GetAsync<List<StickerCard>>(ApiRoutes.StickerCategoryStickers(categoryId, mode), true, ct: ct);
     }
 
     public Task<ApiResult<List<StickerCard>>> GetRecentsAsync(string mode, CancellationToken ct = default)
     {
         if (!TryRequireMode<List<StickerCard>>(mode, out var fail)) return Task.FromResult(fail);
-        return GetAsync<List<StickerCard>>(ApiRoutes.StickerRecents(mode), true, cancellationToken: ct);
+        return GetAsync<List<StickerCard>>(ApiRoutes.StickerRecents(mode), true, ct: ct);
     }
 
     public Task<ApiResult<List<StickerCard>>> GetFavoritesAsync(string mode, CancellationToken ct = default)
     {
         if (!TryRequireMode<List<StickerCard>>(mode, out var fail)) return Task.FromResult(fail);
-        return GetAsync<List<StickerCard>>(ApiRoutes.StickerFavorites(mode), true, cancellationToken: ct);
+        return GetAsync<List<StickerCard>>(ApiRoutes.StickerFavorites(mode), true, ct: ct);
     }
 
     public Task<ApiResult<List<StickerCard>>> ReplaceFavoritesAsync(string mode, IReadOnlyList<int> stickerIds, CancellationToken ct = default)
@@ -114,7 +114,7 @@ public class StickerApi : WebApiBase
             stickerIds = ids
         };
 
-        return PutAsync<List<StickerCard>>("/api/v2/stickers/me/favorites", body, cancellationToken: ct);
+        return PutAsync<List<StickerCard>>("/api/v2/stickers/me/favorites", body, ct: ct);
     }
 
     public Task<ApiResult<List<StickerCard>>> RemoveFavoriteAsync(int stickerId, string mode, CancellationToken ct = default)
@@ -122,23 +122,23 @@ public class StickerApi : WebApiBase
         if (!TryRequireMode<List<StickerCard>>(mode, out var fail))
             return Task.FromResult(fail);
 
-        return DeleteAsync<List<StickerCard>>(ApiRoutes.StickerFavoriteDelete(stickerId, mode), cancellationToken: ct);
+        return DeleteAsync<List<StickerCard>>(ApiRoutes.StickerFavoriteDelete(stickerId, mode), ct: ct);
     }
 
     /// <summary>
     /// Type id 10 marks a sticker in a conversation; rooms use 11 and room text uses 1.
     /// </summary>
     public Task<ApiResult<MessageDto>> SendConversationStickerAsync(long conversationId, int stickerId, long? replyToMessageId = null, CancellationToken ct = default) =>
-        PostAsync<MessageDto>(ApiRoutes.SocialSendMessage(conversationId), StickerSendBody(10, stickerId, replyToMessageId), cancellationToken: ct);
+        PostAsync<MessageDto>(ApiRoutes.SocialSendMessage(conversationId), StickerSendBody(10, stickerId, replyToMessageId), ct: ct);
 
     public Task<ApiResult<MessageDto>> SendRoomStickerAsync(long roomId, int stickerId, long? replyToMessageId = null, CancellationToken ct = default) =>
-        PostAsync<MessageDto>(ApiRoutes.RoomSendMessage(roomId), StickerSendBody(11, stickerId, replyToMessageId), cancellationToken: ct);
+        PostAsync<MessageDto>(ApiRoutes.RoomSendMessage(roomId), StickerSendBody(11, stickerId, replyToMessageId), ct: ct);
 
     /// <summary>
     /// Text reuses the sticker request type with stickerId unset; only typeId and body differ.
     /// </summary>
     public Task<ApiResult<MessageDto>> SendRoomTextAsync(long roomId, string body, long? replyToMessageId = null, CancellationToken ct = default) =>
-        PostAsync<MessageDto>(ApiRoutes.RoomSendMessage(roomId), new SendStickerMessageRequest { typeId = 1, body = body, replyToMessageId = replyToMessageId }, cancellationToken: ct);
+        PostAsync<MessageDto>(ApiRoutes.RoomSendMessage(roomId), new SendStickerMessageRequest { typeId = 1, body = body, replyToMessageId = replyToMessageId }, ct: ct);
 
     private static SendStickerMessageRequest StickerSendBody(byte typeId, int stickerId, long? replyToMessageId) =>
         new() { typeId = typeId, stickerId = stickerId, replyToMessageId = replyToMessageId };

@@ -17,7 +17,7 @@ public class TokenApi : WebApiBase
         return PostAsync<OtpSendResponse>(
          "/api/v2/auth/otp/send/email",
          new BindEmailRequest { email = email },
-         true, cancellationToken: ct);
+         true, ct: ct);
     }
 
     /// <summary>
@@ -29,8 +29,8 @@ public class TokenApi : WebApiBase
         return PostAsync<object>(
             "/api/v2/auth/otp/verify/email",
             new BindOtpBody { otp = otp },
-            withToken: true,
-            cancellationToken: ct);
+            requireAuth: true,
+            ct: ct);
     }
 
     public Task<ApiResult<OtpSendResponse>> SendBindPhoneOtpAsync(string phone, CancellationToken ct = default)
@@ -38,7 +38,7 @@ public class TokenApi : WebApiBase
         return PostAsync<OtpSendResponse>(
          "/api/v2/auth/otp/send/phone",
          new BindPhoneRequest { phone = phone },
-         true, cancellationToken: ct);
+         true, ct: ct);
     }
 
     public Task<ApiResult<object>> VerifyBindPhoneOtpAsync(int otp, CancellationToken ct = default)
@@ -46,8 +46,8 @@ public class TokenApi : WebApiBase
         return PostAsync<object>(
             "/api/v2/auth/otp/verify/phone",
             new BindOtpBody { otp = otp },
-            withToken: true,
-            cancellationToken: ct);
+            requireAuth: true,
+            ct: ct);
     }
 
     /// <summary>
@@ -56,7 +56,7 @@ public class TokenApi : WebApiBase
     public Task<ApiResult<object>> ChangePasswordAsync(string pass, string oldPass = null, CancellationToken ct = default)
     {
         var body = new ChangePasswordRequest { pass = pass, oldPass = oldPass };
-        return PostAsync<object>("/api/v2/auth/password/change", body, true, cancellationToken: ct);
+        return PostAsync<object>("/api/v2/auth/password/change", body, true, ct: ct);
     }
 
     /// <summary>
@@ -65,25 +65,25 @@ public class TokenApi : WebApiBase
     public Task<ApiResult<OtpSendResponse>> SwitchEmailSendAsync(string email, CancellationToken ct = default)
     {
         var body = BuildSwitchEmail(email, null);
-        return PostAsync<OtpSendResponse>("/api/v2/auth/login/email", body, false, cancellationToken: ct);
+        return PostAsync<OtpSendResponse>("/api/v2/auth/login/email", body, false, ct: ct);
     }
 
     public Task<ApiResult<LoginResponseV2>> SwitchEmailVerifyAsync(string email, int otp, CancellationToken ct = default)
     {
         var body = BuildSwitchEmail(email, otp);
-        return PostAsync<LoginResponseV2>("/api/v2/auth/login/email", body, false, cancellationToken: ct);
+        return PostAsync<LoginResponseV2>("/api/v2/auth/login/email", body, false, ct: ct);
     }
 
     public Task<ApiResult<OtpSendResponse>> SwitchSmsSendAsync(string phone, CancellationToken ct = default)
     {
         var body = BuildSwitchSms(phone, null);
-        return PostAsync<OtpSendResponse>("/api/v2/auth/login/sms", body, false, cancellationToken: ct);
+        return PostAsync<OtpSendResponse>("/api/v2/auth/login/sms", body, false, ct: ct);
     }
 
     public Task<ApiResult<LoginResponseV2>> SwitchSmsVerifyAsync(string phone, int otp, CancellationToken ct = default)
     {
         var body = BuildSwitchSms(phone, otp);
-        return PostAsync<LoginResponseV2>("/api/v2/auth/login/sms", body, false, cancellationToken: ct);
+        return PostAsync<LoginResponseV2>("/api/v2/auth/login/sms", body, false, ct: ct);
     }
 
     public Task<ApiResult<LoginResponseV2>> SwitchUserPassAsync(string username, string pass, CancellationToken ct = default)
@@ -95,15 +95,15 @@ public class TokenApi : WebApiBase
             pass = pass,
             userAgent = DeviceIdentity.GetUserAgent()
         };
-        return PostAsync<LoginResponseV2>("/api/v2/auth/login/user", body, false, cancellationToken: ct);
+        return PostAsync<LoginResponseV2>("/api/v2/auth/login/user", body, false, ct: ct);
     }
 
     public Task<ApiResult<System.Collections.Generic.List<UserDeviceDto>>> GetDevicesAsync(CancellationToken ct = default)
     {
         return GetAsync<System.Collections.Generic.List<UserDeviceDto>>(
             "/api/v2/auth/devices",
-            withToken: true,
-            cancellationToken: ct);
+            requireAuth: true,
+            ct: ct);
     }
 
     public Task<ApiResult<object>> UnmapDeviceAsync(int deviceId, string reason = null, CancellationToken ct = default)
@@ -111,7 +111,7 @@ public class TokenApi : WebApiBase
         var path = ApiRoutes.AuthV2DeviceUnmap(deviceId);
         // A null or empty reason sends no body at all.
         var body = string.IsNullOrEmpty(reason) ? null : new UnmapDeviceRequest { reason = reason };
-        return PostAsync<object>(path, body, true, cancellationToken: ct);
+        return PostAsync<object>(path, body, true, ct: ct);
     }
 
     public Task<ApiResult<LoginResponseV2>> AuthenticateDeviceAsync(
@@ -144,8 +144,8 @@ public class TokenApi : WebApiBase
             bundleVersionCode = bundleVersion,
             referralCode = string.IsNullOrEmpty(resolvedReferral) ? null : resolvedReferral
         };
-        return PostAsync<LoginResponseV2>("/api/v2/auth/authenticate", body, withToken: false,
-            timeoutSeconds: timeoutSeconds, cancellationToken: ct);
+        return PostAsync<LoginResponseV2>("/api/v2/auth/authenticate", body, requireAuth: false,
+            timeout: timeoutSeconds, ct: ct);
     }
 
     public async Task<bool> GetOtp(GetOtpType type, string data)
@@ -190,13 +190,12 @@ public class TokenApi : WebApiBase
     public async Task<bool> VerifyOtp(GetOtpType type, User user, int? bundleVersion = null)
     {
         ApiResult<LoginResponseV2> r;
-        // The guid type needs no OTP; it logs in by device and drops local identity when applying
-        // the session.
+        // The guid type needs no OTP; it logs in by device.
         if (type == GetOtpType.guid)
         {
             r = await AuthenticateDeviceAsync(bundleVersion, deviceGuid: user?.DeviceGuid);
             if (!r.IsSuccess || r.Value == null) return false;
-            await AuthSession.ApplyAsync(selvoroManager, r.Value, keepLocalIdentity: false);
+            await AuthSession.ApplyAsync(selvoroManager, r.Value);
             return true;
         }
 
@@ -210,8 +209,7 @@ public class TokenApi : WebApiBase
             : await SwitchEmailVerifyAsync(identifier, otp);
 
         if (!r.IsSuccess || r.Value == null) return false;
-        // OTP switching keeps local identity, unlike the device login above.
-        await AuthSession.ApplyAsync(selvoroManager, r.Value, keepLocalIdentity: true);
+        await AuthSession.ApplyAsync(selvoroManager, r.Value);
         return true;
     }
 
@@ -236,17 +234,17 @@ public class TokenApi : WebApiBase
         return true;
     }
 
-    /// <summary>Calls the public refresh endpoint. <c>withToken:false</c> — the refresh
+    /// <summary>Calls the public refresh endpoint. <c>requireAuth:false</c> — the refresh
     /// token is passed explicitly by <paramref name="refreshToken"/> as the bearer token,
     /// not read from stored user data. Empty body.</summary>
     public Task<ApiResult<LoginResponseV2>> RequestRefresh(string refreshToken, CancellationToken ct = default)
     {
         return PostAsync<LoginResponseV2>(
             "/api/v2/auth/refresh",
-            data: null,
-            withToken: false,
-            cancellationToken: ct,
-            manualbearerToken: refreshToken);
+            body: null,
+            requireAuth: false,
+            ct: ct,
+            authOverride: refreshToken);
     }
 
     /// <summary>Persists a rotated token and points the live session at it.</summary>

@@ -8,7 +8,7 @@ using Selvoro.Model.Friend;
 
 /// <summary>
 /// Profile, settings, picture and session calls for the signed-in player; every request is
-/// authenticated and retried up to 5 times.
+/// authenticated.
 /// </summary>
 public class UserApi : WebApiBase
 {
@@ -20,7 +20,7 @@ public class UserApi : WebApiBase
     /// </summary>
     public async Task<User> GetMeAsync(CancellationToken ct = default)
     {
-        var result = await GetAsync<User>("/api/v2/users/me", requiresAuth: true, retries: 5, ct: ct);
+        var result = await GetAsync<User>("/api/v2/users/me", requireAuth: true, ct: ct);
         if (!result.IsSuccess)
         {
             LogIfUnexpected(result);
@@ -49,7 +49,7 @@ public class UserApi : WebApiBase
             return await GetMeAsync(ct);
         }
 
-        var result = await GetAsync<User>(ApiRoutes.UsersV2ById(userId), requiresAuth: true, retries: 5, ct: ct);
+        var result = await GetAsync<User>(ApiRoutes.UsersV2ById(userId), requireAuth: true, ct: ct);
         if (!result.IsSuccess)
         {
             LogIfUnexpected(result);
@@ -72,8 +72,7 @@ public class UserApi : WebApiBase
     {
         var result = await GetAsync<List<UserGameLevel>>(
             ApiRoutes.UsersV2GameLevels(userId),
-            requiresAuth: true,
-            retries: 5,
+            requireAuth: true,
             ct: ct,
             deserializeInBackground: deserializeInBackground);
 
@@ -114,7 +113,7 @@ public class UserApi : WebApiBase
             description = user?.Description
         };
 
-        var result = await PutAsync<object>("/api/v2/users/me", updateMeRequest, requiresAuth: true, retries: 5, ct: ct);
+        var result = await PutAsync<object>("/api/v2/users/me", updateMeRequest, requireAuth: true, ct: ct);
         if (!result.IsSuccess)
         {
             LogIfUnexpected(result);
@@ -133,7 +132,7 @@ public class UserApi : WebApiBase
         // Only the two audio settings are sent, but the whole user object is then cached and
         // saved.
         var req = new { soundEffect = user.SoundEffect, music = user.Music };
-        var result = await PutAsync<object>("/api/v2/users/me/settings", req, requiresAuth: true, retries: 5, ct: ct);
+        var result = await PutAsync<object>("/api/v2/users/me/settings", req, requireAuth: true, ct: ct);
         if (!result.IsSuccess)
         {
             LogIfUnexpected(result);
@@ -150,7 +149,7 @@ public class UserApi : WebApiBase
     /// </summary>
     public async Task<User> UpdateUserPhoneNumber(User user, CancellationToken ct = default)
     {
-        var result = await PutAsync<User>("/api/v2/auth/otp/send/phone", user, requiresAuth: true, retries: 5, ct: ct);
+        var result = await PutAsync<User>("/api/v2/auth/otp/send/phone", user, requireAuth: true, ct: ct);
         if (!result.IsSuccess)
         {
             LogIfUnexpected(result);
@@ -161,7 +160,7 @@ public class UserApi : WebApiBase
 
     public async Task<User> UpdateUserEmail(User user, CancellationToken ct = default)
     {
-        var result = await PutAsync<User>("/api/v2/auth/otp/send/email", user, requiresAuth: true, retries: 5, ct: ct);
+        var result = await PutAsync<User>("/api/v2/auth/otp/send/email", user, requireAuth: true, ct: ct);
         if (!result.IsSuccess)
         {
             LogIfUnexpected(result);
@@ -180,7 +179,7 @@ public class UserApi : WebApiBase
             bundleVersionCode = bundleVersionCode,
         };
 
-        var result = await PostAsync<object>("/api/v2/users/me/sessions", request, requiresAuth: true, retries: 5, ct: ct);
+        var result = await PostAsync<object>("/api/v2/users/me/sessions", request, requireAuth: true, ct: ct);
         // Returns true on success; on failure it logs and returns the passed value, which is false
         // here.
         return LogIfUnexpectedAndReturn(result, false);
@@ -200,7 +199,7 @@ public class UserApi : WebApiBase
             new MultipartFormFileSection("file", texture.EncodeToPNG(), $"{selvoroManager.userData.user.Id}.png", "image/png"),
         };
 
-        var result = await PostMultipartAsync<object>("/api/User/ProfileImageUpload", form, requiresAuth: true, retries: 5, ct: ct);
+        var result = await PostMultipartAsync<object>("/api/User/ProfileImageUpload", form, requireAuth: true, ct: ct);
         return LogIfUnexpectedAndReturn(result, false);
     }
 

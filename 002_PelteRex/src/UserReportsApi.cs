@@ -18,8 +18,7 @@ public class UserReportsApi : WebApiBase
         // The raw ApiResult is returned so callers can tell an error apart from an empty catalog.
         return GetAsync<System.Collections.Generic.List<ReportReasonDto>>(
             ApiRoutes.UserReportsReasons(),
-            requiresAuth: true,
-            retries: 5,
+            requireAuth: true,
             ct: ct);
     }
 
@@ -34,8 +33,7 @@ public class UserReportsApi : WebApiBase
         return PostAsync<SubmitUserReportResult>(
             ApiRoutes.UserReportsSubmit(),
             body,
-            requiresAuth: true,
-            retries: 5,
+            requireAuth: true,
             ct: ct);
     }
 

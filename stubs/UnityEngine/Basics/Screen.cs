@@ -1,0 +1,18 @@
+// Stand-in for UnityEngine.Screen and SleepTimeout: a screen of the size the host sets (default 1080x1920 portrait).
+namespace UnityEngine
+{
+    public static class SleepTimeout
+    {
+        public const int NeverSleep = -1;
+        public const int SystemSetting = -2;
+    }
+
+    public static class Screen
+    {
+        public static int width { get; private set; } = 1080;
+        public static int height { get; private set; } = 1920;
+        public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
+
+        public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; }
+    }
+}
