@@ -314,8 +314,9 @@ namespace PelteRex.Domain.Attribution
                 if (inFlight == null)
                 {
                     runtime.State = ProviderState.Initializing;
-                    runtime.InitializationTask = InitializeProviderCoreAsync(runtime, cancellationToken);
-                    inFlight = runtime.InitializationTask;
+                    inFlight = InitializeProviderCoreAsync(runtime, cancellationToken);
+                    // An attempt that finished synchronously has already run its finally block.
+                    if (!inFlight.IsCompleted) runtime.InitializationTask = inFlight;
                 }
             }
 
