@@ -30,7 +30,7 @@ public class BackgamonClientDiceActivityContext : IBackgammonDiceActivityContext
 
     public void SetDiceCanMove(int index, bool canMove)
     {
-        _diceManager.Active_Dices[index].SetDiceState(canMove ? backgamon_dice.DiceMode.Active : backgamon_dice.DiceMode.None);
+        _diceManager.Active_Dices[index].SetDiceState(canMove ? backgamon_dice.DiceMode.Active : backgamon_dice.DiceMode.CantMove);
     }
 
     public void SelectDice(int index)

@@ -118,7 +118,7 @@ public class BackgamonLogic_DiceBlockerInNextMove
             Back_line = LinesCopy[target_line.index + dice];
         }
 
-        nut.MyLine = Back_line;
+        nut.MyLine = head.board_lines[Back_line.index];
         target_line.nuts.Remove(nut);
         Back_line.nuts.Add(nut);
 

@@ -207,6 +207,8 @@ public class BedelLogic
         {
             card.Myplayer = null;
             card.isActive = false;
+            // SetWinner zeroes off-suit Scores; each card gets its rank 1-13 back.
+            card.Score = card.listindex % 13 + 1;
         }
 
     }

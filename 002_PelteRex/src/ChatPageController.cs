@@ -1,6 +1,4 @@
 using Cysharp.Threading.Tasks;
-using Selvoro.Model.Content;
-using Selvoro.Model.Contract;
 using Selvoro.Model.Social;
 using Selvoro.Model.Sticker;
 using RTLTMPro;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Selvoro.Debugging;
 using UnityEngine;
 using System.Diagnostics;
 using DG.Tweening;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Selvoro.Debugging;
 
 /// <summary>
 /// Manages the active storage backend for chat.

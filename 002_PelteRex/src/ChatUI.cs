@@ -2,7 +2,6 @@ using UnityEngine;
 
 using TMPro;
 
-using Selvoro.Debugging;
 
 public class ChatUI : MonoBehaviour
 {

@@ -1,13 +1,10 @@
 using Selvoro.Model.CoinMining;
-using GameContracts.Core;
 using UnityEngine;
 using UnityEngine.UI;
 using System;
 using System.Globalization;
 using System.Threading;
 using System.Threading.Tasks;
-using _project.Scripts.Core.Services;
-using _project.Scripts.MainMenu;
 
 /// <summary>
 /// Loads the coin-mining state, runs claims and works out local countdowns. It reloads on enable

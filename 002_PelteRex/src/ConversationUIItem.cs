@@ -1,4 +1,3 @@
-using Selvoro.CloudStorages;
 using Selvoro.Model.Social;
 using RTLTMPro;
 using TMPro;

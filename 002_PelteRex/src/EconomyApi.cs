@@ -1,5 +1,4 @@
 using Selvoro;
-using Selvoro.Model.Economy;
 
 /// <summary>
 /// Holds no endpoints; only the shared base is constructed.

@@ -1,4 +1,3 @@
-using Selvoro.Model.v2;
 
 public static class FriendErrorParser
 {

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Selvoro;
-using Selvoro.Model.Game;
 using Cysharp.Threading.Tasks;
-using Selvoro.Types;
 using UnityEngine;
 
 public class GameApi : WebApiBase

@@ -1,8 +1,6 @@
 using Cysharp.Threading.Tasks;
-using GooglePlayGames.BasicApi;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
-using Proyecto26;
 using System;
 using System.Linq;
 using UnityEngine;

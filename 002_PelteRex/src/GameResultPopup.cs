@@ -286,7 +286,7 @@ public class GameResultPopup : MonoBehaviour
             {
                 localData.lotteryPhonePromptDisplayCount++;
                 SelvoroManager.Instance.fileManagerController?.fileManager?.SaveLocalDataOnFile(localData);
-                DialogRequest dialogResult = DialogRequest.Create("برای ورود به لاتاری شمارتو وارد کن").AddButton("بعدا", DialogButtonStyle.Red).AddButton("باشه", DialogButtonStyle.Purple, EditProfilePhoneNumberButtonClick).SetCloseOnBackground().Build();
+                DialogRequest dialogResult = DialogRequest.Create("برای ورود به لاتاری شمارتو وارد کن").AddButton("بعدا", DialogButtonStyle.Red).AddButton("باشه", DialogButtonStyle.Purple, EditProfilePhoneNumberButtonClick).SetCloseOnBackground(true).Build();
                 PopupManager.Instance.ShowDialog(dialogResult);
             }
         }
@@ -444,11 +444,11 @@ public class GameResultPopup : MonoBehaviour
             long previousValue = GetCurrentPlayerValue(mainUnitId) - winAmount;
 
             CurrencyAnimationManager.Instance.PlayFromTransformToDefaultCurrencyPos(
-                currencyType: currencyType.Value,
-                targetTransform: targetText.transform.position,
-                count: (int)winAmount,
-                previousValue: winAmount,
-                currentValue: previousValue
+                type: currencyType.Value,
+                worldPos: targetText.transform.position,
+                iconCount: (int)winAmount,
+                totalAmount: winAmount,
+                currentPlayerValue: previousValue
             );
         }
     }

@@ -1,5 +1,4 @@
 using System.Linq;
-using Selvoro.BalootGame;
 using UnityEngine;
 
 public class GameStatusDebugger : MonoBehaviour

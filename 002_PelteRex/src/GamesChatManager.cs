@@ -12,7 +12,6 @@ using System;
 using Selvoro.Model.Social;
 using System.Globalization;
 using Application = UnityEngine.Application;
-using Object = UnityEngine.Object;
 
 public class GamesChatManager : MonoBehaviour
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using UnityEngine.Networking;
 using System;
-using UnityEngine.UIElements;
 
 [System.Serializable]
 public class GamesManager

@@ -5,9 +5,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
-using SRF;
 using RTLTMPro;
-using TMPro;
 
 /// <summary>
 /// Runs one table of the four-player game. In offline mode the local player is list position 0 and

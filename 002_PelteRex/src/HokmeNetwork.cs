@@ -1,13 +1,9 @@
-using DG.Tweening;
 using Network;
-using Selvoro;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime;
 using UnityEngine;
-using UnityEngine.Events;
 
 /// <summary>
 /// Receives game-server messages on the socket thread's global handler, queues them, and applies at
@@ -932,7 +928,7 @@ public class HokmeNetwork : MonoBehaviour
                 card.Score *= 100;
             }
         }
-        HokmeManager._head.PlayerList[King].SetHokmeIcon(Hokm);
+        HokmeManager._head.PlayerList[King].SetHokmeIcon(Hokm, true);
     }
     #endregion
 }

@@ -1,8 +1,6 @@
-using SelvoroSocialNetwork;
 using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
-using TMPro;
 using UnityEngine;
 //١. اسکریپت مربوط به روند بازی در هنگام شروع بازی یک دست
 public class HokmeTable : MonoBehaviour

@@ -1,9 +1,7 @@
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using System.Collections.Generic;
 
-using Selvoro;
 using RTLTMPro;
 using System.Linq;
 

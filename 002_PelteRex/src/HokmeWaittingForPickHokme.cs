@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using DG.Tweening;
 using RTLTMPro;
-using Selvoro;
 
 /// <summary>
 /// Panel shown while the leader chooses trump; it shows both teams' players, total rounds, the

@@ -1,5 +1,4 @@
 using System.Linq;
-using DG.Tweening;
 using UnityEngine;
 
 public class Hokme_Bot : MonoBehaviour

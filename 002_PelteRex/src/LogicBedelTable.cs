@@ -66,8 +66,8 @@ public class LogicBedelTable
         LogicBedelCard logicBedelCard = tablecards[0];
         foreach (LogicBedelCard tablecard in tablecards)
         {
-            // Off-suit cards lose their value for this trick. Note that this overwrites Score on
-            // the shared card object itself.
+            // Off-suit cards lose their value for this trick. This overwrites Score on the shared
+            // card object itself, until BedelLogic.RestartCards restores it.
             if (tablecard.mode != tablemode && tablecard.Score < 99)
             {
                 tablecard.Score = 0;
@@ -90,8 +90,9 @@ public class LogicBedelTable
         SetScores(logicBedelCard.Myplayer.index);
         tablecards.Clear();
         tablemode = BedelLogic.Mode.none;
-        CheckToEndRound();
+        // Before the round check, so that a new round's hand is not all made playable.
         ActiveCards(server.Players[logicBedelCard.Myplayer.index].Cards);
+        CheckToEndRound();
         return logicBedelCard.Myplayer.index;
     }
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Newtonsoft.Json;
 /// <summary>
 /// A seat in the card game. cardAccessCount and each card's active flag mirror accessCards after
 /// SetCardsActivities.

@@ -736,7 +736,7 @@ public class LotteryEventController : MonoBehaviour, IHardwareBackHandler
             int ticketNumber = ticketStep * prizeNumber;
 
             LotteryPrizeUnlockState state = prize.isUnlock
-                ? LotteryPrizeUnlockState.Claimed
+                ? LotteryPrizeUnlockState.Unlocked
                 : LotteryPrizeUnlockState.Locked;
 
             bool isConnectorActive = i == lastUnlockedIndex;

@@ -8,7 +8,8 @@ public class MafiaLogic
     {
         none = 0,
         Shoot = 1,
-        Negotiation = 2
+        Negotiation = 2,
+        Both = 3
     }
     public byte Day;
     public enum GameState : int

@@ -194,23 +194,23 @@ public class MafiaServerManager : MonoBehaviour
     /// </summary>
     void DecidedWhatToDo()
     {
-        switch ((GameState)LogicInterface.GetGameState())
+        switch ((MafiaLogic.GameState)LogicInterface.GetGameState())
         {
-            case GameState.DayTalking:
-            case GameState.Vote:
-            case GameState.Vindication:
-            case GameState.FinalVote:
-            case GameState.Execution:
+            case MafiaLogic.GameState.DayTalking:
+            case MafiaLogic.GameState.Vote:
+            case MafiaLogic.GameState.Vindication:
+            case MafiaLogic.GameState.FinalVote:
+            case MafiaLogic.GameState.Execution:
                 {
                     SendTurnAndState();
                     break;
                 }
-            case GameState.Night:
+            case MafiaLogic.GameState.Night:
                 {
                     StartNight();
                     break;
                 }
-            case GameState.Inquiry:
+            case MafiaLogic.GameState.Inquiry:
                 {
                     StartInquiring();
                     break;
@@ -567,15 +567,15 @@ public class MafiaServerManager : MonoBehaviour
     TodoEnum GetTodoByGameState()
     {
         // States not listed fall back to the talk-turn packet.
-        return (GameState)LogicInterface.GetGameState() switch
+        return (MafiaLogic.GameState)LogicInterface.GetGameState() switch
         {
-            GameState.Inquiry => TodoEnum.Mafia_Server_StartInquiring,
-            GameState.DayTalking => TodoEnum.Mafia_Server_TalkTurnedPlayer,
-            GameState.Vote => TodoEnum.Mafia_Server_SetTurnToVotting,
-            GameState.Vindication => TodoEnum.Mafia_Server_TalkAccussedPlayer,
-            GameState.FinalVote => TodoEnum.Mafia_Server_SetTurnToVotting,
-            GameState.Execution => TodoEnum.Mafia_Server_TalkDeadPlayer,
-            GameState.Night => TodoEnum.Mafia_Server_StartNight,
+            MafiaLogic.GameState.Inquiry => TodoEnum.Mafia_Server_StartInquiring,
+            MafiaLogic.GameState.DayTalking => TodoEnum.Mafia_Server_TalkTurnedPlayer,
+            MafiaLogic.GameState.Vote => TodoEnum.Mafia_Server_SetTurnToVotting,
+            MafiaLogic.GameState.Vindication => TodoEnum.Mafia_Server_TalkAccussedPlayer,
+            MafiaLogic.GameState.FinalVote => TodoEnum.Mafia_Server_SetTurnToVotting,
+            MafiaLogic.GameState.Execution => TodoEnum.Mafia_Server_TalkDeadPlayer,
+            MafiaLogic.GameState.Night => TodoEnum.Mafia_Server_StartNight,
             _ => TodoEnum.Mafia_Server_TalkTurnedPlayer,
         };
     }

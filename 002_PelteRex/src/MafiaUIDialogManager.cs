@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using MafiaLogic;
+using static MafiaLogic;
 using RTLTMPro;
 using TMPro;
 using UnityEngine;
@@ -12,7 +12,7 @@ public class MafiaUIDialogManager : MonoBehaviour
     /// This rebuilds boardlogs from a turn-ordered list of player indexes, one line per player. The
     /// board text changes only in the Night branch.
     /// </summary>
-    public void Fillboardlogs(List<byte> PlayersIndexByTurn, GameState state)
+    public void Fillboardlogs(List<byte> PlayersIndexByTurn, MafiaLogic.GameState state)
     {
         boardlogs.Clear();
 
@@ -24,36 +24,36 @@ public class MafiaUIDialogManager : MonoBehaviour
 
             // Inquiry adds only its day marker and no per-player lines, because TalkTurn stays
             // empty.
-            case GameState.Inquiry:
+            case MafiaLogic.GameState.Inquiry:
                 boardlogs.Add("روز");
                 break;
 
-            case GameState.DayTalking:
+            case MafiaLogic.GameState.DayTalking:
                 TalkTurn = playerTalkingTurn;
                 TalkTurnOwner = YourTurnToTalk;
                 break;
 
-            case GameState.Vote:
+            case MafiaLogic.GameState.Vote:
                 TalkTurn = PlayerVote;
                 TalkTurnOwner = PlayerOwnerVote;
                 break;
 
-            case GameState.Vindication:
+            case MafiaLogic.GameState.Vindication:
                 TalkTurn = PlayerVindication;
                 TalkTurnOwner = YourTurnVindication;
                 break;
 
-            case GameState.FinalVote:
+            case MafiaLogic.GameState.FinalVote:
                 TalkTurn = PlayerFinalVote;
                 TalkTurnOwner = PlayerOwnerFinalVote;
                 break;
 
-            case GameState.Execution:
+            case MafiaLogic.GameState.Execution:
                 TalkTurn = PlayerLastTalk;
                 TalkTurnOwner = YourTurnLastTalk;
                 break;
 
-            case GameState.Night:
+            case MafiaLogic.GameState.Night:
                 // The night number is dayCount plus one, so a dayCount of 0 shows night 1.
                 FirstBoardText.text = NightText + " " + (1 + MafiaUIGameManager.head.network.dayCount);
                 return;
@@ -70,7 +70,7 @@ public class MafiaUIDialogManager : MonoBehaviour
             // Player.indexInUI.
             bool IsOwner = Player != null && Player.IsOwner;
 
-            if (i == 0 && state == GameState.DayTalking)
+            if (i == 0 && state == MafiaLogic.GameState.DayTalking)
             {
                 // On day talk, the first entry names the opening speaker instead of the current
                 // one.
@@ -88,7 +88,7 @@ public class MafiaUIDialogManager : MonoBehaviour
     /// This writes the current and next turn straight to the two board lines, without going through
     /// boardlogs.
     /// </summary>
-    public void Fillboardlogs(byte? CurrentTurn, byte? NextTurn, GameState state)
+    public void Fillboardlogs(byte? CurrentTurn, byte? NextTurn, MafiaLogic.GameState state)
     {
         boardlogs.Clear();
 
@@ -100,32 +100,32 @@ public class MafiaUIDialogManager : MonoBehaviour
         switch (state)
         {
 
-            case GameState.DayTalking:
+            case MafiaLogic.GameState.DayTalking:
                 TalkTurn = playerTalkingTurn;
                 TalkTurnOwner = YourTurnToTalk;
                 break;
 
-            case GameState.Vote:
+            case MafiaLogic.GameState.Vote:
                 TalkTurn = PlayerVote;
                 TalkTurnOwner = PlayerOwnerVote;
                 break;
 
-            case GameState.Vindication:
+            case MafiaLogic.GameState.Vindication:
                 TalkTurn = PlayerVindication;
                 TalkTurnOwner = YourTurnVindication;
                 break;
 
-            case GameState.FinalVote:
+            case MafiaLogic.GameState.FinalVote:
                 TalkTurn = PlayerFinalVote;
                 TalkTurnOwner = PlayerOwnerFinalVote;
                 break;
 
-            case GameState.Execution:
+            case MafiaLogic.GameState.Execution:
                 TalkTurn = PlayerLastTalk;
                 TalkTurnOwner = YourTurnLastTalk;
                 break;
 
-            case GameState.Night:
+            case MafiaLogic.GameState.Night:
                 boardlogs.Clear();
                 FirstBoardText.text = NightText + " " + (1 + MafiaUIGameManager.head.network.dayCount);
                 return;
@@ -145,7 +145,7 @@ public class MafiaUIDialogManager : MonoBehaviour
             // dayNumber starts at -1, so the first day-talk call of a new day shows the
             // opening-speaker text. Later calls that day fall back to the normal line.
             if (dayNumber.CompareTo(MafiaUIGameManager.head.network.dayCount) < 0 &&
-                state == GameState.DayTalking)
+                state == MafiaLogic.GameState.DayTalking)
             {
                 dayNumber = MafiaUIGameManager.head.network.dayCount;
                 // This shows the raw index plus one, not indexInUI. An index of 0 displays as 1.

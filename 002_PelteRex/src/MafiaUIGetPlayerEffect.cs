@@ -1,5 +1,5 @@
 using UnityEngine;
-using MafiaLogic;
+using static MafiaLogic;
 using UnityEngine.UI;
 
 /// <summary>
@@ -57,7 +57,7 @@ public class MafiaUIGetPlayerEffect : MonoBehaviour
 
                 // At night, an alive seat gets the idle sleep effect if either the local player or
                 // this seat is on the Good team. The return skips the StopNightEffect below.
-                if (MafiaUIGameManager.head.gameState == GameState.Night)
+                if (MafiaUIGameManager.head.gameState == MafiaLogic.GameState.Night)
                 {
                     //در صورتی که بازیکن صاحب نقش یا این بازیکن در تیم خوب باشد
                     if (MafiaUIGameManager.head.ownerPlayer.roleData.team == GameTeams.Good || MyPlayer.roleData.team == GameTeams.Good)
@@ -134,19 +134,19 @@ public class MafiaUIGetPlayerEffect : MonoBehaviour
     {
         // Clicks do nothing before day dayAccessToTarget, when the local player or this seat is
         // killed, or when the local player cannot act at night.
-        if ((MafiaUIGameManager.head.network.dayCount < MafiaUIGameManager.head.dayAccessToTarget) || MafiaUIGameManager.head.ownerPlayer.state == Mafia_Player.PlayerHealthState.Killed || MyPlayer.state == Mafia_Player.PlayerHealthState.Killed || MafiaUIGameManager.head.ownerPlayer.CanActAtNight == false)
+        if ((MafiaUIGameManager.head.network.dayCount < MafiaUIGameManager.head.dayAccessToTarget) || MafiaUIGameManager.head.ownerPlayer.state == Mafia_Player.PlayerHealthState.Dead || MyPlayer.state == Mafia_Player.PlayerHealthState.Dead || MafiaUIGameManager.head.ownerPlayer.CanActAtNight == false)
         {
             return;
         }
 
-        // InstantAction only previews the pick locally with a Done button. AtTheEndOfTheNight
+        // RealTime only previews the pick locally with a Done button. AtTheEndOfTheNight
         // sends the target at once. Any other mode just shows Parent.
         EffectMode effectMode = MafiaUIGameManager.head.ownerPlayer.roleData.ActionExecuteMode;
 
         Parent.SetActive(true);
 
         //در صورت اجرا حالت انتخاب هدف
-        if (effectMode == EffectMode.InstantAction)
+        if (effectMode == EffectMode.RealTime)
         {
             RefreshState(GetPlayerEffectModes.SelectedWithDone, MafiaUIGameManager.head.ownerPlayer.roleData.nightEffect, true);
         }
@@ -182,14 +182,14 @@ public class MafiaUIGetPlayerEffect : MonoBehaviour
     {
         //در صورتی که بازیکن هدف کشته شده باشد پخش شدن نشانگر
         //و یا در حالت انجام کار عوام جاسوس با کارآگاه بد نه عمل هیجکدام نشاخر نمایان نباشند
-        if (MyPlayer.state == Mafia_Player.PlayerHealthState.Killed || (role == NightEffect.Negotiated && MyPlayer.roleData.team == GameTeams.Bad))
+        if (MyPlayer.state == Mafia_Player.PlayerHealthState.Dead || (role == NightEffect.Negotiated && MyPlayer.roleData.team == GameTeams.Bad))
         {
             StopNightEffect();
         }
         //در صورت خالی بودن یک بازیکن
         else if (role == NightEffect.None)
         {
-            if (MafiaUIGameManager.head.gameState == GameState.Night && MyPlayer.roleData.team == GameTeams.Good && MyPlayer.state == Mafia_Player.PlayerHealthState.Alive)
+            if (MafiaUIGameManager.head.gameState == MafiaLogic.GameState.Night && MyPlayer.roleData.team == GameTeams.Good && MyPlayer.state == Mafia_Player.PlayerHealthState.Alive)
             {
                 //پخش شدن نشانگر آرام
                 SetUIEffectSleep();
@@ -228,7 +228,7 @@ public class MafiaUIGetPlayerEffect : MonoBehaviour
     void PlayAnimation(int newValue)
     {
         // A killed seat never animates, whichever caller asks.
-        if (MyPlayer.state == Mafia_Player.PlayerHealthState.Killed)
+        if (MyPlayer.state == Mafia_Player.PlayerHealthState.Dead)
         {
             StopNightEffect();
             return;

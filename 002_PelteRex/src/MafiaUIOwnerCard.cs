@@ -1,7 +1,6 @@
 using DG.Tweening;
 using RTLTMPro;
 using UnityEngine;
-using Selvoro.Models;
 using UnityEngine.UI;
 
 /// <summary>

@@ -1,4 +1,4 @@
-using MafiaLogic;
+using static MafiaLogic;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -14,11 +14,11 @@ public class MafiaUIOwnerNotification : MonoBehaviour
     /// <summary>
     /// The list of game phases in which the banner may appear. It can be edited in the inspector.
     /// </summary>
-    public List<GameState> AllowsStateForNotification = new List<GameState>() {
-        GameState.DayTalking,
-        GameState.Vindication,
-        GameState.Execution,
-        GameState.Night
+    public List<MafiaLogic.GameState> AllowsStateForNotification = new List<MafiaLogic.GameState>() {
+        MafiaLogic.GameState.DayTalking,
+        MafiaLogic.GameState.Vindication,
+        MafiaLogic.GameState.Execution,
+        MafiaLogic.GameState.Night
     };
 
     public void RefreshState()
@@ -33,7 +33,7 @@ public class MafiaUIOwnerNotification : MonoBehaviour
         //در صورتی که با توجه به مراحل نوبت بازیکن صاحب نقش باشد
         //و یا این فازی باشد که بازیکنان باید با هم صحبت کند
         if (MafiaUIGameManager.head.network.Turn == MafiaUIGameManager.head.ownerPlayer.index
-            || (MafiaUIGameManager.head.gameState == GameState.Night && MafiaUIGameManager.head.ownerPlayer.roleData.team == GameTeams.Bad))
+            || (MafiaUIGameManager.head.gameState == MafiaLogic.GameState.Night && MafiaUIGameManager.head.ownerPlayer.roleData.team == GameTeams.Bad))
         {
             //در صورتی که فاز بازی پیام نمایشگر وضیعت موقعیت نوبت روی بازیکن و نوع صدای بازیکن باشد
             if (AllowsStateForNotification.Contains(MafiaUIGameManager.head.gameState) == true)

@@ -1,6 +1,6 @@
 using DG.Tweening;
 using JetBrains.Annotations;
-using MafiaLogic;
+using static MafiaLogic;
 using RTLTMPro;
 using System;
 using System.Collections.Generic;
@@ -345,7 +345,7 @@ public class MafiaUIPlayer : MonoBehaviour
     {
         //در صورتی که بازیکن صاحب نقش خودش باشد و زنده بوده و اکنون کشته شده باشد
         //نمایش علت خروج او از بازی
-        if (state == Mafia_Player.PlayerHealthState.Alive && newHealth == Mafia_Player.PlayerHealthState.Killed && IsOwner == true)
+        if (state == Mafia_Player.PlayerHealthState.Alive && newHealth == Mafia_Player.PlayerHealthState.Dead && IsOwner == true)
         {
             //در صورت محاکمه شدن کاربر
             if (MafiaUIGameManager.head.gameState == MafiaLogic.GameState.Night)
@@ -358,7 +358,7 @@ public class MafiaUIPlayer : MonoBehaviour
                 );
             }
             //در صورت زده شدن توسط مافیا
-            else if (MafiaUIGameManager.head.gameState == MafiaLogic.GameState.Day)
+            else if (MafiaUIGameManager.head.gameState == MafiaLogic.GameState.DayTalking)
             {
                 MafiaUIGameManager.head.panelTargetResult.ShowPopularPanel(
                     "شما کشته شدید",
@@ -387,7 +387,7 @@ public class MafiaUIPlayer : MonoBehaviour
 
 
         //بازیکن مرده
-        if (state == Mafia_Player.PlayerHealthState.Killed)
+        if (state == Mafia_Player.PlayerHealthState.Dead)
         {
             //غیر فعال کردم تصویر بورد نقش
             RoleBoard.gameObject.SetActive(false);
@@ -416,7 +416,7 @@ public class MafiaUIPlayer : MonoBehaviour
                 ShowProfileIcon(profileIcon_Speak, false);
 
                 //بازیکنی دیگر هر کاربر خوب
-                if (this.IsOwner == true && roleData.role != Mafia_Player.PlayerRole.Good || roleData.role != Mafia_Player.PlayerRole.Armored)
+                if (this.IsOwner == true && roleData.role != Mafia_Player.PlayerRole.Citizen || roleData.role != Mafia_Player.PlayerRole.Armored)
                 {
                     return;
                 }

@@ -21,7 +21,7 @@ public class MafiaUIProfilesNightStateManageMent : MonoBehaviour
         {
             player.RoleBoard.gameObject.SetActive(false);
             if (player.state == Mafia_Player.PlayerHealthState.Alive)
-                player.ShowProfileIcon(SleepIcon);
+                player.ShowProfileIcon(SleepIcon, true);
         }
     }
 }

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using SelvoroGame.GameBase;
-using SelvoroGame.GameBase.Singleton;
 using DG.Tweening;
-using MafiaLogic;
+using static MafiaLogic;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -31,7 +31,7 @@ public class MafiaVictoryPanelBoard : MonoBehaviour
         name.text = player.present.user.Name;
         index.text = player.indexInUI.ToString();
         roleIcon.sprite = player.roleData.icon;
-        if (player.state==Mafia_Player.PlayerState.Dead)
+        if (player.state==Mafia_Player.PlayerHealthState.Dead)
         {
             DeathIcon.enabled = true;
         }

@@ -1,13 +1,9 @@
 using Cysharp.Threading.Tasks;
-using SelvoroGame.GameBase;
-using SelvoroGame.GameBase.Singleton;
 using DG.Tweening;
-using MafiaLogic;
 using RTLTMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using Utilities;
 using TMPro;
 
 /// <summary>

@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Mafia1;
-using static Mafia1.Mafia_Player;
-using static Mafia1.MafiaLogic;
+using static Mafia_Player;
+using static MafiaLogic;
 
 /// <summary>
 /// Night shooting action for a mafia player; the kill mark is only applied to the target when the
@@ -113,6 +112,7 @@ public class Mafia_MafiaAction : IMafiaINightAction
             result.IsActDone = true;
             result.IsActDone = true;
             result.TargetsIndex.Clear();
+            result.TargetsIndex.Add(_target.Index);
             target.RoleAction.AddEffect(NightEffect.Killed);
 
             result.ActResult = true;

@@ -1,8 +1,7 @@
 using System.Linq;
 using System.Collections.Generic;
-using Mafia1;
-using static Mafia1.Mafia_Player;
-using static Mafia1.MafiaLogic;
+using static Mafia_Player;
+using static MafiaLogic;
 
 /// <summary>
 /// Recruiter night action with two modes: Negotiated tries to convert a target, and Killed shoots

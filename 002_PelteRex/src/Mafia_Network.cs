@@ -2,10 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using JetBrains.Annotations;
-using Mafia.Game;
 using Network;
-using Selvoro.Log;
-using UIKit.Tooltip.RizomTest;
 using UnityEngine;
 
 public class Mafia_Network : MonoBehaviour
@@ -314,7 +311,7 @@ public class Mafia_Network : MonoBehaviour
                             // updates. The snapshots are still stored, so the next full refresh
                             // picks them up.
                             if (gameState == MafiaLogic.GameState.Night &&
-                                MafiaUIGameManager.head.ownerPlayer.roleData.team == Mafia_Player.PlayerTeam.Team_Mafia)
+                                MafiaUIGameManager.head.ownerPlayer.roleData.team == MafiaLogic.GameTeams.Bad)
                                 break;
                             MafiaUIGameManager.head.RefreshPlayersUI();
                             break;
@@ -346,7 +343,7 @@ public class Mafia_Network : MonoBehaviour
                             snapshots.AddRange(action.PlayersSnapshot);
                             MafiaUIGameManager.head.panelMafiaUIPlayerInputPanelManager.SetDayNumber(dayCount);
                             if (gameState == MafiaLogic.GameState.Night &&
-                                MafiaUIGameManager.head.ownerPlayer.roleData.team == Mafia_Player.PlayerTeam.Team_Mafia)
+                                MafiaUIGameManager.head.ownerPlayer.roleData.team == MafiaLogic.GameTeams.Bad)
                                 break;
                             MafiaUIGameManager.head.RefreshPlayersUI();
                             break;
@@ -1140,7 +1137,7 @@ public class Mafia_Network : MonoBehaviour
             MafiaUIGameManager.head.SetGunmanInMafiaTeam(MafiaGunman, action.GunmanMafia.Value);
 
         MafiaUIGameManager.head.panelDialogManager.Fillboardlogs(null, null, gameState);
-        if (MafiaUIGameManager.head.ownerPlayer.roleData.team == Mafia_Player.PlayerTeam.Team_Mafia)
+        if (MafiaUIGameManager.head.ownerPlayer.roleData.team == MafiaLogic.GameTeams.Bad)
             MafiaUIGameManager.head.HideMafiaData();
         MafiaUIGameManager.head.RefreshPlayersUI();
         MafiaUIGameManager.head.DecidedForStates(gameState);
@@ -1157,7 +1154,7 @@ public class Mafia_Network : MonoBehaviour
     {
         MafiaUIGameManager.head.nightPanel.SetActive(false);
         foreach (var player in MafiaUIGameManager.head.players)
-            player.mafiaUIGetPlayerEffect.RefreshState(MafiaUIGetPlayerEffect.GetPlayerEffectModes.ReadyForSelect);
+            player.mafiaUIGetPlayerEffect.RefreshState(MafiaUIGetPlayerEffect.GetPlayerEffectModes.ReadyForSelect, NightEffect.None, false);
         MafiaUIGameManager.head.RefreshPlayersUI();
         MafiaUIGameManager.head.narrator.TalkBeforeFinishGame(() =>
         {

@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Mafia1;
-using static Mafia1.Mafia_Player;
-using static Mafia1.MafiaLogic;
+using static Mafia_Player;
+using static MafiaLogic;
 
 /// <summary>
 /// Reporter action, offered only after a negotiation has taken place; it reports whether the chosen

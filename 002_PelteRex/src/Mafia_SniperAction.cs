@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Mafia1;
-using static Mafia1.Mafia_Player;
-using static Mafia1.MafiaLogic;
+using static Mafia_Player;
+using static MafiaLogic;
 
 /// <summary>
 /// Sniper with a limited number of shots, resolved at the end of the night with its own
@@ -78,8 +77,7 @@ public class Mafia_SniperAction : IMafiaINightAction
         return result;
     }
     /// <summary>
-    /// Cleared _target before UndoLastTarget, so that call does nothing here. The result uses
-    /// Effect Killed rather than KilledBySniper.
+    /// Cleared _target before UndoLastTarget, so that call does nothing here.
     /// </summary>
     public NightActionResult CancelNightTarget(Mafia_Player target)
     {
@@ -91,7 +89,7 @@ public class Mafia_SniperAction : IMafiaINightAction
             IsActDone = false;
             ShotCount++;
 
-            NightActionResult result = new NightActionResult { ActorRole = PlayerRole.Sniper, Effect = NightEffect.Killed, actorIndex = Player.Index };
+            NightActionResult result = new NightActionResult { ActorRole = PlayerRole.Sniper, Effect = NightEffect.KilledBySniper, actorIndex = Player.Index };
             UndoLastTarget();
 
             result.IsActDone = true;

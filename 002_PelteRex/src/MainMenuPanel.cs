@@ -1,15 +1,11 @@
 using System.Collections;
 using Cysharp.Threading.Tasks;
 using DG.Tweening;
-using Models;
-using SelvoroPlatform.Project.FirstScene;
 using Selvoro.Model.Referral;
 using Selvoro;
 using PelteRex.Domain.StoreCore;
 using PelteRex.Domain.StoreCore.Channels;
 using RTLTMPro;
-using Scripts.Handler.TutorialModules.Core;
-using Scripts.Helper;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SelvoroApi;
+using static SelvoroApi;
 
 /// <summary>
 /// نگاشت پاسخ مسیر پولی/فروشگاهی v2 به ساختار مدل‌های داخل بازی (بدون تغییر منطق شاپ).

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Threading;
 using Network;
-using New_Account.Manager;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using static Mafia1.Mafia_Player;
-using static Mafia1.MafiaLogic;
+using static Mafia_Player;
+using static MafiaLogic;
 
 /// <summary>
 /// Outcome of one night action, sent back to the caller.

@@ -1,6 +1,4 @@
 using Newtonsoft.Json;
-using GameCore;
-using SocketCore;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,8 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using Newtonsoft.Json;
-using Selvoro.Client.Api.Request;
-using Selvoro.Common.Enums;
 
 /// <summary>
 /// Sign-in step that asks for a one-time code by phone or by email.

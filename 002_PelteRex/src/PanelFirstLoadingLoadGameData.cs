@@ -250,7 +250,7 @@ public class PanelFirstLoadingLoadGameData : PanelBase
         // Prefer the store channel's own update page; fall back to the
         // server-provided download address.
         IStoreChannel channel = StoreChannelManager.Current;
-        if (channel.SupportsUpdate && channel.OpenUpdatePage() == StoreOpenResult.Opened)
+        if (channel.SupportsUpdate && channel.OpenUpdatePage() == StoreChannelActionResult.Success)
         {
             return;
         }

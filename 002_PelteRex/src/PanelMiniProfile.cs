@@ -278,7 +278,7 @@ public class PanelMiniProfile : MonoBehaviour
         Friend friendTemp = new Friend()
         {
             FriendId = user.Id,
-            FriendStatusId = (byte)FriendStatusEnum.Block
+            FriendStatusId = (byte)FriendStatusType.Block
         };
 
         FriendState(friendTemp);

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.U2D;
 
 /// <summary>
 /// Lists the player's tickets, oldest registered first, and rebuilds the list from the server each

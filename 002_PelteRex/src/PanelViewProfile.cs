@@ -113,7 +113,7 @@ public class PanelViewProfile : PanelBase
         muteImage.gameObject.SetActive(false);
         panelRequestToFriend.gameObject.SetActive(false);
         // The game list is only built for accounts whose typeUser is User.
-        if (SelvoroManager.Instance.userData.user.typeUser == TypeUserEnum.User)
+        if (SelvoroManager.Instance.userData.user.typeUser == TypeUser.User)
         {
             ShowGameLevel();
         }

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 using DG.Tweening;
-using GDKit;
 
 /// <summary>
 /// 로딩 서브 매니저
@@ -901,5 +900,108 @@ public class ToastSubManager
         }
 
         pool.Clear();
+    }
+}
+
+/// <summary>
+/// Scene singleton through which the game shows dialogs, loading, notifications, toasts and banners;
+/// it hands each kind to its sub-manager, which queues, pools and animates it. Dialogs and banners
+/// share one slot, so neither shows while the other is up.
+/// </summary>
+public class PopupManager : MonoBehaviour
+{
+    public static PopupManager Instance { get; private set; }
+
+    public PopupContext context = new PopupContext();
+
+    private DialogSubManager dialogs;
+    private LoadingSubManager loading;
+    private NotificationSubManager notifications;
+    private ToastSubManager toasts;
+    private BannerSubManager banners;
+
+    public bool IsLoadingActive => loading.IsLoadingActive;
+    public int BannerQueueCount => banners.QueueCount;
+
+    private void Awake()
+    {
+        if (Instance != null && Instance != this)
+        {
+            Destroy(gameObject);
+            return;
+        }
+        Instance = this;
+        context.CoroutineRunner = this;
+        dialogs = new DialogSubManager(context);
+        loading = new LoadingSubManager(context);
+        notifications = new NotificationSubManager(context);
+        toasts = new ToastSubManager(context);
+        banners = new BannerSubManager(context);
+    }
+
+    private void OnDestroy()
+    {
+        if (Instance != this)
+            return;
+        Instance = null;
+        dialogs.Dispose();
+        loading.Dispose();
+        notifications.Dispose();
+        toasts.Dispose();
+        banners.Dispose();
+    }
+
+    public void ShowDialog(DialogRequest request) => dialogs.Show(request);
+
+    public void ShowAlert(string title, string message, string buttonText = "OK", Action onConfirm = null)
+        => dialogs.Show(DialogRequest.Alert(title, message, buttonText, onConfirm));
+
+    public void ShowConfirm(string title, string message, Action onConfirm = null, Action onCancel = null,
+        string confirmText = "Confirm", string cancelText = "Cancel")
+        => dialogs.Show(DialogRequest.Confirm(title, message, onConfirm, onCancel, confirmText, cancelText));
+
+    public bool HasActiveDialog() => dialogs.HasActiveDialog;
+    public void CloseCurrentDialog() => dialogs.HideCurrent();
+
+    public void ShowLoading(string message = "Loading...") => loading.Show(new LoadingRequest(message));
+
+    public void ShowLoading(string message, bool cancellable, Action onCancel = null)
+        => loading.Show(new LoadingRequest(message).SetCancellable(cancellable).SetCancelCallback(onCancel));
+
+    public void ShowLoading(LoadingRequest request) => loading.Show(request);
+    /// <summary>Ends every open loading request.</summary>
+    public void HideLoading() => loading.HideAll();
+    public void HideLoading(LoadingRequest request) => loading.Hide(request);
+    public void ForceHideLoading() => loading.ForceHide();
+    public void UpdateLoadingMessage(string message) => loading.UpdateMessage(message);
+
+    public void ShowNotification(NotificationRequest request) => notifications.Show(request);
+    public void ShowNotification(string title, string message, float duration = 4f) => notifications.Show(title, message, duration);
+
+    public void ShowToast(ToastRequest request) => toasts.Show(request);
+    public void ShowToast(string message, float duration = 2f) => toasts.Show(message, duration);
+    public void ShowSuccessToast(string message, float duration = 2f) => toasts.ShowSuccess(message, duration);
+    public void ShowErrorToast(string message, float duration = 3f) => toasts.ShowError(message, duration);
+    public void ShowWarningToast(string message, float duration = 2.5f) => toasts.ShowWarning(message, duration);
+
+    public void ShowBanner(BannerRequest request) => banners.Show(request);
+    public void ShowBanner(Sprite image, Action onClick = null) => banners.Show(image, onClick);
+    public bool HasActiveBanner() => banners.HasActiveBanner;
+    public void CloseCurrentBanner() => banners.HideCurrent();
+
+    /// <summary>
+    /// Drops every queued popup and closes those on screen.
+    /// </summary>
+    public void HideAllPopups()
+    {
+        dialogs.ClearQueue();
+        dialogs.HideCurrent();
+        banners.ClearQueue();
+        banners.HideCurrent();
+        notifications.ClearQueue();
+        notifications.HideCurrent();
+        toasts.ClearQueue();
+        toasts.HideAll();
+        loading.ForceHide();
     }
 }

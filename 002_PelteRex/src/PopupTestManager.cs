@@ -1,10 +1,8 @@
 using Cysharp.Threading.Tasks;
-using SimpleJSON;
 using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using PelteRex.Presentation.UI.Common;
 
 public class PopupTestManager : MonoBehaviour
 {

@@ -144,7 +144,7 @@ public class PresentRoomPanel : PanelBase
                 var data = await SelvoroManager.Instance.appApi.DownloadImageAsync(SelvoroManager.Instance.gamesManager.ActiveGame.Icon);
                 if (data != null)
                 {
-                    gameRawImageIcon.texture = data.ByteToTexture();
+                    gameRawImageIcon.texture = Utility.ByteToTexture(data);
                     SelvoroManager.Instance.fileManagerController.fileManager.SaveByte(iconPath, data);
                 }
             }
@@ -173,7 +173,7 @@ public class PresentRoomPanel : PanelBase
         presentPlayerItems.Clear();
 
         // Seats are created for the largest value in the room's max-player list.
-        var maxPlayerNumber = currentRoom.MaxPlayerNumber.MaxValueFromBinaryList();
+        var maxPlayerNumber = Utility.MaxValueFromBinaryList(currentRoom.MaxPlayerNumber);
         for (int i = 0; i < maxPlayerNumber; i++)
         {
             CreateEmptyPresentItem(currentRoom, i);
@@ -470,7 +470,7 @@ public class PresentRoomPanel : PanelBase
 
                 switch (reciveobjectForSend.todo)
                 {
-                    case ((int)SocketEnum.TodoEnum.EnterRoom):
+                    case ((int)ObjectForSend.TodoEnum.EnterViewerPresent):
                         {
                             if (currentPresent != null)
                             {
@@ -482,7 +482,7 @@ public class PresentRoomPanel : PanelBase
                             }
                         }
                         break;
-                    case ((int)SocketEnum.TodoEnum.ExitRoom):
+                    case ((int)ObjectForSend.TodoEnum.ExitViewerPresent):
                         {
                             if (currentPresent != null)
                             {
@@ -496,7 +496,7 @@ public class PresentRoomPanel : PanelBase
 
                         }
                         break;
-                    case ((int)SocketEnum.TodoEnum.RoomGameStart):
+                    case ((int)ObjectForSend.TodoEnum.RoomGameStart):
                         {
                             if (currentRoom != null)
                             {
@@ -608,7 +608,7 @@ public class PresentRoomPanel : PanelBase
         {
             CheckVoiceStreamState();
             #region IntThatWeUseIt
-            int maxPlayers = currentRoom.MaxPlayerNumber.MaxValueFromBinaryList();
+            int maxPlayers = Utility.MaxValueFromBinaryList(currentRoom.MaxPlayerNumber);
             #endregion
 
             #region PresentList
@@ -781,7 +781,7 @@ public class PresentRoomPanel : PanelBase
 
             // Join requests are throttled to one every 2 seconds while the stream is not joined.
             // The start value of -10 lets the first request go out at once.
-            if (streamClient.CurrentState == MediaStreamController.State.NotJoined &&
+            if (streamClient.CurrentState == MediaStreamController.VoiceState.Disconnected &&
                 Time.unscaledTime - lastVoiceJoinAttemptTime >= VoiceJoinRetrySeconds)
             {
                 lastVoiceJoinAttemptTime = Time.unscaledTime;
@@ -844,7 +844,7 @@ public class PresentRoomPanel : PanelBase
         // Nothing is sent when this panel never joined voice and the client is absent or not
         // joined.
         if (!isLocalUserSeatedInVoice &&
-            (streamClient == null || streamClient.CurrentState == MediaStreamController.State.NotJoined))
+            (streamClient == null || streamClient.CurrentState == MediaStreamController.VoiceState.Disconnected))
         {
             isLocalUserSeatedInVoice = false;
             return;

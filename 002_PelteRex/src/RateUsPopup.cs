@@ -99,10 +99,10 @@ public class RateUsPopup : PanelBase
             return;
         }
 
-        StoreResult result = channel.OpenRatePage();
+        StoreChannelActionResult result = channel.OpenRatePage();
         // rateUs is only set when the store page opened. On failure nothing is saved, so the
         // prompt can show again.
-        if (result == StoreResult.Ok)
+        if (result == StoreChannelActionResult.Success)
         {
             SelvoroManager.Instance.userData.localData.rateUs = true;
             SelvoroManager.Instance.fileManagerController.fileManager.SaveLocalDataOnFile(SelvoroManager.Instance.userData.localData);

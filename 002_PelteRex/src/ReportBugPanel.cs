@@ -239,7 +239,7 @@ public class ReportBugPanel : MonoBehaviour
                                         byte[] imageDownload = await SelvoroManager.Instance.appApi.DownloadImageAsync(SelvoroManager.Instance.userData.ServerGames[gameIndexID].Icon);
                                         if (imageDownload != null)
                                         {
-                                            reportBugCategoryButtonTemp.reportBugCategoryButtonImage.sprite = imageDownload.ByteToSprite();
+                                            reportBugCategoryButtonTemp.reportBugCategoryButtonImage.sprite = Utility.ByteToSprite(imageDownload);
                                             SelvoroManager.Instance.fileManagerController.fileManager.SaveByte(path, imageDownload);
                                         }
                                     }

@@ -37,11 +37,11 @@ public class SceneManage {
 		}
 	}
 
-	public async UniTask loadSceneAsync (string SceneName, LoadSceneMode sceneMode) {
+	public async UniTask loadSceneAsync (string SceneName, LoadSceneMode mode) {
 		if (SceneName != SocialNetworkSceneName)
 			MediaStreamController.PrepareForGameSceneLoad();
 
-		AsyncOperation nScene = SceneManager.LoadSceneAsync(SceneName, sceneMode);
+		AsyncOperation nScene = SceneManager.LoadSceneAsync(SceneName, mode);
 		// Polls each frame until loading finishes, so the lookup below sees the finished scene.
 		while (!nScene.isDone) {
 			await UniTask.Yield();

@@ -4,8 +4,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Cysharp.Threading.Tasks;
 using Selvoro;
-using Selvoro.Utils;
-using Joystix.JiroCase.WheelSpinner;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Networking;

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using UnityEngine;
-using Cysharp.Threading.Tasks;
 
 public class ShelemBot
 {

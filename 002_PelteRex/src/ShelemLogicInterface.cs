@@ -1,7 +1,5 @@
 using System;
-using UnityEngine;
 using System.Collections.Generic;
-using Random = UnityEngine.Random;
 using System.Threading;
 using System.Threading.Tasks;
 

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine;
-using Newtonsoft.Json;
 
 /// <summary>
 /// Receives server packets into a queue, checks and decodes them, then copies each packet's state
@@ -372,7 +370,7 @@ public class ShelemNetwork : MonoBehaviour
     /// <summary>
     /// Hokme is null for an ordinary card and set only when the played card also declares trump.
     /// </summary>
-    public void PostToServer_PlayHokmeDeclaringCard(byte actor, byte cardId, byte? Hokme)
+    public void PostToServer_PlayHokmeDeclaringCard(byte actor, byte cardId, byte? Hokme = null)
     {
         ShelemAction action = new ShelemAction()
         {

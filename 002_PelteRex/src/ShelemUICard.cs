@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using DG.Tweening;
 using JetBrains.Annotations;
 using UnityEngine;
@@ -69,7 +68,7 @@ public class ShelemUICard : MonoBehaviour
     {
         
     }
-    public void MoveToTarget(float duration, RectTransform target, [CanBeNull] System.Action action,
+    public void MoveToTarget(float duration, RectTransform target, [CanBeNull] System.Action action = null,
      Ease selectedEase = Ease.Linear)
     {
         // The flag is cleared only in the position tween's OnComplete. If that tween is killed,
@@ -91,7 +90,7 @@ public class ShelemUICard : MonoBehaviour
         });
     }
     
-    public void MoveToTable(float duration, RectTransform target, [CanBeNull] System.Action action, bool isClientClick)
+    public void MoveToTable(float duration, RectTransform target, [CanBeNull] System.Action action = null, bool isClientClick = false)
     {
         if(isClientClick)
         {

@@ -1,7 +1,5 @@
 using RTLTMPro;
-using System.Diagnostics.CodeAnalysis;
 using UnityEngine;
-using UnityEngine.UI;
 
 /// <summary>
 /// Panel that names the two winners and two losers at the end of a game and plays the win or lose

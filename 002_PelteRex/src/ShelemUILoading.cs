@@ -1,6 +1,5 @@
 using RTLTMPro;
 using DG.Tweening;
-using UIKit;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,11 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
-using RTLTMPro;
 using UnityEngine;
-using UnityEngine.UI;
 
 /// <summary>
 /// Scene singleton that routes server actions to the panels and keeps turn, king and card state for
@@ -40,7 +36,7 @@ public class ShelemUIManager : MonoBehaviour
     public GameMode Game_Mode = GameMode.Offline;
     public int turn = 0;
     public int king = 0;
-    public ShelemLogic.State gameState = ShelemLogic.State.WaitsForNewGame;
+    public ShelemLogic.State gameState = ShelemLogic.State.WaitingForPlayers;
     public bool isCardMoving = false;
 
     [Space(20), Header("Players & Cards")]
@@ -282,7 +278,7 @@ public class ShelemUIManager : MonoBehaviour
             }));
 
         if (action.hokme != null)
-            setHokme.RefreshHokme((ShelemLogic.Card)action.hokme);
+            setHokme.RefreshHokme((byte)action.hokme);
     }
 
     /// <summary>

@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using RTLTMPro;
 using JetBrains.Annotations;
-using UIKit;
 
 /// <summary>
 /// One seat on screen: its hand, bid bubble, turn glow, timer and crown place, refreshed from

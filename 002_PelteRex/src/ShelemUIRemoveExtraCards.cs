@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
 using JetBrains.Annotations;
-using RTLTMPro;
 
 /// <summary>
 /// Panel where the king picks six cards to put away, starting with the extras dealt to him.

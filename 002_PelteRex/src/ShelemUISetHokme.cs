@@ -24,10 +24,10 @@ public class ShelemUISetHokme : MonoBehaviour
 
     private void Start()
     {
-        buttonHeart.onClick.AddListener(delegate { PickHokme((((byte)ShelemCard.CardType.Heart))); });
+        buttonHeart.onClick.AddListener(delegate { PickHokme((((byte)ShelemCard.CardType.Hearts))); });
         buttonClubs.onClick.AddListener(delegate { PickHokme((((byte)ShelemCard.CardType.Clubs))); });
-        buttonDiamonds.onClick.AddListener(delegate { PickHokme((((byte)ShelemCard.CardType.Diamond))); });
-        buttonSpades.onClick.AddListener(delegate { PickHokme((((byte)ShelemCard.CardType.Spade))); });
+        buttonDiamonds.onClick.AddListener(delegate { PickHokme((((byte)ShelemCard.CardType.Diamonds))); });
+        buttonSpades.onClick.AddListener(delegate { PickHokme((((byte)ShelemCard.CardType.Spades))); });
     }
 
     public void RefreshHokme(byte hokme)

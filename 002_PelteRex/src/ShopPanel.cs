@@ -101,7 +101,7 @@ public class ShopPanel : MonoBehaviour
 
         // Deliver purchases a previous session crashed before granting.
         if (StoreManager.Instance != null
-            && StoreManager.Instance.StoreKind != StoreKind.None)
+            && StoreManager.Instance.StoreKind != StoreKind.Personal)
         {
             // Fire-and-forget. The panel does not wait for recovery and does not report its
             // result.
@@ -182,8 +182,7 @@ public class ShopPanel : MonoBehaviour
         Vector3? fireworksAt = element == null ? null : element.itemGameObject.transform.position;
         var result = await ShopPurchaseGrant.PurchaseAndGrantAsync(
             item,
-            fireworksAt,
-            animateBalance: true);
+            fireworksAt);
         if (result == null || !result.Success)
         {
             SelvoroLog.Warning($"Purchase failed: {result?.Error}");

@@ -120,7 +120,7 @@ public static class ShopPurchaseGrant
             },
             userKey,
             null,
-            prepareRetryAsync: async () =>
+            prepareRetry: async () =>
             {
                 // This is read by the verify callback through the closure, so retried payments are
                 // logged with source "retry".

@@ -235,7 +235,7 @@ public class SimpleShopManager : MonoBehaviour
             $"[ShopSpecial] after ShowTab(0): hasBound={hasBoundSpecialOffer} " +
             $"rootActive={IsSpecialOffersRootActive()} currentTab={currentTab}");
 
-        if (PelteRex.Domain.StoreCore.StoreManager.Instance.StoreKind != SRF.Service.Store.StoreKind.Web)
+        if (PelteRex.Domain.StoreCore.StoreManager.Instance.StoreKind != PelteRex.Domain.StoreCore.StoreKind.Personal)
             ShopPendingPurchaseRecovery.RunAsync(null, "catalog-load");
     }
 

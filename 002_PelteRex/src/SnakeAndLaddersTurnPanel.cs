@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using UnityEngine.Networking;
-using Selvoro.API.DTO;
 using PelteRex;
 using TMPro;
 using System.Linq;

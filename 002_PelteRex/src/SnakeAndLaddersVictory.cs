@@ -3,7 +3,6 @@ using RTLTMPro;
 using DG.Tweening;
 using System.Collections.Generic;
 using UnityEngine.UI;
-using Selvoro.API.DTO;
 using PelteRex;
 using TMPro;
 using System.Linq;

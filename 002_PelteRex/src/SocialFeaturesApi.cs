@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Selvoro;
 using Selvoro.Model.Social;
 using System.Threading.Tasks;
-using Selvoro.Utils;
 
 /// <summary>
 /// Social/chat client with two call styles. The *Async methods return ApiResult with failure

@@ -474,7 +474,7 @@ public class SocialMediaRewardItemView : MonoBehaviour
 
         try
         {
-            WebApiBase api = SelvoroManager.Instance?.appApi ?? SelvoroManager.Instance?.userApi;
+            WebApiBase api = (WebApiBase)SelvoroManager.Instance?.appApi ?? SelvoroManager.Instance?.userApi;
             if (api == null)
             {
                 SelvoroLog.Warning("[SocialReward-Icon] WebApi instance not found on SelvoroManager.");

@@ -168,7 +168,7 @@ public class SoundManager : MonoBehaviour
 
     #region Background Music API
     
-    public void PlayBackgroundMusic(MusicType type, bool withFade = true)
+    public void PlayBackgroundMusic(MusicType type, bool withFade = true, bool loop = true)
     {
 
         // Avoids restarting the same type while it is already playing.
@@ -197,13 +197,13 @@ public class SoundManager : MonoBehaviour
         {
             // Not stored in fadeCoroutine, so a later StopAllMusicCoroutines cannot cancel this
             // fade.
-            StartCoroutine(PlayMusicWithFade(item));
+            StartCoroutine(PlayMusicWithFade(item, loop));
         }
         else
         {
             musicSource.clip = item.clip;
             musicSource.volume = item.volume * GetMusicVolume();
-            musicSource.loop = true;
+            musicSource.loop = loop;
             musicSource.Play();
         }
     }
@@ -302,7 +302,7 @@ public class SoundManager : MonoBehaviour
         }
     }
     
-    private IEnumerator PlayMusicWithFade(MusicItem musicItem)
+    private IEnumerator PlayMusicWithFade(MusicItem musicItem, bool loop)
     {
         if (musicSource.isPlaying)
         {
@@ -311,7 +311,7 @@ public class SoundManager : MonoBehaviour
         }
         
         musicSource.clip = musicItem.clip;
-        musicSource.loop = true;
+        musicSource.loop = loop;
         musicSource.Play();
 
         yield return Fade(0f, musicItem.volume * GetMusicVolume());
@@ -491,6 +491,21 @@ public enum SoundType
     ReceiveFlower,
     Cancel,
     RemoveItemFromBag,
+    BackButton,
+    RoomItemClick,
+    MainMenuBottomButton,
+    ClosePanel,
+    PopUp,
+    ConfirmButton,
+    CancelButton,
+    DropdownList,
+    ToggleButton,
+    PresentSeatDown,
+    PresentSeatUp,
+    PresentSeatDownBot,
+    PresentSeatUpBot,
+    PresentReady,
+    PresentNotReady,
 }
 
 

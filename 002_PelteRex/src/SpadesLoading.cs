@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.UI;
 /// <summary>
 /// Has no behaviour yet; both Unity callbacks are empty.
 /// </summary>

@@ -1,4 +1,3 @@
-using Selvoro.Model.Base;
 
 /// <summary>
 /// Reads sticker BusinessException codes (2501–2511) from Api.v2 envelopes.

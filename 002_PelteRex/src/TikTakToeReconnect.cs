@@ -1,12 +1,8 @@
 using System.Collections.Generic;
-using SelvoroPlayground.Games.TikTokToe;
 using System;
 using System.Linq;
-using Game.Modules.Cocos2;
-using Game.Scripts;
 using Newtonsoft.Json;
 using UnityEngine;
-using Page = Cocos.Page;
 
 public class TikTakToeReconnect : MonoBehaviour
 {

@@ -1,6 +1,3 @@
-using SelvoroPlayground.Games.TikTokToe;
-using Game.Managers;
-using Game.Models.Api;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,10 +1,7 @@
 using System.Collections;
-using SelvoroPlayground.Games.TikTokToe;
 using System;
-using Game.Managers;
 using UnityEngine;
 using UnityEngine.UI;
-using Selvoro.Debug;
 
 public class TikTokToeLoading : MonoBehaviour
 {

@@ -1,4 +1,3 @@
-using Belveno;
 using System.Collections.Generic;
 /// <summary>
 /// Tic-tac-toe where each side keeps only three marks; cell values 0 and 1 are O and X, 2 is empty,

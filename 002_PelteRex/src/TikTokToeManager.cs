@@ -1,11 +1,8 @@
 using System.Collections;
-using SelvoroPlayground.Games.TikTokToe;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
-using Game.Scripts;
-using Game.Scripts.Popups;
 using RTLTMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -278,7 +275,7 @@ public class TikTokToeManager : MonoBehaviour
         }
     }
 
-    public IEnumerator SetWinArrow(int index,float WaitTime)
+    public IEnumerator SetWinArrow(int index,float WaitTime = 1)
     {
         Win_Arrows[index].localScale = Vector3.zero;
         Win_Arrows[index].gameObject.SetActive(true);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Newtonsoft.Json;
 using static LogicUnoModes;
 /// <summary>
 /// Card-game state: the full deck, the seats and the index of the current turn.

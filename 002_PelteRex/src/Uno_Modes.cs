@@ -28,7 +28,7 @@ public class Uno_Modes
         /// <summary>
         /// Numbers are kept explicit and the ability values may arrive from outside the enum.
         /// </summary>
-        none = 0,
+        None = 0,
 
         DeletNextTurn = 11,
         ReturnTurn = 10,

@@ -1,8 +1,6 @@
 using UnityEngine;
-using RTLTMPro;
 using System.Collections.Generic;
 using System.Linq;
-using UnityEngine.UI;
 using DG.Tweening;
 
 

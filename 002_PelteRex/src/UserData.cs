@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Selvoro.Model;
 using Selvoro.Model.Notification;
-using SelvoroApi;
 using UnityEngine;
 [Serializable]
 public class UserData

@@ -6,7 +6,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
-using PrideVia.SelvoroSocialNetwork.Runtime;
 using Cysharp.Threading.Tasks;
 using WebSocketSharp;
 

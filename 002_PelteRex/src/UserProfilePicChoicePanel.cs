@@ -1,7 +1,5 @@
 using System;
-using API;
 using Cysharp.Threading.Tasks;
-using PrideVia.SelvoroSocialNetwork.Runtime;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -98,9 +98,9 @@ public class UserProfileUpdateEmailPanel : PanelBase
         // the timer loop after 120 seconds; any other error re-enables it at once.
         if (!result.IsSuccess)
         {
-            ShowMessage(emailMessageText, result.ToFa());
+            ShowMessage(emailMessageText, AuthV2Error.ToFa(result));
 
-            if (result.GetCode() == 1105)
+            if (AuthV2Error.GetCode(result) == 1105)
             {
                 // COOLDOWN
                 otpRetryAt = DateTime.UtcNow.AddSeconds(120);
@@ -163,7 +163,7 @@ public class UserProfileUpdateEmailPanel : PanelBase
 
         if (!result.IsSuccess)
         {
-            ShowMessage(otpMessageText, result.ToFa());
+            ShowMessage(otpMessageText, AuthV2Error.ToFa(result));
             verifyOtpButton.interactable = true;
             // After a failed verify the code field is cleared, and the code can be retried until
             // the deadline.

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
 
-public class Utility
+public static class Utility
 {
     #region General Method
 
@@ -67,7 +67,7 @@ public class Utility
     /// Returns the highest set bit index. Null gives 0, but a value of 0 yields an empty list and
     /// Max throws.
     /// </summary>
-    public static int MaxValueFromBinaryList(int? value)
+    public static int MaxValueFromBinaryList(this int? value)
     {
         List<int> breakList = BreakBinaryCode(value);
         if (breakList != null)
@@ -90,7 +90,7 @@ public class Utility
         return 0;
     }
 
-    public static Texture2D ByteToTexture(byte[] imageData)
+    public static Texture2D ByteToTexture(this byte[] imageData)
     {
         // The 2x2 size is a placeholder; LoadImage resizes the texture to the decoded image.
         var texture = new Texture2D(2, 2);
@@ -102,7 +102,7 @@ public class Utility
         return texture;
     }
 
-    public static Sprite ByteToSprite(byte[] imageData)
+    public static Sprite ByteToSprite(this byte[] imageData)
     {
         var texture = new Texture2D(2, 2);
 

@@ -110,8 +110,8 @@ public static class WildBgEngine
         const float windowEasy = 0.12f;
         const float tempMedium = 0.02f; // دما (اختلاف برتری حرکت‌ها کوچک است)
         const float tempEasy = 0.06f;
-        float window = difficulty == BackgamonLogicBot.Difficulty.Easy ? windowEasy : windowMedium;
-        float temp = difficulty == BackgamonLogicBot.Difficulty.Easy ? tempEasy : tempMedium;
+        float window = difficulty == BackgamonLogicBot.Difficulty.easy ? windowEasy : windowMedium;
+        float temp = difficulty == BackgamonLogicBot.Difficulty.easy ? tempEasy : tempMedium;
 
         double[] w = new double[equity.Length];
         double total = 0;

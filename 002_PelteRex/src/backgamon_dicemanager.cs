@@ -235,7 +235,7 @@ public class backgamon_dicemanager : MonoBehaviour
         // index 5, a die of 1 checks all six. The list must hold at least six lines.
         for (int i = 5; i >= dice.dice - 1; i--)
         {
-            if (win_lines[i].nuts.Count > 0 && win_lines[i].nuts[0].Mode == (backgamon_manager.Turn)backgamon_manager.head.turn)
+            if (win_lines[i].nuts.Count > 0 && win_lines[i].nuts[0].Mode == (backgamon_manager.Nutmode)backgamon_manager.head.turn)
             {
                 canPass = true;
                 break;
@@ -252,7 +252,7 @@ public class backgamon_dicemanager : MonoBehaviour
             // For player 0 the win lines are walked in reverse, so index i maps to 5 - i; a die of
             // 3 checks i = 5, 4, 3, 2, which for player 0 are lines 0 to 3.
             var actual_i = backgamon_manager.head.turn == 0 ? 5 - i:i;
-            if (win_lines[actual_i].line_Mode == (backgamon_manager.Turn)backgamon_manager.head.turn)
+            if (win_lines[actual_i].line_Mode == (backgamon_manager.Nutmode)backgamon_manager.head.turn)
             {
                 biggest = true;
                 return;

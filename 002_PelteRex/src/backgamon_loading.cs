@@ -1,4 +1,3 @@
-using NOOD;
 using System;
 using System.Collections;
 using System.Threading;

@@ -1,9 +1,7 @@
 using System.Collections;
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
-using DG.Tweening.Core;
 
 /// <summary>
 /// One card view. value holds 0-9 for plain cards; values above 9 are cast straight to CardAbility.

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using System;
 using System.Linq;
-using UnityEngine.Events;
 using UnityEngine.UI;
 using DG.Tweening;
-using Newtonsoft.Json;
 
 /// <summary>
 /// Scene controller for one table; Awake runs SetPlayerNumbers before SortingGameUi, so seat

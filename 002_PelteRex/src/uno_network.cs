@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using qualaria_databaseforever;
 using UnityEngine;
 
 public class uno_network : MonoBehaviour

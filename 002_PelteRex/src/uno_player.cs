@@ -292,7 +292,7 @@ public class uno_player : MonoBehaviour
 			}
             foreach (var c in accessCards)
             {
-                c.CardActive();
+                c.CardActive(true);
             }
             cardAccessCount = accessCards.Count;
             return;

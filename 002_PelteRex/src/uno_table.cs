@@ -1,9 +1,7 @@
 using DG.Tweening;
-using Selvoro.Attribution.Core;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using TMPro;
 using UnityEngine;
 
 /// <summary>
@@ -257,7 +255,7 @@ public class uno_table : MonoBehaviour
                 var randomCard = uno_manager.head.cards[cardsindexes[i]];
 
                 //Set Card Action For OwnerPlayer and other Players
-                player.AddCard(randomCard);
+                player.AddCard(randomCard, false);
                 yield return new WaitForSeconds(0.05f);
                 //Remove Cards from StorageList in offline Mode and Online Mode
                 tableStorageCards.Remove(randomCard);

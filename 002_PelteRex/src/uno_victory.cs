@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using TMPro;
 using DG.Tweening;
 using UnityEngine.UI;
 

@@ -1,4 +1,3 @@
-using Newtonsoft.Json;
 using System.Collections.Generic;
 /// <summary>
 /// Data sent for one move or game state. Nullable fields are only set when relevant.

@@ -72,6 +72,9 @@ namespace DG.Tweening
 
         public static T SetDelay<T>(this T t, float delay) where T : Tween { t.delay = delay; return t; }
 
+        // A tween that is not auto-killed stays alive at its end value after it completes.
+        public static T SetAutoKill<T>(this T t, bool autoKill) where T : Tween { t.autoKill = autoKill; return t; }
+
         // loops -1 repeats for ever.
         public static T SetLoops<T>(this T t, int loops, LoopType loopType = LoopType.Restart) where T : Tween
         {

@@ -27,7 +27,7 @@ namespace DG.Tweening
         internal Ease ease = Ease.OutQuad;
         internal float overshoot = 1.70158f;
         internal Func<float, float> easeCurve;
-        internal bool unscaled, playing = true, active = true, started, completed;
+        internal bool unscaled, playing = true, active = true, started, completed, autoKill = true;
         internal object target;
         internal GameObject link;
         internal Sequence parent;
@@ -236,7 +236,7 @@ namespace DG.Tweening
                 {
                     t.elapsed += t.unscaled ? Time.unscaledDeltaTime : Time.deltaTime;
                     t.Goto(t.elapsed);
-                    if (t.completed) t.Kill();
+                    if (t.completed && t.autoKill) t.Kill();
                 }
                 catch (Exception e)
                 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Globe.Defines;
 using Network;
 
 namespace Network

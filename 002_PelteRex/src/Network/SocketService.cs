@@ -784,7 +784,7 @@ namespace Network
             var token = selvoro?.userData?.token;
             if (token == null || string.IsNullOrEmpty(token.RefreshToken))
             {
-                _connectionManager.ReportTokenRefreshResult(success: false, shouldReconnect: true);
+                _connectionManager.ReportTokenRefreshResult(attempted: false, succeeded: false);
                 yield break;
             }
 
@@ -838,7 +838,7 @@ namespace Network
 
             if (!needsRefresh && !refreshInFlight)
             {
-                _connectionManager.ReportTokenRefreshResult(success: false, shouldReconnect: true);
+                _connectionManager.ReportTokenRefreshResult(attempted: false, succeeded: false);
                 yield break;
             }
 
@@ -858,9 +858,9 @@ namespace Network
                 catch (Exception ex)
                 {
                     SelvoroLog.Error("[SocketService] Token refresh failed: " + ex.Message);
-                    // Reporting success with no reconnect stops this attempt without treating the
-                    // failure as an expired-token case.
-                    _connectionManager.ReportTokenRefreshResult(success: true, shouldReconnect: false);
+                    // Reported as not attempted, so the failure is not counted as an expired-token
+                    // case.
+                    _connectionManager.ReportTokenRefreshResult(attempted: false, succeeded: false);
                     yield break;
                 }
             }
@@ -920,7 +920,7 @@ namespace Network
             if (refreshTask == null || refreshTask.IsFaulted || refreshTask.IsCanceled)
             {
                 SelvoroLog.Warning("[SocketService] Token refresh failed.");
-                _connectionManager.ReportTokenRefreshResult(success: true, shouldReconnect: false);
+                _connectionManager.ReportTokenRefreshResult(attempted: false, succeeded: false);
                 return;
             }
 
@@ -931,7 +931,7 @@ namespace Network
             if (!result.IsSuccess || result.Value == null)
             {
                 SelvoroLog.Warning("[SocketService] Token refresh failed.");
-                _connectionManager.ReportTokenRefreshResult(success: true, shouldReconnect: false);
+                _connectionManager.ReportTokenRefreshResult(attempted: false, succeeded: false);
                 return;
             }
 
@@ -940,7 +940,7 @@ namespace Network
             if (newToken == null || string.IsNullOrEmpty(newToken.AccessToken))
             {
                 SelvoroLog.Warning("[SocketService] Token refresh returned no access token.");
-                _connectionManager.ReportTokenRefreshResult(success: true, shouldReconnect: false);
+                _connectionManager.ReportTokenRefreshResult(attempted: false, succeeded: false);
                 return;
             }
 
@@ -959,7 +959,7 @@ namespace Network
                     ? selvoro.userData.user.Id
                     : _authHandler.UserId;
                 _authHandler.SetCredentials(oldToken.AccessToken, oldToken.RefreshToken, keepUserId);
-                _connectionManager.ReportTokenRefreshResult(success: false, shouldReconnect: true);
+                _connectionManager.ReportTokenRefreshResult(attempted: false, succeeded: false);
                 return;
             }
 
@@ -972,7 +972,7 @@ namespace Network
             if (selvoro.userData.user == null)
                 SelvoroLog.Warning("[SocketService] Token refreshed but user profile not loaded yet — keeping existing credentials.");
             _authHandler.SetCredentials(newToken.AccessToken, newToken.RefreshToken, userId);
-            _connectionManager.ReportTokenRefreshResult(success: true, shouldReconnect: true);
+            _connectionManager.ReportTokenRefreshResult(attempted: true, succeeded: true);
             SelvoroLog.Log("[SocketService] Token refreshed before reconnect.");
         }
 

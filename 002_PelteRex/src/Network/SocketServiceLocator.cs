@@ -1,4 +1,3 @@
-using Selvoro.Attribution.Core;
 
 namespace Network
 {

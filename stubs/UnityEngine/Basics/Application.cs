@@ -81,6 +81,7 @@ namespace UnityEngine
             if (QuitRequested) return;
             QuitRequested = true;
             quitting?.Invoke();
+            PlayerPrefs.SaveOnQuit();
         }
 
         // No browser: the URL is logged and kept in OpenedURLs.

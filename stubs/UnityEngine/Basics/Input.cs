@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Input, KeyCode, Touch and TouchPhase: reports what the host presses.
-// A press the host makes (PressKey, ClickMouse, Touch) counts during the next frame only: the core's
+// A press the host makes (PressKey, ClickMouse, PressTouches) counts during the next frame only: the core's
 // EngineHost.FrameStart moves it from pending to current.
 using System.Collections.Generic;
 
@@ -47,7 +47,7 @@ namespace UnityEngine
         {
             lock (Lock) { mousePosition = position; s_PendingKeys.Add(KeyCode.Mouse0 + button); }
         }
-        public static void Touch(params Touch[] touches) { lock (Lock) s_PendingTouches.AddRange(touches); }
+        public static void PressTouches(params Touch[] touches) { lock (Lock) s_PendingTouches.AddRange(touches); }
 
         public static Vector3 mousePosition { get; set; }
         public static bool GetKeyDown(KeyCode key) { lock (Lock) return s_Keys.Contains(key); }

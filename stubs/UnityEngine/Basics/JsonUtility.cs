@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.JsonUtility: hands on to Newtonsoft.Json with Unity's rules: fields only (public or
-// [SerializeField]), not static, readonly or [NonSerialized]; field types Unity can serialize ([Serializable] classes
-// and structs, primitives, enums, strings, arrays and List<T> of those); Newtonsoft attributes are not honoured;
-// a null string is written as "" and a null array or list as [].
+// [SerializeField]), not static, readonly or [NonSerialized]; field types Unity can serialize (primitives, enums,
+// strings, [Serializable] classes and structs other than the runtime's own such as DateTime, arrays and List<T>
+// of those); Newtonsoft attributes are not honoured; a null string is written as "" and a null array or list as [].
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -103,7 +103,7 @@ namespace UnityEngine
                     : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : null;
                 if (element != null) return !IsCollection(element) && CanSerialize(element);
                 if (t.IsAbstract || t.IsInterface || t.IsPointer || typeof(Delegate).IsAssignableFrom(t)) return false;
-                if (typeof(Object).IsAssignableFrom(t)) return false;
+                if (typeof(Object).IsAssignableFrom(t) || t.Assembly == typeof(object).Assembly) return false;
                 return t.IsDefined(typeof(SerializableAttribute), false) && !(t.IsGenericType && t.GetGenericTypeDefinition() == typeof(Nullable<>))
                     && !typeof(IDictionary).IsAssignableFrom(t);
             }

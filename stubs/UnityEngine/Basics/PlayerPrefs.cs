@@ -70,6 +70,13 @@ namespace UnityEngine
         public static void DeleteKey(string key) { lock (Lock) if (key != null) Values.Remove(key); }
         public static void DeleteAll() { lock (Lock) Values.Clear(); }
 
+        // As Unity's desktop players do, keys in memory are written when the application quits.
+        internal static void SaveOnQuit()
+        {
+            try { lock (Lock) if (s_Values != null) Save(); }
+            catch (IOException e) { Debug.LogWarning("[PlayerPrefs] could not save: " + e.Message); }
+        }
+
         public static void Save()
         {
             lock (Lock)

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.Screen and SleepTimeout: a screen of the size the host sets (default 1080x1920 portrait).
+// Stand-in for UnityEngine.Screen, SleepTimeout and QualitySettings: a screen of the size the host sets
+// (default 1080x1920 portrait); settings are only kept.
 namespace UnityEngine
 {
     public static class SleepTimeout
@@ -14,5 +15,10 @@ namespace UnityEngine
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
 
         public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; }
+    }
+
+    public static class QualitySettings
+    {
+        public static int vSyncCount { get; set; } = 1;
     }
 }

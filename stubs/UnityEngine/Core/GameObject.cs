@@ -17,7 +17,7 @@ namespace UnityEngine
         public Transform transform { get; private set; }
         public string tag { get; set; } = "Untagged";
         public GameObject gameObject => this;
-        public Scene scene => SceneManager.GetSceneByHandle(sceneHandle);
+        public Scene scene => SceneManager.GetSceneByHandle(transform.root.gameObject.sceneHandle);
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, Type.EmptyTypes) { }

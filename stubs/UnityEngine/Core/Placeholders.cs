@@ -80,8 +80,8 @@ namespace UnityEngine
 
         static GameObject Child(Component owner, string name, Type component)
         {
-            bool rect = owner.transform is RectTransform || (component != null && component.Namespace != null && component.Namespace.StartsWith("UnityEngine.UI"))
-                        || component == typeof(RectTransform);
+            bool rect = owner.transform is RectTransform || component == typeof(RectTransform)
+                        || (component != null && typeof(EventSystems.UIBehaviour).IsAssignableFrom(component));
             GameObject child = rect ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
             child.transform.SetParent(owner.transform, false);
             return child;

@@ -40,6 +40,7 @@ namespace UnityEngine
         }
 
         public Vector3 TransformPoint(Vector3 p) => rotation * Vector3.Scale(lossyScale, p) + position;
+        public Matrix4x4 worldToLocalMatrix => Matrix4x4.TRS(position, rotation, lossyScale).inverse;
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             Vector3 s = lossyScale, d = Quaternion.Inverse(rotation) * (p - position);
@@ -70,10 +71,11 @@ namespace UnityEngine
                 if (t == this) throw new InvalidOperationException("A transform can't be its own ancestor.");
             Vector3 wp = position, ws = lossyScale; Quaternion wr = rotation;
             List<(GameObject, bool)> before = gameObject != null ? Lifecycle.Snapshot(gameObject) : null;
+            int scene = root.gameObject?.sceneHandle ?? 0;
             DetachFromParent();
             parentTransform = p;
             p?.children.Add(this);
-            if (gameObject != null && p != null) gameObject.sceneHandle = p.gameObject.sceneHandle;
+            if (gameObject != null && p == null) gameObject.sceneHandle = scene;
             if (worldPositionStays)
             {
                 rotation = wr;

@@ -46,6 +46,7 @@ namespace UnityEngine.SceneManagement
         public static event Action<Scene, Scene> activeSceneChanged;
 
         public static int sceneCount => scenes.Count(s => s.Loaded);
+        public static int loadedSceneCount => sceneCount;
         public static int sceneCountInBuildSettings => buildScenes.Count;
 
         /// <summary>The host's part: the scenes of the build, in build-index order.</summary>
@@ -66,6 +67,11 @@ namespace UnityEngine.SceneManagement
             activeHandle = scene.handle;
             activeSceneChanged?.Invoke(old, scene);
             return true;
+        }
+        public static void MoveGameObjectToScene(GameObject go, Scene scene)
+        {
+            if (go.transform.parent != null) throw new ArgumentException("Only root GameObjects can be moved to a scene.");
+            go.sceneHandle = scene.handle;
         }
         public static Scene GetSceneAt(int index) => new Scene { id = scenes.Where(s => s.Loaded).ElementAt(index).Handle };
         public static Scene GetSceneByName(string name) => new Scene { id = scenes.FirstOrDefault(s => s.Loaded && s.Name == name)?.Handle ?? 0 };

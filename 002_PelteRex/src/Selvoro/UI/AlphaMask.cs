@@ -1,4 +1,3 @@
-using Selvoro.Attribution.Core;
 using UnityEngine;
 using UnityEngine.Sprites;
 using UnityEngine.UI;

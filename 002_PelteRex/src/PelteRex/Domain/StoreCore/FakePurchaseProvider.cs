@@ -6,8 +6,8 @@ using UnityEngine;
 namespace PelteRex.Domain.StoreCore
 {
     /// <summary>
-    /// Simulates a store with no network: every purchase succeeds and ownership is kept in
-    /// PlayerPrefs.
+    /// Simulates a store with no network: a purchase answers unpaid (Cancelled) unless a test sets
+    /// Paid, and ownership of paid purchases is kept in PlayerPrefs.
     /// </summary>
     public sealed class FakePurchaseProvider : IPurchaseProvider
     {
@@ -22,6 +22,9 @@ namespace PelteRex.Domain.StoreCore
         public const string OrderIdPrefix = "FAKE-";
 
         public const string PurchaseTokenPrefix = "FAKE-TOKEN-";
+
+        /// <summary>Set only by tests; while false no fake purchase is paid.</summary>
+        public static bool Paid;
 
         public Task<StoreOperationResult<bool>> InitializeAsync()
         {
@@ -44,8 +47,12 @@ namespace PelteRex.Domain.StoreCore
             string sku,
             string payload)
         {
-            // Always succeeds; order id and token are new GUIDs in "N" format, so they contain no
-            // '|' and split cleanly when read back.
+            if (!Paid)
+                return Task.FromResult(StoreOperationResult<PurchaseResult>.Fail(
+                    StoreError.From(StoreErrorCode.Cancelled, "Unpaid")));
+
+            // Order id and token are new GUIDs in "N" format, so they contain no '|' and split
+            // cleanly when read back.
             var result = new PurchaseResult
             {
                 Success = true,

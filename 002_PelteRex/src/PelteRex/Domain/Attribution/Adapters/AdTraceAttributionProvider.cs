@@ -102,11 +102,11 @@ namespace PelteRex.Domain.Attribution.Adapters
 
         public ProviderCapabilities Capabilities =>
             ProviderCapabilities.Identity
-            | ProviderCapabilities.Events
-            | ProviderCapabilities.Purchases
+            | ProviderCapabilities.EventTracking
+            | ProviderCapabilities.PurchaseTracking
             | ProviderCapabilities.AdRevenue
             | ProviderCapabilities.Consent
-            | ProviderCapabilities.Attribution;
+            | ProviderCapabilities.AttributionData;
 
         public bool CanInitialize
         {
@@ -131,6 +131,24 @@ namespace PelteRex.Domain.Attribution.Adapters
                 : "AdTrace is configured with adtraceRequireUserId; call SelvoroTracker.SetUserId before it can start.";
 
         public string BridgeObjectName => bridge != null ? bridge.name : null;
+
+        /// <summary>
+        /// Start flags and callback counters, the last deeplink host and the bridge object; no ids
+        /// or tokens.
+        /// </summary>
+        public string DescribeState()
+        {
+            lock (gate)
+            {
+                return "started=" + started + " platformUnsupported=" + platformUnsupported
+                    + " editorUnsupported=" + editorUnsupported + " session=" + sessionEstablished
+                    + " eventsAcked=" + eventAcknowledgements + " eventsFailed=" + eventFailures
+                    + " lastFailureWillRetry=" + lastFailureWillRetry
+                    + " sessions=" + sessionSuccesses + " sessionFailures=" + sessionFailures
+                    + " attributionUpdates=" + attributionUpdates
+                    + " deeplinkHost=" + (lastDeeplinkHost ?? "none") + " bridge=" + (BridgeObjectName ?? "none");
+            }
+        }
 
         public Task InitializeAsync(CancellationToken cancellationToken)
         {
@@ -429,7 +447,7 @@ namespace PelteRex.Domain.Attribution.Adapters
 
             if (isPurchase)
             {
-                double amount = trackingEvent.Amount;
+                double amount = (double)trackingEvent.Amount;
                 // Zero revenue is accepted. NaN, either infinity and negatives are rejected as
                 // permanent, because retrying cannot change the value.
                 if (double.IsNaN(amount) || double.IsInfinity(amount) || amount < 0)
@@ -500,7 +518,7 @@ namespace PelteRex.Domain.Attribution.Adapters
                 return Task.FromResult(ProviderDispatchResult.Unsupported("Expected an ad revenue event."));
             }
 
-            double amount = adRevenue.Amount;
+            double amount = (double)adRevenue.Amount;
             if (double.IsNaN(amount) || double.IsInfinity(amount) || amount < 0)
             {
                 return Task.FromResult(ProviderDispatchResult.Permanent(

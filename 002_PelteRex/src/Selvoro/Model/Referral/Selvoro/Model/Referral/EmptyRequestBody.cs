@@ -1,4 +1,4 @@
-namespace Selvoro.Model.Referral.Selvoro.Model.Referral
+namespace Selvoro.Model.Referral
 {
     /// <summary>
     /// An empty body type so a request can send an object with no fields.

@@ -1,0 +1,7 @@
+/// <summary>
+/// Panel state; config is the default every panel starts in.
+/// </summary>
+public enum State
+{
+    config = 0,
+}
