@@ -220,7 +220,7 @@ public class ConversationUIItem : MonoBehaviour, IPointerDownHandler, IPointerUp
         {
 
             // can open chat page after load history to send message
-            controller.OpenConversation(_currentData.Id, _currentData.OtherUserName, _currentData.AvatarPic, _currentData.OtherUserId, _currentData.PeerLeft);
+            controller.OpenConversation(_currentData.Id, nameText != null ? nameText.text : _currentData.Name, _currentData.OtherUserAvatar ?? _currentData.AvatarPic, _currentData.OtherUserId, _currentData.PeerLeft);
         }
         else
         {

@@ -267,9 +267,8 @@ public class DailyCalendarPanelController : MonoBehaviour
                 ApplyStateToUI(_lastState, isInitialSetup: false);
                 UpdateRemainingState(_lastState);
 
-                // A failed result that still carries a value is treated as already claimed, and
-                // the badge is told to recheck.
-                if (result.Value != null)
+                // An already-claimed refusal tells the badge to recheck.
+                if (DailyCalendarErrorCodes.IsAlreadyClaimedToday(result.ErrorCode))
                 {
                     SelvoroLog.Warning("[DailyCalendarPanel] جایزه امروز قبلاً دریافت شده.");
                     DailyRewardsAttentionIndicator.NotifyRewardsChanged();

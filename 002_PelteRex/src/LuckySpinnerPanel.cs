@@ -154,15 +154,9 @@ using DG.Tweening;
 
         public void CloseWithFade()
         {
-            if (!fadeOnClose)
+            if (!fadeOnClose || _canvasGroup == null)
             {
-                CloseWithFade();
-                return;
-            }
-
-            if (_canvasGroup == null)
-            {
-                CloseWithFade();
+                gameObject.SetActive(false);
                 return;
             }
 
@@ -173,7 +167,7 @@ using DG.Tweening;
             _fadeTween = _canvasGroup
                 .DOFade(0f, fadeDuration)
                 .SetUpdate(true)
-                .OnComplete(() => CloseWithFade());
+                .OnComplete(() => gameObject.SetActive(false));
         }
 
         /// <summary>

@@ -30,7 +30,16 @@ namespace DG.Tweening
         internal static Tweener Value<T>(Func<T> getter, Action<T> setter, T endValue, float duration, Func<T, T, float, T> lerp)
         {
             T start = default;
-            return new Tweener(duration, () => start = getter(), t => setter(lerp(start, endValue, t)));
+            bool fromSet = false;
+            var tween = new Tweener(duration, () => { if (!fromSet) start = getter(); }, t => setter(lerp(start, endValue, t)));
+            // From: the target jumps to the given value now and the tween runs from it (a float means every axis).
+            tween.from = v =>
+            {
+                start = v is float f && typeof(T) == typeof(Vector3) ? (T)(object)new Vector3(f, f, f) : (T)v;
+                fromSet = true;
+                setter(start);
+            };
+            return tween;
         }
 
         // Kills the running tweens whose target is `target`; with complete, they jump to their end first.

@@ -138,6 +138,10 @@ namespace DG.Tweening
             this.apply = apply;
         }
 
+        internal Action<object> from;
+
+        public Tweener From(float fromValue) { from?.Invoke(fromValue); return this; }
+
         internal override void Startup() => startup?.Invoke();
 
         internal override void Render(int loop, float t)

@@ -175,18 +175,20 @@ namespace SelvaTo
     public class MicrophoneSource : IDisposable
     {
         readonly AudioSource audioSource;
-        bool capturing;
+        readonly string device;
 
         public MicrophoneSource(string device, GameObject sourceObject)
         {
             if (sourceObject == null) throw new ArgumentNullException(nameof(sourceObject));
+            this.device = device;
             audioSource = sourceObject.GetComponent<AudioSource>();
             if (audioSource == null) audioSource = sourceObject.AddComponent<AudioSource>();
         }
 
-        public void Start() { capturing = true; }
-        public void Stop() { capturing = false; }
-        public void Dispose() { capturing = false; }
+        // Capturing marks the device as recording, as the engine's Microphone reports it.
+        public void Start() => Microphone.Begin(device);
+        public void Stop() => Microphone.End(device);
+        public void Dispose() => Microphone.End(device);
     }
 
     // Plays a remote audio track through an AudioSource; no remote audio arrives in the stand-in.

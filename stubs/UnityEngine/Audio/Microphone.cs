@@ -10,7 +10,7 @@ namespace UnityEngine
         public static string[] devices { get; } = { "Microphone" };
         public static bool IsRecording(string deviceName) => deviceName != null && recording.Contains(deviceName);
         public static void End(string deviceName) { if (deviceName != null) recording.Remove(deviceName); }
-        internal static void Begin(string deviceName) => recording.Add(deviceName);
+        internal static void Begin(string deviceName) { if (deviceName != null) recording.Add(deviceName); }
     }
 
     public static class AudioSettings

@@ -13,6 +13,7 @@ namespace UnityEngine
         readonly MonoBehaviour owner;
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         object waitingOn;
+        int advancedFrame = -1;
         internal IEnumerator Root { get; }
         internal string MethodName { get; }
         internal bool Done { get; private set; }
@@ -36,7 +37,7 @@ namespace UnityEngine
         {
             if (Done) return;
             if (waitingOn is WaitForEndOfFrame) { if (!endOfFrame) return; }
-            else if (endOfFrame || !Ready()) return;
+            else if (endOfFrame || advancedFrame == Time.frameCount || !Ready()) return;
             Advance();
         }
 
@@ -56,6 +57,7 @@ namespace UnityEngine
         internal void Advance()
         {
             waitingOn = null;
+            advancedFrame = Time.frameCount;
             while (!Done && stack.Count > 0)
             {
                 IEnumerator top = stack.Peek();

@@ -22,6 +22,7 @@ namespace UnityEngine
                 if (pair.Key is Component from) CopyFields(from, (Component)pair.Value, map);
             LastMap = map;
             // A new root: inactive while it is placed, so that Awake/OnEnable run once, under its parent.
+            clone.name = source.name + "(Clone)";
             bool wasActive = clone.activeSelf;
             clone.SetActiveSilently(false);
             if (parent != null) clone.transform.SetParent(parent, worldStays);
