@@ -157,16 +157,14 @@ public class BannerPopup : PopupBase
     private void HandleHideAnimationComplete()
     {
         // The base completion runs before OnClose, so the popup is already in its hidden state
-        // when the caller's callback runs.
+        // when the caller's callback runs. It hands the popup back to its pool, which may reuse it
+        // at once, so this close's callback is taken first.
+        Action onClose = invokeCloseCallbackOnHide ? onCloseAction : null;
+        // The flag is cleared before invoking, so a callback that re-shows or hides the popup
+        // cannot trigger OnClose again.
+        invokeCloseCallbackOnHide = false;
         InvokeOnHideCompleted();
-
-        if (invokeCloseCallbackOnHide)
-        {
-            // The flag is cleared before invoking, so a callback that re-shows or hides the popup
-            // cannot trigger OnClose again.
-            invokeCloseCallbackOnHide = false;
-            onCloseAction?.Invoke();
-        }
+        onClose?.Invoke();
     }
 
     public override void ResetState()
