@@ -29,6 +29,7 @@ namespace Program.Tests.Backgammon
             Assert.Equal(new[] { 1, 3 }, Dice(g));
             Assert.False(dm.ClickDice(0, 2, 2));
             Assert.False(dm.ClickDone(0));
+
             g = NewGame();
             dm = g.dice_manager;
             Assert.True(dm.ClickDice(0, 4, 4));
