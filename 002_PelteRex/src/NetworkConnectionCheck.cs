@@ -42,8 +42,9 @@ public class NetworkConnectionCheck : MonoBehaviour
         {
             bool previous = IsOnline;
 
-            // Goes by SocketService authentication, not raw network reachability.
-            IsOnline = SocketService.Instance.State.IsAuthenticated;
+            // Goes by SocketService authentication, not raw network reachability; before the
+            // service is initialized (or after it shut down) that is offline.
+            IsOnline = SocketService.IsInitialized && SocketService.Instance.State.IsAuthenticated;
 
             if (IsOnline != previous)
             {

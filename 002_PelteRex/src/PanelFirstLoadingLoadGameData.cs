@@ -191,8 +191,8 @@ public class PanelFirstLoadingLoadGameData : PanelBase
 
                     int currentVersion = Utility.GetBundleVersion();
                     // A build below the forced version gets a dialog with only Quit and Update.
-                    // Nothing continues the chain from it.
-                    if (currentVersion < selvoroRelease.LastForceUpdateVersion)
+                    // Nothing continues the chain from it. An unreadable version (-1) is not forced.
+                    if (currentVersion >= 0 && currentVersion < selvoroRelease.LastForceUpdateVersion)
                     {
                         SelvoroLog.Info("Force update available");
                         DialogRequest dialog = DialogRequest.Create("نسخه جدید رازی موجود است، برای ورود باید برنامه را بروزرسانی کنید")

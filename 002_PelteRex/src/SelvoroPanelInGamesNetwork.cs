@@ -38,7 +38,7 @@ public class SelvoroPanelInGamesNetwork : MonoBehaviour
             SelvoroLog.Log($"{gameObject.name} ({GetType().Name}): Buffer cleared on Enable.");
         }
         
-        Network.SocketServiceLocator.GetObserverRegistry.RegisterGlobalHandler(ReceiveMessage);
+        Network.SocketServiceLocator.GetObserverRegistry?.RegisterGlobalHandler(ReceiveMessage);
     }
 
     private void ReceiveMessage(ObjectForSend objectForSend)

@@ -138,7 +138,9 @@ namespace Network
         /// </summary>
         public void HandleAuthResponse(ObjectForSend objectForSend)
         {
-            if (objectForSend.todo == 1)
+            // Every reply here has todo 1; its response tells the outcome, as in the other socket
+            // replies: none or id 200 is success, any other id a rejection.
+            if (objectForSend.response == null || objectForSend.response.id == 200)
             {
                 SelvoroLog.Log("[AuthHandler] Authentication successful");
                 _state.SetAuthenticated(true);

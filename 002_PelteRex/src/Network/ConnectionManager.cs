@@ -116,6 +116,9 @@ namespace Network
 
         public bool KeepConnect => _keepConnect;
 
+        /// <summary>Auth rejections in this reconnect run since the last successful auth or token refresh.</summary>
+        public int ConsecutiveTokenFailures => _consecutiveTokenFailures;
+
         public void StartPingLoop()
         {
             StopPingLoop();

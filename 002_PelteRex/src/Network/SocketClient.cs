@@ -142,12 +142,14 @@ namespace Network
                 ? "[SocketClient] Connecting to: " + _currentUrl.Substring(0, queryStart) + " (query redacted)"
                 : "[SocketClient] Connecting to: " + _currentUrl);
             _webSocket = new WebSocket(_currentUrl);
-            _webSocket.SslConfiguration.EnabledSslProtocols = SslProtocols.Tls12;
-
-            bool allowInvalidCertificates = false;
-            _webSocket.SslConfiguration.ServerCertificateValidationCallback =
-                (sender, certificate, chain, sslPolicyErrors) =>
-                    allowInvalidCertificates || sslPolicyErrors == SslPolicyErrors.None;
+            // SslConfiguration throws for a ws:// address, so it is set only for wss://.
+            if (_webSocket.IsSecure)
+            {
+                _webSocket.SslConfiguration.EnabledSslProtocols = SslProtocols.Tls12;
+                _webSocket.SslConfiguration.ServerCertificateValidationCallback =
+                    (sender, certificate, chain, sslPolicyErrors) =>
+                        AllowInvalidCertificates || sslPolicyErrors == SslPolicyErrors.None;
+            }
             ApplyPingWait(_webSocket);
             AttachSocketHandlers(_webSocket);
 

@@ -776,7 +776,8 @@ namespace Network
         }
 
         /// <summary>
-        /// Refreshes JWT when access expiry is close and we have a refresh token.
+        /// Refreshes JWT when access expiry is close, or the server rejected it, and we have a
+        /// refresh token.
         /// </summary>
         private IEnumerator TryRefreshAuthTokenRoutine()
         {
@@ -830,10 +831,12 @@ namespace Network
             if (timeSpan != null && timeSpan.timeSpan != TimeSpan.Zero && Math.Abs(timeSpan.timeSpan.TotalDays) < 3650)
                 expectedNow = expectedNow + timeSpan.timeSpan;
 
-            // Tokens that expire within two minutes of the adjusted clock are refreshed. For
-            // example, if the expiry is 12:01 and the adjusted time is 12:00, then 12:01 is at or
-            // before 12:02, so a refresh is needed.
-            bool needsRefresh = token.AccessTokenExpiration <= expectedNow.AddMinutes(2);
+            // Tokens that expire within two minutes of the adjusted clock are refreshed, and so is
+            // a token the server rejected in this reconnect run. For example, if the expiry is
+            // 12:01 and the adjusted time is 12:00, then 12:01 is at or before 12:02, so a refresh
+            // is needed.
+            bool needsRefresh = token.AccessTokenExpiration <= expectedNow.AddMinutes(2) ||
+                                _connectionManager.ConsecutiveTokenFailures > 0;
             bool refreshInFlight = _tokenRefreshTask != null && !_tokenRefreshTask.IsCompleted;
 
             if (!needsRefresh && !refreshInFlight)
@@ -1055,8 +1058,9 @@ namespace Network
         #region Pending / drop handling
 
         /// <summary>
-        /// A reconnect can arrive before the socket reports authenticated. Reliable actions
-        /// produced in that window must be queued instead of treated as user-visible errors.
+        /// A reconnect can arrive before the socket reports authenticated, and a dropped transport
+        /// before the state follows it. Reliable actions produced in that window must be queued
+        /// instead of treated as user-visible errors.
         /// </summary>
         private bool ShouldQueueReliableSend(bool reliable)
         {
@@ -1064,8 +1068,7 @@ namespace Network
                    !_disposed &&
                    !_isShuttingDown &&
                    _config.QueueReliableSendsDuringReconnect &&
-                   _connectionManager.KeepConnect &&
-                   !_state.IsAuthenticated;
+                   _connectionManager.KeepConnect;
         }
 
         /// <summary>

@@ -96,11 +96,21 @@ namespace UnityEngine
 
     public sealed class WaitForSecondsRealtime : CustomYieldInstruction
     {
-        double until;
+        double until = -1;
         public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; until = EngineHost.RealTime + time; }
-        public override bool keepWaiting => EngineHost.RealTime < until;
-        public override void Reset() => until = EngineHost.RealTime + waitTime;
+        public WaitForSecondsRealtime(float time) { waitTime = time; }
+        // The wait starts when first asked and re-arms when over, so the same instance can be yielded again.
+        public override bool keepWaiting
+        {
+            get
+            {
+                if (until < 0) until = EngineHost.RealTime + waitTime;
+                if (EngineHost.RealTime < until) return true;
+                until = -1;
+                return false;
+            }
+        }
+        public override void Reset() => until = -1;
     }
 
     public sealed class WaitUntil : CustomYieldInstruction

@@ -1,0 +1,380 @@
+// The game server's stand-in: the socket /Echo in the client's own protocol. Auth from the objectForSend query
+// (todo 1 reply), acks (receivedDateTime + the echoed requestIndex and sendDateTime) for every client message with
+// requestIndex > 0, resends de-duplicated, the server's own messages sent reliably (an index, resent until acked),
+// app-level ping (todo 3) answered, rooms (create/join/seat/ready/leave/quick match) and relay of a room member's
+// game and chat messages to the other members.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.WebSockets;
+using System.Text;
+using System.Text.Json.Nodes;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Http;
+
+namespace GameServer
+{
+    sealed class Conn
+    {
+        public int UserId;
+        public WebSocket Ws;
+        public readonly SemaphoreSlim SendLock = new SemaphoreSlim(1, 1);
+
+        public async Task SendAsync(string json)
+        {
+            await SendLock.WaitAsync();
+            try { if (Ws.State == WebSocketState.Open) await Ws.SendAsync(Encoding.UTF8.GetBytes(json), WebSocketMessageType.Text, true, CancellationToken.None); }
+            catch (Exception) { }
+            finally { SendLock.Release(); }
+        }
+    }
+
+    /// <summary>What the server knows of one user's socket: the live connection, what it received, the
+    /// server's messages not yet acked, the client messages already seen.</summary>
+    sealed class Link
+    {
+        public Conn Current;
+        public readonly List<string> Received = new List<string>();
+        public readonly SortedDictionary<int, (JsonObject Msg, DateTime LastSent)> Pending = new SortedDictionary<int, (JsonObject, DateTime)>();
+        public readonly HashSet<string> Seen = new HashSet<string>();
+        public int NextIndex = 1;
+    }
+
+    sealed class SocketHub
+    {
+        const int ResendMs = 1500;
+        readonly ServerState _state;
+        readonly Dictionary<int, Link> _links = new Dictionary<int, Link>();
+        readonly object _gate = new object();
+        long _lastTicks;
+
+        public SocketHub(ServerState state)
+        {
+            _state = state;
+            _ = ResendLoop();
+        }
+
+        Link LinkOf(int userId) { lock (_gate) return _links.TryGetValue(userId, out var l) ? l : _links[userId] = new Link(); }
+
+        public bool IsConnected(int userId) { lock (_gate) return _links.TryGetValue(userId, out var l) && l.Current != null && l.Current.Ws.State == WebSocketState.Open; }
+
+        public IReadOnlyList<string> Received(int userId) { var l = LinkOf(userId); lock (_gate) return l.Received.ToList(); }
+
+        /// <summary>A distinct UTC send time per message: the client de-duplicates on index + send time.</summary>
+        string Now()
+        {
+            lock (_gate)
+            {
+                long t = Math.Max(DateTime.UtcNow.Ticks, _lastTicks + 1);
+                _lastTicks = t;
+                return new DateTime(t, DateTimeKind.Utc).ToString("o");
+            }
+        }
+
+        public static JsonObject Message(int todo, int[] state, params object[] data) => new JsonObject
+        {
+            ["state"] = new JsonArray((state ?? new int[0]).Select(s => (JsonNode)s).ToArray()),
+            ["todo"] = todo,
+            ["objectDataType"] = new JsonArray(data.Select(d => (JsonNode)(d is JsonNode ? "JObject" : d?.GetType().Name ?? "String")).ToArray()),
+            ["objectData"] = new JsonArray(data.Select(d => (JsonNode)(d is string s ? s : d is JsonNode n ? n.ToJsonString(ServerState.Wire) : d?.ToString())).ToArray()),
+            ["response"] = null, ["receivedDateTime"] = null, ["requestIndex"] = 0
+        };
+
+        /// <summary>A server message to a user, reliable: it gets an index and is resent until the client acks it.</summary>
+        public async Task SendAsync(int userId, JsonObject msg)
+        {
+            var link = LinkOf(userId);
+            Conn conn;
+            lock (_gate)
+            {
+                msg["requestIndex"] = link.NextIndex++;
+                msg["sendDateTime"] = Now();
+                msg["receivedDateTime"] = null;
+                link.Pending[msg["requestIndex"].GetValue<int>()] = (msg, DateTime.UtcNow);
+                conn = link.Current;
+            }
+            if (conn != null) await conn.SendAsync(msg.ToJsonString(ServerState.Wire));
+        }
+
+        async Task ResendLoop()
+        {
+            while (true)
+            {
+                await Task.Delay(ResendMs / 3);
+                var due = new List<(Conn, string)>();
+                lock (_gate)
+                    foreach (var l in _links.Values.Where(l => l.Current != null))
+                        foreach (var k in l.Pending.Keys.ToList())
+                            if ((DateTime.UtcNow - l.Pending[k].LastSent).TotalMilliseconds >= ResendMs)
+                            {
+                                due.Add((l.Current, l.Pending[k].Msg.ToJsonString(ServerState.Wire)));
+                                l.Pending[k] = (l.Pending[k].Msg, DateTime.UtcNow);
+                            }
+                foreach (var (c, json) in due) await c.SendAsync(json);
+            }
+        }
+
+        public void DropConnections()
+        {
+            List<Conn> all;
+            lock (_gate) all = _links.Values.Where(l => l.Current != null).Select(l => l.Current).ToList();
+            foreach (var c in all)
+                try { c.Ws.CloseOutputAsync(WebSocketCloseStatus.EndpointUnavailable, "Server dropped the connection", CancellationToken.None).Wait(1000); c.Ws.Abort(); }
+                catch (Exception) { }
+        }
+
+        /// <summary>GET /Echo?objectForSend=...: the auth envelope's first data item is the access token.</summary>
+        public async Task Accept(HttpContext ctx)
+        {
+            if (!ctx.WebSockets.IsWebSocketRequest) { ctx.Response.StatusCode = 400; return; }
+            string token = null;
+            try { token = JsonNode.Parse(ctx.Request.Query["objectForSend"].ToString())?["objectData"]?[0]?.GetValue<string>(); }
+            catch (Exception) { }
+            int userId = _state.UserOf(token);
+            var ws = await ctx.WebSockets.AcceptWebSocketAsync();
+            var conn = new Conn { UserId = userId, Ws = ws };
+            if (userId == 0)
+            {
+                bool expired;
+                lock (_state.Gate) expired = token != null && _state.AccessTokens.ContainsKey(token);
+                string reason = expired ? "TokenExpired" : "InvalidToken";
+                var fail = Message(1, new[] { 1 }, reason);
+                fail["sendDateTime"] = Now();
+                fail["response"] = new JsonObject { ["id"] = 401, ["title"] = reason, ["description"] = expired ? "The access token has expired" : "Unknown access token" };
+                await conn.SendAsync(fail.ToJsonString(ServerState.Wire));
+                await Task.Delay(200);
+                try { await ws.CloseAsync((WebSocketCloseStatus)4001, reason, CancellationToken.None); } catch (Exception) { }
+                return;
+            }
+            var link = LinkOf(userId);
+            Conn old;
+            lock (_gate) { old = link.Current; link.Current = conn; }
+            if (old != null) try { old.Ws.Abort(); } catch (Exception) { }
+            lock (_state.Gate) if (_state.Users.TryGetValue(userId, out var u)) u["IsOnline"] = true;
+            var ok = Message(1, new[] { 1 }, userId);
+            ok["sendDateTime"] = Now();
+            ok["response"] = new JsonObject { ["id"] = 200, ["title"] = "Authenticated", ["description"] = "" };
+            await conn.SendAsync(ok.ToJsonString(ServerState.Wire));
+            // Messages that waited for this user (sent while offline or not acked before a drop) go out again.
+            List<string> pending;
+            lock (_gate) pending = link.Pending.Values.Select(p => p.Msg.ToJsonString(ServerState.Wire)).ToList();
+            foreach (var p in pending) await conn.SendAsync(p);
+            Console.WriteLine($"[socket] user {userId} connected");
+            try { await ReceiveLoop(conn, link); }
+            catch (Exception) { }
+            finally
+            {
+                lock (_gate) if (link.Current == conn) link.Current = null;
+                lock (_state.Gate) if (_state.Users.TryGetValue(userId, out var u)) { u["IsOnline"] = false; u["LastOnlineDateTime"] = DateTime.UtcNow.ToString("o"); }
+                Console.WriteLine($"[socket] user {userId} disconnected");
+            }
+        }
+
+        async Task ReceiveLoop(Conn conn, Link link)
+        {
+            var buf = new byte[64 * 1024];
+            var sb = new StringBuilder();
+            while (conn.Ws.State == WebSocketState.Open)
+            {
+                var r = await conn.Ws.ReceiveAsync(buf, CancellationToken.None);
+                if (r.MessageType == WebSocketMessageType.Close) { try { await conn.Ws.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None); } catch (Exception) { } return; }
+                sb.Append(Encoding.UTF8.GetString(buf, 0, r.Count));
+                if (!r.EndOfMessage) continue;
+                string text = sb.ToString();
+                sb.Clear();
+                JsonObject msg;
+                try { msg = JsonNode.Parse(text) as JsonObject; } catch (Exception) { continue; }
+                if (msg != null) await OnMessage(conn, link, msg, text);
+            }
+        }
+
+        static int Int(JsonNode n) { try { return n == null ? 0 : n.GetValue<int>(); } catch (Exception) { return 0; } }
+
+        async Task OnMessage(Conn conn, Link link, JsonObject msg, string text)
+        {
+            int index = Int(msg["requestIndex"]), todo = Int(msg["todo"]);
+            // An ack of one of the server's messages.
+            if (msg["receivedDateTime"] != null)
+            {
+                lock (_gate) link.Pending.Remove(index);
+                return;
+            }
+            if (todo == 3)
+            {
+                var pong = Message(3, null);
+                pong["sendDateTime"] = Now();
+                await conn.SendAsync(pong.ToJsonString(ServerState.Wire));
+                return;
+            }
+            bool duplicate = false;
+            if (index > 0)
+            {
+                var ack = new JsonObject { ["state"] = null, ["todo"] = todo, ["sendDateTime"] = msg["sendDateTime"]?.DeepClone(), ["objectDataType"] = new JsonArray(), ["objectData"] = new JsonArray(), ["response"] = null, ["receivedDateTime"] = DateTime.UtcNow.ToString("o"), ["requestIndex"] = index };
+                await conn.SendAsync(ack.ToJsonString(ServerState.Wire));
+                lock (_gate) duplicate = !link.Seen.Add(index + "_" + msg["sendDateTime"]?.ToJsonString(ServerState.Wire));
+            }
+            if (duplicate) return;
+            lock (_gate) link.Received.Add(text);
+            var outgoing = new List<(int, JsonObject)>();
+            lock (_state.Gate) Handle(conn.UserId, todo, msg, outgoing);
+            foreach (var (uid, m) in outgoing) await SendAsync(uid, m);
+        }
+
+        // ---------- rooms and relay ----------
+
+        static JsonObject Data(JsonObject msg, int i = 0)
+        {
+            try { return JsonNode.Parse(msg["objectData"]?[i]?.GetValue<string>() ?? "null") as JsonObject; } catch (Exception) { return null; }
+        }
+
+        static int[] States(JsonObject msg) => msg["state"] is JsonArray a ? a.Select(Int).ToArray() : new int[0];
+
+        Room RoomOf(int userId) => _state.Rooms.Values.FirstOrDefault(r => r.Members.Contains(userId) || r.Viewers.Contains(userId));
+
+        JsonObject RoomInfo(Room r)
+        {
+            var info = (JsonObject)r.Info.DeepClone();
+            info["Id"] = r.Id;
+            info["GameId"] = r.GameId;
+            info["IdUser"] = r.OwnerId;
+            info["IsStart"] = r.Started;
+            info["presents"] = new JsonArray(r.Members.Select((m, i) => (JsonNode)new JsonObject
+            {
+                ["Id"] = r.Id * 100 + i, ["IdRoom"] = r.Id, ["IdUser"] = m, ["ChairNumber"] = i, ["IsSeat"] = r.Seated.Contains(m),
+                ["IsReady"] = r.Ready.Contains(m), ["user"] = _state.Users.TryGetValue(m, out var u) ? u.DeepClone() : null
+            }).ToArray());
+            info["viewers"] = new JsonArray(r.Viewers.Select(v => (JsonNode)v).ToArray());
+            return info;
+        }
+
+        void ToRoom(Room r, int todo, int[] state, List<(int, JsonObject)> outgoing, int except = 0)
+        {
+            foreach (var m in r.Members.Concat(r.Viewers).Where(m => m != except).Distinct())
+                outgoing.Add((m, Message(todo, state, RoomInfo(r))));
+        }
+
+        void Leave(int userId, List<(int, JsonObject)> outgoing, int[] state)
+        {
+            var r = RoomOf(userId);
+            if (r == null) return;
+            r.Members.Remove(userId); r.Viewers.Remove(userId); r.Ready.Remove(userId); r.Seated.Remove(userId);
+            if (r.Members.Count == 0) _state.Rooms.Remove(r.Id);
+            else { if (r.OwnerId == userId) r.OwnerId = r.Members[0]; ToRoom(r, 173, state, outgoing); }
+        }
+
+        /// <summary>Room requests (todo 112-218) and relay of chat (100101), stickers (35) and game messages (1000-99999).</summary>
+        void Handle(int userId, int todo, JsonObject msg, List<(int, JsonObject)> outgoing)
+        {
+            var state = States(msg);
+            var room = RoomOf(userId);
+            var body = Data(msg);
+            switch (todo)
+            {
+                case 151: // CreateRoom
+                case 161: // QuickMatchRequest: join an open room of the game, or open one
+                    {
+                        Leave(userId, outgoing, state);
+                        int gameId = Int(SafeGet(body, "GameId"));
+                        Room r = todo == 161 ? _state.Rooms.Values.FirstOrDefault(x => x.GameId == gameId && !x.Started && x.Members.Count < Capacity(x)) : null;
+                        if (r == null)
+                        {
+                            r = new Room { Id = (int)_state.NextId(), GameId = gameId, OwnerId = userId, Info = body ?? new JsonObject() };
+                            _state.Rooms[r.Id] = r;
+                        }
+                        r.Members.Add(userId);
+                        r.Seated.Add(userId);
+                        ToRoom(r, todo == 161 ? 161 : 151, state, outgoing);
+                        break;
+                    }
+                case 153: // CreatePresent: join a room by id
+                    {
+                        int roomId = Int(SafeGet(body, "IdRoom") ?? SafeGet(body, "RoomId") ?? SafeGet(body, "Id"));
+                        if (!_state.Rooms.TryGetValue(roomId, out var r) || r.Members.Count >= Capacity(r)) { outgoing.Add((userId, Message(todo, state, "RoomNotFound"))); break; }
+                        if (room != r) Leave(userId, outgoing, state);
+                        if (!r.Members.Contains(userId)) r.Members.Add(userId);
+                        r.Viewers.Remove(userId);
+                        ToRoom(r, 153, state, outgoing);
+                        break;
+                    }
+                case 155: case 156: case 157: case 158: // seat / stand up / ready / not ready
+                    if (room == null) { outgoing.Add((userId, Message(todo, state, "NotInRoom"))); break; }
+                    if (todo == 155) room.Seated.Add(userId);
+                    if (todo == 156) { room.Seated.Remove(userId); room.Ready.Remove(userId); }
+                    if (todo == 157) room.Ready.Add(userId);
+                    if (todo == 158) room.Ready.Remove(userId);
+                    ToRoom(room, todo, state, outgoing);
+                    if (todo == 157 && !room.Started && room.Members.Count >= 2 && room.Members.All(room.Ready.Contains))
+                    {
+                        room.Started = true;
+                        ToRoom(room, 159, state, outgoing);
+                    }
+                    break;
+                case 162: // CancelQuickMatchRequest
+                case 173: // PeresentExitRoom
+                    Leave(userId, outgoing, state);
+                    outgoing.Add((userId, Message(todo, state, "Left")));
+                    break;
+                case 163: // EnterViewerPresent
+                    {
+                        int roomId = Int(SafeGet(body, "IdRoom") ?? SafeGet(body, "RoomId") ?? SafeGet(body, "Id"));
+                        if (!_state.Rooms.TryGetValue(roomId, out var r)) { outgoing.Add((userId, Message(todo, state, "RoomNotFound"))); break; }
+                        r.Viewers.Add(userId);
+                        ToRoom(r, 163, state, outgoing);
+                        break;
+                    }
+                case 164: // ExitViewerPresent
+                    if (room != null) { room.Viewers.Remove(userId); ToRoom(room, 164, state, outgoing); }
+                    outgoing.Add((userId, Message(todo, state, "Left")));
+                    break;
+                case 180: case 182: // AdminSitRobot / FillFullRobot: a bot takes the free seats
+                    if (room == null) break;
+                    foreach (JsonObject bot in _state.Catalog["bots"].AsArray())
+                    {
+                        if (room.Members.Count >= Capacity(room)) break;
+                        int bid = bot["UserId"].GetValue<int>();
+                        if (room.Members.Contains(bid)) continue;
+                        room.Members.Add(bid); room.Seated.Add(bid); room.Ready.Add(bid);
+                        if (todo == 180) break;
+                    }
+                    ToRoom(room, todo, state, outgoing);
+                    break;
+                case 181: // AdminGetUpRobot
+                    if (room == null) break;
+                    var botId = room.Members.LastOrDefault(m => _state.Users.TryGetValue(m, out var u) && Int(u["typeUser"]) == 2);
+                    if (botId != 0) { room.Members.Remove(botId); room.Seated.Remove(botId); room.Ready.Remove(botId); }
+                    ToRoom(room, todo, state, outgoing);
+                    break;
+                case 112: case 118: case 120: case 218: // room lookups
+                    {
+                        var r = room;
+                        int roomId = Int(SafeGet(body, "IdRoom") ?? SafeGet(body, "Id"));
+                        if (roomId != 0) _state.Rooms.TryGetValue(roomId, out r);
+                        if (todo == 218 && r == null) r = _state.Rooms.Values.FirstOrDefault(x => x.Started && x.Members.Contains(userId));
+                        outgoing.Add((userId, r != null ? Message(todo, state, RoomInfo(r)) : Message(todo, state, "RoomNotFound")));
+                        break;
+                    }
+                default:
+                    // Chat, stickers, stream signalling and game messages go to the other members of the sender's room.
+                    if (room != null && (todo == 35 || todo == 100101 || (todo >= 500 && todo < 600) || (todo >= 1000 && todo < 100000)))
+                        foreach (var m in room.Members.Concat(room.Viewers).Where(m => m != userId).Distinct())
+                        {
+                            var copy = (JsonObject)msg.DeepClone();
+                            copy["response"] = new JsonObject { ["id"] = userId, ["title"] = "FromUser", ["user"] = _state.Users.TryGetValue(userId, out var u) ? u.DeepClone() : null };
+                            outgoing.Add((m, copy));
+                        }
+                    break;
+            }
+        }
+
+        int Capacity(Room r)
+        {
+            var max = SafeGet(r.Info, "MaxPlayerNumber");
+            if (max != null) return Math.Max(1, Int(max));
+            var g = _state.Catalog["game"]["Games"].AsArray().OfType<JsonObject>().FirstOrDefault(x => Int(x["Id"]) == r.GameId);
+            return g != null ? Int(g["PlayerNumber"]) : 4;
+        }
+
+        static JsonNode SafeGet(JsonObject o, string name) => ServerState.Get(o, name);
+    }
+}
