@@ -75,6 +75,8 @@ namespace Program.Tests.Start
                    && !AtMainMenu())
             {
                 shown = UiManager.Instance.ActivePanel;
+                // A player presses a button once the panel is on screen: one frame later, after its Start.
+                EngineHost.Step();
                 if (shown is UserProfileFirstUpdatePanel first) { first.nameInputField.text = "Player"; first.setButton.onClick.Invoke(); }
                 else ((UserProfileReferralCodePanel)shown).cancelButton.onClick.Invoke();
             }
