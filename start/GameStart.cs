@@ -35,6 +35,10 @@ namespace ProgramStart
             + "Panel_LanguageSetting:PanelLanguageSetting Store:PanelStore Achivement:PanelAchivement PanelListTicket:PanelTicketList "
             + "PanelCreateTicket:PanelCreateTicket";
 
+        // The games' scenes, loaded by name (the catalog's game name): each scene's root objects, one per class, as
+        // "SceneName:Class,Class"; the classes' references are wired as the first scene's are.
+        const string SceneTable = "";
+
         /// <summary>The engine's paths (the player's data under dataFolder), the Resources root and the settings assets.</summary>
         public static void Configure(string dataFolder)
         {
@@ -89,6 +93,19 @@ namespace ProgramStart
             ShapeMainMenu(ui.Panels.OfType<MainMenuPanel>().First());
             foreach (GameObject root in roots) root.SetActive(true);
             RunInitializers(true);
+            UnityEngine.SceneManagement.SceneManager.SceneBuilder = BuildScene;
+        }
+
+        /// <summary>Creates, wires and wakes a game scene's root objects as it loads (none for a scene the table lacks).</summary>
+        public static void BuildScene(string name)
+        {
+            string[] entry = SceneTable.Split(' ').Select(e => e.Split(':')).FirstOrDefault(e => e[0] == name);
+            if (entry == null) { Debug.LogWarning("[Start] no scene " + name); return; }
+            roots.RemoveAll(r => !r);
+            var made = entry[1].Split(',').Select(t => Root(t, game.GetType(t, true))).ToList();
+            var queue = new Queue<Component>(made.SelectMany(r => r.GetComponentsInChildren<MonoBehaviour>(true)));
+            while (queue.Count > 0) { Component c = queue.Dequeue(); Wire(c, c, queue, 0); }
+            foreach (GameObject root in made) root.SetActive(true);
         }
 
         /// <summary>Destroys every object (the scene's and those the code made), then runs frames for two seconds so that
