@@ -37,7 +37,9 @@ namespace ProgramStart
 
         // The games' scenes, loaded by name (the catalog's game name): each scene's root objects, one per class, as
         // "SceneName:Class,Class"; the classes' references are wired as the first scene's are.
-        const string SceneTable = "";
+        static readonly string[] SceneTable =
+        {
+        };
 
         /// <summary>The engine's paths (the player's data under dataFolder), the Resources root and the settings assets.</summary>
         public static void Configure(string dataFolder)
@@ -99,7 +101,7 @@ namespace ProgramStart
         /// <summary>Creates, wires and wakes a game scene's root objects as it loads (none for a scene the table lacks).</summary>
         public static void BuildScene(string name)
         {
-            string[] entry = SceneTable.Split(' ').Select(e => e.Split(':')).FirstOrDefault(e => e[0] == name);
+            string[] entry = SceneTable.Select(e => e.Split(':')).FirstOrDefault(e => e[0] == name);
             if (entry == null) { Debug.LogWarning("[Start] no scene " + name); return; }
             roots.RemoveAll(r => !r);
             var made = entry[1].Split(',').Select(t => Root(t, game.GetType(t, true))).ToList();

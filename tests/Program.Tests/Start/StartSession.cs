@@ -1,0 +1,88 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using GameServer;
+using ProgramStart;
+using RTLTMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Program.Tests.Start
+{
+    // The start's own scene on the engine's frame loop, against the game server's stand-in on free loopback ports
+    // (the Local environment is pointed at them): what every job test begins with, and the player's way to the menu.
+    [Collection("Engine")]
+    public abstract class StartSession : IDisposable
+    {
+        protected readonly string data = Directory.CreateTempSubdirectory("start-").FullName;
+        readonly List<string> log = new List<string>();
+        protected StandInServer server;
+
+        protected StartSession() => Application.logMessageReceived += OnLog;
+
+        void OnLog(string message, string stack, LogType type) { lock (log) log.Add(message); }
+
+        public virtual void Dispose()
+        {
+            GameStart.Unload();
+            Application.logMessageReceived -= OnLog;
+            Stop();
+            Directory.Delete(data, true);
+        }
+
+        // The server starts and stops off the loop's thread, so that none of its awaits waits for the loop.
+        protected StandInServer Serve() => server = Task.Run(() => StandInServer.StartAsync(0, 0, 0)).Result;
+        protected void Stop() { if (server != null) Task.Run(() => server.DisposeAsync().AsTask()).Wait(); server = null; }
+
+        protected void Boot(StandInServer s)
+        {
+            GameStart.Configure(data);
+            GameStart.BuildFirstScene(network =>
+            {
+                ServerEnvironmentConfig local = network.ActiveEnvironment;
+                local.WebApi.Port = s.WebApiPort.ToString();
+                local.Socket.Port = s.SocketPort.ToString();
+                local.Asset.Port = s.AssetPort.ToString();
+            });
+        }
+
+        protected static bool Shows(PanelType panel) => UiManager.Instance && UiManager.Instance.ActivePanel?.typePanel == panel;
+
+        // The main menu is the panel on screen (ShowPanel hid the others). Its OnEnable opens the rate-us panel over
+        // it at once (MainMenuPanel.cs:319), which asks nothing before games are played, so that one is the active panel.
+        protected static bool AtMainMenu() => UiManager.Instance && UiManager.Instance.Panels.All(p => p.gameObject.activeSelf
+            == (p.typePanel == PanelType.PanelMainMenu20 || p.typePanel == PanelType.PopupRateUs23 && Shows(PanelType.PopupRateUs23)));
+
+        // The visible dialog's button labelled so (the label is the button's sibling text "buttonNText").
+        protected static Button DialogButton(string label)
+        {
+            DialogPopup dialog = UnityEngine.Object.FindObjectsByType<DialogPopup>(FindObjectsSortMode.None).FirstOrDefault(d => d.IsVisible);
+            RTLTextMeshPro text = dialog?.GetComponentsInChildren<RTLTextMeshPro>(true).FirstOrDefault(t => t.text == label && t.name.EndsWith("Text"));
+            return text == null ? null : dialog.transform.Find(text.name.Substring(0, text.name.Length - 4))?.GetComponent<Button>();
+        }
+
+        protected bool Logged(string text) { lock (log) return log.Any(l => l.Contains(text)); }
+
+        // The player's way to the main menu: a new account names itself (207) and skips the referral code (208).
+        protected static void PlayToMainMenu()
+        {
+            PanelBase shown = null;
+            while (EngineHost.RunUntil(() => AtMainMenu() || UiManager.Instance.ActivePanel != shown
+                       && (Shows(PanelType.PanelProfileFirstUpdate207) || Shows(PanelType.PanelProfileReferralCode208)), Frames)
+                   && !AtMainMenu())
+            {
+                shown = UiManager.Instance.ActivePanel;
+                // A player presses a button once the panel is on screen: one frame later, after its Start.
+                EngineHost.Step();
+                if (shown is UserProfileFirstUpdatePanel first) { first.nameInputField.text = "Player"; first.setButton.onClick.Invoke(); }
+                else ((UserProfileReferralCodePanel)shown).cancelButton.onClick.Invoke();
+            }
+            Assert.True(AtMainMenu());
+        }
+
+        protected const int Frames = 60 * 30;
+    }
+}
