@@ -33,7 +33,7 @@ namespace ProgramStart
             + "PanelProfileReferralCode208:UserProfileReferralCodePanel People:PanelPeopel PanelViewProfile:PanelViewProfile "
             + "Help:PanelSupport PanelContact:ContactPanel Panel_Setting:PanelSettingApplication Panel_SoundSetting:PanelSoundSetting "
             + "Panel_LanguageSetting:PanelLanguageSetting Store:PanelStore Achivement:PanelAchivement PanelListTicket:PanelTicketList "
-            + "PanelCreateTicket:PanelCreateTicket";
+            + "PanelCreateTicket:PanelCreateTicket MiniProfile:MiniUserProfilePanel PanelEditProfile:UserProfileEditPanel";
 
         // The games' scenes, loaded by name (the catalog's game name): each scene's root objects, one per class, as
         // "SceneName:Class,Class"; the classes' references are wired as the first scene's are.
@@ -93,6 +93,7 @@ namespace ProgramStart
             var queue = new Queue<Component>(roots.SelectMany(r => r.GetComponentsInChildren<MonoBehaviour>(true)));
             while (queue.Count > 0) { Component c = queue.Dequeue(); Wire(c, c, queue, 0); }
             ShapeMainMenu(ui.Panels.OfType<MainMenuPanel>().First());
+            ShapeFirstProfile(ui.Panels.OfType<UserProfileFirstUpdatePanel>().First());
             foreach (GameObject root in roots) root.SetActive(true);
             RunInitializers(true);
             UnityEngine.SceneManagement.SceneManager.SceneBuilder = BuildScene;
@@ -204,6 +205,21 @@ namespace ProgramStart
                     while (toggle.transform.childCount < 3) Child(toggle.transform, "Graphic" + toggle.transform.childCount);
                 else if (f.GetValue(menu) is GameObject tab && f.Name.EndsWith("Panel") && tab.transform.childCount == 0)
                     Child(tab.transform, "Content").AddComponent<CanvasGroup>();
+        }
+
+        // The first profile's starter avatars as its scene lists them: the four free pictures, each a button with its
+        // image and its picture.
+        static void ShapeFirstProfile(UserProfileFirstUpdatePanel first)
+        {
+            for (int i = 1; first.userProfilePicChoice.Count < 4; i++)
+            {
+                GameObject avatar = Child(first.transform, "Avatar" + i);
+                first.userProfilePicChoice.Add(new UserProfileFirstUpdatePanel.UserProfilePicChoice
+                {
+                    avatarPath = "avatars/" + i + ".png", avatarSelectButton = avatar.AddComponent<UnityEngine.UI.Button>(),
+                    avatarSelectButtonImage = avatar.AddComponent<UnityEngine.UI.Image>(), avatarImageSprite = Child(avatar.transform, "Picture").AddComponent<UnityEngine.UI.Image>()
+                });
+            }
         }
 
         static GameObject Child(Transform parent, string name)

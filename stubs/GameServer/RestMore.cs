@@ -35,7 +35,7 @@ namespace GameServer
             string id = r.F(kind)?.ToString(), guid = r.F("deviceGuid")?.ToString();
             if (string.IsNullOrWhiteSpace(id)) return Err(400, 1101, kind + " is required");
             if (r.F("otp") == null) return SendOtp(kind + ":" + id);
-            if (!CheckOtp(kind + ":" + id, r.F("otp"))) return Err(400, 1102, "Invalid or expired code");
+            if (!CheckOtp(kind + ":" + id, r.F("otp"))) return Err(400, 1106, "Invalid or expired code");
             var u = S.Users.Values.FirstOrDefault(x => x[field]?.ToString() == id);
             bool isNew = u == null;
             if (isNew) { u = S.NewUser(guid); u[field] = id; }
@@ -150,7 +150,7 @@ namespace GameServer
                 {
                     var v = r.F(kind)?.ToString();
                     if (string.IsNullOrWhiteSpace(v)) return Err(400, 1101, kind + " is required");
-                    if (S.Users.Values.Any(x => x[field]?.ToString() == v && Int(x["Id"]) != r.Me)) return Err(409, 1105, "Already bound to another account");
+                    if (S.Users.Values.Any(x => x[field]?.ToString() == v && Int(x["Id"]) != r.Me)) return Err(409, kind == "email" ? 1102 : 1103, "Already bound to another account");
                     U(r.Me)[field + "NotConfirmed"] = v;
                     return SendOtp(kind + ":" + v);
                 });
@@ -158,7 +158,8 @@ namespace GameServer
                 {
                     var u = U(r.Me);
                     var v = u[field + "NotConfirmed"]?.ToString();
-                    if (v == null || !CheckOtp(kind + ":" + v, r.F("otp"))) return Err(400, 1102, "Invalid or expired code");
+                    if (v == null) return Err(400, 1107, "Request a code first");
+                    if (!CheckOtp(kind + ":" + v, r.F("otp"))) return Err(400, 1106, "Invalid or expired code");
                     u[field] = v;
                     u[field + "NotConfirmed"] = null;
                     return new JsonObject { ["ok"] = true };

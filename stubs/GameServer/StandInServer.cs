@@ -101,6 +101,9 @@ namespace GameServer
             return _hub.SendAsync(userId, msg);
         }
 
+        /// <summary>The one-time code last sent for "phone:&lt;number&gt;" or "email:&lt;address&gt;" (0 when none), as the SMS or e-mail would bring it.</summary>
+        public int SentCode(string key) { lock (State.Gate) return Rest.Otps.GetValueOrDefault(key); }
+
         public IReadOnlyList<string> Received(int userId) => _hub.Received(userId);
         public bool IsConnected(int userId) => _hub.IsConnected(userId);
 

@@ -1,0 +1,143 @@
+using System.Linq;
+using System.Text.Json.Nodes;
+using GameServer;
+using Program.Tests.Start;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Program.Tests.Accounts
+{
+    // S4-S7: signing in, the first profile, editing it, and the profiles, from the start as the player does.
+    public sealed class AccountTests : StartSession
+    {
+        static T Panel<T>() where T : PanelBase => UiManager.Instance.Panels.OfType<T>().First();
+
+        // A serialized field's object in the scene: the panel's child named after the field.
+        static T Part<T>(Component panel, string field) where T : Component => panel.transform.Find(field).GetComponent<T>();
+
+        static User Me => SelvoroManager.Instance.userData.user;
+
+        JsonNode Stored(int userId, string field) { lock (server.State.Gate) return ServerState.Get(server.State.Users[userId], field)?.DeepClone(); }
+
+        // The sign-in screen (the scene's login panel), once it is on screen.
+        static void OpenLogin()
+        {
+            UiManager.Instance.ShowPanel(PanelType.PanelLogin11);
+            EngineHost.Step();
+        }
+
+        static void Press(Button button)
+        {
+            button.onClick.Invoke();
+            EngineHost.Step();
+        }
+
+        // The way from the start screen to the code panel with a phone number or an e-mail address typed in.
+        static OtpPanel AskForCode(string field, string contact)
+        {
+            OpenLogin();
+            Press(Part<Button>(Panel<PanelFirstPanel>(), "btnLogin"));
+            Assert.True(Shows(PanelType.PanelGetOtpCode12));
+            OtpPanel otp = Panel<OtpPanel>();
+            Part<InputField>(otp, field).text = contact;
+            otp.btnVerify.onClick.Invoke();
+            return otp;
+        }
+
+        [Theory]
+        [InlineData("InputPhone", "09121234567", "phone")]
+        [InlineData("InputEmail", "player@example.com", "email")]
+        public void S4_signs_in_with_a_one_time_code_names_itself_and_boots_again(string field, string contact, string kind)
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            int guest = Me.Id;
+            AskForCode(field, contact);
+            Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelVerifyOtp14), Frames));
+            EngineHost.Step();
+            VerifyOtpCode verify = Panel<VerifyOtpCode>();
+            Part<InputField>(verify, "inputOtp").text = server.SentCode(kind + ":" + contact).ToString();
+            Press(Part<Button>(verify, "btnVerifyOtp"));
+            Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelUserProfilePicChoice203), Frames));
+            EngineHost.Step();
+            Press(Panel<UserProfilePicChoicePanel>().closeButton);
+            Assert.True(Shows(PanelType.PanelProfileUpdateUsername204));
+            UserProfileUpdateUsernamePanel name = Panel<UserProfileUpdateUsernamePanel>();
+            name.usernameInputField.text = "otp_player1";
+            name.setButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelFirstLoading10), Frames));
+            PlayToMainMenu();
+            Assert.NotEqual(guest, Me.Id);
+            Assert.Equal(contact, kind == "phone" ? Me.PhoneNumber : Me.Email);
+            Assert.Equal("otpplayer1", Me.Username);
+            Assert.Equal("otpplayer1", Stored(Me.Id, "Username")?.ToString());
+        }
+
+        [Fact]
+        public void S4_an_empty_or_invalid_field_asks_nothing_and_a_wrong_code_signs_no_one_in()
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            int guest = SelvoroManager.Instance.userData.token.UserId;
+            foreach (string typed in new[] { "", "0912", "player@" })
+            {
+                AskForCode(typed.Contains('@') ? "InputEmail" : "InputPhone", typed);
+                EngineHost.RunUntil(() => false, 30);
+                Assert.True(Shows(PanelType.PanelGetOtpCode12), typed);
+            }
+            Assert.True(Logged("خطایی بوجودآمده است."));
+            AskForCode("InputPhone", "9121234567");
+            Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelVerifyOtp14), Frames));
+            EngineHost.Step();
+            VerifyOtpCode verify = Panel<VerifyOtpCode>();
+            int code = server.SentCode("phone:09121234567");
+            foreach (string wrong in new[] { (code == 9999 ? 1000 : code + 1).ToString(), code.ToString().Substring(1), "" })
+            {
+                Part<InputField>(verify, "inputOtp").text = wrong;
+                Press(Part<Button>(verify, "btnVerifyOtp"));
+                EngineHost.RunUntil(() => false, 30);
+                Assert.True(Shows(PanelType.PanelVerifyOtp14), wrong);
+                Assert.Equal(guest, SelvoroManager.Instance.userData.token.UserId);
+            }
+            Part<InputField>(verify, "inputOtp").text = code.ToString();
+            Press(Part<Button>(verify, "btnVerifyOtp"));
+            Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelUserProfilePicChoice203), Frames));
+            Assert.NotEqual(guest, SelvoroManager.Instance.userData.token.UserId);
+        }
+
+        [Fact]
+        public void S5_a_new_player_picks_avatar_name_and_gender_then_enters_as_guest_and_names_itself()
+        {
+            Boot(Serve());
+            Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelProfileFirstUpdate207), Frames));
+            EngineHost.Step();
+            UserProfileFirstUpdatePanel first = Panel<UserProfileFirstUpdatePanel>();
+            first.userProfilePicChoice[1].avatarSelectButton.onClick.Invoke();
+            first.nameInputField.text = "Sara";
+            first.setButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => !first.gameObject.activeSelf, Frames));
+            PlayToMainMenu();
+            int id = Me.Id;
+            Assert.Equal("Sara", Stored(id, "Name")?.ToString());
+            Assert.Equal("avatars/2.png", Stored(id, "Avatar")?.ToString());
+            Assert.Equal("2", Stored(id, "Gender")?.ToString());
+
+            OpenLogin();
+            Press(Part<Button>(Panel<PanelFirstPanel>(), "btnStartGuest"));
+            Assert.True(Shows(PanelType.PanelGuest15));
+            Panel<PanelGuest>().guestLoginButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelUserProfilePicChoice203), Frames));
+            EngineHost.Step();
+            Press(Panel<UserProfilePicChoicePanel>().closeButton);
+            UserProfileUpdateUsernamePanel name = Panel<UserProfileUpdateUsernamePanel>();
+            name.usernameInputField.text = "sara_2026!";
+            Assert.Equal("sara2026", name.usernameInputField.text);
+            name.setButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelFirstLoading10), Frames));
+            PlayToMainMenu();
+            Assert.Equal(id, Me.Id);
+            Assert.Equal("sara2026", Stored(id, "Username")?.ToString());
+        }
+    }
+}
