@@ -67,6 +67,7 @@ namespace ProgramStart
         {
             EngineHost.Install();
             adjustNetwork?.Invoke(Asset<NetworkConfigAsset>());
+            GoftinoUrlData.Host = Asset<NetworkConfigAsset>().ActiveEnvironment.WebApi.FullUrl;
             RunInitializers(false);
             roots.Clear();
             prefabs = new GameObject("[Prefabs]");
@@ -74,7 +75,7 @@ namespace ProgramStart
             Root("Main Camera", typeof(Camera)).tag = "MainCamera";
             Root("EventSystem", typeof(EventSystem));
             foreach (Type t in new[] { typeof(AnalyticsManager), typeof(SelvoroManager), typeof(SoundManager), typeof(PopupSoundManager),
-                typeof(PopupManager), typeof(SocketBootstrap), typeof(NetworkConnectionCheck), typeof(InboxRedDotManager), typeof(InboxBannerAutoShower) })
+                typeof(PopupManager), typeof(SocketBootstrap), typeof(NetworkConnectionCheck), typeof(InboxRedDotManager), typeof(InboxBannerAutoShower), typeof(GoftinoNetwork) })
                 Root(t.Name, t);
             GameObject canvas = Root("Canvas", typeof(RectTransform), typeof(Canvas), typeof(UiManager));
             var panels = new List<PanelBase>();

@@ -238,12 +238,14 @@ public class GoftinoNetwork : MonoBehaviour
 /// </summary>
 public class GoftinoUrlData
 {
+    /// <summary>The chat service's address; the start points it at this machine's stand-in.</summary>
+    public static string Host = "https://api.goftino.com";
     public readonly string goftinoToken = "YOUR_GOFTINO_KEY";
-    public readonly string url_getchats = "https://api.goftino.com/v1/chat_data";
+    public readonly string url_getchats = Host + "/v1/chat_data";
 
-    public readonly string url_CreateChat = "https://api.goftino.com/v1/create_chat";
+    public readonly string url_CreateChat = Host + "/v1/create_chat";
 
-    public readonly string url_getdata = "https://api.goftino.com/v1/chats";
+    public readonly string url_getdata = Host + "/v1/chats";
 
-    public readonly string url_send_message_from_user = "https://api.goftino.com/v1/send_message_from_user";
+    public readonly string url_send_message_from_user = Host + "/v1/send_message_from_user";
 }

@@ -386,9 +386,10 @@ namespace GameServer
             });
             Post(app, "/api/v2/invites/apply", r =>
             {
-                if (S.Invites.ContainsKey(r.Me)) return Err(409, 4001, "A referral code was already applied");
+                if (S.Invites.ContainsKey(r.Me)) return Err(409, 2032, "A referral code was already applied");
+                if (string.Equals(U(r.Me)["ReferralCode"]?.ToString(), r.F("code")?.ToString(), StringComparison.OrdinalIgnoreCase)) return Err(400, 2031, "Own referral code");
                 ApplyReferral(r.Me, r.F("code")?.ToString() ?? "");
-                return S.Invites.ContainsKey(r.Me) ? new JsonObject { ["ok"] = true } : Err(400, 4002, "Invalid referral code");
+                return S.Invites.ContainsKey(r.Me) ? new JsonObject { ["ok"] = true } : Err(400, 2030, "Invalid referral code");
             });
 
             // ---- friends ----

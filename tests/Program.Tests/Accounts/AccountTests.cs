@@ -139,5 +139,56 @@ namespace Program.Tests.Accounts
             Assert.Equal(id, Me.Id);
             Assert.Equal("sara2026", Stored(id, "Username")?.ToString());
         }
+
+        [Fact]
+        public void S6_enters_a_referral_code_edits_the_profile_and_binds_a_phone_and_an_email()
+        {
+            Serve();
+            JsonObject referrer;
+            lock (server.State.Gate) referrer = server.State.NewUser("referrer-device");
+            Boot(server);
+            Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelProfileFirstUpdate207), Frames));
+            EngineHost.Step();
+            Panel<UserProfileFirstUpdatePanel>().setButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelProfileReferralCode208), Frames));
+            EngineHost.Step();
+            UserProfileReferralCodePanel referral = Panel<UserProfileReferralCodePanel>();
+            referral.referralCodeInputField.text = referrer["ReferralCode"].ToString().ToLowerInvariant();
+            referral.confirmButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(AtMainMenu, Frames));
+            lock (server.State.Gate) Assert.Equal(referrer["Id"].GetValue<int>(), server.State.Invites[Me.Id]["referrerId"].GetValue<int>());
+
+            Press(Panel<MainMenuPanel>().menuItemProfileButton);
+            Assert.True(Shows(PanelType.PanelUserProfile200));
+            Press(Panel<UserProfilePanel>().userEditProfileButton);
+            Assert.True(Shows(PanelType.PanelUserProfileEdit201));
+            UserProfileEditPanel edit = Panel<UserProfileEditPanel>();
+            edit.nameInputField.text = "Nima";
+            edit.bioInputField.text = "Plays backgammon";
+            edit.genderManToggle.isOn = true;
+            edit.editProfileSaveButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelUserProfile200), Frames));
+            Assert.Equal("Nima", Stored(Me.Id, "Name")?.ToString());
+            Assert.Equal("Plays backgammon", Stored(Me.Id, "Description")?.ToString());
+            Assert.Equal("1", Stored(Me.Id, "Gender")?.ToString());
+
+            foreach (var (kind, contact, open, field, send) in new[] { ("phone", "09351112233", "editProfilePhoneNumberButton", "phoneNumberInputField", "phoneNumberGetOtpButton"),
+                         ("email", "nima@example.com", "editProfileEmailButton", "emailInputField", "emailGetOtpButton") })
+            {
+                Press(Panel<UserProfilePanel>().userEditProfileButton);
+                Press(Part<Button>(edit, open));
+                PanelBase bind = UiManager.Instance.ActivePanel;
+                Part<InputField>(bind, field).text = contact;
+                Part<Button>(bind, send).onClick.Invoke();
+                Assert.True(EngineHost.RunUntil(() => server.SentCode(kind + ":" + contact) != 0, Frames));
+                EngineHost.Step();
+                Part<InputField>(bind, "otpInputField").text = server.SentCode(kind + ":" + contact).ToString();
+                Part<Button>(bind, "verifyOtpButton").onClick.Invoke();
+                Assert.True(EngineHost.RunUntil(() => !bind.gameObject.activeSelf, Frames));
+                Assert.Equal(contact, kind == "phone" ? Me.PhoneNumber : Me.Email);
+                Assert.Equal(contact, Stored(Me.Id, kind == "phone" ? "PhoneNumber" : "Email")?.ToString());
+                Assert.Equal(contact, Part<Text>(edit, kind == "phone" ? "editProfileNumberText" : "editProfileEmailText").text);
+            }
+        }
     }
 }
