@@ -39,6 +39,7 @@ namespace ProgramStart
         // "SceneName:Class,Class"; the classes' references are wired as the first scene's are.
         static readonly string[] SceneTable =
         {
+            "Dooz:TikTokToeManager,TikTokToeLoading",
         };
 
         /// <summary>The engine's paths (the player's data under dataFolder), the Resources root and the settings assets.</summary>
@@ -107,6 +108,7 @@ namespace ProgramStart
             var made = entry[1].Split(',').Select(t => Root(t, game.GetType(t, true))).ToList();
             var queue = new Queue<Component>(made.SelectMany(r => r.GetComponentsInChildren<MonoBehaviour>(true)));
             while (queue.Count > 0) { Component c = queue.Dequeue(); Wire(c, c, queue, 0); }
+            BoardGameScenes.Shape(name, made);
             foreach (GameObject root in made) root.SetActive(true);
         }
 

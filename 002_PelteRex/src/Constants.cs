@@ -5,6 +5,12 @@ public static class Constants
     /// </summary>
     public enum GameId
     {
+        DoozOnline = 1,
+        DoozOffline = 2,
+        SnakesAndLaddersOnline = 3,
+        SnakesAndLaddersOffline = 4,
+        MenschOnline = 5,
+        MenschOffline = 6,
         TakhteNardOnline = 7,
         TakhteNardOffline = 8,
         HokmOnline = 9,

@@ -34,12 +34,16 @@ public class MenschNetwork : MonoBehaviour
     readonly List<int> Todos = new()
     {
         (int)ObjectForSend.TodoEnum.Mencsh_ActionTakeDiceConfirmFromServer,
-        (int)ObjectForSend.TodoEnum.Mencsh_StartGameFromServer,
+        (int)ObjectForSend.TodoEnum.Mencsh_ActionConfirmFromServer,
         (int)ObjectForSend.TodoEnum.Mencsh_EndGameFromServer,
         (int)ObjectForSend.TodoEnum.Mencsh_PlayerDidnotPlay
     };
     readonly List<int> OutGame_Todos = new()
     {
+        (int)ObjectForSend.TodoEnum.Mencsh_ExitGameFromServer,
+        (int)ObjectForSend.TodoEnum.Mencsh_sendAdminToNewCoAdmin,
+        (int)ObjectForSend.TodoEnum.Create_Room_Statement,
+        (int)ObjectForSend.TodoEnum.BackHome_Backgemis
     };
 
 
@@ -155,6 +159,7 @@ public class MenschNetwork : MonoBehaviour
                         break;
 
                     case ObjectForSend.TodoEnum.Mencsh_StartGameFromServer:
+                    case ObjectForSend.TodoEnum.Mencsh_ActionConfirmFromServer:
                         if (MenschManager.head.TempTimer != null)
                             MenschManager.head.TempTimer.value = 0;
                         StartTime = turnObject.StartTurnDateTime;

@@ -156,6 +156,7 @@ public class ObjectForSend
         AuthenticateAgianInGame = 2,
         Ping = 3,
         Pong = 4,
+        Client_Send_ServerPong = 4,
         GamesSticker = 35,
         GetGameRoomPeresentUser = 111,
         GetRoomPeresentUser = 112,
@@ -192,6 +193,11 @@ public class ObjectForSend
         GetWholeListTopUserInfos = 212,
         GetListTopUserInfosInPeriod = 213,
         GetRunningGameRoom = 218,
+        RoomIsFull = 190,
+        UsersInRoomIsNotEnough = 191,
+        InsufficientBalanceRoom_RoomManager = 192,
+        EntryTimeoutHasExpentiered_GameManage = 193,
+        Create_Room_Statement = 194,
 
         // 500 - Stream signaling
         GetStreamRoom = 502,
@@ -215,6 +221,8 @@ public class ObjectForSend
         TicTacToe_ActionConfirmFromServer = 1105,
         TicTacToe_UpdateGameState = 1121,
         TicTacToe_EndGameFromServer = 1106,
+        TicTacToe_WaitingForActionFromServer = 1107,
+        TicTacToeGetStateOfTurn = 1122,
         //<== Hokm ==> 
         Hokm_ReadyFromClient = 1340,
         Hokm_StartGameFromServer = 1301,
@@ -240,6 +248,9 @@ public class ObjectForSend
         Mencsh_ActionFromClient = 1704,
         Mencsh_EndGameFromServer = 1705,
         Mencsh_PlayerDidnotPlay = 1730,
+        Mencsh_ActionConfirmFromServer = 1706,
+        Mencsh_ExitGameFromServer = 1707,
+        Mencsh_sendAdminToNewCoAdmin = 1708,
         //<== Backgammon ==>
         Backgammon_ReadyFromClient = 1940,
         Backgammon_StartGameFromServer = 1901,
@@ -259,6 +270,7 @@ public class ObjectForSend
         Backgammon_PlayerAcceptDouve = 1915,       // پیشنهاد را قبول کردیم و ادامه بازی
         Backgammon_PlayerRejectDouve = 1916,       // پیشنهاد را رد کردیم و پایان بازی
         Backgammon_GetAcceptDouveRequest = 1917,   // گرفتن پاسخ با امتیاز جدید
+        BackHome_Backgemis = 1918,
         //<== Uno ==>
         Uno_ReadyFromClient = 3540,
         Uno_StartGameFromServer = 3501,

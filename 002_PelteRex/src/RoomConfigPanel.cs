@@ -564,6 +564,15 @@ public class RoomConfigPanel : PanelBase
                 MaxPlayerNumberItemInitialize();
 
                 break;
+
+            case (int) GameId.DoozOffline:
+                RoundNumberItemInitialize();
+                break;
+
+            case (int) GameId.MenschOffline:
+            case (int) GameId.SnakesAndLaddersOffline:
+                MaxPlayerNumberItemInitialize();
+                break;
         }
     }
 
@@ -1090,6 +1099,15 @@ public class RoomConfigPanel : PanelBase
                 GetDifficultyGradeItem();
 
                 break;
+
+            case (int) GameId.DoozOffline:
+                GetRoundNumberItem();
+                break;
+
+            case (int) GameId.MenschOffline:
+            case (int) GameId.SnakesAndLaddersOffline:
+                GetMaxPlayerNumberItem();
+                break;
         }
     }
 
@@ -1570,6 +1588,12 @@ public class RoomConfigPanel : PanelBase
                 break;
 
             case (int) GameId.TarneebOffline:
+                SetPlayer();
+                break;
+
+            case (int) GameId.DoozOffline:
+            case (int) GameId.MenschOffline:
+            case (int) GameId.SnakesAndLaddersOffline:
                 SetPlayer();
                 break;
         }

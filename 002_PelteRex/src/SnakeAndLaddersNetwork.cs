@@ -27,7 +27,7 @@ public class SnakeAndLaddersNetwork : MonoBehaviour {
                                                 (int)ObjectForSend.TodoEnum.SnakesAndLadders_UserCantMoveFromClient
     };
     private readonly List<int> OutGame_Todos = new List<int>() {
-        (int)ObjectForSend.TodoEnum.Pong,
+        (int)ObjectForSend.TodoEnum.Client_Send_ServerPong,
         (int)MessageType.PlayerDisconnect,
         (int)MessageType.PlayerReConnect,
         (int)MessageType.PlayerQuiteGame

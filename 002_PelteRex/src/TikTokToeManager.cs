@@ -26,7 +26,7 @@ public class TikTokToeManager : MonoBehaviour
     public TikTokToeLogic.mode                    Turn = TikTokToeLogic.mode.none;
     public GameMode                               Mode = GameMode.Offline;
     public List<TikTokToeCell>                    cells = new List<TikTokToeCell>();
-    public List<byte>                             cellsvalue = new List<byte>();
+    public List<byte>                             cellsvalue = new List<byte> { 2, 2, 2, 2, 2, 2, 2, 2, 2 };
     /// <summary>
     /// The eight ways to win on a 3x3 board, with cells numbered 0..8 row by row: three rows, three
     /// columns and two diagonals.

@@ -36,10 +36,16 @@ public class TikTokToeNetwork : MonoBehaviour
         (int)ObjectForSend.TodoEnum.TicTacToe_StartGameFromServer, 
         (int)ObjectForSend.TodoEnum.TicTacToe_ActionConfirmFromServer, 
         (int)ObjectForSend.TodoEnum.TicTacToe_EndGameFromServer, 
+        (int)ObjectForSend.TodoEnum.TicTacToe_WaitingForActionFromServer, 
+        (int)ObjectForSend.TodoEnum.TicTacToeGetStateOfTurn,
         (int)ObjectForSend.TodoEnum.TicTacToe_UpdateGameState,
     };
     private readonly List<int> OutGame_Todos = new List<int>
     {
+        (int)ObjectForSend.TodoEnum.RoomIsFull,
+        (int)ObjectForSend.TodoEnum.UsersInRoomIsNotEnough,
+        (int)ObjectForSend.TodoEnum.InsufficientBalanceRoom_RoomManager,
+        (int)ObjectForSend.TodoEnum.EntryTimeoutHasExpentiered_GameManage
     };
     [Space(30)]
     [Header("ObServer Data Recive From Server")]

@@ -370,9 +370,10 @@ namespace GameServer
         int Capacity(Room r)
         {
             var max = SafeGet(r.Info, "MaxPlayerNumber");
-            if (max != null) return Math.Max(1, Int(max));
+            // The client's counts are bit sets (bit n stands for n players): the highest bit is the capacity.
+            if (max != null) return Math.Max(1, 31 - System.Numerics.BitOperations.LeadingZeroCount((uint)Int(max)));
             var g = _state.Catalog["game"]["Games"].AsArray().OfType<JsonObject>().FirstOrDefault(x => Int(x["Id"]) == r.GameId);
-            return g != null ? Int(g["PlayerNumber"]) : 4;
+            return g != null ? 31 - System.Numerics.BitOperations.LeadingZeroCount((uint)Int(g["PlayerNumber"])) : 4;
         }
 
         static JsonNode SafeGet(JsonObject o, string name) => ServerState.Get(o, name);

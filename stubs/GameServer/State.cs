@@ -61,8 +61,8 @@ namespace GameServer
                 foreach (var (mode, i) in new[] { (32, gid), (2, gid + 1) })
                 {
                     var len = new JsonObject { ["Id"] = i, ["GameId"] = i, ["LengthTime"] = 30, ["MinLengthTime"] = 10, ["MaxLengthTime"] = 60, ["BotMinLengthTime"] = 2, ["BotMaxLengthTime"] = 5, ["FirstLengthTime"] = 30, ["EveryActionLengthTime"] = 15, ["EndTurnLengthTime"] = 5, ["EndRoundLengthTime"] = 5 };
-                    games.Add(new JsonObject { ["Id"] = i, ["Name"] = name, ["GameMode"] = mode, ["DifficultyGrade"] = 1, ["PlayerNumber"] = players, ["GameType"] = 1, ["GameRound"] = 1, ["Icon"] = $"games/{gid}.png", ["Background"] = $"games/{gid}_bg.png", ["Banner"] = $"games/{gid}_banner.png", ["State"] = 1, ["Priority"] = prio, ["Chest"] = 1, ["gameLengths"] = new JsonArray(len) });
-                    rooms.Add(new JsonObject { ["Id"] = i, ["GameId"] = i, ["RoomLevel"] = 1, ["IsPrivate"] = false, ["IsChat"] = true, ["IsVoice"] = false, ["IsShow"] = true, ["MinPlayerNumber"] = Math.Min(players, 2), ["MaxPlayerNumber"] = players, ["GameMode"] = mode, ["DifficultyGrade"] = 1, ["GameType"] = 1, ["GameRound"] = 1, ["ChestId"] = 1, ["GameLengthId"] = i, ["IsBot"] = mode == 2, ["IsQuickMatch"] = true, ["StarterChairNum"] = 0 });
+                    games.Add(new JsonObject { ["Id"] = i, ["Name"] = name, ["GameMode"] = mode, ["DifficultyGrade"] = 1, ["PlayerNumber"] = Bits(2, players), ["GameType"] = 1, ["GameRound"] = Bits(1, 3), ["Icon"] = $"games/{gid}.png", ["Background"] = $"games/{gid}_bg.png", ["Banner"] = $"games/{gid}_banner.png", ["State"] = 1, ["Priority"] = prio, ["Chest"] = 1, ["gameLengths"] = new JsonArray(len) });
+                    rooms.Add(new JsonObject { ["Id"] = i, ["GameId"] = i, ["RoomLevel"] = 1, ["IsPrivate"] = false, ["IsChat"] = true, ["IsVoice"] = false, ["IsShow"] = true, ["MinPlayerNumber"] = 1 << Math.Min(players, 2), ["MaxPlayerNumber"] = 1 << players, ["GameMode"] = mode, ["DifficultyGrade"] = 1, ["GameType"] = 1, ["GameRound"] = 1, ["ChestId"] = 1, ["GameLengthId"] = i, ["IsBot"] = mode == 2, ["IsQuickMatch"] = true, ["StarterChairNum"] = 0 });
                     quick.Add(new JsonObject { ["Id"] = i, ["GameId"] = i, ["BaseTimeToStartWithBot"] = 20, ["TimeToStartWithBotPerUserCount"] = 5, ["BaseTimeToAddAhumanBot"] = 10, ["TimeToAddAhumanBotPerUserCount"] = 5, ["CalculateTimesBaseOnUserInThisGame"] = true, ["RegionConsider"] = false, ["PlatformConsider"] = false, ["MinUserLevel"] = 0, ["MaxUserLevel"] = 1000 });
                     chestGames.Add(new JsonObject { ["Id"] = i, ["GameId"] = i, ["ChestId"] = 1 });
                 }
@@ -176,6 +176,9 @@ namespace GameServer
                 target[key] = kv.Value?.DeepClone();
             }
         }
+
+        /// <summary>The client's encoding of a set of counts (player numbers, rounds): bit n stands for n.</summary>
+        public static int Bits(int from, int to) => Enumerable.Range(from, to - from + 1).Sum(n => 1 << n);
 
         public static JsonNode Get(JsonObject o, string name) =>
             o?.FirstOrDefault(kv => string.Equals(kv.Key, name, StringComparison.OrdinalIgnoreCase)).Value;
