@@ -1,4 +1,8 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
 using Program.Tests.Start;
 using UnityEngine;
 using Xunit;
@@ -36,6 +40,79 @@ namespace Program.Tests.BoardGames
             if (players > 0)
                 config.maxPlayerNumberItemDropdown.value = config.maxPlayerNumberItemDropdown.options.FindIndex(o => o.text == players.ToString());
             config.confirmButton.onClick.Invoke();
+        }
+
+        // What the lobby leaves when an online match starts (PresentRoomPanel.cs:307-319): the online game and its
+        // room with the player at chair 0 and a second user at chair 1, then the game's scene loads by name.
+        Room OpenOnline(string game, bool ready = true)
+        {
+            User me = SelvoroManager.Instance.userData.user;
+            var room = new Room { Id = 77, GameRound = 1, StarterChairNum = 0, MaxPlayerNumber = 4, Presents = new List<Present>
+            {
+                new Present { Id = 1, RoomId = 77, UserId = me.Id, ChairNumber = 0, IsSeat = true, IsReady = ready, user = me },
+                new Present { Id = 2, RoomId = 77, UserId = 901, ChairNumber = 1, IsSeat = true, IsReady = true, user = new User { Id = 901, Name = "Bot1" } }
+            } };
+            Game online = SelvoroManager.Instance.userData.ServerGames.First(g => g.Name == game && g.GameMode == 32);
+            online.room = room;
+            SelvoroManager.Instance.gamesManager.ActiveGame = online;
+            SelvoroManager.Instance.gamesManager.ActiveRoom = room;
+            SelvoroManager.Instance.SceneManage.loadScene(game, UnityEngine.SceneManagement.LoadSceneMode.Additive);
+            return room;
+        }
+
+        // The game server's side of a match: a message to the player, sent from off the loop's thread.
+        void ServerSends(int todo, int state, params object[] data)
+        {
+            string json = JsonConvert.SerializeObject(new { state = new[] { state }, todo, objectDataType = data.Select(d => d.GetType().Name),
+                objectData = data.Select(d => Serializer.Serialize(d)) });
+            Task.Run(() => server.SendAsync(SelvoroManager.Instance.userData.user.Id, json)).Wait();
+        }
+
+        bool ClientSent(int todo) => server.Received(SelvoroManager.Instance.userData.user.Id).Any(m => m.Contains("\"todo\":" + todo + ","));
+
+        static TurnObject Turn(byte chair) => new TurnObject { chairNumber = chair, StartTurnDateTime = DateTime.UtcNow, LengthTurnMiliSeconds = 10000 };
+
+        [Fact]
+        public void G11_dooz_online_as_a_player_to_the_result()
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            OpenOnline("Dooz");
+            Assert.True(EngineHost.RunUntil(() => ClientSent(1140), Frames));
+            TikTokToeManager m = TikTokToeManager.head;
+            ServerSends(1101, 1210, new TicTacToeAction { RoomId = 77, FinishMatch = 2, Turn = 0 }, Turn(0));
+            Assert.True(EngineHost.RunUntil(() => !m.TurnPanel.gameObject.activeSelf, Frames));
+            m.cells[4].OnClick();
+            Assert.True(EngineHost.RunUntil(() => ClientSent(1104), Frames));
+            // The server confirms the player's move (O at 4) and then the other player's (X at 0).
+            ServerSends(1105, 1210, new TicTacToeAction { RoomId = 77, CellIndex = 4, Turn = 1, Cells = new List<byte> { 2, 2, 2, 2, 0, 2, 2, 2, 2 },
+                Player1Cells = new List<byte> { 4 }, Player2Cells = new List<byte>() }, Turn(1));
+            ServerSends(1105, 1210, new TicTacToeAction { RoomId = 77, CellIndex = 0, Turn = 0, Cells = new List<byte> { 1, 2, 2, 2, 0, 2, 2, 2, 2 },
+                Player1Cells = new List<byte> { 4 }, Player2Cells = new List<byte> { 0 } }, Turn(0));
+            Assert.True(EngineHost.RunUntil(() => m.cellsvalue[0] == 1 && m.Turn == TikTokToeLogic.mode.O, Frames));
+            Assert.Equal(new byte[] { 1, 2, 2, 2, 0, 2, 2, 2, 2 }, m.cellsvalue);
+            ServerSends(1106, 1210, new TicTacToeAction { RoomId = 77, CellIndex = 8, FinishGame = 0, Player1Score = 1, WinArrow = 6 }, Turn(0),
+                new List<GameResult> { new GameResult { RoomId = 77, UserId = SelvoroManager.Instance.userData.user.Id, StandingPriority = 1 } });
+            Assert.True(EngineHost.RunUntil(() => m.VectoryPanel.activeSelf, Frames));
+            Assert.Equal("شما بردید", m.vectory.StateText.text);
+            Assert.Equal(1, SelvoroManager.Instance.userData.gameResult?.Single().StandingPriority);
+        }
+
+        [Fact]
+        public void G11_dooz_online_as_a_viewer_follows_the_servers_board()
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            OpenOnline("Dooz", ready: false);
+            Assert.True(EngineHost.RunUntil(() => ClientSent(1121), Frames));
+            TikTokToeManager m = TikTokToeManager.head;
+            Assert.True(m.ClientViewer && m.PanelBlocker.activeSelf);
+            ServerSends(1121, 1210, new TicTacToeAction { RoomId = 77, Turn = 1, Player1Score = 1, Player1Cells = new List<byte> { 4, 2 },
+                Player2Cells = new List<byte> { 0 } }, Turn(1));
+            Assert.True(EngineHost.RunUntil(() => m.cellsvalue[0] == 1, Frames));
+            Assert.Equal(new byte[] { 1, 2, 0, 2, 0, 2, 2, 2, 2 }, m.cellsvalue);
+            Assert.Equal(TikTokToeLogic.mode.X, m.Turn);
+            Assert.False(ClientSent(1140));
         }
 
         [Fact]
