@@ -33,7 +33,10 @@ namespace ProgramStart
             + "PanelProfileReferralCode208:UserProfileReferralCodePanel People:PanelPeopel PanelViewProfile:PanelViewProfile "
             + "Help:PanelSupport PanelContact:ContactPanel Panel_Setting:PanelSettingApplication Panel_SoundSetting:PanelSoundSetting "
             + "Panel_LanguageSetting:PanelLanguageSetting Store:PanelStore Achivement:PanelAchivement PanelListTicket:PanelTicketList "
-            + "PanelCreateTicket:PanelCreateTicket";
+            + "PanelCreateTicket:PanelCreateTicket PanelCreateRoom101:RoomConfigPanel";
+
+        // The prefabs the code instantiates and then asks for one of the project's components, as "Class.field:Component".
+        const string PrefabTable = "PanelGameIcons.mainMenuGameIconButtonPrefab:MainMenuGameIconButton";
 
         // The games' scenes, loaded by name (the catalog's game name): each scene's root objects, one per class, as
         // "SceneName:Class,Class"; the classes' references are wired as the first scene's are.
@@ -90,9 +93,9 @@ namespace ProgramStart
             UiManager ui = canvas.GetComponent<UiManager>();
             ui.Panels = panels.ToArray();
             ui.FirstShowingPanel = PanelType.PanelFirstLoading10;
+            ShapeMainMenu(ui.Panels.OfType<MainMenuPanel>().First());
             var queue = new Queue<Component>(roots.SelectMany(r => r.GetComponentsInChildren<MonoBehaviour>(true)));
             while (queue.Count > 0) { Component c = queue.Dequeue(); Wire(c, c, queue, 0); }
-            ShapeMainMenu(ui.Panels.OfType<MainMenuPanel>().First());
             foreach (GameObject root in roots) root.SetActive(true);
             RunInitializers(true);
             UnityEngine.SceneManagement.SceneManager.SceneBuilder = BuildScene;
@@ -183,7 +186,11 @@ namespace ProgramStart
             for (Type t = target.GetType(); t != null && t.Assembly != engine && t != typeof(object); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.FieldType.Assembly == engine) continue;
+                    if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
+                    string held = PrefabTable.Split(' ').FirstOrDefault(e => e.StartsWith(t.Name + "." + f.Name + ":"))?.Split(':')[1];
+                    if (held != null && !(f.GetValue(target) as GameObject is { } p && p.GetComponent(game.GetType(held, true))))
+                        f.SetValue(target, Reference(game.GetType(held, true), "prefab", owner, queue).gameObject);
+                    if (f.FieldType.Assembly == engine) continue;
                     object value = f.GetValue(target);
                     Type type = f.FieldType;
                     if (typeof(ScriptableObject).IsAssignableFrom(type))
@@ -196,7 +203,7 @@ namespace ProgramStart
         }
 
         // What the main menu's scene objects hold without art: each tab toggle its three graphics (the icon is the
-        // third) and each tab panel its content with the CanvasGroup that is faded.
+        // third) and each tab panel its content with the CanvasGroup that is faded; the games tab holds the game grid.
         static void ShapeMainMenu(MainMenuPanel menu)
         {
             foreach (FieldInfo f in typeof(MainMenuPanel).GetFields(BindingFlags.Instance | BindingFlags.Public))
@@ -204,6 +211,7 @@ namespace ProgramStart
                     while (toggle.transform.childCount < 3) Child(toggle.transform, "Graphic" + toggle.transform.childCount);
                 else if (f.GetValue(menu) is GameObject tab && f.Name.EndsWith("Panel") && tab.transform.childCount == 0)
                     Child(tab.transform, "Content").AddComponent<CanvasGroup>();
+            menu.gamePanel.transform.GetChild(0).gameObject.AddComponent<PanelGameIcons>();
         }
 
         static GameObject Child(Transform parent, string name)

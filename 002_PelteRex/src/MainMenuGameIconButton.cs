@@ -190,11 +190,11 @@ public class MainMenuGameIconButton : PanelBase
         thisGameHaveLottery = false;
         DateTime BanTime = Utility.GetUtcNow();
         // Lotteries are matched by the id of gameOnline, not by gameListForShow.Id.
-        var temp_gameId = gameListForShow.gameOnline.Id;
+        var temp_gameId = gameListForShow.gameOnline?.Id;
         for (int i = 0; i < SelvoroManager.instance.userData.lotteryModel.Count; i++)
         {
              var itemLottery = SelvoroManager.instance.userData.lotteryModel[i];
-                if(itemLottery==null||!itemLottery.IncludesGame(temp_gameId)) continue;
+                if(itemLottery==null||temp_gameId==null||!itemLottery.IncludesGame(temp_gameId.Value)) continue;
                 // Both comparisons are strict, so a lottery counts only strictly between its start
                 // and end times. Any single match turns the badge on, and a later non-match never
                 // turns it off.

@@ -183,13 +183,11 @@ public class PanelGameInfo : PanelBase
         thisGameHaveLottery = false;
         var enableOnlineBtn = false;
         var utcNow = Utility.GetUtcNow();
-        // gameOnline is read here without a null check, so the later null check on it never
-        // protects this line.
-        var gameId = gameListForShow.gameOnline.Id;
+        var gameId = gameListForShow.gameOnline?.Id;
         for (int i = 0; i < SelvoroManager.instance.userData.lotteryModel.Count; i++)
         {
             var lottery = SelvoroManager.instance.userData.lotteryModel[i];
-            if (lottery != null && ( lottery.IncludesGame( gameId ) ))
+            if (lottery != null && gameId != null && ( lottery.IncludesGame( gameId.Value ) ))
             {
                 if(lottery.startDateTime < utcNow && lottery.endDateTime > utcNow)
                 {
@@ -250,7 +248,7 @@ public class PanelGameInfo : PanelBase
 
         for (int i = 0; i < SelvoroManager.Instance.userData.user.UserGameLevel.Count; i++)
         {
-            if (SelvoroManager.Instance.userData.user.UserGameLevel[i].GameId == gameListForShow.gameOnline.Id)
+            if (SelvoroManager.Instance.userData.user.UserGameLevel[i].GameId == gameListForShow.gameOnline?.Id)
             {
                 gamePlayWinText.text = SelvoroManager.Instance.userData.user.UserGameLevel[i].Winner.ToString();
                 gamePlayCountText.text = SelvoroManager.Instance.userData.user.UserGameLevel[i].Played.ToString();
