@@ -58,6 +58,9 @@ namespace ProgramStart
                 asset.name = name;
                 assets[type] = asset;
             }
+            // No art ships: each sound and track the database lists gets a blank one-second clip named after its type.
+            foreach (SoundItem item in Asset<SoundDatabase>()?.Sounds ?? new List<SoundItem>()) item.clip ??= AudioClip.Create(item.type.ToString(), 44100, 1, 44100, false);
+            foreach (MusicItem item in Asset<SoundDatabase>()?.Music ?? new List<MusicItem>()) item.clip ??= AudioClip.Create(item.type.ToString(), 44100, 1, 44100, false);
         }
 
         public static T Asset<T>() where T : ScriptableObject => (T)assets.GetValueOrDefault(typeof(T));
@@ -74,7 +77,7 @@ namespace ProgramStart
             Root("Main Camera", typeof(Camera)).tag = "MainCamera";
             Root("EventSystem", typeof(EventSystem));
             foreach (Type t in new[] { typeof(AnalyticsManager), typeof(SelvoroManager), typeof(SoundManager), typeof(PopupSoundManager),
-                typeof(PopupManager), typeof(SocketBootstrap), typeof(NetworkConnectionCheck), typeof(InboxRedDotManager), typeof(InboxBannerAutoShower) })
+                typeof(PopupManager), typeof(SocketBootstrap), typeof(NetworkConnectionCheck), typeof(InboxRedDotManager), typeof(InboxBannerAutoShower), typeof(TutorialManager) })
                 Root(t.Name, t);
             GameObject canvas = Root("Canvas", typeof(RectTransform), typeof(Canvas), typeof(UiManager));
             var panels = new List<PanelBase>();
@@ -85,6 +88,8 @@ namespace ProgramStart
                 go.transform.SetParent(canvas.transform, false);
                 var panel = (PanelBase)Add(go, game.GetType(entry[1], true));
                 panel.typePanel = Enum.Parse<PanelType>(entry[0]);
+                // The panel's shared back button calls its BackButtonClick, as the scene's OnClick holds it.
+                panel.BtnGoBack.onClick.AddListener(panel.BackButtonClick);
                 panels.Add(panel);
             }
             UiManager ui = canvas.GetComponent<UiManager>();
@@ -93,6 +98,12 @@ namespace ProgramStart
             var queue = new Queue<Component>(roots.SelectMany(r => r.GetComponentsInChildren<MonoBehaviour>(true)));
             while (queue.Count > 0) { Component c = queue.Dequeue(); Wire(c, c, queue, 0); }
             ShapeMainMenu(ui.Panels.OfType<MainMenuPanel>().First());
+            ShapeDialog(roots.Select(r => r.GetComponent<PopupManager>()).First(m => m).context.DialogPrefab);
+            // The tutorials ship as CSV files (Tutorials/<id>.csv), listed in the tutorial manager's config.
+            var tutorials = (TutorialConfig)typeof(TutorialManager).GetField("config", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(roots.Select(r => r.GetComponent<TutorialManager>()).First(m => m));
+            foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Tutorials"), "*.csv"))
+                tutorials.tutorialFiles.Add(new TutorialConfig.TutorialFile { tutorialID = Path.GetFileNameWithoutExtension(file), csvFile = new TextAsset(File.ReadAllText(file)) });
             foreach (GameObject root in roots) root.SetActive(true);
             RunInitializers(true);
             UnityEngine.SceneManagement.SceneManager.SceneBuilder = BuildScene;
@@ -127,11 +138,12 @@ namespace ProgramStart
             bool quit = false;
             Application.quitting += () => quit = true;
             new System.Threading.Thread(() => { for (string line; (line = Console.ReadLine()) != null;) { string l = line; EngineHost.Post(() => Press(l)); } }) { IsBackground = true }.Start();
-            string shown = "";
+            string shown = "", popups = "";
             EngineHost.RunUntil(() =>
             {
                 string now = UiManager.Instance ? string.Join(", ", UiManager.Instance.Panels.Where(p => p.gameObject.activeSelf).Select(p => p.typePanel)) : "";
                 if (now != shown) Debug.Log("[Start] panels shown: " + (shown = now));
+                if ((now = Popups()) != popups) Debug.Log("[Start] popups shown: " + (popups = now));
                 return quit;
             }, int.MaxValue);
             return 0;
@@ -149,6 +161,12 @@ namespace ProgramStart
             else if (part[0] == "click" && go.GetComponent<UnityEngine.UI.Toggle>() is { } toggle) toggle.isOn = true;
             else if (part[0] == "type" && go.GetComponent<UnityEngine.UI.InputField>() is { } field) field.text = part.Length > 2 ? part[2] : "";
         }
+
+        /// <summary>The popups on screen: each one's texts, then its buttons as "[label] path" (the path `click` takes).</summary>
+        public static string Popups() => string.Join(" | ", UObject.FindObjectsByType<PopupBase>(FindObjectsSortMode.None).Where(p => p.IsVisible)
+            .Select(p => string.Join(" ", p.GetComponentsInChildren<TMPro.TMP_Text>().Where(t => t.text != "" && !t.GetComponentInParent<UnityEngine.UI.Button>()).Select(t => t.text)
+                .Concat(p.GetComponentsInChildren<UnityEngine.UI.Button>().Select(b => "[" + (b.GetComponentInChildren<TMPro.TMP_Text>()?.text ?? b.name) + "] "
+                    + string.Join("/", b.GetComponentsInParent<Transform>(true).Reverse().Select(t => t.name)))))));
 
         static void RunInitializers(bool afterSceneLoad)
         {
@@ -196,14 +214,27 @@ namespace ProgramStart
         }
 
         // What the main menu's scene objects hold without art: each tab toggle its three graphics (the icon is the
-        // third) and each tab panel its content with the CanvasGroup that is faded.
+        // third) and each tab panel its content with the CanvasGroup that is faded; the overlays its buttons open are hidden.
         static void ShapeMainMenu(MainMenuPanel menu)
         {
+            menu.dailyRewardPanel.SetActive(false);
+            menu.inboxPanel.SetActive(false);
             foreach (FieldInfo f in typeof(MainMenuPanel).GetFields(BindingFlags.Instance | BindingFlags.Public))
                 if (f.GetValue(menu) is UnityEngine.UI.Toggle toggle)
                     while (toggle.transform.childCount < 3) Child(toggle.transform, "Graphic" + toggle.transform.childCount);
                 else if (f.GetValue(menu) is GameObject tab && f.Name.EndsWith("Panel") && tab.transform.childCount == 0)
                     Child(tab.transform, "Content").AddComponent<CanvasGroup>();
+        }
+
+        // What the dialog prefab holds without art: each of its three buttons inside the object it shows, its label inside it.
+        static void ShapeDialog(DialogPopup dialog)
+        {
+            for (int i = 1; i <= 3; i++)
+            {
+                Transform button = dialog.transform.Find("button" + i);
+                button.SetParent(dialog.transform.Find("button" + i + "Object"), false);
+                dialog.transform.Find("button" + i + "Text").SetParent(button, false);
+            }
         }
 
         static GameObject Child(Transform parent, string name)

@@ -32,8 +32,9 @@ public static class HardwareBackNavigator
         var topPanel = FindTopmostHardwareBackPanel(uiManager);
         if (topPanel == null) return;
 
-        // ActivePanel is updated only when the panel reports it handled the press.
-        if (topPanel.TryHandleHardwareBack()) uiManager.ActivePanel = topPanel;
+        // ActivePanel is updated only when the panel reports it handled the press and is still shown
+        // (a panel that went back has already made the panel before it active).
+        if (topPanel.TryHandleHardwareBack() && topPanel.gameObject.activeInHierarchy) uiManager.ActivePanel = topPanel;
     }
 
     /// <summary>
@@ -144,7 +145,8 @@ public static class HardwareBackNavigator
 
     private static bool WasBackPressed()
     {
-        return Input.GetKeyDown(KeyCode.Backspace);
+        // Android's back button reaches Unity as Escape.
+        return Input.GetKeyDown(KeyCode.Escape) || Input.GetKeyDown(KeyCode.Backspace);
     }
 
     private static bool ShouldIgnoreBackspaceForTextInput()

@@ -623,7 +623,7 @@ public class MainMenuPanel : PanelBase
         menuItemStoreButton.gameObject.SetActive(true);
         menuItemContactButton.gameObject.SetActive(true);
         menuItemSupportButton.gameObject.SetActive(true);
-        menuItemSettingButton.gameObject.SetActive(false);
+        menuItemSettingButton.gameObject.SetActive(true);
 
         // Music and SoundEffect may be nullable, so each branch tests true and false explicitly;
         // when the value is null neither branch runs and both buttons keep their last state.
@@ -795,6 +795,9 @@ public class MainMenuPanel : PanelBase
 
     public void MenuItemSettingButtonClick()
     {
+        SelvoroManager.Instance.uiManager.ShowPanel(PanelType.Panel_Setting);
+        mainMenuMenuPanel.SetActive(false);
+        SoundManager.Instance.Play(SoundType.ButtonClick);
     }
 
     public void MenuItemMusicOffButtonClick()

@@ -39,15 +39,15 @@ public class PanelSoundSetting : PanelBase
 
         if (SelvoroManager.instance != null && SelvoroManager.Instance.userData.user != null)
         {
-            // Music and SoundEffect are nullable bools. Only true keeps the stored value; null or
-            // false both set the toggle on, so a saved off is never shown.
+            // Music and SoundEffect are nullable bools: a saved value is shown as it is, and an
+            // unset one shows on.
             if (SelvoroManager.Instance.userData.user.Music == true)
             {
                 toggleSound.isOn = SelvoroManager.Instance.userData.user.Music.Value;
             }
             else
             {
-                toggleSound.isOn = true;
+                toggleSound.isOn = SelvoroManager.Instance.userData.user.Music == null;
             }
             if (SelvoroManager.Instance.userData.user.SoundEffect == true)
             {
@@ -55,15 +55,23 @@ public class PanelSoundSetting : PanelBase
             }
             else
             {
-                toggleSoundSFX.isOn = true;
+                toggleSoundSFX.isOn = SelvoroManager.Instance.userData.user.SoundEffect == null;
             }
 
         }
 
     }
 
+    /// <summary>
+    /// Keeps the toggles' state in the user's settings, applies the music volume at once and sends
+    /// the settings to the server, as the main menu's sound buttons do.
+    /// </summary>
     public void SaveDate()
     {
-
+        User user = SelvoroManager.Instance.userData.user;
+        user.Music = toggleSound.isOn;
+        user.SoundEffect = toggleSoundSFX.isOn;
+        SoundManager.Instance.SetMusicVolume(toggleSound.isOn ? 1f : 0f);
+        SelvoroManager.Instance.userApi.UpdateSetting(user);
     }
 }

@@ -24,6 +24,7 @@ public class TutorialController
     private Tween characterPosTween;
     private Tween highlightFadeTween;
     private Tween overlayFadeTween;
+    private int lastInputFrame = -1;
 
     public TutorialController(TutorialConfig config, TutorialView view, TutorialState state, MonoBehaviour runner)
     {
@@ -84,8 +85,11 @@ public class TutorialController
 
     private void HandleUserInput()
     {
-        if (!state.IsActive)
+        // A tap on the next button reaches here twice in one frame (the screen click and the
+        // button's onClick); only the first counts.
+        if (!state.IsActive || lastInputFrame == Time.frameCount)
             return;
+        lastInputFrame = Time.frameCount;
 
         // The first input while text is typing reveals all of it; a second input moves to the next
         // step.

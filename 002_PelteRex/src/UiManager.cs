@@ -128,7 +128,8 @@ public class UiManager : MonoBehaviour, IUiManager
     }
 
     /// <summary>
-    /// isJumpingBack and topStyle are accepted but not used here, and stateHistory is not pushed.
+    /// A panel shown with isJumpingBack is pushed on stateHistory (once when shown again), so GoBack
+    /// returns to the panel before it; topStyle is accepted but not used here.
     /// </summary>
     public void ShowPanel(PanelType typePanel, bool isJumpingBack = true, int topStyle = 1)
     {
@@ -138,6 +139,7 @@ public class UiManager : MonoBehaviour, IUiManager
             return;
         }
         HideAllPanels();
+        if (isJumpingBack && (stateHistory.Count == 0 || stateHistory.Peek() != typePanel)) stateHistory.Push(typePanel);
 
         ActivePanel = PanelDictionary[typePanel];
         if (ActivePanel != null)  ActivePanel.gameObject.SetActive(true);

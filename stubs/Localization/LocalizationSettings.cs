@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Localization.Settings (LocalizationSettings, its locales and string database).
-// Two locales are available, in the project's order: index 0 Persian ("fa"), index 1 English ("en"); "fa" is selected at
-// start. Setting SelectedLocale keeps it and raises SelectedLocaleChanged. Lookups finish at once: they return the entry of
+// Two locales are available, in the project's order: index 0 Persian ("fa"), index 1 English ("en"). As the package's
+// player-prefs locale selector does, the selected locale's code is kept (and saved) in PlayerPrefs ("selected-locale"), so a start
+// selects the locale chosen before, else "fa". Setting SelectedLocale keeps it and raises SelectedLocaleChanged. Lookups finish at once: they return the entry of
 // the selected locale's table where one was added (StringDatabase.AddTable, the stand-in's way for a host to load tables),
 // else the key itself.
 using System;
@@ -14,7 +15,7 @@ namespace UnityEngine.Localization.Settings
     public class LocalizationSettings
     {
         static readonly LocalizationSettings instance = new LocalizationSettings();
-        static Locale selectedLocale;
+        const string SelectedLocaleKey = "selected-locale";
 
         LocalizationSettings() { }
 
@@ -26,11 +27,13 @@ namespace UnityEngine.Localization.Settings
 
         public static Locale SelectedLocale
         {
-            get => selectedLocale ??= AvailableLocales.Locales.Count > 0 ? AvailableLocales.Locales[0] : null;
+            get => AvailableLocales.Locales.Find(l => l.Identifier.Code == PlayerPrefs.GetString(SelectedLocaleKey))
+                   ?? (AvailableLocales.Locales.Count > 0 ? AvailableLocales.Locales[0] : null);
             set
             {
-                if (selectedLocale == value) return;
-                selectedLocale = value;
+                if (SelectedLocale == value) return;
+                PlayerPrefs.SetString(SelectedLocaleKey, value?.Identifier.Code ?? "");
+                PlayerPrefs.Save();
                 SelectedLocaleChanged?.Invoke(value);
             }
         }

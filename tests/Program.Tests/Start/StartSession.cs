@@ -56,12 +56,11 @@ namespace Program.Tests.Start
         protected static bool AtMainMenu() => UiManager.Instance && UiManager.Instance.Panels.All(p => p.gameObject.activeSelf
             == (p.typePanel == PanelType.PanelMainMenu20 || p.typePanel == PanelType.PopupRateUs23 && Shows(PanelType.PopupRateUs23)));
 
-        // The visible dialog's button labelled so (the label is the button's sibling text "buttonNText").
+        // The visible dialog's button on screen labelled so (the label is the text inside the button).
         protected static Button DialogButton(string label)
         {
             DialogPopup dialog = UnityEngine.Object.FindObjectsByType<DialogPopup>(FindObjectsSortMode.None).FirstOrDefault(d => d.IsVisible);
-            RTLTextMeshPro text = dialog?.GetComponentsInChildren<RTLTextMeshPro>(true).FirstOrDefault(t => t.text == label && t.name.EndsWith("Text"));
-            return text == null ? null : dialog.transform.Find(text.name.Substring(0, text.name.Length - 4))?.GetComponent<Button>();
+            return dialog?.GetComponentsInChildren<Button>().FirstOrDefault(b => b.GetComponentInChildren<RTLTextMeshPro>()?.text == label);
         }
 
         protected bool Logged(string text) { lock (log) return log.Any(l => l.Contains(text)); }
