@@ -42,6 +42,7 @@ namespace ProgramStart
         // "SceneName:Class,Class"; the classes' references are wired as the first scene's are.
         static readonly string[] SceneTable =
         {
+            "Backgammon:backgamon_manager,backgamon_network",
         };
 
         /// <summary>The engine's paths (the player's data under dataFolder), the Resources root and the settings assets.</summary>
@@ -94,6 +95,7 @@ namespace ProgramStart
             ui.Panels = panels.ToArray();
             ui.FirstShowingPanel = PanelType.PanelFirstLoading10;
             ShapeMainMenu(ui.Panels.OfType<MainMenuPanel>().First());
+            roots.Select(r => r.GetComponent<SelvoroManager>()).First(m => m).SceneManage.UIRootObject = canvas;
             var queue = new Queue<Component>(roots.SelectMany(r => r.GetComponentsInChildren<MonoBehaviour>(true)));
             while (queue.Count > 0) { Component c = queue.Dequeue(); Wire(c, c, queue, 0); }
             foreach (GameObject root in roots) root.SetActive(true);
@@ -190,6 +192,9 @@ namespace ProgramStart
                     string held = PrefabTable.Split(' ').FirstOrDefault(e => e.StartsWith(t.Name + "." + f.Name + ":"))?.Split(':')[1];
                     if (held != null && !(f.GetValue(target) as GameObject is { } p && p.GetComponent(game.GetType(held, true))))
                         f.SetValue(target, Reference(game.GetType(held, true), "prefab", owner, queue).gameObject);
+                    // A scene's sprite list holds its art, one per entry the code indexes (chests, tiers, avatars): blank sprites.
+                    if (f.FieldType == typeof(Sprite[]) && f.GetValue(target) is Sprite[] { Length: 0 })
+                        f.SetValue(target, Enumerable.Range(0, 10).Select(_ => Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.one / 2)).ToArray());
                     if (f.FieldType.Assembly == engine) continue;
                     object value = f.GetValue(target);
                     Type type = f.FieldType;

@@ -392,6 +392,13 @@ public class PanelQuickMatch : PanelBase
                 
                 SetupPresentLayout();
 
+                // The room's admin asks for bots in the free seats once WaitTimeToFillFullBot has passed.
+                if (fillFullBotCts == null && !gameStart && currentRoom.AdminUserId == currentPresent.UserId)
+                {
+                    fillFullBotCts = new CancellationTokenSource();
+                    _ = FillFullBot(fillFullBotCts.Token);
+                }
+
                 SelvoroManager.Instance.gamesManager.ActiveRoom = currentRoom;
                 SelvoroManager.Instance.gamesManager.ActiveGame.room = currentRoom;
                 SelvoroLog.Log(SelvoroManager.Instance.gamesManager.ActiveGame.room.Id);

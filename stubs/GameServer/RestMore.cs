@@ -208,11 +208,7 @@ namespace GameServer
                 ["generatedAtUtc"] = Now, ["users"] = new JsonArray(S.Users.Values.Where(u => Int(u["typeUser"]) != 2).OrderByDescending(u => Long(u["UserScore"])).Take(50).Select(u => (JsonNode)new JsonObject { ["userId"] = Clone(u["Id"]), ["username"] = Clone(u["Username"]), ["avatar"] = Clone(u["Avatar"]), ["score"] = Clone(u["UserScore"]) }).ToArray()),
                 ["games"] = new JsonArray()
             });
-            Get(app, "/api/v2/rooms/me/current", r =>
-            {
-                var room = S.Rooms.Values.FirstOrDefault(x => x.Members.Contains(r.Me));
-                return room == null ? new JsonObject { ["InRoom"] = false } : new JsonObject { ["InRoom"] = true, ["Phase"] = room.Started ? "InGame" : "Lobby", ["Room"] = new JsonObject { ["Id"] = room.Id, ["GameId"] = room.GameId, ["IdUser"] = room.OwnerId }, ["Present"] = new JsonObject { ["IdRoom"] = room.Id, ["IdUser"] = r.Me, ["ChairNumber"] = room.Members.IndexOf(r.Me) } };
-            });
+            Get(app, "/api/v2/rooms/me/current", r => Rooms.Current(S, r.Me));
             Post(app, "/api/v2/rooms/{id}/messages", r =>
             {
                 long conv = -r.L("id");

@@ -225,42 +225,57 @@ namespace GameServer
 
         static JsonObject Data(JsonObject msg, int i = 0)
         {
-            try { return JsonNode.Parse(msg["objectData"]?[i]?.GetValue<string>() ?? "null") as JsonObject; } catch (Exception) { return null; }
+            try { return msg["objectData"] is JsonArray a && a.Count > i ? JsonNode.Parse(a[i]?.GetValue<string>() ?? "null") as JsonObject : null; } catch (Exception) { return null; }
         }
+
+        /// <summary>The int a bot request names in objectData[1] (0: none).</summary>
+        static int SecondInt(JsonObject msg) => msg["objectData"] is JsonArray a && a.Count > 1 && int.TryParse(a[1]?.GetValue<string>(), out int v) ? v : 0;
 
         static int[] States(JsonObject msg) => msg["state"] is JsonArray a ? a.Select(Int).ToArray() : new int[0];
 
         Room RoomOf(int userId) => _state.Rooms.Values.FirstOrDefault(r => r.Members.Contains(userId) || r.Viewers.Contains(userId));
 
-        JsonObject RoomInfo(Room r)
-        {
-            var info = (JsonObject)r.Info.DeepClone();
-            info["Id"] = r.Id;
-            info["GameId"] = r.GameId;
-            info["IdUser"] = r.OwnerId;
-            info["IsStart"] = r.Started;
-            info["presents"] = new JsonArray(r.Members.Select((m, i) => (JsonNode)new JsonObject
-            {
-                ["Id"] = r.Id * 100 + i, ["IdRoom"] = r.Id, ["IdUser"] = m, ["ChairNumber"] = i, ["IsSeat"] = r.Seated.Contains(m),
-                ["IsReady"] = r.Ready.Contains(m), ["user"] = _state.Users.TryGetValue(m, out var u) ? u.DeepClone() : null
-            }).ToArray());
-            info["viewers"] = new JsonArray(r.Viewers.Select(v => (JsonNode)v).ToArray());
-            return info;
-        }
-
         void ToRoom(Room r, int todo, int[] state, List<(int, JsonObject)> outgoing, int except = 0)
         {
             foreach (var m in r.Members.Concat(r.Viewers).Where(m => m != except).Distinct())
-                outgoing.Add((m, Message(todo, state, RoomInfo(r))));
+                outgoing.Add((m, Message(todo, state, Rooms.Data(_state, new[] { r }))));
+        }
+
+        static JsonObject Reply(int todo, int[] state, int id, string title, params object[] data)
+        {
+            var m = Message(todo, state, data);
+            m["response"] = new JsonObject { ["id"] = id, ["title"] = title };
+            return m;
         }
 
         void Leave(int userId, List<(int, JsonObject)> outgoing, int[] state)
         {
             var r = RoomOf(userId);
             if (r == null) return;
-            r.Members.Remove(userId); r.Viewers.Remove(userId); r.Ready.Remove(userId); r.Seated.Remove(userId);
-            if (r.Members.Count == 0) _state.Rooms.Remove(r.Id);
-            else { if (r.OwnerId == userId) r.OwnerId = r.Members[0]; ToRoom(r, 173, state, outgoing); }
+            r.Members.Remove(userId); r.Viewers.Remove(userId); r.Ready.Remove(userId); r.Seated.Remove(userId); r.Chairs.Remove(userId);
+            if (!r.Members.Any(m => !IsBot(m))) _state.Rooms.Remove(r.Id);
+            else { if (r.OwnerId == userId) r.OwnerId = r.Members.First(m => !IsBot(m)); ToRoom(r, 173, state, outgoing); }
+        }
+
+        bool IsBot(int userId) => _state.Users.TryGetValue(userId, out var u) && Int(u["typeUser"]) == 2;
+
+        /// <summary>A room starts once every chair is taken by a ready player (a quick match's players are ready as they sit).</summary>
+        void TryStart(Room r, int[] state, List<(int, JsonObject)> outgoing)
+        {
+            if (r.Started || r.Seated.Count < Rooms.Capacity(_state, r) || !r.Seated.All(r.Ready.Contains)) return;
+            r.Started = true;
+            r.StartedAt = DateTime.UtcNow;
+            r.Info["StarterUserId"] = r.OwnerId;
+            ToRoom(r, 159, state, outgoing);
+        }
+
+        /// <summary>The price of the room's chest in its main unit, and whether the user's wallet holds it.</summary>
+        bool CanPay(int userId, JsonObject room)
+        {
+            var chest = _state.Catalog["chest"]["Chests"].AsArray().OfType<JsonObject>().FirstOrDefault(c => Int(c["Id"]) == Int(SafeGet(room, "ChestId")));
+            if (chest == null) return true;
+            var row = _state.Wallets.GetValueOrDefault(userId)?.OfType<JsonObject>().FirstOrDefault(w => Int(w["IdMainUnit"]) == Int(chest["IdMainUnit"]));
+            return row != null && row["Amount"].GetValue<long>() >= Int(chest["Price"]);
         }
 
         /// <summary>Room requests (todo 112-218) and relay of chat (100101), stickers (35) and game messages (1000-99999).</summary>
@@ -271,87 +286,98 @@ namespace GameServer
             var body = Data(msg);
             switch (todo)
             {
-                case 151: // CreateRoom
-                case 161: // QuickMatchRequest: join an open room of the game, or open one
+                case 151: // CreateRoom: the creator enters standing (the client's present says so)
+                case 161: // QuickMatchRequest: sit in an open quick-match room of the game, or open one
                     {
+                        if (todo == 161 && !CanPay(userId, body)) { outgoing.Add((userId, Reply(161, state, 400, "Not Enough Coin"))); break; }
                         Leave(userId, outgoing, state);
                         int gameId = Int(SafeGet(body, "GameId"));
-                        Room r = todo == 161 ? _state.Rooms.Values.FirstOrDefault(x => x.GameId == gameId && !x.Started && x.Members.Count < Capacity(x)) : null;
+                        Room r = todo == 161 ? _state.Rooms.Values.FirstOrDefault(x => x.GameId == gameId && !x.Started && SafeGet(x.Info, "IsQuickMatch")?.ToString() == "true" && x.Seated.Count < Rooms.Capacity(_state, x)) : null;
                         if (r == null)
                         {
                             r = new Room { Id = (int)_state.NextId(), GameId = gameId, OwnerId = userId, Info = body ?? new JsonObject() };
+                            r.Info["IsQuickMatch"] = todo == 161;
                             _state.Rooms[r.Id] = r;
                         }
-                        r.Members.Add(userId);
-                        r.Seated.Add(userId);
-                        ToRoom(r, todo == 161 ? 161 : 151, state, outgoing);
+                        Rooms.Join(r, userId, todo == 161 ? Rooms.FreeChair(_state, r) : 255);
+                        if (todo == 161) { r.Ready.Add(userId); outgoing.Add((userId, Reply(161, state, 200, "OK"))); }
+                        ToRoom(r, todo == 161 ? 153 : 151, state, outgoing);
+                        TryStart(r, state, outgoing);
                         break;
                     }
-                case 153: // CreatePresent: join a room by id
+                case 153: // CreatePresent: join a room by id, standing
                     {
-                        int roomId = Int(SafeGet(body, "IdRoom") ?? SafeGet(body, "RoomId") ?? SafeGet(body, "Id"));
-                        if (!_state.Rooms.TryGetValue(roomId, out var r) || r.Members.Count >= Capacity(r)) { outgoing.Add((userId, Message(todo, state, "RoomNotFound"))); break; }
+                        int roomId = Int(SafeGet(body, "RoomId") ?? SafeGet(body, "IdRoom") ?? SafeGet(body, "Id"));
+                        if (!_state.Rooms.TryGetValue(roomId, out var r) || r.Started) { outgoing.Add((userId, Reply(todo, state, 400, "RoomNotFound"))); break; }
                         if (room != r) Leave(userId, outgoing, state);
-                        if (!r.Members.Contains(userId)) r.Members.Add(userId);
                         r.Viewers.Remove(userId);
+                        if (!r.Members.Contains(userId)) Rooms.Join(r, userId, 255);
                         ToRoom(r, 153, state, outgoing);
                         break;
                     }
                 case 155: case 156: case 157: case 158: // seat / stand up / ready / not ready
-                    if (room == null) { outgoing.Add((userId, Message(todo, state, "NotInRoom"))); break; }
-                    if (todo == 155) room.Seated.Add(userId);
-                    if (todo == 156) { room.Seated.Remove(userId); room.Ready.Remove(userId); }
-                    if (todo == 157) room.Ready.Add(userId);
+                    if (room == null) { outgoing.Add((userId, Reply(todo, state, 400, "NotInRoom"))); break; }
+                    if (todo == 155) Rooms.Seat(room, userId, Rooms.FreeChair(_state, room, Int(SafeGet(body, "ChairNumber"))));
+                    if (todo == 156) Rooms.Seat(room, userId, 255);
+                    if (todo == 157 && room.Seated.Contains(userId)) room.Ready.Add(userId);
                     if (todo == 158) room.Ready.Remove(userId);
                     ToRoom(room, todo, state, outgoing);
-                    if (todo == 157 && !room.Started && room.Members.Count >= 2 && room.Members.All(room.Ready.Contains))
-                    {
-                        room.Started = true;
-                        ToRoom(room, 159, state, outgoing);
-                    }
+                    TryStart(room, state, outgoing);
                     break;
                 case 162: // CancelQuickMatchRequest
                 case 173: // PeresentExitRoom
                     Leave(userId, outgoing, state);
-                    outgoing.Add((userId, Message(todo, state, "Left")));
+                    outgoing.Add((userId, Reply(todo, state, 200, "Left", Rooms.Data(_state, new Room[0]))));
                     break;
-                case 163: // EnterViewerPresent
+                case 163: // EnterViewerPresent: watch a running game
                     {
-                        int roomId = Int(SafeGet(body, "IdRoom") ?? SafeGet(body, "RoomId") ?? SafeGet(body, "Id"));
-                        if (!_state.Rooms.TryGetValue(roomId, out var r)) { outgoing.Add((userId, Message(todo, state, "RoomNotFound"))); break; }
+                        int roomId = Int(SafeGet(body, "RoomId") ?? SafeGet(body, "IdRoom") ?? SafeGet(body, "Id"));
+                        if (!_state.Rooms.TryGetValue(roomId, out var r)) { outgoing.Add((userId, Reply(todo, state, 400, "RoomNotFound"))); break; }
                         r.Viewers.Add(userId);
-                        ToRoom(r, 163, state, outgoing);
+                        outgoing.Add((userId, Reply(163, state, 200, "OK", Rooms.Data(_state, new[] { r }))));
+                        ToRoom(r, 163, state, outgoing, userId);
                         break;
                     }
                 case 164: // ExitViewerPresent
                     if (room != null) { room.Viewers.Remove(userId); ToRoom(room, 164, state, outgoing); }
-                    outgoing.Add((userId, Message(todo, state, "Left")));
+                    outgoing.Add((userId, Reply(todo, state, 200, "Left")));
                     break;
-                case 180: case 182: // AdminSitRobot / FillFullRobot: a bot takes the free seats
-                    if (room == null) break;
+                case 180: case 182: // AdminSitRobot (the bot user named in objectData[1]) / FillFullRobot: bots take the free chairs
+                    if (room == null || room.OwnerId != userId) break;
+                    int asked = SecondInt(msg);
                     foreach (JsonObject bot in _state.Catalog["bots"].AsArray())
                     {
-                        if (room.Members.Count >= Capacity(room)) break;
-                        int bid = bot["UserId"].GetValue<int>();
-                        if (room.Members.Contains(bid)) continue;
-                        room.Members.Add(bid); room.Seated.Add(bid); room.Ready.Add(bid);
+                        int bid = bot["UserId"].GetValue<int>(), chair = Rooms.FreeChair(_state, room, todo == 180 ? Int(SafeGet(body, "ChairNumber")) : 255);
+                        if (chair == 255) break;
+                        if (room.Members.Contains(bid) || todo == 180 && asked != 0 && bid != asked) continue;
+                        Rooms.Join(room, bid, chair); room.Ready.Add(bid);
                         if (todo == 180) break;
                     }
                     ToRoom(room, todo, state, outgoing);
+                    TryStart(room, state, outgoing);
                     break;
-                case 181: // AdminGetUpRobot
-                    if (room == null) break;
-                    var botId = room.Members.LastOrDefault(m => _state.Users.TryGetValue(m, out var u) && Int(u["typeUser"]) == 2);
-                    if (botId != 0) { room.Members.Remove(botId); room.Seated.Remove(botId); room.Ready.Remove(botId); }
+                case 181: // AdminGetUpRobot (the bot user named in objectData[1], else the last bot)
+                    if (room == null || room.OwnerId != userId) break;
+                    int named = SecondInt(msg);
+                    var botId = room.Members.LastOrDefault(m => IsBot(m) && (named == 0 || m == named));
+                    if (botId != 0) { room.Members.Remove(botId); room.Seated.Remove(botId); room.Ready.Remove(botId); room.Chairs.Remove(botId); }
                     ToRoom(room, todo, state, outgoing);
                     break;
-                case 112: case 118: case 120: case 218: // room lookups
+                case 111: case 112: case 120: // a game's open rooms (111, 112) or running rooms (120): the state's hundreds name the game (SocketController's table)
+                    {
+                        int h = state.Length > 0 ? state[0] / 100 : 0;
+                        int gameId = h == 12 ? 1 : h == 14 ? 9 : h == 16 ? 3 : h == 18 ? 5 : h == 20 ? 7 : h == 22 ? 11 : 13 + h - 24;
+                        var list = _state.Rooms.Values.Where(x => x.GameId == gameId && x.Started == (todo == 120) && SafeGet(x.Info, "IsPrivate")?.ToString() != "true").ToList();
+                        outgoing.Add((userId, Message(todo, state, Rooms.Data(_state, list))));
+                        break;
+                    }
+                case 118: case 218: // a room by id, or the running room the user plays in
                     {
                         var r = room;
-                        int roomId = Int(SafeGet(body, "IdRoom") ?? SafeGet(body, "Id"));
+                        int roomId = Int(SafeGet(body, "Id") ?? SafeGet(body, "RoomId"));
                         if (roomId != 0) _state.Rooms.TryGetValue(roomId, out r);
                         if (todo == 218 && r == null) r = _state.Rooms.Values.FirstOrDefault(x => x.Started && x.Members.Contains(userId));
-                        outgoing.Add((userId, r != null ? Message(todo, state, RoomInfo(r)) : Message(todo, state, "RoomNotFound")));
+                        outgoing.Add((userId, r != null ? Message(todo, state, Rooms.Data(_state, new[] { r })) : Reply(todo, state, 400, "RoomNotFound")));
                         break;
                     }
                 default:
@@ -365,14 +391,6 @@ namespace GameServer
                         }
                     break;
             }
-        }
-
-        int Capacity(Room r)
-        {
-            var max = SafeGet(r.Info, "MaxPlayerNumber");
-            if (max != null) return Math.Max(1, Int(max));
-            var g = _state.Catalog["game"]["Games"].AsArray().OfType<JsonObject>().FirstOrDefault(x => Int(x["Id"]) == r.GameId);
-            return g != null ? Int(g["PlayerNumber"]) : 4;
         }
 
         static JsonNode SafeGet(JsonObject o, string name) => ServerState.Get(o, name);

@@ -62,7 +62,7 @@ namespace GameServer
                 {
                     var len = new JsonObject { ["Id"] = i, ["GameId"] = i, ["LengthTime"] = 30, ["MinLengthTime"] = 10, ["MaxLengthTime"] = 60, ["BotMinLengthTime"] = 2, ["BotMaxLengthTime"] = 5, ["FirstLengthTime"] = 30, ["EveryActionLengthTime"] = 15, ["EndTurnLengthTime"] = 5, ["EndRoundLengthTime"] = 5 };
                     games.Add(new JsonObject { ["Id"] = i, ["Name"] = name, ["GameMode"] = mode, ["DifficultyGrade"] = 1, ["PlayerNumber"] = players, ["GameType"] = 1, ["GameRound"] = 1, ["Icon"] = $"games/{gid}.png", ["Background"] = $"games/{gid}_bg.png", ["Banner"] = $"games/{gid}_banner.png", ["State"] = 1, ["Priority"] = prio, ["Chest"] = 1, ["gameLengths"] = new JsonArray(len) });
-                    rooms.Add(new JsonObject { ["Id"] = i, ["GameId"] = i, ["RoomLevel"] = 1, ["IsPrivate"] = false, ["IsChat"] = true, ["IsVoice"] = false, ["IsShow"] = true, ["MinPlayerNumber"] = Math.Min(players, 2), ["MaxPlayerNumber"] = players, ["GameMode"] = mode, ["DifficultyGrade"] = 1, ["GameType"] = 1, ["GameRound"] = 1, ["ChestId"] = 1, ["GameLengthId"] = i, ["IsBot"] = mode == 2, ["IsQuickMatch"] = true, ["StarterChairNum"] = 0 });
+                    rooms.Add(new JsonObject { ["Id"] = i, ["GameId"] = i, ["RoomLevel"] = 1, ["IsPrivate"] = false, ["IsChat"] = true, ["IsVoice"] = false, ["IsShow"] = true, ["MinPlayerNumber"] = 1 << Math.Min(players, 2), ["MaxPlayerNumber"] = 1 << players, ["GameMode"] = mode, ["DifficultyGrade"] = 1, ["GameType"] = 1, ["GameRound"] = 1, ["ChestId"] = 1, ["GameLengthId"] = i, ["IsBot"] = mode == 2, ["IsQuickMatch"] = true, ["StarterChairNum"] = 0 });
                     quick.Add(new JsonObject { ["Id"] = i, ["GameId"] = i, ["BaseTimeToStartWithBot"] = 20, ["TimeToStartWithBotPerUserCount"] = 5, ["BaseTimeToAddAhumanBot"] = 10, ["TimeToAddAhumanBotPerUserCount"] = 5, ["CalculateTimesBaseOnUserInThisGame"] = true, ["RegionConsider"] = false, ["PlatformConsider"] = false, ["MinUserLevel"] = 0, ["MaxUserLevel"] = 1000 });
                     chestGames.Add(new JsonObject { ["Id"] = i, ["GameId"] = i, ["ChestId"] = 1 });
                 }
@@ -189,5 +189,10 @@ namespace GameServer
         public readonly List<int> Members = new List<int>();
         public readonly HashSet<int> Ready = new HashSet<int>(), Seated = new HashSet<int>(), Viewers = new HashSet<int>();
         public bool Started;
+        /// <summary>Each member's chair (255: standing), when each entered, when the room was made and started.</summary>
+        public readonly Dictionary<int, int> Chairs = new Dictionary<int, int>();
+        public readonly Dictionary<int, DateTime> Entered = new Dictionary<int, DateTime>();
+        public DateTime Created = DateTime.UtcNow;
+        public DateTime? StartedAt;
     }
 }

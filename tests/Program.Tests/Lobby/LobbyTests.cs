@@ -2,6 +2,7 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using Program.Tests.Start;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Program.Tests.Lobby
@@ -34,6 +35,34 @@ namespace Program.Tests.Lobby
                 info.CloseButtonClick();
                 EngineHost.RunUntil(() => false, 30);
             }
+        }
+    
+        // The player opens a game's info card from the grid.
+        PanelGameInfo OpenInfo(string name)
+        {
+            Assert.True(EngineHost.RunUntil(() => Tile(name), Frames));
+            Tile(name).ButtonClick();
+            Assert.True(EngineHost.RunUntil(() => Logged("GameInfo:" + name + ":Start"), Frames));
+            EngineHost.Step();
+            return Panel<PanelGameInfo>();
+        }
+
+        [Fact]
+        public void N3_quick_match_waits_in_the_lobby_fills_with_bots_and_loads_the_game_scene()
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            PanelGameInfo info = OpenInfo("Backgammon");
+            Panel<PanelQuickMatch>().WaitTimeToFillFullBot = 1f;
+            Assert.True(EngineHost.RunUntil(() => NetworkConnectionCheck.Instance.IsOnline, Frames));
+            info.onlineButton.onClick.Invoke();
+            Assert.True(Shows(PanelType.PanelQuickMatch130));
+            // The game's scene loads and the social UI is hidden over it.
+            Assert.True(EngineHost.RunUntil(() => SceneManager.GetSceneByName("Backgammon").IsValid() && !UiManager.Instance.gameObject.activeSelf, Frames));
+            GamesManager games = SelvoroManager.Instance.gamesManager;
+            Assert.Equal(2, games.ActiveRoom.Presents.Count);
+            Assert.Same(games.ActiveRoom, games.ActiveGame.room);
+            Assert.NotNull(Object.FindFirstObjectByType<backgamon_manager>());
         }
     }
 }
