@@ -192,5 +192,10 @@ namespace GameServer
         public readonly List<int> Members = new List<int>();
         public readonly HashSet<int> Ready = new HashSet<int>(), Seated = new HashSet<int>(), Viewers = new HashSet<int>();
         public bool Started;
+        /// <summary>Each member's chair (255: standing), when each entered, when the room was made and started.</summary>
+        public readonly Dictionary<int, int> Chairs = new Dictionary<int, int>();
+        public readonly Dictionary<int, DateTime> Entered = new Dictionary<int, DateTime>();
+        public DateTime Created = DateTime.UtcNow;
+        public DateTime? StartedAt;
     }
 }
