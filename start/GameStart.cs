@@ -40,6 +40,7 @@ namespace ProgramStart
         static readonly string[] SceneTable =
         {
             "Dooz:TikTokToeManager,TikTokToeLoading",
+            "Mensch:MenschManager,MenschLoading",
         };
 
         /// <summary>The engine's paths (the player's data under dataFolder), the Resources root and the settings assets.</summary>

@@ -34,6 +34,7 @@ public class MenschNetwork : MonoBehaviour
     readonly List<int> Todos = new()
     {
         (int)ObjectForSend.TodoEnum.Mencsh_ActionTakeDiceConfirmFromServer,
+        (int)ObjectForSend.TodoEnum.Mencsh_StartGameFromServer,
         (int)ObjectForSend.TodoEnum.Mencsh_ActionConfirmFromServer,
         (int)ObjectForSend.TodoEnum.Mencsh_EndGameFromServer,
         (int)ObjectForSend.TodoEnum.Mencsh_PlayerDidnotPlay

@@ -145,5 +145,65 @@ namespace Program.Tests.BoardGames
             Assert.True(EngineHost.RunUntil(() => m.VectoryPanel.activeSelf && m.vectory.ExitBTN.activeSelf, Frames));
             Assert.Equal(m.OfflineLogic.FinishGame == 0 ? "شما بردید" : "شما باختید", m.vectory.StateText.text);
         }
+
+        [Fact]
+        public void G12_mensch_offline_against_a_bot_to_the_ranking()
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            OpenOffline("Mensch", players: 2);
+            EngineHost.FixedStep = 0.1f;
+            MenschManager m = null;
+            Assert.True(EngineHost.RunUntil(() => (m = MenschManager.head) != null && m.GamePanel.activeSelf, Frames));
+            Assert.Equal(2, m.logic.players.Count);
+            Assert.True(m.players[1].Offline_Bot);
+            // The player rolls when the dice is theirs and moves the first nut it lets move; the bot plays its seat.
+            for (int step = 0; step < 20000 && !m.VictoryPanel.finishgame; step++)
+            {
+                if (m.Turn == 0 && m.Dice.DiceValue == 0 && !m.Dice.DiceBlocker.activeSelf) m.Dice.ClickeDice();
+                else if (m.Turn == 0 && m.players[0].Nuts.Find(n => n.CanMove) is MenschNut nut) nut.OnClick();
+                EngineHost.Step();
+            }
+            Assert.True(m.VictoryPanel.finishgame && m.logic.FinishGame && m.VictoryPanel.gameObject.activeSelf);
+            // The board shows where the rules put every nut: on its path, or at its start after a capture.
+            foreach (MenschLogicNut n in m.logic.Nuts)
+            {
+                MenschNut view = m.Nuts[n.List_Index];
+                Assert.Equal(n.inBoard ? view.Myplayer.Nuts_Path[n.Myplayer.Nuts_Path.IndexOf(n.My_Cell)] : view.DefultCell, view.My_Cell);
+            }
+            Assert.Equal(m.logic.Winner_Chairnumber, m.logic.players[0].index);
+            Assert.All(m.players[m.logic.Winner_Chairnumber].Nuts, n => Assert.True(n.Win));
+        }
+
+        // The eight nuts of two seats as the server reports them: at their start, but those named on the path
+        // (nut -> path position) and those allowed to move.
+        static List<MenschLogicNut_DataForSend> Nuts(Dictionary<int, int> onPath, params int[] canMove) => Enumerable.Range(0, 8).Select(k =>
+            new MenschLogicNut_DataForSend { Nutindex = k % 4, Defult_Cell_Index = 10 * (k / 4) - 1, inBoard = onPath.ContainsKey(k), CanMove = canMove.Contains(k),
+                My_Cell_Index = onPath.TryGetValue(k, out int at) ? (10 * (k / 4) + at) % 40 : 10 * (k / 4) - 1, My_Cell_PlayerList_Index = onPath.GetValueOrDefault(k, -1) }).ToList();
+
+        [Fact]
+        public void G12_mensch_online_the_servers_move_confirmations_move_the_nuts()
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            OpenOnline("Mensch");
+            Assert.True(EngineHost.RunUntil(() => ClientSent(1740), Frames));
+            MenschManager m = MenschManager.head;
+            var none = new Dictionary<int, int>();
+            ServerSends(1701, 1810, new MenschAction { RoomId = 77, Turn = 0, Dice = 0, NutIndex = -1, Nuts_Data = Nuts(none) }, Turn(0));
+            Assert.True(EngineHost.RunUntil(() => m.network.Turn == 0 && m.Dice.image.sprite == m.Dice.Sprites[0], Frames));
+            m.Dice.ClickeDice();
+            Assert.True(EngineHost.RunUntil(() => ClientSent(1702), Frames));
+            ServerSends(1703, 1810, new MenschAction { RoomId = 77, Turn = 0, Dice = 6, NutIndex = -1, Nuts_Data = Nuts(none, 0, 1, 2, 3) }, Turn(0));
+            Assert.True(EngineHost.RunUntil(() => m.Nuts[0].CanMove && m.Dice.DiceEnded, Frames));
+            m.Nuts[0].OnClick();
+            Assert.True(EngineHost.RunUntil(() => ClientSent(1704), Frames));
+            // The server confirms the player's nut entering the board, then the other seat's.
+            ServerSends(1706, 1810, new MenschAction { RoomId = 77, Turn = 1, Dice = 6, NutIndex = 0, Nuts_Data = Nuts(new Dictionary<int, int> { [0] = 0 }) }, Turn(1));
+            Assert.True(EngineHost.RunUntil(() => m.Nuts[0].My_Cell == m.players[0].Nuts_Path[0], Frames));
+            ServerSends(1706, 1810, new MenschAction { RoomId = 77, Turn = 1, Dice = 6, NutIndex = 4, Nuts_Data = Nuts(new Dictionary<int, int> { [0] = 0, [4] = 0 }) }, Turn(1));
+            Assert.True(EngineHost.RunUntil(() => m.Nuts[4].My_Cell == m.players[1].Nuts_Path[0], Frames));
+            Assert.Equal(m.players[0].Nuts_Path[0], m.Nuts[0].My_Cell);
+        }
     }
 }
