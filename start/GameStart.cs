@@ -45,6 +45,7 @@ namespace ProgramStart
         {
             "Dooz:TikTokToeManager,TikTokToeLoading",
             "Backgammon:backgamon_manager,backgamon_network",
+            "Mensch:MenschManager,MenschLoading",
         };
 
         /// <summary>The engine's paths (the player's data under dataFolder), the Resources root and the settings assets.</summary>
