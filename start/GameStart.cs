@@ -41,6 +41,26 @@ namespace ProgramStart
         {
         };
 
+        // What a scene object holds beyond its own class: "Class.field:Class,Class" puts those components on the GameObject
+        // in that field of the scene's Class (the object of a prefab field is kept with the prefabs).
+        static readonly string[] HeldTable =
+        {
+            "MainMenuPanel.shopPanel:SimpleShopManager", "SimpleShopManager.shopItemPrefab:ItemManager",
+            "MainMenuPanel.coinLabelText:CurrencyTargetUI",
+            "MainMenuPanel.dailyRewardPanel:DailyRewardPanel", "DailyRewardPanel.videoAdsPanel:VideoAdsPanel",
+        };
+
+        // The game's static fields that hold for one launch only (Class.field).
+        const string LaunchGuards = "SelvoroAttributionAutoInstall.attempted PanelFirstLoadingLoadGameData.attributionSyncedUserId";
+
+        // A scene component's inspector values (its lists' entries), as JSON: "Class:{...}".
+        static readonly string[] SceneData =
+        {
+            "SimpleShopManager:{\"categories\":[{\"name\":\"Coins\",\"categoryId\":1},{\"name\":\"Gems\",\"categoryId\":2}]}",
+            "VideoAdsPanel:{\"videoAdsElements\":[{},{},{},{},{}]}",
+            "CurrencyAnimationManager:{\"currencyItems\":[{\"currencyType\":0},{\"currencyType\":1},{\"currencyType\":2}]}",
+        };
+
         /// <summary>The engine's paths (the player's data under dataFolder), the Resources root and the settings assets.</summary>
         public static void Configure(string dataFolder)
         {
@@ -51,7 +71,7 @@ namespace ProgramStart
             foreach (string file in Directory.GetFiles(Path.Combine(shipped, "Settings"), "*.json"))
             {
                 string name = Path.GetFileNameWithoutExtension(file);
-                Type type = game.GetTypes().First(t => typeof(ScriptableObject).IsAssignableFrom(t)
+                Type type = game.GetTypes().Concat(typeof(PelteRex.Domain.Attribution.AttributionConfig).Assembly.GetTypes()).First(t => typeof(ScriptableObject).IsAssignableFrom(t)
                     && (t.Name == name || t.GetCustomAttribute<CreateAssetMenuAttribute>()?.fileName == name));
                 ScriptableObject asset = ScriptableObject.CreateInstance(type);
                 JsonUtility.FromJsonOverwrite(File.ReadAllText(file), asset);
@@ -67,15 +87,22 @@ namespace ProgramStart
         {
             EngineHost.Install();
             adjustNetwork?.Invoke(Asset<NetworkConfigAsset>());
+            // Each start is a launch: the once-a-launch guards start clear, as after Unity's domain reload.
+            foreach (string[] guard in LaunchGuards.Split(' ').Select(g => g.Split('.')))
+            {
+                FieldInfo f = game.GetTypes().First(t => t.Name == guard[0]).GetField(guard[1], BindingFlags.Static | BindingFlags.NonPublic);
+                f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+            }
             RunInitializers(false);
             roots.Clear();
             prefabs = new GameObject("[Prefabs]");
             prefabs.SetActive(false);
             Root("Main Camera", typeof(Camera)).tag = "MainCamera";
             Root("EventSystem", typeof(EventSystem));
-            foreach (Type t in new[] { typeof(AnalyticsManager), typeof(SelvoroManager), typeof(SoundManager), typeof(PopupSoundManager),
+            foreach (Type t in new[] { typeof(AnalyticsManager), typeof(AdiveryManager), typeof(SelvoroManager), typeof(SoundManager), typeof(PopupSoundManager),
                 typeof(PopupManager), typeof(SocketBootstrap), typeof(NetworkConnectionCheck), typeof(InboxRedDotManager), typeof(InboxBannerAutoShower) })
                 Root(t.Name, t);
+            Given(Root("CurrencyAnimationManager", typeof(RectTransform), typeof(CurrencyIconPool), typeof(CurrencyAnimationManager)).GetComponent<CurrencyAnimationManager>());
             GameObject canvas = Root("Canvas", typeof(RectTransform), typeof(Canvas), typeof(UiManager));
             var panels = new List<PanelBase>();
             foreach (string[] entry in PanelTable.Split(' ').Select(e => e.Split(':')))
@@ -90,6 +117,7 @@ namespace ProgramStart
             UiManager ui = canvas.GetComponent<UiManager>();
             ui.Panels = panels.ToArray();
             ui.FirstShowingPanel = PanelType.PanelFirstLoading10;
+            Hold();
             var queue = new Queue<Component>(roots.SelectMany(r => r.GetComponentsInChildren<MonoBehaviour>(true)));
             while (queue.Count > 0) { Component c = queue.Dequeue(); Wire(c, c, queue, 0); }
             ShapeMainMenu(ui.Panels.OfType<MainMenuPanel>().First());
@@ -192,7 +220,34 @@ namespace ProgramStart
                         f.SetValue(target, Reference(type, f.Name, owner, queue));
                     else if (value != null && depth < 3 && type.IsClass && type.IsSerializable && !type.IsArray && !type.IsGenericType && type != typeof(string))
                         Wire(value, owner, queue, depth + 1);
+                    else if (value is System.Collections.IList list && depth < 3)
+                        foreach (object e in list)
+                            if (e != null && !(e is UObject) && !(e is string) && e.GetType().IsClass && e.GetType().IsSerializable) Wire(e, owner, queue, depth + 1);
                 }
+        }
+
+        static void Hold()
+        {
+            foreach (string[] entry in HeldTable.Select(e => e.Split(':')))
+            {
+                string[] at = entry[0].Split('.');
+                Component owner = roots.SelectMany(r => r.GetComponentsInChildren<Component>(true)).FirstOrDefault(c => c.GetType().Name == at[0]);
+                object held = owner ? owner.GetType().GetField(at[1], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(owner) : null;
+                GameObject go = held as GameObject ?? (held as Component)?.gameObject;
+                if (!go) continue;
+                if (at[1].ToLowerInvariant().Contains("prefab")) go.transform.SetParent(prefabs.transform, false);
+                foreach (string t in entry[1].Split(',')) Given(Add(go, game.GetType(t, true)));
+            }
+        }
+
+        // Gives a component its inspector values from SceneData, then the engine's placeholders within them.
+        static Component Given(Component c)
+        {
+            string json = SceneData.FirstOrDefault(e => e.StartsWith(c.GetType().Name + ":"));
+            if (json == null) return c;
+            JsonUtility.FromJsonOverwrite(json.Substring(c.GetType().Name.Length + 1), c);
+            engine.GetType("UnityEngine.Placeholders").GetMethod("Fill", BindingFlags.Static | BindingFlags.NonPublic, new[] { typeof(Component) }).Invoke(null, new object[] { c });
+            return c;
         }
 
         // What the main menu's scene objects hold without art: each tab toggle its three graphics (the icon is the

@@ -46,6 +46,11 @@ public class AdiveryModel
 
     public void OnRewardedClosed(object caller, AdiveryReward reward)
     {
+        // The SDK reports no amount for a rewarded impression; the hub still counts it.
+        _ = PelteRex.Domain.Attribution.SelvoroTracker.TrackAdRevenue(new PelteRex.Domain.Attribution.AdRevenueEvent
+        {
+            revenue = 0m, currency = "USD", adNetwork = "Adivery", adFormat = "rewarded", placement = PLACEMENT_ID
+        });
     }
 
     public void OnRewardedLoaded(object caller, string placementId)

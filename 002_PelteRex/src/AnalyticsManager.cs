@@ -84,6 +84,7 @@ public class AnalyticsManager : MonoBehaviour
         // Null-conditional calls let either service be absent without checks at the call site.
         gameAnalyticsService?.LogEvent(eventName, parameters);
         metaBaseService?.LogEvent(eventName, parameters);
+        _ = PelteRex.Domain.Attribution.SelvoroTracker.TrackEvent(eventName, parameters);
     }
 
     #region Scheduled Interval Sender

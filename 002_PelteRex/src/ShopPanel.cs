@@ -182,7 +182,8 @@ public class ShopPanel : MonoBehaviour
         Vector3? fireworksAt = element == null ? null : element.itemGameObject.transform.position;
         var result = await ShopPurchaseGrant.PurchaseAndGrantAsync(
             item,
-            fireworksAt);
+            fireworksAt,
+            animateBalance: true);
         if (result == null || !result.Success)
         {
             SelvoroLog.Warning($"Purchase failed: {result?.Error}");

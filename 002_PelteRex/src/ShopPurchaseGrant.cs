@@ -12,8 +12,12 @@ public static class ShopPurchaseGrant
     /// </summary>
     public static async Task<StoreOperationResult<PurchaseResult>> PurchaseAndGrantAsync(MainUnitShopItem shopItem,Vector3? animationFromWorld,
         bool showSuccessPopup = true,
-        string diagnosticTraceId = null)
+        string diagnosticTraceId = null,
+        bool animateBalance = true)
     {
+        // Without the balance animation no icons fly from the item.
+        if(!animateBalance)
+            animationFromWorld = null;
         // Each call gets its own trace id unless the caller gave one.
         diagnosticTraceId = string.IsNullOrEmpty(diagnosticTraceId)
             ? Guid.NewGuid().ToString("N")
@@ -235,6 +239,8 @@ public static class ShopPurchaseGrant
         }
         else if(initResult.ErrorCode == 1806)
         {
+            // The existing row is the one this client order id opened, so verify finds it by that id.
+            serverOrderId = clientOrderId;
             SelvoroLog.Warning($"Grant init skipped: orderId already exists; verifying existing row.");
         }
         else
@@ -317,6 +323,11 @@ public static class ShopPurchaseGrant
         }
 
         SelvoroLog.Log($"[Shop] verify http=200 state={verifyResult.Value.state}");
+        _ = PelteRex.Domain.Attribution.SelvoroTracker.TrackPurchase(new PelteRex.Domain.Attribution.PurchaseEvent
+        {
+            transactionId = verifyResult.Value.transactionId.ToString(), productId = verifyResult.Value.productId ?? expectedSku,
+            price = shopItem?.CurrencyPrice ?? 0, currency = "IRT"
+        });
         await ApplySuccessUiAsync(shopItem, animationFromWorld, showSuccessPopup, bumpLocalIfUnchanged: false);
         return true;
     }

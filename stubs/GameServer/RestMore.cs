@@ -227,6 +227,7 @@ namespace GameServer
             {
                 var item = S.Catalog["market"]["mainItems"].AsArray().FirstOrDefault(i => Int(i["id"]) == Int(r.F("mainShopItemId")));
                 if (item == null) return Err(404, 3004, "Shop item not found");
+                if (r.F("orderId") != null && S.Transactions.Any(x => x["orderId"]?.ToString() == r.F("orderId").ToString())) return Err(409, 1806, "Order already exists");
                 var t = new JsonObject { ["transactionId"] = S.NextId(), ["orderId"] = r.F("orderId")?.ToString() ?? Guid.NewGuid().ToString("N"), ["productId"] = Clone(item["productId"]), ["marketPlatformId"] = Clone(r.F("marketPlatformId")), ["basePrice"] = Clone(item["basePrice"]), ["userId"] = r.Me, ["itemId"] = Int(item["id"]), ["state"] = 1 };
                 S.Transactions.Add(t);
                 return Clone(t);

@@ -28,6 +28,7 @@ namespace UnityEngine
             return f.IsPublic || f.IsDefined(typeof(SerializeField), true);
         }
 
+        /// <summary>Also the start's, after it has given a scene component its inspector values.</summary>
         internal static void Fill(Component c)
         {
             if (c.GetType().Assembly == engine) return;
@@ -43,6 +44,9 @@ namespace UnityEngine
                 if (value == null) f.SetValue(target, value = Make(f.FieldType, f.Name, owner, depth));
                 else if (value is Object o && !o) f.SetValue(target, Make(f.FieldType, f.Name, owner, depth));
                 else if (IsPlainSerializable(f.FieldType)) Fill(value, owner, depth + 1);
+                else if (value is IList list && !(list is Array a && a.Rank > 1))
+                    for (int i = 0; i < list.Count; i++)
+                        if (list[i] != null && IsPlainSerializable(list[i].GetType())) Fill(list[i], owner, depth + 1);
             }
         }
 

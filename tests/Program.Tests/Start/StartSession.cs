@@ -46,6 +46,7 @@ namespace Program.Tests.Start
                 local.WebApi.Port = s.WebApiPort.ToString();
                 local.Socket.Port = s.SocketPort.ToString();
                 local.Asset.Port = s.AssetPort.ToString();
+                local.Analytics.Port = s.WebApiPort.ToString();
             });
         }
 

@@ -146,7 +146,9 @@ namespace PelteRex.Domain.Attribution
         AttributionStatusSnapshot status = await SelvoroTracker.InitializeAsync(
           config,
           providers,
-          initialConsent != null ? initialConsent.Snapshot() : null,
+          // The player's stored decision outlives a start: the inspector's defaults never replace it.
+          SelvoroAttributionConsentGate.HasStoredDecision() ? SelvoroAttributionConsentGate.Resolve(null)
+            : initialConsent != null ? initialConsent.Snapshot() : null,
           store,
           dispatcher,
           logger).ConfigureAwait(false);

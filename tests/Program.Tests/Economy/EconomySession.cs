@@ -1,0 +1,48 @@
+using System.Linq;
+using System.Text.Json.Nodes;
+using PelteRex.Domain.StoreCore;
+using Program.Tests.Start;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests.Economy
+{
+    // The start's session with the player's ways into the shop, and what the wallet holds here and on the server.
+    public abstract class EconomySession : StartSession
+    {
+        public override void Dispose()
+        {
+            FakePurchaseProvider.Paid = false;
+            base.Dispose();
+        }
+
+        protected static MainMenuPanel Menu => UiManager.Instance.Panels.OfType<MainMenuPanel>().First();
+
+        // The shop's rows as drawn (the prefab itself excluded).
+        protected static ItemManager[] Rows() => Object.FindObjectsByType<ItemManager>(FindObjectsSortMode.None)
+            .Where(r => r.BoundShopItem != null && r.gameObject.activeInHierarchy).ToArray();
+
+        protected static bool Showing(string text) => Object.FindObjectsByType<TMP_Text>(FindObjectsSortMode.None)
+            .Any(t => t.gameObject.activeInHierarchy && t.text == text);
+
+        protected long Wallet(int unit)
+        {
+            lock (server.State.Gate)
+                return server.State.Wallets[SelvoroManager.Instance.userData.user.Id].OfType<JsonObject>()
+                    .Where(r => (int)r["IdMainUnit"] == unit).Select(r => (long)r["Amount"]).FirstOrDefault();
+        }
+
+        protected static long Local(int unit) => SelvoroManager.Instance.userData.userMainUnit.FirstOrDefault(u => u.IdMainUnit == unit)?.Amount ?? 0;
+
+        // The shop tab, then the coin pack's buy button; paid or not as the test says.
+        protected static void BuyCoins(bool paid = true, string toast = "خرید با موفقیت انجام شد !")
+        {
+            Menu.shopButton.isOn = true;
+            Assert.True(EngineHost.RunUntil(() => Rows().Length == 2, Frames));
+            FakePurchaseProvider.Paid = paid;
+            Rows().Single(r => r.BoundShopItem.ProductId == "coin_5000").buyButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Showing(toast), Frames));
+        }
+    }
+}
