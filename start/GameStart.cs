@@ -33,7 +33,11 @@ namespace ProgramStart
             + "PanelProfileReferralCode208:UserProfileReferralCodePanel People:PanelPeopel PanelViewProfile:PanelViewProfile "
             + "Help:PanelSupport PanelContact:ContactPanel Panel_Setting:PanelSettingApplication Panel_SoundSetting:PanelSoundSetting "
             + "Panel_LanguageSetting:PanelLanguageSetting Store:PanelStore Achivement:PanelAchivement PanelListTicket:PanelTicketList "
-            + "PanelCreateTicket:PanelCreateTicket";
+            + "PanelCreateTicket:PanelCreateTicket ChatRoom:SocialUIManager";
+
+        // Fields of an engine type on whose object (or, for a prefab, its copies) the code asks for a component: "Class.field:Component".
+        const string HeldTable = "ChatPageController.myMessagePrefab:UIKit.Samples.ChatCell ChatPageController.otherMessagePrefab:UIKit.Samples.ChatCell "
+            + "ChatPageController.profileImage:ProfileImage ChatPageController.scrollToBottomButton:UnityEngine.UI.Button ConversationUIItem.avatarImage:ProfileImage";
 
         // The games' scenes, loaded by name (the catalog's game name): each scene's root objects, one per class, as
         // "SceneName:Class,Class"; the classes' references are wired as the first scene's are.
@@ -90,6 +94,8 @@ namespace ProgramStart
             UiManager ui = canvas.GetComponent<UiManager>();
             ui.Panels = panels.ToArray();
             ui.FirstShowingPanel = PanelType.PanelFirstLoading10;
+            // The direct-message socket events' handler, a scene object beside the chat panel it hands them to.
+            Root(nameof(SocketChatManager), typeof(SocketChatManager));
             var queue = new Queue<Component>(roots.SelectMany(r => r.GetComponentsInChildren<MonoBehaviour>(true)));
             while (queue.Count > 0) { Component c = queue.Dequeue(); Wire(c, c, queue, 0); }
             ShapeMainMenu(ui.Panels.OfType<MainMenuPanel>().First());
@@ -183,6 +189,14 @@ namespace ProgramStart
             for (Type t = target.GetType(); t != null && t.Assembly != engine && t != typeof(object); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
+                    string held = HeldTable.Split(' ').FirstOrDefault(e => e.StartsWith(t.Name + "." + f.Name + ":"));
+                    if (held != null)
+                    {
+                        string name = held.Split(':')[1];
+                        Component c = Reference(game.GetType(name) ?? engine.GetType(name, true), f.Name, owner, queue, true);
+                        f.SetValue(target, f.FieldType == typeof(GameObject) ? c.gameObject : c);
+                        continue;
+                    }
                     if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.FieldType.Assembly == engine) continue;
                     object value = f.GetValue(target);
                     Type type = f.FieldType;
@@ -215,9 +229,9 @@ namespace ProgramStart
 
         static ScriptableObject Asset(Type type) => assets.GetValueOrDefault(type);
 
-        static Component Reference(Type type, string field, Component owner, Queue<Component> queue)
+        static Component Reference(Type type, string field, Component owner, Queue<Component> queue, bool own = false)
         {
-            Component found = roots.SelectMany(r => r.GetComponentsInChildren<Component>(true)).FirstOrDefault(type.IsInstanceOfType);
+            Component found = own ? null : roots.SelectMany(r => r.GetComponentsInChildren<Component>(true)).FirstOrDefault(type.IsInstanceOfType);
             if (found) return found;
             bool prefab = field.ToLowerInvariant().Contains("prefab");
             var go = new GameObject(prefab ? type.Name : field, typeof(RectTransform));

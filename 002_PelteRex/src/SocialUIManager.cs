@@ -10,7 +10,7 @@ using UnityEngine.UI;
 /// keeps the rows in step with the chat: a new or changed conversation or message moves its row to
 /// the top, a peer who left is marked, and a deleted conversation loses its row.
 /// </summary>
-public class SocialUIManager : MonoBehaviour
+public class SocialUIManager : PanelBase
 {
     public ChatPageController chatPageController;
     [SerializeField] private Transform conversationContainer;

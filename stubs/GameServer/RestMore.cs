@@ -81,6 +81,7 @@ namespace GameServer
             c["LastMessageId"] = last == null ? null : Long(last["Id"]);
             c["UnreadCount"] = msgs.Count(m => Long(m["Id"]) > read && Int(m["SenderId"]) != me);
             c["IsBlocked"] = other != 0 && Blocked(me, other);
+            c["PeerLeft"] = c["Type"]?.ToString() == "PrivateChat" && members.Count < 2;
             c.Remove("members"); c.Remove("read");
             return c;
         }
@@ -88,6 +89,7 @@ namespace GameServer
         static object PostMessage(Req r, long convId, long? roomId)
         {
             if (!S.Messages.ContainsKey(convId)) return Err(404, 7004, "Conversation not found");
+            if (roomId == null && Conversation(convId, r.Me)["PeerLeft"].GetValue<bool>()) return Err(409, 2022, "The other member left the conversation");
             var u = U(r.Me);
             var m = new JsonObject
             {
@@ -96,7 +98,18 @@ namespace GameServer
                 ["sticker"] = r.F("stickerId") != null ? new JsonObject { ["stickerId"] = Int(r.F("stickerId")) } : null, ["SentAt"] = Now, ["IsDeleted"] = false
             };
             S.Messages[convId].Add(m);
+            if (roomId == null) PushToMembers(convId, r.Me, 100151, m);
             return Clone(m);
+        }
+
+        /// <summary>Sends the connected users their server messages (set by the server when its socket starts).</summary>
+        public static Action<int, JsonObject> Push;
+
+        /// <summary>A message's change to the conversation's other members, over the socket (UpdateMessage, SendMessageFromServer).</summary>
+        static void PushToMembers(long convId, int me, int todo, JsonObject m)
+        {
+            foreach (JsonNode member in S.Conversations[convId]["members"].AsArray())
+                if (Int(member) != me) Push?.Invoke(Int(member), SocketHub.Message(todo, null, m.DeepClone()));
         }
 
         static JsonObject Calendar(int me)
@@ -464,10 +477,10 @@ namespace GameServer
                 int other = Int(r.F("userId"));
                 if (U(other) == null) return Err(404, 2004, "User not found");
                 if (Blocked(other, r.Me)) return Err(409, 2102, "Blocked");
-                var found = S.Conversations.FirstOrDefault(c => c.Key > 0 && c.Value["Type"]?.ToString() == "Private" && c.Value["members"].AsArray().Select(Int).OrderBy(x => x).SequenceEqual(new[] { r.Me, other }.OrderBy(x => x)));
+                var found = S.Conversations.FirstOrDefault(c => c.Key > 0 && c.Value["Type"]?.ToString() == "PrivateChat" && c.Value["members"].AsArray().Select(Int).OrderBy(x => x).SequenceEqual(new[] { r.Me, other }.OrderBy(x => x)));
                 if (found.Value != null) return Conversation(found.Key, r.Me);
                 long id = S.NextId();
-                S.Conversations[id] = new JsonObject { ["Id"] = id, ["Type"] = "Private", ["TypeId"] = 1, ["GameId"] = Int(r.F("gameId")), ["RoomId"] = Long(r.F("roomId")), ["RegisterDateTime"] = Now, ["members"] = new JsonArray(r.Me, other), ["read"] = new JsonObject() };
+                S.Conversations[id] = new JsonObject { ["Id"] = id, ["Type"] = "PrivateChat", ["TypeId"] = 1, ["GameId"] = Int(r.F("gameId")), ["RoomId"] = Long(r.F("roomId")), ["RegisterDateTime"] = Now, ["members"] = new JsonArray(r.Me, other), ["read"] = new JsonObject() };
                 S.Messages[id] = new List<JsonObject>();
                 return Conversation(id, r.Me);
             });
@@ -479,6 +492,7 @@ namespace GameServer
                 if (mine != null) members.Remove(mine);
                 bool all = members.Count == 0;
                 if (all) { S.Conversations.Remove(r.L("id")); S.Messages.Remove(r.L("id")); }
+                foreach (JsonNode m in all ? new JsonArray() : members) Push?.Invoke(Int(m), SocketHub.Message(100112, null, Conversation(r.L("id"), Int(m))));
                 return new JsonObject { ["deletedForEveryone"] = all };
             });
             Get(app, "/api/v2/conversations/{id}/messages", r =>
@@ -495,6 +509,7 @@ namespace GameServer
                 var m = S.Messages.GetValueOrDefault(r.L("id"))?.FirstOrDefault(x => Long(x["Id"]) == r.L("mid") && Int(x["SenderId"]) == r.Me);
                 if (m == null) return Err(404, 7005, "Message not found");
                 m["Body"] = Clone(r.F("newBody")); m["ModifiedAt"] = Now;
+                PushToMembers(r.L("id"), r.Me, 100102, m);
                 return Clone(m);
             });
             Del(app, "/api/v2/conversations/{id}/messages/{mid}", r =>
@@ -502,6 +517,7 @@ namespace GameServer
                 var m = S.Messages.GetValueOrDefault(r.L("id"))?.FirstOrDefault(x => Long(x["Id"]) == r.L("mid") && Int(x["SenderId"]) == r.Me);
                 if (m == null) return Err(404, 7005, "Message not found");
                 m["IsDeleted"] = true;
+                PushToMembers(r.L("id"), r.Me, 100102, m);
                 return new JsonObject { ["ok"] = true };
             });
             Post(app, "/api/v2/conversations/{id}/messages/{mid}/report", r => { S.Reports.Add(new JsonObject { ["userId"] = r.Me, ["conversationId"] = r.L("id"), ["messageId"] = r.L("mid"), ["createdAt"] = Now }); return new JsonObject { ["ok"] = true }; });

@@ -34,6 +34,7 @@ namespace GameServer
         {
             var s = new StandInServer();
             s._hub = new SocketHub(s.State);
+            Rest.Push = (user, msg) => _ = s._hub.SendAsync(user, msg);
             s.WebApiPort = await s.Start(webApiPort, app => Rest.Map(app, s.State));
             s.SocketPort = await s.Start(socketPort, app =>
             {

@@ -1,0 +1,68 @@
+using System.Linq;
+using System.Text.Json.Nodes;
+using UIKit.Samples;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests.Social
+{
+    // C1-C9: from the start, acting as the player does.
+    public sealed class SocialJobTests : SocialSession
+    {
+        // The chat's bubbles, newest first.
+        static string[] Bubbles(ChatPageController chat) => Enumerable.Range(0, chat.NumberOfCellsInTableView(chat.tableView))
+            .Select(i => chat.tableView.GetLoadedCell<ChatCell>(i)?.messageText.text).ToArray();
+
+        [Fact]
+        public void C1_a_conversation_opens_from_the_list_sends_edits_reports_and_updates_live()
+        {
+            Boot(Serve());
+            var peer = new Peer(server, "peer");
+            PlayToMainMenu();
+            long id = peer.Call("POST", "/api/v2/conversations/instant", new JsonObject { ["userId"] = Me })["Id"].GetValue<long>();
+            long hello = peer.Call("POST", $"/api/v2/conversations/{id}/messages", new JsonObject { ["body"] = "hello", ["typeId"] = 1 })["Id"].GetValue<long>();
+            UiManager.Instance.ShowPanel(PanelType.ChatRoom);
+            ConversationUIItem row = null;
+            Assert.True(EngineHost.RunUntil(() => (row = Object.FindObjectsByType<ConversationUIItem>(FindObjectsSortMode.None)
+                .FirstOrDefault(r => r.gameObject.activeInHierarchy && r._currentData?.Id == id)) != null, Frames));
+            Assert.Equal("user" + peer.Id, row.nameText.text);
+            Assert.True(row.unreadBadgeObj.activeSelf);
+            ButtonOf(row, "conversationUIItemButton").onClick.Invoke();
+            ChatPageController chat = Object.FindFirstObjectByType<SocialUIManager>().chatPageController;
+            // The table fills the screen, as the scene lays it out.
+            ((RectTransform)chat.tableView.transform).sizeDelta = new Vector2(1080, 1920);
+            Assert.True(EngineHost.RunUntil(() => Bubbles(chat).SequenceEqual(new[] { "hello" }), Frames));
+            Assert.Equal("user" + peer.Id, chat.conversationName.text);
+            Assert.True(EngineHost.RunUntil(() => Locked(s => s.Conversations[id]["read"][Me.ToString()]?.GetValue<long>()) == hello, Frames));
+
+            chat.inputField.text = "hi";
+            chat.sendButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Bubbles(chat).SequenceEqual(new[] { "hi", "hello" }), Frames));
+            // The player edits the own message through its action panel.
+            ButtonOf(chat.tableView.GetLoadedCell<ChatCell>(0), "bubbleButton").onClick.Invoke();
+            chat.actionPanel.editButton.onClick.Invoke();
+            Assert.Equal("hi", chat.inputField.text);
+            chat.inputField.text = "hi there";
+            chat.sendButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Bubbles(chat).SequenceEqual(new[] { "hi there", "hello" }), Frames));
+            JsonArray history = peer.Call("GET", $"/api/v2/conversations/{id}/messages?before=0&size=150")["Messages"].AsArray();
+            Assert.Equal(new[] { "hello", "hi there" }, history.Select(m => m["Body"].ToString()));
+            // Reports the peer's message.
+            ButtonOf(chat.tableView.GetLoadedCell<ChatCell>(1), "bubbleButton").onClick.Invoke();
+            Assert.False(chat.actionPanel.editButton.gameObject.activeSelf);
+            chat.actionPanel.reportButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Locked(s => s.Reports.Any(r => r["messageId"]?.GetValue<long>() == hello)), Frames));
+
+            // The peer's new, edited and deleted messages reach the open chat over the socket.
+            long live = peer.Call("POST", $"/api/v2/conversations/{id}/messages", new JsonObject { ["body"] = "live", ["typeId"] = 1 })["Id"].GetValue<long>();
+            Assert.True(EngineHost.RunUntil(() => Bubbles(chat).SequenceEqual(new[] { "live", "hi there", "hello" }), Frames));
+            peer.Call("PUT", $"/api/v2/conversations/{id}/messages/{live}", new JsonObject { ["newBody"] = "live!" });
+            Assert.True(EngineHost.RunUntil(() => Bubbles(chat).SequenceEqual(new[] { "live!", "hi there", "hello" }), Frames));
+            peer.Call("DELETE", $"/api/v2/conversations/{id}/messages/{hello}");
+            Assert.True(EngineHost.RunUntil(() => Bubbles(chat).SequenceEqual(new[] { "live!", "hi there" }), Frames));
+            // The peer leaves: the chat turns read-only.
+            peer.Call("DELETE", $"/api/v2/conversations/{id}");
+            Assert.True(EngineHost.RunUntil(() => !chat.sendButton.interactable && !chat.inputField.interactable, Frames));
+        }
+    }
+}
