@@ -34,10 +34,7 @@ namespace ProgramStart
             + "Help:PanelSupport PanelContact:ContactPanel Panel_Setting:PanelSettingApplication Panel_SoundSetting:PanelSoundSetting "
             + "Panel_LanguageSetting:PanelLanguageSetting Store:PanelStore Achivement:PanelAchivement PanelListTicket:PanelTicketList "
             + "PanelCreateTicket:PanelCreateTicket MiniProfile:MiniUserProfilePanel PanelEditProfile:UserProfileEditPanel "
-            + "PanelCreateRoom101:RoomConfigPanel";
-
-        // The prefabs the code instantiates and then asks for one of the project's components, as "Class.field:Component".
-        const string PrefabTable = "PanelGameIcons.mainMenuGameIconButtonPrefab:MainMenuGameIconButton";
+            + "PanelCreateRoom101:RoomConfigPanel ChatRoom:SocialUIManager";
 
         // The games' scenes, loaded by name (the catalog's game name): each scene's root objects, one per class, as
         // "SceneName:Class,Class"; the classes' references are wired as the first scene's are.
@@ -48,10 +45,15 @@ namespace ProgramStart
             "Mensch:MenschManager,MenschLoading",
         };
 
-        // What a scene object holds beyond its own class: "Class.field:Class,Class" puts those components on the GameObject
-        // in that field of the scene's Class (the object of a prefab field is kept with the prefabs).
+        // What a scene object holds beyond its own class: "Class.field:Class,Class" puts those components on the object in
+        // that field of the scene's Class, one made where the field is empty (the object of a prefab field is kept with the
+        // prefabs, and its copies hold them too).
         static readonly string[] HeldTable =
         {
+            "PanelGameIcons.mainMenuGameIconButtonPrefab:MainMenuGameIconButton",
+            "ChatPageController.myMessagePrefab:UIKit.Samples.ChatCell", "ChatPageController.otherMessagePrefab:UIKit.Samples.ChatCell",
+            "ChatPageController.profileImage:ProfileImage", "ChatPageController.scrollToBottomButton:UnityEngine.UI.Button",
+            "ConversationUIItem.avatarImage:ProfileImage",
             "MainMenuPanel.shopPanel:SimpleShopManager", "SimpleShopManager.shopItemPrefab:ItemManager",
             "MainMenuPanel.coinLabelText:CurrencyTargetUI",
             "MainMenuPanel.dailyRewardPanel:DailyRewardPanel", "DailyRewardPanel.videoAdsPanel:VideoAdsPanel",
@@ -133,7 +135,8 @@ namespace ProgramStart
             ui.FirstShowingPanel = PanelType.PanelFirstLoading10;
             ShapeMainMenu(ui.Panels.OfType<MainMenuPanel>().First());
             roots.Select(r => r.GetComponent<SelvoroManager>()).First(m => m).SceneManage.UIRootObject = canvas;
-            Hold();
+            // The direct-message socket events' handler, a scene object beside the chat panel it hands them to.
+            Root(nameof(SocketChatManager), typeof(SocketChatManager));
             var queue = new Queue<Component>(roots.SelectMany(r => r.GetComponentsInChildren<MonoBehaviour>(true)));
             while (queue.Count > 0) { Component c = queue.Dequeue(); Wire(c, c, queue, 0); }
             ShapeFirstProfile(ui.Panels.OfType<UserProfileFirstUpdatePanel>().First());
@@ -242,9 +245,8 @@ namespace ProgramStart
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
-                    string held = PrefabTable.Split(' ').FirstOrDefault(e => e.StartsWith(t.Name + "." + f.Name + ":"))?.Split(':')[1];
-                    if (held != null && !(f.GetValue(target) as GameObject is { } p && p.GetComponent(game.GetType(held, true))))
-                        f.SetValue(target, Reference(game.GetType(held, true), "prefab", owner, queue).gameObject);
+                    string held = HeldTable.FirstOrDefault(e => e.StartsWith(t.Name + "." + f.Name + ":"));
+                    if (held != null) { Hold(target, f, held.Split(':')[1], owner, queue); continue; }
                     // A scene's sprite list holds its art, one per entry the code indexes (chests, tiers, avatars): blank sprites.
                     if (f.FieldType == typeof(Sprite[]) && f.GetValue(target) is Sprite[] { Length: 0 })
                         f.SetValue(target, Enumerable.Range(0, 10).Select(_ => Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.one / 2)).ToArray());
@@ -263,18 +265,17 @@ namespace ProgramStart
                 }
         }
 
-        static void Hold()
+        static void Hold(object target, FieldInfo f, string names, Component owner, Queue<Component> queue)
         {
-            foreach (string[] entry in HeldTable.Select(e => e.Split(':')))
-            {
-                string[] at = entry[0].Split('.');
-                Component owner = roots.SelectMany(r => r.GetComponentsInChildren<Component>(true)).FirstOrDefault(c => c.GetType().Name == at[0]);
-                object held = owner ? owner.GetType().GetField(at[1], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(owner) : null;
-                GameObject go = held as GameObject ?? (held as Component)?.gameObject;
-                if (!go) continue;
-                if (at[1].ToLowerInvariant().Contains("prefab")) go.transform.SetParent(prefabs.transform, false);
-                foreach (string t in entry[1].Split(',')) Given(Add(go, game.GetType(t, true)));
-            }
+            object value = f.GetValue(target);
+            GameObject go = value as GameObject ? (GameObject)value : value as Component ? ((Component)value).gameObject : null;
+            Type[] types = names.Split(',').Select(n => game.GetType(n) ?? engine.GetType(n, true)).ToArray();
+            bool prefab = f.Name.ToLowerInvariant().Contains("prefab");
+            if (!go) { go = new GameObject(prefab ? types[0].Name : f.Name, typeof(RectTransform)); go.transform.SetParent(owner.transform, false); }
+            if (prefab) go.transform.SetParent(prefabs.transform, false);
+            foreach (Type type in types.Where(type => !go.GetComponent(type)))
+                if (Given(Add(go, type)) is MonoBehaviour made) queue.Enqueue(made);
+            if (!(value as UObject)) f.SetValue(target, f.FieldType == typeof(GameObject) ? go : go.GetComponent(f.FieldType));
         }
 
         // Gives a component its inspector values from SceneData, then the engine's placeholders within them.
