@@ -268,14 +268,16 @@ namespace ProgramStart
         static void Hold(object target, FieldInfo f, string names, Component owner, Queue<Component> queue)
         {
             object value = f.GetValue(target);
-            GameObject go = value as GameObject ? (GameObject)value : value as Component ? ((Component)value).gameObject : null;
             Type[] types = names.Split(',').Select(n => game.GetType(n) ?? engine.GetType(n, true)).ToArray();
-            bool prefab = f.Name.ToLowerInvariant().Contains("prefab");
-            if (!go) { go = new GameObject(prefab ? types[0].Name : f.Name, typeof(RectTransform)); go.transform.SetParent(owner.transform, false); }
+            // The object in the field, unless the field's type is a base of the held class: then one of that class takes its place.
+            GameObject go = value as GameObject ? (GameObject)value
+                : value as Component && !f.FieldType.IsAssignableFrom(types[0]) ? ((Component)value).gameObject : null;
+            bool prefab = f.Name.ToLowerInvariant().Contains("prefab"), made = !go;
+            if (made) { go = new GameObject(prefab ? types[0].Name : f.Name, typeof(RectTransform)); go.transform.SetParent(owner.transform, false); }
             if (prefab) go.transform.SetParent(prefabs.transform, false);
             foreach (Type type in types.Where(type => !go.GetComponent(type)))
-                if (Given(Add(go, type)) is MonoBehaviour made) queue.Enqueue(made);
-            if (!(value as UObject)) f.SetValue(target, f.FieldType == typeof(GameObject) ? go : go.GetComponent(f.FieldType));
+                if (Given(Add(go, type)) is MonoBehaviour component) queue.Enqueue(component);
+            if (made) f.SetValue(target, f.FieldType == typeof(GameObject) ? go : go.GetComponent(f.FieldType));
         }
 
         // Gives a component its inspector values from SceneData, then the engine's placeholders within them.

@@ -113,7 +113,8 @@ namespace Program.Tests.Accounts
             Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelProfileFirstUpdate207), Frames));
             EngineHost.Step();
             UserProfileFirstUpdatePanel first = Panel<UserProfileFirstUpdatePanel>();
-            first.userProfilePicChoice[1].avatarSelectButton.onClick.Invoke();
+            // The player taps the second avatar until it shows as chosen (its listener comes once the first avatar's download ends).
+            Assert.True(EngineHost.RunUntil(() => { first.userProfilePicChoice[1].avatarSelectButton.onClick.Invoke(); return first.userProfilePicChoice[1].selected; }, Frames));
             first.nameInputField.text = "Sara";
             first.setButton.onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => !first.gameObject.activeSelf, Frames));
