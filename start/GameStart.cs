@@ -164,14 +164,15 @@ namespace ProgramStart
             foreach (GameObject root in made) root.SetActive(true);
         }
 
-        /// <summary>Destroys every object (the scene's and those the code made), then runs frames for two seconds so that
-        /// the awaits still pending from that scene (e.g. the inbox banners' 1.5 s delay) end before the next start.</summary>
+        /// <summary>Destroys every object (the scene's and those the code made), then runs frames for two seconds, and until the
+        /// attribution hub's shutdown has ended, so that the awaits still pending from that scene (e.g. the inbox banners'
+        /// 1.5 s delay, the hub's last flush) end before the next start.</summary>
         public static void Unload()
         {
             foreach (Transform t in UObject.FindObjectsByType<Transform>(FindObjectsInactive.Include, FindObjectsSortMode.None))
                 if (t && t.parent == null) UObject.DestroyImmediate(t.gameObject);
             float until = Time.realtimeSinceStartup + 2f;
-            EngineHost.RunUntil(() => Time.realtimeSinceStartup > until);
+            EngineHost.RunUntil(() => Time.realtimeSinceStartup > until && !PelteRex.Domain.Attribution.SelvoroTracker.IsInitialized);
         }
 
         public static int Main(string[] args)
