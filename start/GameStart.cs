@@ -75,7 +75,7 @@ namespace ProgramStart
             Root("Main Camera", typeof(Camera)).tag = "MainCamera";
             Root("EventSystem", typeof(EventSystem));
             foreach (Type t in new[] { typeof(AnalyticsManager), typeof(SelvoroManager), typeof(SoundManager), typeof(PopupSoundManager),
-                typeof(PopupManager), typeof(SocketBootstrap), typeof(NetworkConnectionCheck), typeof(InboxRedDotManager), typeof(InboxBannerAutoShower), typeof(GoftinoNetwork) })
+                typeof(PopupManager), typeof(SocketBootstrap), typeof(NetworkConnectionCheck), typeof(InboxRedDotManager), typeof(InboxBannerAutoShower), typeof(GoftinoNetwork), typeof(FriendController) })
                 Root(t.Name, t);
             GameObject canvas = Root("Canvas", typeof(RectTransform), typeof(Canvas), typeof(UiManager));
             var panels = new List<PanelBase>();
@@ -95,6 +95,7 @@ namespace ProgramStart
             while (queue.Count > 0) { Component c = queue.Dequeue(); Wire(c, c, queue, 0); }
             ShapeMainMenu(ui.Panels.OfType<MainMenuPanel>().First());
             ShapeFirstProfile(ui.Panels.OfType<UserProfileFirstUpdatePanel>().First());
+            ShapeSendMessage(ui.Panels);
             foreach (GameObject root in roots) root.SetActive(true);
             RunInitializers(true);
             UnityEngine.SceneManagement.SceneManager.SceneBuilder = BuildScene;
@@ -221,6 +222,14 @@ namespace ProgramStart
                     avatarSelectButtonImage = avatar.AddComponent<UnityEngine.UI.Image>(), avatarImageSprite = Child(avatar.transform, "Picture").AddComponent<UnityEngine.UI.Image>()
                 });
             }
+        }
+
+        // The profiles' send-message button, which their scene lists.
+        static void ShapeSendMessage(PanelBase[] panels)
+        {
+            foreach (PanelBase panel in panels)
+                if (panel.GetType().GetField("sendMessageButtons")?.GetValue(panel) is UnityEngine.UI.Button[] { Length: 0 })
+                    panel.GetType().GetField("sendMessageButtons").SetValue(panel, new[] { Child(panel.transform, "sendMessageButton").AddComponent<UnityEngine.UI.Button>() });
         }
 
         static GameObject Child(Transform parent, string name)

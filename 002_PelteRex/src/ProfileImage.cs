@@ -1,4 +1,5 @@
 using System.IO;
+using Cysharp.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -15,9 +16,33 @@ public class ProfileImage : MonoBehaviour
     Sprite defaultAvatar;
 
     string avatar;
+    User user;
+
+    /// <summary>
+    /// A tap on another player's avatar opens that player's mini profile.
+    /// </summary>
+    void Awake()
+    {
+        if (profileImageButton != null)
+            profileImageButton.onClick.AddListener(() => ShowMiniProfile().Forget());
+    }
+
+    async UniTaskVoid ShowMiniProfile()
+    {
+        SelvoroManager selvoro = SelvoroManager.Instance;
+        if (user == null || user.Id == 0 || user.Id == selvoro.userData.user?.Id || !selvoro.uiManager.ShowPanelOnThisPanel(PanelType.MiniProfile))
+            return;
+        // The panel starts (finds its FriendController, adds its listeners) on the frame after it is first shown,
+        // before that frame's updates: its data is set from the frame after.
+        await UniTask.Yield();
+        await UniTask.Yield();
+        MiniUserProfilePanel.Instance.ShowPanel();
+        await MiniUserProfilePanel.Instance.SetData(user);
+    }
 
     public async void SetImageByUser(User user)
     {
+        this.user = user;
         avatar = user?.Avatar;
         avatarImage.sprite = defaultAvatar;
         if (string.IsNullOrEmpty(avatar))

@@ -374,15 +374,15 @@ public class UserProfilePanel : PanelBase
 
     }
     /// <summary>
-    /// Starts an instant conversation in the active game and room. A null response is treated as
-    /// failure. Exceptions are not caught and are lost in this async void.
+    /// Starts an instant conversation in the active game and room, when there is one. A null response
+    /// is treated as failure. Exceptions are not caught and are lost in this async void.
     /// </summary>
     async void SendMessageButtonClick()
     {
         SocialFeaturesApi socialFeaturesApi = new SocialFeaturesApi(SelvoroManager.instance);
     
-        var gameService = SelvoroManager.instance.gamesManager.ActiveGame.Id;
-        var roomId = SelvoroManager.instance.gamesManager.ActiveGame.room.Id;
+        var gameService = SelvoroManager.instance.gamesManager.ActiveGame?.Id;
+        var roomId = SelvoroManager.instance.gamesManager.ActiveGame?.room?.Id;
 
         var response = await socialFeaturesApi.CreateInstantConversation(gameService, roomId, user.Id);
 

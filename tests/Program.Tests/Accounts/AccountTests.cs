@@ -2,6 +2,7 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using GameServer;
 using Program.Tests.Start;
+using RTLTMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -113,6 +114,8 @@ namespace Program.Tests.Accounts
             Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelProfileFirstUpdate207), Frames));
             EngineHost.Step();
             UserProfileFirstUpdatePanel first = Panel<UserProfileFirstUpdatePanel>();
+            // The player picks an avatar once the pictures have come (each button listens once its picture is asked for).
+            Assert.True(EngineHost.RunUntil(() => first.userProfilePicChoice[3].avatarImageSprite.sprite || Logged("/avatars/4.png"), Frames));
             first.userProfilePicChoice[1].avatarSelectButton.onClick.Invoke();
             first.nameInputField.text = "Sara";
             first.setButton.onClick.Invoke();
@@ -189,6 +192,55 @@ namespace Program.Tests.Accounts
                 Assert.Equal(contact, Stored(Me.Id, kind == "phone" ? "PhoneNumber" : "Email")?.ToString());
                 Assert.Equal(contact, Part<Text>(edit, kind == "phone" ? "editProfileNumberText" : "editProfileEmailText").text);
             }
+        }
+
+        bool Requested(int from, int to) { lock (server.State.Gate) return server.State.FriendRequests.Any(x => x["fromUserId"].GetValue<int>() == from && x["toUserId"].GetValue<int>() == to && x["status"].GetValue<int>() == 0); }
+
+        bool Blocked(int by, int whom) { lock (server.State.Gate) return server.State.Blocks.Any(b => b["userId"].GetValue<int>() == by && b["targetUserId"].GetValue<int>() == whom); }
+
+        bool Talks(int a, int b) { lock (server.State.Gate) return server.State.Conversations.Values.Any(c => c["members"].AsArray().Select(m => m.GetValue<int>()).OrderBy(m => m).SequenceEqual(new[] { a, b }.OrderBy(m => m))); }
+
+        [Fact]
+        public void S7_the_own_profile_sends_a_message_and_another_players_mini_profile_acts_on_the_friendship()
+        {
+            Serve();
+            JsonObject other;
+            lock (server.State.Gate) other = server.State.NewUser("other-device");
+            int otherId = other["Id"].GetValue<int>();
+            Boot(server);
+            PlayToMainMenu();
+            Press(Panel<MainMenuPanel>().menuItemProfileButton);
+            Assert.True(Shows(PanelType.PanelUserProfile200));
+            UserProfilePanel profile = Panel<UserProfilePanel>();
+            Assert.Equal(Me.Username, profile.usernameText.text);
+            Assert.Equal(Me.Name, profile.nameText.text);
+            profile.sendMessageButtons[0].onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Talks(Me.Id, Me.Id), Frames));
+
+            // Another player's avatar, as a list of players shows it, is tapped.
+            ProfileImage avatar = new GameObject("Avatar", typeof(RectTransform)).AddComponent<ProfileImage>();
+            avatar.SetImageByUser(new User { Id = otherId, Avatar = "avatars/1.png" });
+            Press(avatar.profileImageButton);
+            MiniUserProfilePanel mini = MiniUserProfilePanel.Instance;
+            Assert.True(EngineHost.RunUntil(() => mini.miniProfileCanvas.activeSelf && mini.usernameText.text == other["Username"].ToString(), Frames));
+            Assert.True(mini.sendFriendRequest.activeSelf);
+            Assert.False(mini.deleteFriendRequest.activeSelf);
+            mini.sendRequestButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => mini.deleteFriendRequest.activeSelf, Frames));
+            Assert.True(Requested(Me.Id, otherId));
+            mini.blockUserButton.onClick.Invoke();
+            Button yes = null;
+            Assert.True(EngineHost.RunUntil(() => (yes = DialogButton("بله، مسدود کن")) != null, Frames));
+            yes.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => mini.unblockUserButton.gameObject.activeSelf, Frames));
+            Assert.True(Blocked(Me.Id, otherId));
+            Assert.False(Requested(Me.Id, otherId));
+            mini.unblockUserButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => mini.sendFriendRequest.activeSelf, Frames));
+            Assert.False(Blocked(Me.Id, otherId));
+            mini.sendMessageButtons[0].onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => !mini.miniProfileCanvas.activeSelf, Frames));
+            Assert.True(Talks(Me.Id, otherId));
         }
     }
 }
