@@ -144,6 +144,75 @@ namespace Program.Tests.Accounts
         }
 
         [Fact]
+        public void S5_a_taken_username_is_refused_and_the_sign_in_goes_on()
+        {
+            Serve();
+            lock (server.State.Gate) server.State.NewUser("other-device")["Username"] = "taken1";
+            Boot(server);
+            PlayToMainMenu();
+            string mine = Me.Username;
+            OpenLogin();
+            Press(Part<Button>(Panel<PanelFirstPanel>(), "btnStartGuest"));
+            Panel<PanelGuest>().guestLoginButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelUserProfilePicChoice203), Frames));
+            EngineHost.Step();
+            Press(Panel<UserProfilePicChoicePanel>().closeButton);
+            UserProfileUpdateUsernamePanel name = Panel<UserProfileUpdateUsernamePanel>();
+            name.usernameInputField.text = "taken1";
+            name.setButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => name.ErrorText.enabled, Frames));
+            Assert.Equal(mine, Stored(Me.Id, "Username")?.ToString());
+            Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelFirstLoading10), Frames));
+        }
+
+        [Fact]
+        public void S6_a_wrong_or_own_referral_code_a_number_of_another_account_and_a_wrong_code_are_refused()
+        {
+            Serve();
+            lock (server.State.Gate) server.State.NewUser("taken-device")["PhoneNumber"] = "09350000000";
+            Boot(server);
+            Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelProfileFirstUpdate207), Frames));
+            EngineHost.Step();
+            Panel<UserProfileFirstUpdatePanel>().setButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelProfileReferralCode208), Frames));
+            EngineHost.Step();
+            UserProfileReferralCodePanel referral = Panel<UserProfileReferralCodePanel>();
+            foreach (var (code, message) in new[] { ("", 2030), ("NOSUCH1", 2030), (Me.ReferralCode, 2031) })
+            {
+                referral.referralCodeMessage.text = "";
+                referral.referralCodeInputField.text = code;
+                referral.confirmButton.onClick.Invoke();
+                Assert.True(EngineHost.RunUntil(() => referral.referralCodeMessage.text != "", Frames), code);
+                Assert.Equal(ReferralErrorParser.ToFa(message), referral.referralCodeMessage.text);
+                Assert.True(Shows(PanelType.PanelProfileReferralCode208));
+            }
+            lock (server.State.Gate) Assert.False(server.State.Invites.ContainsKey(Me.Id));
+            referral.cancelButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(AtMainMenu, Frames));
+
+            Press(Panel<MainMenuPanel>().menuItemProfileButton);
+            Press(Panel<UserProfilePanel>().userEditProfileButton);
+            Press(Panel<UserProfileEditPanel>().editProfilePhoneNumberButton);
+            PanelBase bind = UiManager.Instance.ActivePanel;
+            Text phoneMessage = Part<Text>(bind, "phoneNumberMessageText"), otpMessage = Part<Text>(bind, "otpMessageText");
+            Part<InputField>(bind, "phoneNumberInputField").text = "09350000000";
+            Part<Button>(bind, "phoneNumberGetOtpButton").onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => phoneMessage.text == AuthV2Error.ToFa(1103), Frames));
+            Assert.Equal(0, server.SentCode("phone:09350000000"));
+            Part<InputField>(bind, "phoneNumberInputField").text = "09351112233";
+            Part<Button>(bind, "phoneNumberGetOtpButton").onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => server.SentCode("phone:09351112233") != 0, Frames));
+            EngineHost.Step();
+            int sent = server.SentCode("phone:09351112233");
+            Part<InputField>(bind, "otpInputField").text = (sent == 9999 ? 1000 : sent + 1).ToString();
+            Part<Button>(bind, "verifyOtpButton").onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => otpMessage.text == AuthV2Error.ToFa(1106), Frames));
+            Assert.True(bind.gameObject.activeSelf);
+            Assert.Null(Stored(Me.Id, "PhoneNumber"));
+            Assert.Null(Me.PhoneNumber);
+        }
+
+        [Fact]
         public void S6_enters_a_referral_code_edits_the_profile_and_binds_a_phone_and_an_email()
         {
             Serve();
