@@ -114,7 +114,7 @@ namespace ProgramStart
             Root("EventSystem", typeof(EventSystem));
             foreach (Type t in new[] { typeof(AnalyticsManager), typeof(AdiveryManager), typeof(SelvoroManager), typeof(SoundManager), typeof(PopupSoundManager),
                 typeof(PopupManager), typeof(SocketBootstrap), typeof(NetworkConnectionCheck), typeof(InboxRedDotManager), typeof(InboxBannerAutoShower), typeof(GoftinoNetwork),
-                typeof(TutorialManager) })
+                typeof(TutorialManager), typeof(FriendController) })
                 Root(t.Name, t);
             Given(Root("CurrencyAnimationManager", typeof(RectTransform), typeof(CurrencyIconPool), typeof(CurrencyAnimationManager)).GetComponent<CurrencyAnimationManager>());
             GameObject canvas = Root("Canvas", typeof(RectTransform), typeof(Canvas), typeof(UiManager));
@@ -146,6 +146,7 @@ namespace ProgramStart
                 .GetValue(roots.Select(r => r.GetComponent<TutorialManager>()).First(m => m));
             foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Tutorials"), "*.csv"))
                 tutorials.tutorialFiles.Add(new TutorialConfig.TutorialFile { tutorialID = Path.GetFileNameWithoutExtension(file), csvFile = new TextAsset(File.ReadAllText(file)) });
+            ShapeSendMessage(ui.Panels);
             foreach (GameObject root in roots) root.SetActive(true);
             RunInitializers(true);
             UnityEngine.SceneManagement.SceneManager.SceneBuilder = BuildScene;
@@ -330,6 +331,14 @@ namespace ProgramStart
                 button.SetParent(dialog.transform.Find("button" + i + "Object"), false);
                 dialog.transform.Find("button" + i + "Text").SetParent(button, false);
             }
+        }
+
+        // The profiles' send-message button, which their scene lists.
+        static void ShapeSendMessage(PanelBase[] panels)
+        {
+            foreach (PanelBase panel in panels)
+                if (panel.GetType().GetField("sendMessageButtons")?.GetValue(panel) is UnityEngine.UI.Button[] { Length: 0 })
+                    panel.GetType().GetField("sendMessageButtons").SetValue(panel, new[] { Child(panel.transform, "sendMessageButton").AddComponent<UnityEngine.UI.Button>() });
         }
 
         static GameObject Child(Transform parent, string name)

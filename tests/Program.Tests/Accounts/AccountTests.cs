@@ -2,6 +2,7 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using GameServer;
 using Program.Tests.Start;
+using RTLTMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -142,6 +143,75 @@ namespace Program.Tests.Accounts
         }
 
         [Fact]
+        public void S5_a_taken_username_is_refused_and_the_sign_in_goes_on()
+        {
+            Serve();
+            lock (server.State.Gate) server.State.NewUser("other-device")["Username"] = "taken1";
+            Boot(server);
+            PlayToMainMenu();
+            string mine = Me.Username;
+            OpenLogin();
+            Press(Part<Button>(Panel<PanelFirstPanel>(), "btnStartGuest"));
+            Panel<PanelGuest>().guestLoginButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelUserProfilePicChoice203), Frames));
+            EngineHost.Step();
+            Press(Panel<UserProfilePicChoicePanel>().closeButton);
+            UserProfileUpdateUsernamePanel name = Panel<UserProfileUpdateUsernamePanel>();
+            name.usernameInputField.text = "taken1";
+            name.setButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => name.ErrorText.enabled, Frames));
+            Assert.Equal(mine, Stored(Me.Id, "Username")?.ToString());
+            Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelFirstLoading10), Frames));
+        }
+
+        [Fact]
+        public void S6_a_wrong_or_own_referral_code_a_number_of_another_account_and_a_wrong_code_are_refused()
+        {
+            Serve();
+            lock (server.State.Gate) server.State.NewUser("taken-device")["PhoneNumber"] = "09350000000";
+            Boot(server);
+            Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelProfileFirstUpdate207), Frames));
+            EngineHost.Step();
+            Panel<UserProfileFirstUpdatePanel>().setButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelProfileReferralCode208), Frames));
+            EngineHost.Step();
+            UserProfileReferralCodePanel referral = Panel<UserProfileReferralCodePanel>();
+            foreach (var (code, message) in new[] { ("", 2030), ("NOSUCH1", 2030), (Me.ReferralCode, 2031) })
+            {
+                referral.referralCodeMessage.text = "";
+                referral.referralCodeInputField.text = code;
+                referral.confirmButton.onClick.Invoke();
+                Assert.True(EngineHost.RunUntil(() => referral.referralCodeMessage.text != "", Frames), code);
+                Assert.Equal(ReferralErrorParser.ToFa(message), referral.referralCodeMessage.text);
+                Assert.True(Shows(PanelType.PanelProfileReferralCode208));
+            }
+            lock (server.State.Gate) Assert.False(server.State.Invites.ContainsKey(Me.Id));
+            referral.cancelButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(AtMainMenu, Frames));
+
+            Press(Panel<MainMenuPanel>().menuItemProfileButton);
+            Press(Panel<UserProfilePanel>().userEditProfileButton);
+            Press(Panel<UserProfileEditPanel>().editProfilePhoneNumberButton);
+            PanelBase bind = UiManager.Instance.ActivePanel;
+            Text phoneMessage = Part<Text>(bind, "phoneNumberMessageText"), otpMessage = Part<Text>(bind, "otpMessageText");
+            Part<InputField>(bind, "phoneNumberInputField").text = "09350000000";
+            Part<Button>(bind, "phoneNumberGetOtpButton").onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => phoneMessage.text == AuthV2Error.ToFa(1103), Frames));
+            Assert.Equal(0, server.SentCode("phone:09350000000"));
+            Part<InputField>(bind, "phoneNumberInputField").text = "09351112233";
+            Part<Button>(bind, "phoneNumberGetOtpButton").onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => server.SentCode("phone:09351112233") != 0, Frames));
+            EngineHost.Step();
+            int sent = server.SentCode("phone:09351112233");
+            Part<InputField>(bind, "otpInputField").text = (sent == 9999 ? 1000 : sent + 1).ToString();
+            Part<Button>(bind, "verifyOtpButton").onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => otpMessage.text == AuthV2Error.ToFa(1106), Frames));
+            Assert.True(bind.gameObject.activeSelf);
+            Assert.Null(Stored(Me.Id, "PhoneNumber"));
+            Assert.Null(Me.PhoneNumber);
+        }
+
+        [Fact]
         public void S6_enters_a_referral_code_edits_the_profile_and_binds_a_phone_and_an_email()
         {
             Serve();
@@ -190,6 +260,55 @@ namespace Program.Tests.Accounts
                 Assert.Equal(contact, Stored(Me.Id, kind == "phone" ? "PhoneNumber" : "Email")?.ToString());
                 Assert.Equal(contact, Part<Text>(edit, kind == "phone" ? "editProfileNumberText" : "editProfileEmailText").text);
             }
+        }
+
+        bool Requested(int from, int to) { lock (server.State.Gate) return server.State.FriendRequests.Any(x => x["fromUserId"].GetValue<int>() == from && x["toUserId"].GetValue<int>() == to && x["status"].GetValue<int>() == 0); }
+
+        bool Blocked(int by, int whom) { lock (server.State.Gate) return server.State.Blocks.Any(b => b["userId"].GetValue<int>() == by && b["targetUserId"].GetValue<int>() == whom); }
+
+        bool Talks(int a, int b) { lock (server.State.Gate) return server.State.Conversations.Values.Any(c => c["members"].AsArray().Select(m => m.GetValue<int>()).OrderBy(m => m).SequenceEqual(new[] { a, b }.OrderBy(m => m))); }
+
+        [Fact]
+        public void S7_the_own_profile_sends_a_message_and_another_players_mini_profile_acts_on_the_friendship()
+        {
+            Serve();
+            JsonObject other;
+            lock (server.State.Gate) other = server.State.NewUser("other-device");
+            int otherId = other["Id"].GetValue<int>();
+            Boot(server);
+            PlayToMainMenu();
+            Press(Panel<MainMenuPanel>().menuItemProfileButton);
+            Assert.True(Shows(PanelType.PanelUserProfile200));
+            UserProfilePanel profile = Panel<UserProfilePanel>();
+            Assert.Equal(Me.Username, profile.usernameText.text);
+            Assert.Equal(Me.Name, profile.nameText.text);
+            profile.sendMessageButtons[0].onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Talks(Me.Id, Me.Id), Frames));
+
+            // Another player's avatar, as a list of players shows it, is tapped.
+            ProfileImage avatar = new GameObject("Avatar", typeof(RectTransform)).AddComponent<ProfileImage>();
+            avatar.SetImageByUser(new User { Id = otherId, Avatar = "avatars/1.png" });
+            Press(avatar.profileImageButton);
+            MiniUserProfilePanel mini = MiniUserProfilePanel.Instance;
+            Assert.True(EngineHost.RunUntil(() => mini.miniProfileCanvas.activeSelf && mini.usernameText.text == other["Username"].ToString(), Frames));
+            Assert.True(mini.sendFriendRequest.activeSelf);
+            Assert.False(mini.deleteFriendRequest.activeSelf);
+            mini.sendRequestButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => mini.deleteFriendRequest.activeSelf, Frames));
+            Assert.True(Requested(Me.Id, otherId));
+            mini.blockUserButton.onClick.Invoke();
+            Button yes = null;
+            Assert.True(EngineHost.RunUntil(() => (yes = DialogButton("بله، مسدود کن")) != null, Frames));
+            yes.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => mini.unblockUserButton.gameObject.activeSelf, Frames));
+            Assert.True(Blocked(Me.Id, otherId));
+            Assert.False(Requested(Me.Id, otherId));
+            mini.unblockUserButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => mini.sendFriendRequest.activeSelf, Frames));
+            Assert.False(Blocked(Me.Id, otherId));
+            mini.sendMessageButtons[0].onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => !mini.miniProfileCanvas.activeSelf, Frames));
+            Assert.True(Talks(Me.Id, otherId));
         }
     }
 }
