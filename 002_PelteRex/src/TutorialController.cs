@@ -24,7 +24,6 @@ public class TutorialController
     private Tween characterPosTween;
     private Tween highlightFadeTween;
     private Tween overlayFadeTween;
-    private int lastInputFrame = -1;
 
     public TutorialController(TutorialConfig config, TutorialView view, TutorialState state, MonoBehaviour runner)
     {
@@ -62,8 +61,10 @@ public class TutorialController
             return;
 
         // Screen-wide input only advances dialog-only steps; steps with a click target wait for
-        // that target, so a stray click elsewhere cannot skip them.
-        if (Input.GetKeyDown(KeyCode.Mouse0) || Input.GetKeyDown(KeyCode.Space))
+        // that target, so a stray click elsewhere cannot skip them. A click while the next button
+        // is shown is the button's (its onClick advances once), so it is not taken here as well.
+        bool nextButtonShown = view.nextButton != null && view.nextButton.gameObject.activeInHierarchy;
+        if ((Input.GetKeyDown(KeyCode.Mouse0) && !nextButtonShown) || Input.GetKeyDown(KeyCode.Space))
         {
             if (CanProcessScreenInput())
             {
@@ -85,11 +86,8 @@ public class TutorialController
 
     private void HandleUserInput()
     {
-        // A tap on the next button reaches here twice in one frame (the screen click and the
-        // button's onClick); only the first counts.
-        if (!state.IsActive || lastInputFrame == Time.frameCount)
+        if (!state.IsActive)
             return;
-        lastInputFrame = Time.frameCount;
 
         // The first input while text is typing reveals all of it; a second input moves to the next
         // step.

@@ -1,7 +1,12 @@
+using System;
+using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
+using GameServer;
 using Program.Tests.Start;
 using ProgramStart;
 using UnityEngine;
+using UnityEngine.Localization.Settings;
 using UnityEngine.UI;
 using Xunit;
 
@@ -70,6 +75,135 @@ namespace Program.Tests.Ui
             Assert.True(EngineHost.RunUntil(() => Logged("Total: "), Frames));
             Assert.True(Logged("Failed: 0"));
             Assert.False(Logged("[FAIL]"));
+        }
+
+        static T Child<T>(Component owner, string name) => owner.transform.Find(name).GetComponent<T>();
+
+        bool ServerUser(string field, bool value)
+            => ServerState.Get(server.State.Users[SelvoroManager.Instance.userData.user.Id], field)?.GetValue<bool>() == value;
+
+        [Fact]
+        public void U3_music_and_effects_play_from_the_database_and_the_sound_page_shows_and_saves_the_settings()
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            MainMenuPanel menu = Menu();
+            // The database's tracks: shuffled from the start, or the main menu's own when the shuffle isn't on it already.
+            Assert.True(EngineHost.RunUntil(() => SoundManager.Instance.IsMusicPlaying && SoundManager.Instance.CurrentMusicItem != null, Frames));
+            menu.menuButton.onClick.Invoke();
+            Assert.Contains(SoundManager.Instance.GetComponentsInChildren<AudioSource>(), a => a.isPlaying && a.clip.name == "ButtonClick");
+            menu.menuItemSoundOffButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => ServerUser("SoundEffect", false), Frames));
+            OpenSettings(menu).BtnSoundSetting.onClick.Invoke();
+            var page = Panel<PanelSoundSetting>();
+            Toggle music = Child<Toggle>(page, "toggleSound"), effects = Child<Toggle>(page, "toggleSoundSFX");
+            effects.isOn = true;
+            Assert.True(EngineHost.RunUntil(() => !effects.isOn && music.isOn, Frames));
+            music.isOn = false;
+            effects.isOn = true;
+            page.BtnSaveSetting.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => ServerUser("Music", false) && ServerUser("SoundEffect", true), Frames));
+            Assert.Equal(0f, SoundManager.Instance.GetMusicVolume());
+        }
+
+        [Fact]
+        public void U4_the_language_chosen_in_the_settings_is_kept_across_starts()
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            OpenSettings(Menu()).BtnTimeAndLanguageSetting.onClick.Invoke();
+            Assert.True(Shows(PanelType.Panel_LanguageSetting));
+            Dropdown languages = Child<Dropdown>(Panel<PanelLanguageSetting>(), "dropdownLanguage");
+            Assert.True(EngineHost.RunUntil(() => languages.options.Count == 2, 10));
+            Assert.Equal(0, languages.value);
+            languages.value = 1;
+            Assert.Equal("en", LocalizationSettings.SelectedLocale.Identifier.Code);
+            GameStart.Unload();
+            Boot(server);
+            Assert.Equal("en", LocalizationSettings.SelectedLocale.Identifier.Code);
+            PlayToMainMenu();
+            OpenSettings(Menu()).BtnTimeAndLanguageSetting.onClick.Invoke();
+            languages = Child<Dropdown>(Panel<PanelLanguageSetting>(), "dropdownLanguage");
+            Assert.True(EngineHost.RunUntil(() => languages.options.Count == 2, 10));
+            Assert.Equal(1, languages.value);
+        }
+
+        [Fact]
+        public void U5_a_returning_player_gets_the_welcome_tutorial_from_its_csv_once_a_tap_a_step()
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            int user = SelvoroManager.Instance.userData.user.Id;
+            GameStart.Unload();
+            server.State.Users[user]["RegisterDateTime"] = DateTime.UtcNow.AddDays(-30).ToString("o");
+            Boot(server);
+            PlayToMainMenu();
+            Transform tutorial = TutorialManager.Instance.transform;
+            RTLTMPro.RTLTextMeshPro text = Child<RTLTMPro.RTLTextMeshPro>(tutorial, "dialogText");
+            Button next = Child<Button>(tutorial, "nextButton");
+            string[] steps = File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "Tutorials", "welcome.csv")).Skip(1).ToArray();
+            foreach (string step in steps)
+            {
+                // The step types itself out; the first tap shows it whole, the second goes on.
+                Assert.True(EngineHost.RunUntil(() => text.text == step && next.gameObject.activeInHierarchy, Frames));
+                for (int tap = 0; tap < 2; tap++)
+                {
+                    Assert.Equal(step, text.text);
+                    Assert.Equal(tap == 1, text.maxVisibleCharacters >= step.Length);
+                    // A tap: the press reaches Input on one frame, the button's onClick on the release a frame later.
+                    Input.ClickMouse(0, Vector2.zero);
+                    EngineHost.Step();
+                    next.onClick.Invoke();
+                    EngineHost.Step();
+                }
+            }
+            Assert.True(EngineHost.RunUntil(() => !TutorialManager.Instance.IsTutorialActive, Frames));
+            Assert.True(TutorialManager.Instance.IsTutorialCompleted("welcome"));
+            Assert.False(Child<Transform>(tutorial, "tutorialCanvas").gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void U6_logs_go_to_the_console_the_days_file_and_the_in_game_console()
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            Assert.True(Logged("Get user data from server"));
+            string file = Path.Combine(Application.persistentDataPath, "SelvoroLogs", "SelvoroLog_" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt");
+            Assert.True(EngineHost.RunUntil(() => File.Exists(file) && Read(file).Contains("Get user data from server"), Frames));
+            var console = UnityEngine.Object.FindFirstObjectByType<SelvoroInGameConsole>();
+            var shown = typeof(SelvoroInGameConsole).GetField("_show", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            Assert.False((bool)shown.GetValue(console));
+            Input.PressKey(KeyCode.BackQuote);
+            EngineHost.Step();
+            Assert.True((bool)shown.GetValue(console));
+            Assert.Contains(SelvoroLogSystem.Instance.GetLogHistory(), e => e.message.Contains("Get user data from server"));
+        }
+
+        static string Read(string file)
+        {
+            using var stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete);
+            return new StreamReader(stream).ReadToEnd();
+        }
+
+        [Fact]
+        public void U7_after_enough_games_the_menu_asks_for_a_rating_and_share_copies_the_invitation()
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            MainMenuPanel menu = Menu();
+            RateUsPopup rate = Panel<RateUsPopup>();
+            Assert.False(rate.askFeelingPopup.activeSelf);
+            // Seven games played (the count the game keeps as each match starts); the prompt comes when the menu shows again.
+            SelvoroManager.Instance.userData.localData.rateUsGamePlayedCounter = 7;
+            OpenSettings(menu).BtnGoBack.onClick.Invoke();
+            Assert.True(AtMainMenu() && rate.askFeelingPopup.activeSelf);
+            rate.askFeelingBackgroundButton.onClick.Invoke();
+            Assert.False(rate.askFeelingPopup.activeSelf);
+            Assert.Equal(1, new FileManager().LoadLocalDataFromFile().rateUsLaterCounter);
+            menu.menuButton.onClick.Invoke();
+            menu.menuItemShareButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => GameStart.Popups().Contains("متن اشتراک گزاری کپی شد"), Frames));
+            Assert.Contains(SelvoroManager.Instance.userData.user.ReferralCode, UniClipboard.GetText());
         }
 
         [Fact]
