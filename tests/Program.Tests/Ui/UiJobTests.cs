@@ -118,6 +118,9 @@ namespace Program.Tests.Ui
             Assert.Equal(0, languages.value);
             languages.value = 1;
             Assert.Equal("en", LocalizationSettings.SelectedLocale.Identifier.Code);
+            // The page shows itself again on a choice; back still leads to the hub, not to the page.
+            Panel<PanelLanguageSetting>().BtnGoBack.onClick.Invoke();
+            Assert.True(Shows(PanelType.Panel_Setting));
             GameStart.Unload();
             Boot(server);
             Assert.Equal("en", LocalizationSettings.SelectedLocale.Identifier.Code);
@@ -204,6 +207,71 @@ namespace Program.Tests.Ui
             menu.menuItemShareButton.onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => GameStart.Popups().Contains("متن اشتراک گزاری کپی شد"), Frames));
             Assert.Contains(SelvoroManager.Instance.userData.user.ReferralCode, UniClipboard.GetText());
+        }
+
+        [Fact]
+        public void The_back_key_is_left_to_an_open_dialog_and_backspace_to_a_selected_text_field()
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            MainMenuPanel menu = Menu();
+            menu.menuButton.onClick.Invoke();
+            menu.menuItemExitButton.onClick.Invoke();
+            Button no = null;
+            Assert.True(EngineHost.RunUntil(() => (no = DialogButton("خیر")) != null, Frames));
+            // The side menu stays open under the dialog; the back key neither closes it nor the dialog.
+            Press(KeyCode.Escape);
+            Assert.True(menu.mainMenuMenuPanel.activeSelf);
+            Assert.True(PopupManager.Instance.HasActiveDialog());
+            no.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => !PopupManager.Instance.HasActiveDialog(), Frames));
+            menu.menuBackgroundCloseButton.onClick.Invoke();
+            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(UnityEngine.Object.FindFirstObjectByType<InputField>(FindObjectsInactive.Include).gameObject);
+            Press(KeyCode.Backspace);
+            Assert.False(menu.mainMenuMenuPanel.activeSelf);
+            Press(KeyCode.Escape);
+            Assert.True(menu.mainMenuMenuPanel.activeSelf);
+        }
+
+        static void Press(KeyCode key)
+        {
+            Input.PressKey(key);
+            EngineHost.Step();
+        }
+
+        [Fact]
+        public void The_sound_page_shows_each_saved_setting_as_it_is_and_an_unset_one_on()
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            PanelSettingApplication hub = OpenSettings(Menu());
+            var page = Panel<PanelSoundSetting>();
+            Toggle music = Child<Toggle>(page, "toggleSound");
+            foreach (bool? saved in new bool?[] { false, null, true, false })
+            {
+                server.State.Users[SelvoroManager.Instance.userData.user.Id]["Music"] = saved;
+                music.isOn = saved == false;
+                hub.BtnSoundSetting.onClick.Invoke();
+                Assert.True(EngineHost.RunUntil(() => music.isOn == (saved != false), Frames), saved?.ToString() ?? "null");
+                page.BtnGoBack.onClick.Invoke();
+            }
+        }
+
+        [Fact]
+        public void The_rating_prompt_waits_for_more_games_after_each_later_and_stops_after_no_or_a_rating()
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            RateUsPopup rate = Panel<RateUsPopup>();
+            LocalData local = SelvoroManager.Instance.userData.localData;
+            foreach ((int later, int played, bool rated, bool asks) in new[] { (0, 6, false, false), (0, 7, false, true), (1, 13, false, false),
+                         (1, 14, false, true), (2, 33, false, true), (-1, 100, false, false), (0, 100, true, false) })
+            {
+                (local.rateUsLaterCounter, local.rateUsGamePlayedCounter, local.rateUs) = (later, played, rated);
+                rate.askFeelingPopup.SetActive(false);
+                rate.CheckShowRateUsPopup();
+                Assert.True(asks == rate.askFeelingPopup.activeSelf, $"{later} {played} {rated}");
+            }
         }
 
         [Fact]
