@@ -168,8 +168,10 @@ namespace ProgramStart
             else if (part[0] == "type" && go.GetComponent<UnityEngine.UI.InputField>() is { } field) field.text = part.Length > 2 ? part[2] : "";
         }
 
-        /// <summary>The popups on screen: each one's texts, then its buttons as "[label] path" (the path `click` takes).</summary>
-        public static string Popups() => string.Join(" | ", UObject.FindObjectsByType<PopupBase>(FindObjectsSortMode.None).Where(p => p.IsVisible)
+        /// <summary>The popups on screen (and a running tutorial's dialog): each one's texts, then its buttons as "[label] path"
+        /// (the path `click` takes).</summary>
+        public static string Popups() => string.Join(" | ", UObject.FindObjectsByType<PopupBase>(FindObjectsSortMode.None).Where(p => p.IsVisible).Select(p => p.transform)
+            .Concat(TutorialManager.Instance && TutorialManager.Instance.IsTutorialActive ? new[] { TutorialManager.Instance.transform } : new Transform[0])
             .Select(p => string.Join(" ", p.GetComponentsInChildren<TMPro.TMP_Text>().Where(t => t.text != "" && !t.GetComponentInParent<UnityEngine.UI.Button>()).Select(t => t.text)
                 .Concat(p.GetComponentsInChildren<UnityEngine.UI.Button>().Select(b => "[" + (b.GetComponentInChildren<TMPro.TMP_Text>()?.text ?? b.name) + "] "
                     + string.Join("/", b.GetComponentsInParent<Transform>(true).Reverse().Select(t => t.name)))))));

@@ -149,6 +149,7 @@ namespace Program.Tests.Ui
             {
                 // The step types itself out; the first tap shows it whole, the second goes on.
                 Assert.True(EngineHost.RunUntil(() => text.text == step && next.gameObject.activeInHierarchy, Frames));
+                Assert.Contains(step + " [nextButton] TutorialManager/nextButton", GameStart.Popups());
                 for (int tap = 0; tap < 2; tap++)
                 {
                     Assert.Equal(step, text.text);
