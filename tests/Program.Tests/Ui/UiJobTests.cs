@@ -54,6 +54,14 @@ namespace Program.Tests.Ui
                 Assert.Equal(open, menu.mainMenuMenuPanel.activeSelf);
                 Assert.True(Shows(PanelType.PanelMainMenu20));
             }
+            // The back key on the own profile returns to the main menu, which is then the screen in front.
+            menu.menuButton.onClick.Invoke();
+            menu.menuItemProfileButton.onClick.Invoke();
+            Assert.True(Shows(PanelType.PanelUserProfile200));
+            EngineHost.Step();
+            Input.PressKey(KeyCode.Escape);
+            EngineHost.Step();
+            Assert.True(AtMainMenu());
         }
 
         [Fact]
