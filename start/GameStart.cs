@@ -114,7 +114,7 @@ namespace ProgramStart
             Root("EventSystem", typeof(EventSystem));
             foreach (Type t in new[] { typeof(AnalyticsManager), typeof(AdiveryManager), typeof(SelvoroManager), typeof(SoundManager), typeof(PopupSoundManager),
                 typeof(PopupManager), typeof(SocketBootstrap), typeof(NetworkConnectionCheck), typeof(InboxRedDotManager), typeof(InboxBannerAutoShower), typeof(GoftinoNetwork),
-                typeof(TutorialManager), typeof(FriendController) })
+                typeof(TutorialManager), typeof(FriendController), typeof(SelvoroInGameConsole) })
                 Root(t.Name, t);
             Given(Root("CurrencyAnimationManager", typeof(RectTransform), typeof(CurrencyIconPool), typeof(CurrencyAnimationManager)).GetComponent<CurrencyAnimationManager>());
             GameObject canvas = Root("Canvas", typeof(RectTransform), typeof(Canvas), typeof(UiManager));
@@ -137,9 +137,15 @@ namespace ProgramStart
             roots.Select(r => r.GetComponent<SelvoroManager>()).First(m => m).SceneManage.UIRootObject = canvas;
             // The direct-message socket events' handler, a scene object beside the chat panel it hands them to.
             Root(nameof(SocketChatManager), typeof(SocketChatManager));
+            // The referral dashboard (whose code the main menu's share item sends), hidden in the main menu's social tab.
+            GameObject referral = Child(ui.Panels.OfType<MainMenuPanel>().First().socialPanel.transform, "Referral");
+            referral.SetActive(false);
+            Add(referral, typeof(ReferralController));
             var queue = new Queue<Component>(roots.SelectMany(r => r.GetComponentsInChildren<MonoBehaviour>(true)));
             while (queue.Count > 0) { Component c = queue.Dequeue(); Wire(c, c, queue, 0); }
             ShapeFirstProfile(ui.Panels.OfType<UserProfileFirstUpdatePanel>().First());
+            // The rate-us panel's two prompts stay hidden until it asks.
+            foreach (RateUsPopup rate in ui.Panels.OfType<RateUsPopup>()) { rate.askFeelingPopup.SetActive(false); rate.moveToMarketPopup.SetActive(false); }
             ShapeDialog(roots.Select(r => r.GetComponent<PopupManager>()).First(m => m).context.DialogPrefab);
             // The tutorials ship as CSV files (Tutorials/<id>.csv), listed in the tutorial manager's config.
             var tutorials = (TutorialConfig)typeof(TutorialManager).GetField("config", BindingFlags.Instance | BindingFlags.NonPublic)
@@ -207,8 +213,10 @@ namespace ProgramStart
             else if (part[0] == "type" && go.GetComponent<UnityEngine.UI.InputField>() is { } field) field.text = part.Length > 2 ? part[2] : "";
         }
 
-        /// <summary>The popups on screen: each one's texts, then its buttons as "[label] path" (the path `click` takes).</summary>
-        public static string Popups() => string.Join(" | ", UObject.FindObjectsByType<PopupBase>(FindObjectsSortMode.None).Where(p => p.IsVisible)
+        /// <summary>The popups on screen (and a running tutorial's dialog): each one's texts, then its buttons as "[label] path"
+        /// (the path `click` takes).</summary>
+        public static string Popups() => string.Join(" | ", UObject.FindObjectsByType<PopupBase>(FindObjectsSortMode.None).Where(p => p.IsVisible).Select(p => p.transform)
+            .Concat(TutorialManager.Instance && TutorialManager.Instance.IsTutorialActive ? new[] { TutorialManager.Instance.transform } : new Transform[0])
             .Select(p => string.Join(" ", p.GetComponentsInChildren<TMPro.TMP_Text>().Where(t => t.text != "" && !t.GetComponentInParent<UnityEngine.UI.Button>()).Select(t => t.text)
                 .Concat(p.GetComponentsInChildren<UnityEngine.UI.Button>().Select(b => "[" + (b.GetComponentInChildren<TMPro.TMP_Text>()?.text ?? b.name) + "] "
                     + string.Join("/", b.GetComponentsInParent<Transform>(true).Reverse().Select(t => t.name)))))));
