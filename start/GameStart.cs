@@ -36,7 +36,8 @@ namespace ProgramStart
             + "PanelCreateTicket:PanelCreateTicket PanelCreateRoom101:RoomConfigPanel";
 
         // The prefabs the code instantiates and then asks for one of the project's components, as "Class.field:Component".
-        const string PrefabTable = "PanelGameIcons.mainMenuGameIconButtonPrefab:MainMenuGameIconButton";
+        const string PrefabTable = "PanelGameIcons.mainMenuGameIconButtonPrefab:MainMenuGameIconButton PresentRoomPanel.PresentItem:PresentItem "
+            + "RoomItem.SeatPlayerItemPrefab:SeatPlayerItem";
 
         // The games' scenes, loaded by name (the catalog's game name): each scene's root objects, one per class, as
         // "SceneName:Class,Class"; the classes' references are wired as the first scene's are.
@@ -95,6 +96,9 @@ namespace ProgramStart
             ui.Panels = panels.ToArray();
             ui.FirstShowingPanel = PanelType.PanelFirstLoading10;
             ShapeMainMenu(ui.Panels.OfType<MainMenuPanel>().First());
+            // The room config's difficulty list holds the grades the scene lists (offline reads it while hidden).
+            foreach (RoomConfigPanel config in ui.Panels.OfType<RoomConfigPanel>())
+                config.difficultyGradeItemDropdown.options.AddRange(new[] { "1", "2", "3" }.Select(g => new UnityEngine.UI.Dropdown.OptionData(g)));
             roots.Select(r => r.GetComponent<SelvoroManager>()).First(m => m).SceneManage.UIRootObject = canvas;
             var queue = new Queue<Component>(roots.SelectMany(r => r.GetComponentsInChildren<MonoBehaviour>(true)));
             while (queue.Count > 0) { Component c = queue.Dequeue(); Wire(c, c, queue, 0); }

@@ -99,30 +99,6 @@ public class PanelQuickMatch : PanelBase
     public async void OnEnable()
     {
         gameNameText.text = Helper.GetFarsiGameName(SelvoroManager.Instance.gamesManager.ActiveGame.Id);
-        if (!string.IsNullOrEmpty(SelvoroManager.Instance.gamesManager.ActiveGame.Icon))
-        {
-            string pathLocalIcon = Application.persistentDataPath + "\\\\" +
-                                   SelvoroManager.Instance.gamesManager.ActiveGame.Icon;
-
-            if (SelvoroManager.Instance.fileManagerController.fileManager.CheckForExistFile(pathLocalIcon))
-            {
-                SelvoroManager.Instance.fileManagerController.fileManager.GetRawImageFromFile(gameRawImageIcon,
-                    pathLocalIcon);
-            }
-            else
-            {
-                var a = await SelvoroManager.Instance.appApi.DownloadImageAsync(
-                    SelvoroManager.Instance.gamesManager.ActiveGame.Icon
-                );
-
-                if (a != null)
-                {
-                    gameRawImageIcon.texture = Utility.ByteToTexture(a);
-                    SelvoroManager.Instance.fileManagerController.fileManager.SaveByte(pathLocalIcon, a);
-                }
-            }
-        }
-
         // Every enable starts from an empty state so data from the last match does not show or
         // decide anything before new server data arrives.
         currentPresent = null;
@@ -153,6 +129,32 @@ public class PanelQuickMatch : PanelBase
 
         StartCoroutine(startTutorialWithDelay());
         AnalyticsManager.LogEvent("QuickMatch:"+SelvoroManager.Instance.gamesManager.ActiveGame.Name+":Start");
+
+        // The icon is fetched last: the room messages that answer the request are already buffered
+        // while the download is awaited.
+        if (!string.IsNullOrEmpty(SelvoroManager.Instance.gamesManager.ActiveGame.Icon))
+        {
+            string pathLocalIcon = Application.persistentDataPath + "\\\\" +
+                                   SelvoroManager.Instance.gamesManager.ActiveGame.Icon;
+
+            if (SelvoroManager.Instance.fileManagerController.fileManager.CheckForExistFile(pathLocalIcon))
+            {
+                SelvoroManager.Instance.fileManagerController.fileManager.GetRawImageFromFile(gameRawImageIcon,
+                    pathLocalIcon);
+            }
+            else
+            {
+                var a = await SelvoroManager.Instance.appApi.DownloadImageAsync(
+                    SelvoroManager.Instance.gamesManager.ActiveGame.Icon
+                );
+
+                if (a != null)
+                {
+                    gameRawImageIcon.texture = Utility.ByteToTexture(a);
+                    SelvoroManager.Instance.fileManagerController.fileManager.SaveByte(pathLocalIcon, a);
+                }
+            }
+        }
     }
 
     private System.Collections.IEnumerator startTutorialWithDelay()

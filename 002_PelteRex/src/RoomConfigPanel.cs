@@ -1425,6 +1425,9 @@ public class RoomConfigPanel : PanelBase
                 SelvoroManager.Instance.socketController.CreateRoom(game.room);
 
                 break;
+            default:
+                SelvoroManager.Instance.socketController.CreateRoom(game.room);
+                break;
         }
         AnalyticsManager.LogEvent($"RoomConfig:{SelvoroManager.Instance.gamesManager.ActiveGame.Name}:ConfirmOnlineButton");
            AnalyticsManager.LogEvent($"RoomConfig:{SelvoroManager.Instance.gamesManager.ActiveGame.Name}:End");
@@ -1538,10 +1541,11 @@ public class RoomConfigPanel : PanelBase
         SoundManager.Instance.Play(SoundType.ButtonClick);
     }
 
-    void ConfirmOfflineButtonClick()
+    async void ConfirmOfflineButtonClick()
     {
         // Values must be read before SetPlayer, since SetBots uses the stored MaxPlayerNumber.
         GetUiItemOffline();
+        await CheckBotList();
 
         switch (game.Id)
         {
@@ -1636,19 +1640,18 @@ public class RoomConfigPanel : PanelBase
 
         return present;
     }
-    void CheckBotList()
+    async System.Threading.Tasks.Task CheckBotList()
     {
         if (SelvoroManager.Instance.BotList == null||SelvoroManager.Instance.BotList.Count==0)
         {
-            // Fetched only when the cached list is missing or empty; .Result waits for the request
-            // to finish before seats are filled.
-            SelvoroManager.Instance.BotList = SelvoroManager.Instance.botApi.GetAllBot().Result;
+            // Fetched only when the cached list is missing or empty; awaited before seats are
+            // filled, without blocking the main thread.
+            SelvoroManager.Instance.BotList = await SelvoroManager.Instance.botApi.GetAllBot();
         }
 
     }
    void SetBots()
     {
-        CheckBotList();
         Bot bot = null;
         if (SelvoroManager.Instance.BotList == null || SelvoroManager.Instance.BotList.Count == 0)
         {

@@ -64,5 +64,54 @@ namespace Program.Tests.Lobby
             Assert.Same(games.ActiveRoom, games.ActiveGame.room);
             Assert.NotNull(Object.FindFirstObjectByType<backgamon_manager>());
         }
+    
+        static PanelBase Panel(PanelType type) => UiManager.Instance.Panels.First(p => p.typePanel == type);
+
+        // What a game tile of the room list does (GameInfoPrefab.Click): the game becomes active and its rooms show.
+        static void OpenRooms(string name)
+        {
+            Game game = SelvoroManager.Instance.userData.ServerGames.First(g => g.Name == name && g.GameMode == 32);
+            SelvoroManager.Instance.gamesManager.ActiveGame = game;
+            game.room = new Room().CreateRoom(game);
+            SelvoroManager.Instance.uiManager.ShowPanel(PanelType.PanelRoom100);
+            EngineHost.Step();
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void N4_creates_an_online_room_or_starts_an_offline_match_against_bots(bool online)
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            var config = (RoomConfigPanel)Panel(PanelType.PanelRoomConfig102);
+            int me = SelvoroManager.Instance.userData.user.Id;
+            if (online)
+            {
+                OpenRooms("Backgammon");
+                ((RoomPanel)Panel(PanelType.PanelRoom100)).creteRoomButton.onClick.Invoke();
+            }
+            else
+            {
+                SelvoroManager.Instance.BotList = null;
+                OpenInfo("Backgammon").offlineButton.onClick.Invoke();
+            }
+            Assert.True(config.gameObject.activeSelf);
+            EngineHost.Step();
+            config.confirmButton.onClick.Invoke();
+            if (online)
+            {
+                // The server made the room with the player in it, and the room list sent the player into its lobby.
+                Assert.True(EngineHost.RunUntil(() => Panel(PanelType.PanelPresentRoom103).gameObject.activeSelf, Frames));
+                Assert.Contains(server.State.Rooms.Values, r => r.GameId == 7 && r.OwnerId == me && r.Members.Contains(me));
+                return;
+            }
+            // Offline the player and a bot of the server's list (read again, without blocking the loop) sit ready.
+            Assert.True(EngineHost.RunUntil(() => SceneManager.GetSceneByName("Backgammon").IsValid(), Frames));
+            Room room = SelvoroManager.Instance.gamesManager.ActiveRoom;
+            Assert.Equal(8, room.GameId);
+            Assert.Equal(new[] { me, 901 }, room.Presents.Select(p => p.UserId));
+            Assert.All(room.Presents, p => Assert.True(p.IsSeat == true && p.IsReady == true));
+        }
     }
 }
