@@ -50,7 +50,8 @@ namespace ProgramStart
         // prefabs, and its copies hold them too).
         static readonly string[] HeldTable =
         {
-            "PanelGameIcons.mainMenuGameIconButtonPrefab:MainMenuGameIconButton",
+            "PanelGameIcons.mainMenuGameIconButtonPrefab:MainMenuGameIconButton", "PresentRoomPanel.PresentItem:PresentItem",
+            "RoomItem.SeatPlayerItemPrefab:SeatPlayerItem",
             "ChatPageController.myMessagePrefab:UIKit.Samples.ChatCell", "ChatPageController.otherMessagePrefab:UIKit.Samples.ChatCell",
             "ChatPageController.profileImage:ProfileImage", "ChatPageController.scrollToBottomButton:UnityEngine.UI.Button",
             "ConversationUIItem.avatarImage:ProfileImage",
@@ -134,6 +135,9 @@ namespace ProgramStart
             ui.Panels = panels.ToArray();
             ui.FirstShowingPanel = PanelType.PanelFirstLoading10;
             ShapeMainMenu(ui.Panels.OfType<MainMenuPanel>().First());
+            // The room config's difficulty list holds the grades the scene lists (offline reads it while hidden).
+            foreach (RoomConfigPanel config in ui.Panels.OfType<RoomConfigPanel>())
+                config.difficultyGradeItemDropdown.options.AddRange(new[] { "1", "2", "3" }.Select(g => new UnityEngine.UI.Dropdown.OptionData(g)));
             roots.Select(r => r.GetComponent<SelvoroManager>()).First(m => m).SceneManage.UIRootObject = canvas;
             // The direct-message socket events' handler, a scene object beside the chat panel it hands them to.
             Root(nameof(SocketChatManager), typeof(SocketChatManager));
@@ -282,7 +286,8 @@ namespace ProgramStart
             // The object in the field, unless the field's type is a base of the held class: then one of that class takes its place.
             GameObject go = value as GameObject ? (GameObject)value
                 : value as Component && !f.FieldType.IsAssignableFrom(types[0]) ? ((Component)value).gameObject : null;
-            bool prefab = f.Name.ToLowerInvariant().Contains("prefab"), made = !go;
+            // A prefab field is named so, or after the class its object holds.
+            bool prefab = f.Name.ToLowerInvariant().Contains("prefab") || f.Name == types[0].Name, made = !go;
             if (made) { go = new GameObject(prefab ? types[0].Name : f.Name, typeof(RectTransform)); go.transform.SetParent(owner.transform, false); }
             if (prefab) go.transform.SetParent(prefabs.transform, false);
             foreach (Type type in types.Where(type => !go.GetComponent(type)))
