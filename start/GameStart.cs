@@ -39,6 +39,7 @@ namespace ProgramStart
         // "SceneName:Class,Class"; the classes' references are wired as the first scene's are.
         static readonly string[] SceneTable =
         {
+            "Backgammon:backgamon_manager,backgamon_dicemanager,backgamon_NutCreator,backgamon_loading,backgamon_network,backgamon_Douve,backgamon_TestDice",
         };
 
         /// <summary>The engine's paths (the player's data under dataFolder), the Resources root and the settings assets.</summary>
@@ -93,6 +94,8 @@ namespace ProgramStart
             var queue = new Queue<Component>(roots.SelectMany(r => r.GetComponentsInChildren<MonoBehaviour>(true)));
             while (queue.Count > 0) { Component c = queue.Dequeue(); Wire(c, c, queue, 0); }
             ShapeMainMenu(ui.Panels.OfType<MainMenuPanel>().First());
+            // The room config's difficulty dropdown holds its grade in the scene: offline reads it hidden, unfilled.
+            ui.Panels.OfType<RoomConfigPanel>().First().difficultyGradeItemDropdown.options.Add(new UnityEngine.UI.Dropdown.OptionData("1"));
             foreach (GameObject root in roots) root.SetActive(true);
             RunInitializers(true);
             UnityEngine.SceneManagement.SceneManager.SceneBuilder = BuildScene;
@@ -105,6 +108,7 @@ namespace ProgramStart
             if (entry == null) { Debug.LogWarning("[Start] no scene " + name); return; }
             roots.RemoveAll(r => !r);
             var made = entry[1].Split(',').Select(t => Root(t, game.GetType(t, true))).ToList();
+            if (name == "Backgammon") BackgammonScene.Shape(made);
             var queue = new Queue<Component>(made.SelectMany(r => r.GetComponentsInChildren<MonoBehaviour>(true)));
             while (queue.Count > 0) { Component c = queue.Dequeue(); Wire(c, c, queue, 0); }
             foreach (GameObject root in made) root.SetActive(true);

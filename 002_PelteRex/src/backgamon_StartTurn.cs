@@ -98,6 +98,9 @@ public class backgamon_StartTurn : MonoBehaviour
             AnalyticsManager.LogEvent(SelvoroManager.Instance.gamesManager.ActiveGame.Name + ":Game:Offline:Start");
        
 
+            // The logic hands the first turn to the starter (its SetTurn passes it on from the other chair).
+            backgamon_manager.head.server.turn = 1 - turn;
+            backgamon_manager.head.server.SetTurn();
             backgamon_manager.head.Factor.StartNutsMovToitsParents();
             backgamon_manager.head.Panel_game.SetActive(true);
             this.gameObject.SetActive(false);

@@ -68,7 +68,9 @@ public class backgamon_dicemanager : MonoBehaviour
         {
             Active_Dices.Clear();
             ShowPanelDiceClick.SetActive(false);
-            backgamon_manager.head.server.dice_manager.ClickDice(backgamon_manager.head.server.turn);
+            // The test panel's next dice (-1: rolled) are used for this roll only.
+            backgamon_manager.head.server.dice_manager.ClickDice(backgamon_manager.head.server.turn, backgamon_manager.head.dice_0, backgamon_manager.head.dice_1);
+            backgamon_manager.head.dice_0 = backgamon_manager.head.dice_1 = -1;
 
             // DiceCounters is read from the server's dice list after it has rolled, so it already
             // counts four dice on a double.

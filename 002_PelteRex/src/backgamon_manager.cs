@@ -32,8 +32,8 @@ public class backgamon_manager : MonoBehaviour
     public bool Veiwer = false;
 
     [Header("Dices Values")]
-    public int dice_0 = 1;
-    public int dice_1 = 1;
+    public int dice_0 = -1;
+    public int dice_1 = -1;
 
     [Header("Lists ")]
     public List<backgamon_player> players= new List<backgamon_player>();

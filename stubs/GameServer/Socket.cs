@@ -370,9 +370,10 @@ namespace GameServer
         int Capacity(Room r)
         {
             var max = SafeGet(r.Info, "MaxPlayerNumber");
-            if (max != null) return Math.Max(1, Int(max));
+            // Player counts are bit sets, as the client reads them (Utility.MaxValueFromBinaryList): the highest bit.
             var g = _state.Catalog["game"]["Games"].AsArray().OfType<JsonObject>().FirstOrDefault(x => Int(x["Id"]) == r.GameId);
-            return g != null ? Int(g["PlayerNumber"]) : 4;
+            int bits = max != null ? Int(max) : g != null ? Int(g["PlayerNumber"]) : 1 << 4;
+            return Math.Max(1, System.Numerics.BitOperations.Log2((uint)Math.Max(1, bits)));
         }
 
         static JsonNode SafeGet(JsonObject o, string name) => ServerState.Get(o, name);
