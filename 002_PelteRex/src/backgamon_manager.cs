@@ -613,11 +613,10 @@ public class backgamon_manager : MonoBehaviour
         _selected_nut.MyLine.nuts.Add(_selected_nut);
         _selected_nut.MyPlayer.SetPlayerState();
         
-        // The parent is the slot indexed by the dead line's count after the add. For example, if
-        // the dead line held 0 checkers, it now holds 1, so the checker goes to slot 1.
-        _selected_nut.trans.SetParent( _selected_nut.MyPlayer.DeadLine.Nuts_Place[_selected_nut.MyPlayer.DeadLine.nuts.Count]);
+        // The checker takes the dead line's last slot: a line that held 0 checkers now holds 1, in slot 0.
+        _selected_nut.trans.SetParent( _selected_nut.MyPlayer.DeadLine.Nuts_Place[_selected_nut.MyPlayer.DeadLine.nuts.Count - 1]);
         
-        _target_position = Die_lines[_selected_nut.MyPlayer.index].Nuts_Place[Die_lines[_selected_nut.MyPlayer.index].nuts.Count];
+        _target_position = Die_lines[_selected_nut.MyPlayer.index].Nuts_Place[Die_lines[_selected_nut.MyPlayer.index].nuts.Count - 1];
 
         _selected_nut.Move(Die_lines[_selected_nut.MyPlayer.index],_target_position);
         // After the hit checker is removed, nuts[0] is the checker that hit.

@@ -243,15 +243,7 @@ public class backgamon_network : MonoBehaviour
                            backgamon_manager.head.DiceManager.Active_Lines(backgamon_manager.head.DiceManager.SelectedDice.dice, true);
                         else SelvoroLog.Log("SelectedDice in DiceManager was Null ! \n Server_SelectedDiceIndex : " + SelectedDiceIndex.ToString());
 
-                        backgamon_line line;
-                        // Indices 0–23 address board points directly. Any other index is looked up
-                        // by its index field, in the win lines if the current player's state is
-                        // Win, otherwise in the dead lines.
-                        if (-1 < SelectedLineForClick && SelectedLineForClick < 24) line = backgamon_manager.head.lines[SelectedLineForClick];
-                        else if (backgamon_manager.head.players[Turn].state == backgamon_manager.NutState.Win)
-                            line = backgamon_manager.head.Win_lines.Find(line => line.index == SelectedLineForClick);
-                        else
-                            line = backgamon_manager.head.Die_lines.Find(line => line.index == SelectedLineForClick);
+                        backgamon_line line = LineForClick(SelectedLineForClick);
                         // The top nut is recorded before ClickBox moves it. Done later glows these
                         // nuts and Undo pops the most recent one. This assumes the resolved line
                         // exists and has at least one nut.
@@ -302,8 +294,9 @@ public class backgamon_network : MonoBehaviour
                 case ObjectForSend.TodoEnum.Backgammon_UndoConfirmFromServer:
                     {
                         // Each undo pops the newest recorded move, keeping lastNuts aligned with
-                        // the server's undo stack. This requires at least one recorded move.
-                        lastNuts.Remove(lastNuts.Last());
+                        // the server's undo stack (a viewer who joined late has none).
+                        if (lastNuts.Count > 0)
+                            lastNuts.Remove(lastNuts.Last());
                         UndoData = backGamonAction.UndoData;
                         backgamon_manager.head.DiceManager.DoUndo_In_OnlineMode(UndoData);
                         break;
@@ -320,7 +313,7 @@ public class backgamon_network : MonoBehaviour
 
                         // A null line means the game ended without a final move to replay.
                         if (backGamonAction.SelectedLineForClick != null)
-                            backgamon_manager.head.lines[(int)backGamonAction.SelectedLineForClick].ClickBox();
+                            LineForClick((int)backGamonAction.SelectedLineForClick).ClickBox();
 
                         backgamon_manager.head.GetPlayersStates();
                         // The opponent is any player whose index differs from Turn, so this
@@ -378,10 +371,49 @@ public class backgamon_network : MonoBehaviour
                         backgamon_manager.head.SetTurn(Turn);
                         break;
                     }
+                case ObjectForSend.TodoEnum.Backgammon_AllGameDataFromServer:
+                    {
+                        // The whole running game, for a viewer who joins late: board, turn, scores,
+                        // states, the cube and the rolled dice ([indexes, values]).
+                        Check_TurnPanel();
+                        TimeToPlay = turnObject.LengthTurnMiliSeconds;
+                        StartTime = turnObject.StartTurnDateTime;
+                        GameData = new BackgamonGameData(backGamonAction.BoardLines_Nuts_ListIndex, backGamonAction.WinLines_Nuts_ListIndex, backGamonAction.DeadLines_Nuts_ListIndex);
+                        Turn = (int)backGamonAction.Turn;
+                        Player_0_state = backGamonAction.Player0State ?? 0;
+                        Player_1_state = backGamonAction.Player1State ?? 0;
+                        Player_0_Score = backGamonAction.Player0Score ?? 0;
+                        Player_1_Score = backGamonAction.Player1Score ?? 0;
+                        backgamon_manager.head.players[0].AddScore(Player_0_Score);
+                        backgamon_manager.head.players[1].AddScore(Player_1_Score);
+                        backgamon_manager.head.panel_douve.Coefficient = backGamonAction.DouveCoefficient ?? 1;
+                        backgamon_manager.head.SetTurn(Turn);
+                        backgamon_manager.head.GetPlayersStates();
+                        if (backGamonAction.Dices_Data != null)
+                        {
+                            var values = new List<int>(new int[backgamon_manager.head.DiceManager.Players_Dices.Count]);
+                            for (int i = 0; i < backGamonAction.Dices_Data[0].Count; i++)
+                                values[backGamonAction.Dices_Data[0][i]] = backGamonAction.Dices_Data[1][i];
+                            UpdateDices(values);
+                        }
+                        break;
+                    }
                 default:
                     break;
             }
         }
+    }
+
+    /// <summary>
+    /// Indices 0–23 address board points directly. Any other index is looked up by its index
+    /// field, in the win lines if the current player's state is Win, otherwise in the dead lines.
+    /// </summary>
+    private backgamon_line LineForClick(int index)
+    {
+        if (-1 < index && index < 24) return backgamon_manager.head.lines[index];
+        if (backgamon_manager.head.players[Turn].state == backgamon_manager.NutState.Win)
+            return backgamon_manager.head.Win_lines.Find(line => line.index == index);
+        return backgamon_manager.head.Die_lines.Find(line => line.index == index);
     }
 
     /// <summary>
@@ -733,6 +765,7 @@ public class backgamon_network : MonoBehaviour
             {
                 // Server values are indices into head.nuts, not nut Index fields.
                 line.nuts.Add(backgamon_manager.head.nuts[nuts_index[i]]);
+                backgamon_manager.head.nuts[nuts_index[i]].MyLine = line;
             }
             // Repositions the nuts after the list is replaced, so visuals follow the new order.
             line.Set_Nuts_At_Line();

@@ -1,17 +1,21 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Program.Tests.Start;
+using ProgramStart;
 using UnityEngine;
 using Xunit;
 using UObject = UnityEngine.Object;
 
 namespace Program.Tests.Backgammon
 {
-    // G1-G2 from the start: the game grid's Backgammon tile, the info card, the room config, then the scene.
+    // G1-G2 from the start: offline from the info card's button and the room config; online from the room the lobby hands on.
     public sealed class BackgammonJobTests : StartSession
     {
         static backgamon_manager Head => backgamon_manager.head;
 
-        // The player's way from the main menu to the table: the tile, the offline (or online) button, the room config's confirm.
+        // The player's way from the main menu to the table: the tile, the offline button, the room config's confirm.
         static void OpenOffline()
         {
             // The grid's tile opens the info card with the catalog's two Backgammon entries (as PanelGameIcons pairs them).
@@ -88,6 +92,154 @@ namespace Program.Tests.Backgammon
                 Assert.Equal(winner == 0 ? "شما بردید" : "شما باختید", Head.panel_victory.StateText.text);
             }
             finally { EngineHost.FixedStep = 0; }
+        }
+
+        // G2: the test plays the game server's side over the socket (the stand-in only relays): its BackgamonLogic
+        // answers the client's requests (1940, 1902, 1904, 1906, 1913) with the server's confirmations.
+        const long RoomId = 4242;
+        int me;
+        BackgamonLogic logic;
+
+        void ServerSends(ObjectForSend.TodoEnum todo, BackGamonAction action)
+        {
+            action.RoomId = RoomId;
+            var turn = new TurnObject { LengthTurnMiliSeconds = 60000, StartTurnDateTime = DateTime.UtcNow };
+            var msg = new ObjectForSend { todoEnum = todo, stateEnum = new[] { ObjectForSend.StateEnum.Backgammon_InGame },
+                objectData = new List<string> { Serializer.Serialize(action), Serializer.Serialize(turn) } };
+            Task.Run(() => server.SendAsync(me, Serializer.Serialize(msg))).Wait();
+        }
+
+        // The board, turn, states, scores and dice the server's messages carry.
+        BackGamonAction State()
+        {
+            var lines = logic.GetAllLinesData();
+            return new BackGamonAction { Turn = logic.turn, BoardLines_Nuts_ListIndex = lines[0], WinLines_Nuts_ListIndex = lines[1], DeadLines_Nuts_ListIndex = lines[2],
+                Player0State = (int)logic.players[0].state, Player1State = (int)logic.players[1].state, Player0Score = logic.players[0].Score,
+                Player1Score = logic.players[1].Score, Dices_Data = logic.GetActiveDicesData(), DouveCoefficient = logic.Douve.Coefficient };
+        }
+
+        // The next message the client sent with this code (after the first `seen` ones).
+        BackGamonAction ClientSent(ObjectForSend.TodoEnum todo, ref int seen)
+        {
+            List<ObjectForSend> sent = null;
+            int n = seen;
+            Assert.True(EngineHost.RunUntil(() => (sent = server.Received(me).Select(Serializer.Deserialize<ObjectForSend>).Where(o => o.todoEnum == todo).ToList()).Count > n, Frames), todo.ToString());
+            return sent[seen++].objectData.Count > 0 ? Serializer.Deserialize<BackGamonAction>(sent[seen - 1].objectData[0]) : null;
+        }
+
+        // The server moves a checker and sends 1905: the board before the move and the move, which the client replays.
+        void ServerMoves(int line, int dice)
+        {
+            BackGamonAction move = State();
+            Assert.True(logic.dice_manager.MoveNut(dice, line));
+            move.SelectedLineForClick = line;
+            move.SelectedDiceIndex = dice;
+            ServerSends(ObjectForSend.TodoEnum.Backgammon_ActionMoveConfirmFromServer, move);
+            Assert.True(EngineHost.RunUntil(() => Still() && Board() == LogicBoard(), Frames), "move " + line);
+        }
+
+        string LogicBoard() => string.Join("|", new[] { logic.board_lines, logic.dead_lines, logic.win_lines }.SelectMany(g => g.Select(l => string.Join(",", l.nuts.Select(n => n.Index)))));
+
+        void OpenOnline(bool viewer)
+        {
+            Boot(server ?? Serve());
+            PlayToMainMenu();
+            User user = SelvoroManager.Instance.userData.user;
+            me = user.Id;
+            Game game = SelvoroManager.Instance.userData.ServerGames.First(g => g.Name == "Backgammon" && g.GameMode == 32);
+            var presents = new List<Present> { new Present { UserId = 901, user = new User { Id = 901, Name = "Other" }, ChairNumber = 1, IsSeat = true } };
+            // A viewer holds no seat: its chair is past the two seats.
+            presents.Add(new Present { UserId = me, user = user, ChairNumber = (byte)(viewer ? 2 : 0), IsSeat = !viewer });
+            if (viewer) presents.Add(new Present { UserId = 902, user = new User { Id = 902, Name = "First" }, ChairNumber = 0, IsSeat = true });
+            // What the lobby hands the scene when the match starts (N6): the room with its seats, then the scene load.
+            game.room = new Room { Id = RoomId, GameId = game.Id, GameMode = 32, GameRound = 3, StarterChairNum = 0, AdminUserId = me, Presents = presents };
+            SelvoroManager.Instance.gamesManager.ActiveGame = game;
+            SelvoroManager.Instance.gamesManager.ActiveRoom = game.room;
+            SelvoroManager.Instance.SceneManage.loadScene(game.Name, UnityEngine.SceneManagement.LoadSceneMode.Additive);
+        }
+
+        [Fact]
+        public void G2_online_match_as_a_player_with_doubling_then_as_a_late_viewer()
+        {
+            logic = new BackgamonLogic(3);
+            logic.turn = 1;
+            logic.SetTurn();
+            OpenOnline(false);
+            int ready = 0, rolls = 0, moves = 0, dones = 0, offers = 0, rejects = 0;
+            ClientSent(ObjectForSend.TodoEnum.Backgammon_ReadyFromClient, ref ready);
+            ServerSends(ObjectForSend.TodoEnum.Backgammon_StartGameFromServer, State());
+            Assert.True(EngineHost.RunUntil(() => Still() && Head.DiceManager.DiceButton.interactable && !Head.panel_Block.activeSelf, Frames));
+
+            // My turn: roll 3-1, click the points, Done.
+            Press(Head.DiceManager.DiceButton.gameObject);
+            ClientSent(ObjectForSend.TodoEnum.Backgammon_ActionTakeDiceFromClient, ref rolls);
+            Assert.True(logic.dice_manager.ClickDice(0, 3, 1));
+            ServerSends(ObjectForSend.TodoEnum.Backgammon_ActionTakeDiceConfirmFromServer, new BackGamonAction { DiceValue0 = 3, DiceValue1 = 1 }.With(State()));
+            while (logic.dice_manager.Active_Dices.Count > 0)
+            {
+                backgamon_line line = null;
+                Assert.True(EngineHost.RunUntil(() => Still() && (line = Clickable()) != null, Frames));
+                Press(line.Click_Button);
+                BackGamonAction asked = ClientSent(ObjectForSend.TodoEnum.Backgammon_ActionMoveFromClient, ref moves);
+                Assert.Equal(line.index, asked.SelectedLineForClick);
+                ServerMoves(asked.SelectedLineForClick.Value, asked.SelectedDiceIndex.Value);
+            }
+            Assert.True(EngineHost.RunUntil(() => Still() && Head.DiceManager.Button_Done.activeSelf, Frames));
+            Press(Head.DiceManager.Button_Done);
+            ClientSent(ObjectForSend.TodoEnum.Backgammon_DoneFromClient, ref dones);
+            Assert.True(logic.dice_manager.ClickDone(0));
+            ServerSends(ObjectForSend.TodoEnum.Backgammon_DoneConfirmFromServer, State());
+            Assert.True(EngineHost.RunUntil(() => Head.turn == 1 && !Head.DiceManager.DiceButton.interactable, Frames));
+
+            // The other player's turn, as the server reports it: 6-5, moved by the rule bot.
+            Assert.True(logic.dice_manager.ClickDice(1, 6, 5));
+            ServerSends(ObjectForSend.TodoEnum.Backgammon_ActionTakeDiceConfirmFromServer, new BackGamonAction { DiceValue0 = 6, DiceValue1 = 5 }.With(State()));
+            Assert.True(EngineHost.RunUntil(() => Still() && Head.DiceManager.Active_Dices.Count == 2, Frames));
+            while (logic.dice_manager.Active_Dices.Count > 0)
+            {
+                int line = logic.players[1].bot._Bot_ClickLine();
+                ServerMoves(line, logic.players[1].bot.SelectedDiceIndex);
+            }
+            Assert.True(logic.dice_manager.ClickDone(1));
+            ServerSends(ObjectForSend.TodoEnum.Backgammon_DoneConfirmFromServer, State());
+            Assert.True(EngineHost.RunUntil(() => Head.turn == 0 && Head.DiceManager.DiceButton.interactable && Head.panel_douve.Douve_btn.activeSelf, Frames));
+
+            // I offer a double; the other player accepts (1914, 1917): the stake is 2 and the cube goes to them.
+            Press(Head.panel_douve.Douve_btn);
+            Press(Head.panel_douve.Panel_Applicant_btn_0);
+            ClientSent(ObjectForSend.TodoEnum.Backgammon_PlayerDouveRequest, ref offers);
+            ServerSends(ObjectForSend.TodoEnum.Backgammon_GetDouveRequest, new BackGamonAction { DouveTurn = 0, DouveCoefficient = 1 }.With(State()));
+            logic.Douve.Coefficient = 2;
+            ServerSends(ObjectForSend.TodoEnum.Backgammon_GetAcceptDouveRequest, new BackGamonAction { DouveTurn = 1 }.With(State()));
+            Assert.True(EngineHost.RunUntil(() => Head.panel_douve.Coefficient == 2 && Head.players[1].Douve.activeSelf, Frames));
+            // They offer it back; I reject it.
+            ServerSends(ObjectForSend.TodoEnum.Backgammon_GetDouveRequest, new BackGamonAction { DouveTurn = 1 }.With(State()));
+            Assert.True(EngineHost.RunUntil(() => Head.panel_douve.Panel_Answerer.activeSelf, Frames));
+            Press(Head.panel_douve.Panel_Answerer.transform.Find("RejectButton").gameObject);
+            ClientSent(ObjectForSend.TodoEnum.Backgammon_PlayerRejectDouve, ref rejects);
+
+            // A viewer who comes in now is synced from the full state (1911): board, turn, stake; each checker knows its point.
+            GameStart.Unload();
+            OpenOnline(true);
+            Assert.True(EngineHost.RunUntil(() => Head && Head.Veiwer && Head.Panel_game.activeSelf && Head.nuts.Count == 30, Frames));
+            ServerSends(ObjectForSend.TodoEnum.Backgammon_AllGameDataFromServer, State());
+            Assert.True(EngineHost.RunUntil(() => Board() == LogicBoard(), Frames));
+            Assert.Equal(0, Head.turn);
+            Assert.Equal(2, Head.panel_douve.Coefficient);
+            Assert.True(Head.panel_Block.activeSelf);
+            Assert.All(Head.nuts, n => Assert.Contains(n, n.MyLine.nuts));
+        }
+
+    }
+
+    static class ActionMerge
+    {
+        // The state's fields under the message's own ones.
+        public static BackGamonAction With(this BackGamonAction own, BackGamonAction state)
+        {
+            foreach (var f in typeof(BackGamonAction).GetFields())
+                if (f.GetValue(own) == null) f.SetValue(own, f.GetValue(state));
+            return own;
         }
     }
 }
