@@ -41,7 +41,7 @@ namespace ProgramStart
         static readonly string[] SceneTable =
         {
             "Dooz:TikTokToeManager,TikTokToeLoading",
-            "Backgammon:backgamon_manager,backgamon_network",
+            "Backgammon:backgamon_manager,backgamon_dicemanager,backgamon_NutCreator,backgamon_loading,backgamon_network,backgamon_Douve,backgamon_TestDice",
             "Mensch:MenschManager,MenschLoading",
         };
 
@@ -169,6 +169,7 @@ namespace ProgramStart
             if (entry == null) { Debug.LogWarning("[Start] no scene " + name); return; }
             roots.RemoveAll(r => !r);
             var made = entry[1].Split(',').Select(t => Root(t, game.GetType(t, true))).ToList();
+            if (name == "Backgammon") BackgammonScene.Shape(made);
             var queue = new Queue<Component>(made.SelectMany(r => r.GetComponentsInChildren<MonoBehaviour>(true)));
             while (queue.Count > 0) { Component c = queue.Dequeue(); Wire(c, c, queue, 0); }
             BoardGameScenes.Shape(name, made);
