@@ -13,7 +13,7 @@ using UObject = UnityEngine.Object;
 
 namespace ProgramStart
 {
-    public static class GameStart
+    public static partial class GameStart
     {
         static readonly Assembly game = typeof(SelvoroManager).Assembly, engine = typeof(UObject).Assembly;
         static readonly Dictionary<Type, ScriptableObject> assets = new Dictionary<Type, ScriptableObject>();
@@ -39,6 +39,7 @@ namespace ProgramStart
         // "SceneName:Class,Class"; the classes' references are wired as the first scene's are.
         static readonly string[] SceneTable =
         {
+            "Hokm:HokmeManager,HokmeNetwork,HokmeLoading,HokmeTable",
         };
 
         /// <summary>The engine's paths (the player's data under dataFolder), the Resources root and the settings assets.</summary>
@@ -105,6 +106,8 @@ namespace ProgramStart
             if (entry == null) { Debug.LogWarning("[Start] no scene " + name); return; }
             roots.RemoveAll(r => !r);
             var made = entry[1].Split(',').Select(t => Root(t, game.GetType(t, true))).ToList();
+            // What the scene holds beyond its roots' own fields (seats, prefabs, rows): a "Shape<SceneName>" method, where one is written.
+            typeof(GameStart).GetMethod("Shape" + name, BindingFlags.Static | BindingFlags.NonPublic)?.Invoke(null, new object[] { made });
             var queue = new Queue<Component>(made.SelectMany(r => r.GetComponentsInChildren<MonoBehaviour>(true)));
             while (queue.Count > 0) { Component c = queue.Dequeue(); Wire(c, c, queue, 0); }
             foreach (GameObject root in made) root.SetActive(true);

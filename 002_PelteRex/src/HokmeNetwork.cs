@@ -92,7 +92,7 @@ public class HokmeNetwork : MonoBehaviour
             buffer.Clear();
         }
         
-        SocketServiceLocator.GetObserverRegistry.RegisterGlobalHandler(ReceiveMessage);
+        SocketServiceLocator.GetObserverRegistry?.RegisterGlobalHandler(ReceiveMessage);
     }
     /// <summary>
     /// Called from the socket layer, so it only enqueues and never touches Unity objects.

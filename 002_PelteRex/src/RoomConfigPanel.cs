@@ -532,6 +532,7 @@ public class RoomConfigPanel : PanelBase
 
             case (int) GameId.HokmOffline:
                 RoundNumberItemInitialize();
+                DifficultyGradeItemInitialize();
 
                 break;
 

@@ -65,7 +65,7 @@ public class uno_network : MonoBehaviour
             SelvoroLog.Log(gameObject.name + " (" + GetType().Name + "): Buffer cleared on Enable.");
         }
 
-        Network.SocketServiceLocator.GetObserverRegistry.RegisterGlobalHandler(ReceiveMessage);
+        Network.SocketServiceLocator.GetObserverRegistry?.RegisterGlobalHandler(ReceiveMessage);
     }
 
     private void ReceiveMessage(ObjectForSend objectForSend)

@@ -370,7 +370,8 @@ namespace GameServer
         int Capacity(Room r)
         {
             var max = SafeGet(r.Info, "MaxPlayerNumber");
-            if (max != null) return Math.Max(1, Int(max));
+            // The client keeps seat counts as bit flags (the highest set bit is the count).
+            if (max != null) return Math.Max(1, System.Numerics.BitOperations.Log2((uint)Math.Max(1, Int(max))));
             var g = _state.Catalog["game"]["Games"].AsArray().OfType<JsonObject>().FirstOrDefault(x => Int(x["Id"]) == r.GameId);
             return g != null ? Int(g["PlayerNumber"]) : 4;
         }

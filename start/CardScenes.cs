@@ -1,0 +1,98 @@
+// The start's part for the card games' scenes (Hokm, Shelem, Uno, Spades, Bedel): what each scene holds
+// beyond its roots' own fields, as the scene file would: the seats with their own parts, the card prefab,
+// the pre-placed rows and markers, and the objects a manager shows later (inactive until then).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+namespace ProgramStart
+{
+    public static partial class GameStart
+    {
+        static void ShapeHokm(List<GameObject> made)
+        {
+            HokmeManager manager = made[0].GetComponent<HokmeManager>();
+            HokmeTable table = made.Select(m => m.GetComponent<HokmeTable>()).First(t => t);
+            for (int i = 0; i < 4; i++)
+            {
+                HokmePlayer player = Part<HokmePlayer>(manager, "Player" + i, true);
+                player.index = i;
+                player.IsOwner = i == 0;
+                player.table = table;
+                player.HokmeImage.gameObject.AddComponent<Animator>();
+                player.AIController = Part<Hokme_Bot>(player, "Bot", true);
+                player.AIController.player = player;
+                player.sortingcardssystem = Part<HokmeSortingCardsSystem>(player, "Hand", true);
+                player.sortingcardssystem.MyPlayer = player;
+                Fill(player, 7, "dast");
+                manager.PlayerList.Add(player);
+            }
+            table.SelectedCard = null;
+            table.CancelDragPlace.anchoredPosition = new Vector2(0, -800);
+            table.team_1.AddRange(new[] { manager.PlayerList[0], manager.PlayerList[2] });
+            table.team_2.AddRange(new[] { manager.PlayerList[1], manager.PlayerList[3] });
+            manager.ChoiceHokmeOpition.transform.SetParent(manager.HokmePanel.transform, false);
+            manager.WaitingForHokme.transform.SetParent(manager.HokmePanel.transform, false);
+            manager.creator = Part<PassorCardCreator>(manager, "Cards", true);
+            manager.creator.Card = Prefab("Card", typeof(PassoreCard), typeof(HokmeCard_Draggable));
+            Fill(manager.creator, 52, "Cardsprite");
+            manager.menu = Part<HokmeMenu>(manager, "Menu", true);
+            for (int i = 0; i < 13; i++) Fill(Part<HokmeMatch>(manager.menu, "Match" + i, true), 4, "Cards", "Cards_Win", "Raw_Image");
+            manager.menu.historymatches.AddRange(manager.menu.GetComponentsInChildren<HokmeMatch>(true));
+            manager.hokmewaittingforpickhokme = Part<HokmeWaittingForPickHokme>(manager, "WaitingForPick", true);
+            Fill(manager.hokmewaittingforpickhokme, 7, "Team_0_Dasts", "Team_1_Dasts");
+            manager.win_panel = Part<HokmeVectoryPanel>(manager, "Victory", false);
+            Fill(manager.win_panel, 4, "PlayerName", "profiles");
+            table.VectoryPanel = manager.win_panel.gameObject;
+            manager.turn_panel = Part<HokmeTurnPanel>(manager, "TurnPanel", false);
+            made.Select(m => m.GetComponent<HokmeLoading>()).First(l => l).TurnPanel = manager.turn_panel.gameObject;
+        }
+
+        // A child object holding the component, active or not, as the scene places it.
+        static T Part<T>(Component owner, string name, bool active) where T : Component
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.SetActive(active);
+            go.transform.SetParent(owner.transform, false);
+            return (T)Add(go, typeof(T));
+        }
+
+        // A prefab holding the components, its own RectTransform and components joined as the prefab holds them.
+        static GameObject Prefab(string name, params Type[] types)
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(prefabs.transform, false);
+            var parts = types.Select(t => Add(go, t)).ToList();
+            foreach (Component part in parts)
+                foreach (FieldInfo f in part.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+                    if (f.FieldType == typeof(RectTransform) && (f.Name == "trans" || f.Name == "rectTransform")) f.SetValue(part, go.GetComponent<RectTransform>());
+                    else if (f.GetValue(part) == null && parts.FirstOrDefault(f.FieldType.IsInstanceOfType) is { } other) f.SetValue(part, other);
+            return go;
+        }
+
+        // Fills the named list or array fields with count entries: child objects holding the element's component, or blank assets.
+        static void Fill(Component owner, int count, params string[] fields)
+        {
+            foreach (string name in fields)
+            {
+                FieldInfo f = owner.GetType().GetField(name);
+                Type type = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType.GetGenericArguments()[0];
+                Array items = Array.CreateInstance(type, count);
+                for (int i = 0; i < count; i++)
+                {
+                    var go = typeof(UnityEngine.Object).IsAssignableFrom(type) && (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+                        ? new GameObject(name + i, typeof(RectTransform)) : null;
+                    go?.transform.SetParent(owner.transform, false);
+                    object item = go == null ? Activator.CreateInstance(type, true) : type == typeof(GameObject) ? go
+                        : typeof(Transform).IsAssignableFrom(type) ? go.transform : Add(go, type);
+                    if (item is UnityEngine.Object o && go == null) o.name = name + i;
+                    items.SetValue(item, i);
+                }
+                f.SetValue(owner, f.FieldType.IsArray ? items : Activator.CreateInstance(f.FieldType, items));
+            }
+        }
+    }
+}
