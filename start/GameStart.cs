@@ -13,7 +13,7 @@ using UObject = UnityEngine.Object;
 
 namespace ProgramStart
 {
-    public static class GameStart
+    public static partial class GameStart
     {
         static readonly Assembly game = typeof(SelvoroManager).Assembly, engine = typeof(UObject).Assembly;
         static readonly Dictionary<Type, ScriptableObject> assets = new Dictionary<Type, ScriptableObject>();
@@ -43,6 +43,7 @@ namespace ProgramStart
             "Dooz:TikTokToeManager,TikTokToeLoading",
             "Backgammon:backgamon_manager,backgamon_dicemanager,backgamon_NutCreator,backgamon_loading,backgamon_network,backgamon_Douve,backgamon_TestDice",
             "Mensch:MenschManager,MenschLoading",
+            "Hokm:HokmeManager,HokmeNetwork,HokmeLoading,HokmeTable",
         };
 
         // What a scene object holds beyond its own class: "Class.field:Class,Class" puts those components on the object in
@@ -170,6 +171,8 @@ namespace ProgramStart
             roots.RemoveAll(r => !r);
             var made = entry[1].Split(',').Select(t => Root(t, game.GetType(t, true))).ToList();
             if (name == "Backgammon") BackgammonScene.Shape(made);
+            // What the scene holds beyond its roots' own fields (seats, prefabs, rows): a "Shape<SceneName>" method, where one is written.
+            typeof(GameStart).GetMethod("Shape" + name, BindingFlags.Static | BindingFlags.NonPublic)?.Invoke(null, new object[] { made });
             var queue = new Queue<Component>(made.SelectMany(r => r.GetComponentsInChildren<MonoBehaviour>(true)));
             while (queue.Count > 0) { Component c = queue.Dequeue(); Wire(c, c, queue, 0); }
             BoardGameScenes.Shape(name, made);
