@@ -17,24 +17,34 @@ namespace ProgramStart
         {
             if (scene == "Dooz") Dooz(made[0].GetComponent<TikTokToeManager>(), made[1].GetComponent<TikTokToeLoading>());
             if (scene == "Mensch") Mensch(made[0].GetComponent<MenschManager>());
+            if (scene == "SnakesAndLadders") Snakes(made[0].GetComponent<SnakeAndLaddersManager>(), made[1].GetComponent<SnakeAndLaddersLoading>());
         }
 
-        /// <summary>An animation clip's event: what the clip calls once it has played, length seconds after its
-        /// object shows (the clips themselves are art the start does not hold).</summary>
+        /// <summary>An animation clip's event (the clips themselves are art the start does not hold): while the
+        /// object's Animator plays (speed above 0), the clip's end calls the method on the object or its parents.</summary>
         sealed class ClipEvent : MonoBehaviour
         {
-            internal float length;
-            internal System.Action atEnd;
-            void OnEnable() => StartCoroutine(Play());
-            System.Collections.IEnumerator Play() { yield return new WaitForSeconds(length); atEnd(); }
+            public string method;
+            public float length;
+            float played;
+
+            void Update()
+            {
+                if (GetComponent<Animator>().speed <= 0f) { played = 0f; return; }
+                if ((played += Time.deltaTime) < length) return;
+                played = 0f;
+                for (Transform t = transform; t; t = t.parent)
+                    foreach (MonoBehaviour mb in t.GetComponents<MonoBehaviour>())
+                        if (mb.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, System.Type.EmptyTypes, null) is MethodInfo m)
+                        { m.Invoke(mb, null); return; }
+            }
         }
 
-        static void OnClipEnd(GameObject shown, float length, System.Action atEnd)
+        static void OnClipEnd(Animator animator, string method, float length)
         {
-            shown.SetActive(false);
-            ClipEvent e = shown.AddComponent<ClipEvent>();
+            ClipEvent e = animator.gameObject.AddComponent<ClipEvent>();
+            e.method = method;
             e.length = length;
-            e.atEnd = atEnd;
         }
 
         // The board: 40 ring cells then each seat's 4 home-run cells (BoardPanel's children, indexed in order);
@@ -81,7 +91,8 @@ namespace ProgramStart
             }
             m.Dice.Sprites = Sprites(7);
             m.Dice.gameObject.SetActive(true);
-            OnClipEnd(m.Dice.AnimationObject, 0.5f, m.Dice.StopDiceAnimation);
+            m.Dice.AnimationObject.SetActive(false);
+            OnClipEnd(m.Dice.anim, "StopDiceAnimation", 0.5f);
             m.network.gameObject.SetActive(true);
             m.BlockPanel.SetActive(false);
             m.GamePanel.SetActive(false);
@@ -124,6 +135,58 @@ namespace ProgramStart
             for (int a = 0; a < 8; a++) m.Win_Arrows.Add((RectTransform)Make<RectTransform>(m.transform, "WinArrow" + a).transform);
             Set(m.vectory, "icons", Sprites(2));
             Set(m.vectory, "Backgrounds", Sprites(2));
+        }
+
+        // The board's 100 cells with the snakes and ladders drawn on it (the links SnakeAndLaddersLogic holds), six
+        // seats' start places, colours and glows, and the pawn prefab.
+        static void Snakes(SnakeAndLaddersManager m, SnakeAndLaddersLoading loading)
+        {
+            var links = new SnakeAndLaddersLogic(1).cells;
+            for (int c = 0; c < 100; c++)
+            {
+                SnakeAndLaddersCell cell = Make<SnakeAndLaddersCell>(m.Board, "Cell" + c);
+                cell.MyTrans = (RectTransform)cell.transform;
+                cell.MyTrans.localPosition = new Vector3(c % 10 * 10, c / 10 * 10, 0);
+                m.cells.Add(cell);
+            }
+            foreach (SnakeAndLaddersLogicCell c in links.Where(c => c.nextcell != null))
+            {
+                m.cells[c.index].NextCellToMove = m.cells[c.nextcell.index];
+                m.cells[c.index].IsLadder = c.nextcell.index > c.index;
+                m.cells[c.index].IsSnake = c.nextcell.index < c.index;
+            }
+            for (int p = 0; p < 6; p++)
+            {
+                m.players_start_position.Add((RectTransform)Make<RectTransform>(m.transform, "Start" + p).transform);
+                m.PlayersColor.Add(new Color(p / 5f, 1 - p / 5f, 0.5f));
+                m.ProfilesGlow.Add(Make<Image>(m.transform, "ProfileGlow" + p));
+                m.playersProf.Add(Make<RectTransform>(m.transform, "Profile" + p).gameObject);
+                m.Cells_Positions.Add(new Vector3(p * 2, 0, 0));
+                m.turn_panel.Glows.Add(Make<Image>(m.turn_panel.transform, "Glow" + p));
+                m.turn_panel.profiles_obj.Add(Make<RectTransform>(m.turn_panel.transform, "Profile" + p).gameObject);
+                m.Victory_panel.playersBoard.Add(Make<RectTransform>(m.Victory_panel.transform, "Board" + p).gameObject);
+                m.Victory_panel.Profiles.Add(Make<ProfileImage>(m.Victory_panel.transform, "Profile" + p));
+                m.Victory_panel.Grounds.Add(Make<Image>(m.Victory_panel.transform, "Ground" + p));
+                m.Victory_panel.Names.Add(Make<RTLTMPro.RTLTextMeshPro>(m.Victory_panel.transform, "Name" + p));
+                m.Victory_panel.Scores.Add(Make<RTLTMPro.RTLTextMeshPro>(m.Victory_panel.transform, "Score" + p));
+            }
+            // The pawn prefab (kept under an inactive holder, as an asset outside the scene): its dice clip ends in
+            // ShowDiceAndMove.
+            GameObject holder = Make<RectTransform>(m.transform, "Prefabs").gameObject;
+            holder.SetActive(false);
+            SnakeAndLaddersPlayer pawn = Make<SnakeAndLaddersPlayer>(holder.transform, "Player");
+            pawn.trans = (RectTransform)pawn.transform;
+            pawn.localscal = Vector3.one;
+            OnClipEnd(pawn.DiceAnim, "ShowDiceAndMove", 2f);
+            m.Player = pawn.gameObject;
+            m.Dice.Icons = Sprites(7);
+            m.Dice.Glow.AddComponent<Image>();
+            m.Dice.gameObject.SetActive(true);
+            m.Dice.DiceAnimation.SetActive(false);
+            OnClipEnd(m.Dice.anim, "StopDiceAnimation", 0.5f);
+            m.network.gameObject.SetActive(true);
+            loading.TurnPanel = m.turn_panel.gameObject;
+            m.game_panel.gameObject.SetActive(false);
         }
 
         static T Make<T>(Transform parent, string name) where T : Component

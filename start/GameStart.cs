@@ -41,6 +41,7 @@ namespace ProgramStart
         {
             "Dooz:TikTokToeManager,TikTokToeLoading",
             "Mensch:MenschManager,MenschLoading",
+            "SnakesAndLadders:SnakeAndLaddersManager,SnakeAndLaddersLoading",
         };
 
         /// <summary>The engine's paths (the player's data under dataFolder), the Resources root and the settings assets.</summary>

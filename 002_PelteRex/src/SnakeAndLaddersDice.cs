@@ -103,7 +103,8 @@ public class SnakeAndLaddersDice : MonoBehaviour
         }
         if (SnakeAndLaddersManager.Head.players[SnakeAndLaddersManager.Head.turn].IsOwner)
             Dice_Image.sprite = Icons[DiceValue];
-        if (GetTarget.Count > 1)
+        // Another player's pawn moves when its dice clip ends (SnakeAndLaddersPlayer.ShowDiceAndMove), once.
+        if (GetTarget.Count > 1 && SnakeAndLaddersManager.Head.players[SnakeAndLaddersManager.Head.turn].IsOwner)
         {
             SelvoroLog.Log(GetTarget[0] + "," + GetTarget[1]);
             SnakeAndLaddersManager.Head.players[SnakeAndLaddersManager.Head.turn].SitOnCell(SnakeAndLaddersManager.Head.cells[GetTarget[1]]);

@@ -102,9 +102,8 @@ public class SnakeAndLaddersManager : MonoBehaviour {
 
         Mode = (GameMode)SelvoroManager.Instance.gamesManager.ActiveGame.GameMode.Value;
         if (Mode == GameMode.Offline) {
-            // The offline logic is sized by all presents in the room, while pawns are only created
-            // for ready presents.
-            server = new SnakeAndLaddersLogic(SelvoroManager.Instance.gamesManager.ActiveRoom.Presents.Count);
+            // The offline logic is sized by the ready presents, as the pawns are.
+            server = new SnakeAndLaddersLogic(SelvoroManager.Instance.gamesManager.ActiveRoom.Presents.Count(present => present.IsReady == true));
             // Offline play never uses the network component, so it is removed to keep it from
             // registering for socket messages.
             Destroy(network);

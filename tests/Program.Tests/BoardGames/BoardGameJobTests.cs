@@ -205,5 +205,50 @@ namespace Program.Tests.BoardGames
             Assert.True(EngineHost.RunUntil(() => m.Nuts[4].My_Cell == m.players[1].Nuts_Path[0], Frames));
             Assert.Equal(m.players[0].Nuts_Path[0], m.Nuts[0].My_Cell);
         }
+
+        [Fact]
+        public void G13_snakes_and_ladders_offline_against_two_bots_to_the_end()
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            OpenOffline("SnakesAndLadders", players: 3);
+            EngineHost.FixedStep = 0.1f;
+            SnakeAndLaddersManager m = null;
+            Assert.True(EngineHost.RunUntil(() => (m = SnakeAndLaddersManager.Head) != null && m.game_panel.gameObject.activeSelf, Frames));
+            Assert.Equal(3, m.server.players.Count);
+            Assert.Equal(3, m.players.Count);
+            // The player rolls whenever the dice is theirs; the bots roll for their seats.
+            for (int step = 0; step < 30000 && !m.Victory_panel.gameObject.activeSelf; step++)
+            {
+                if (m.turn == 0 && !m.Dice.Blocker.activeSelf) m.Dice.ClickDice();
+                EngineHost.Step();
+            }
+            Assert.True(m.server.finishGame && m.Victory_panel.gameObject.activeSelf);
+            // Every pawn stands where the rules put it, snakes and ladders taken; the winner on the last cell.
+            Assert.True(EngineHost.RunUntil(() => !m.players.Any(p => p.go || p.Movelist.Count > 0), Frames));
+            foreach (SnakeAndLaddersLogicPlayer p in m.server.players)
+                Assert.Equal(p.Mycell?.index ?? 0, m.players[p.index].MyCell.Cellindex);
+            Assert.Equal(99, m.server.players[0].Mycell.index);
+        }
+
+        [Fact]
+        public void G13_snakes_and_ladders_online_another_players_pawn_moves_once_and_keeps_its_ladder()
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            OpenOnline("SnakesAndLadders");
+            Assert.True(EngineHost.RunUntil(() => ClientSent(1540), Frames));
+            SnakeAndLaddersManager m = SnakeAndLaddersManager.Head;
+            ServerSends(1501, 1610, new SnakeAndLaddersAction { RoomId = 77, Turn = 1 }, Turn(1));
+            Assert.True(EngineHost.RunUntil(() => m.turn == 1 && m.Dice.Blocker.activeSelf, Frames));
+            // The other player rolls 4: from the start to cell 3, whose ladder leads to 13.
+            ServerSends(1503, 1610, new SnakeAndLaddersAction { RoomId = 77, Turn = 1, TargetCellsIndex = new List<int> { 4, 3 },
+                Players_Cell_Index = new List<int> { -1, 13 } }, Turn(1));
+            Assert.True(EngineHost.RunUntil(() => m.players[1].MyCell.Cellindex == 13 && !m.NutMoving && m.players[1].Movelist.Count == 0, Frames));
+            EngineHost.RunUntil(() => false, 200);
+            Assert.Equal(13, m.players[1].MyCell.Cellindex);
+            Assert.Equal(m.cells[13].MyTrans.localPosition, m.players[1].trans.localPosition);
+            Assert.Equal(0, m.players[0].MyCell.Cellindex);
+        }
     }
 }
