@@ -363,7 +363,7 @@ public class MafiaLogic
         if (gameState == GameState.DayTalking)
             return;
         gameState = GameState.DayTalking;
-        DeadPlayersAtAnyState.Clear();
+        // The night's dead stay listed for the day's report; the list is cleared when the next night starts.
 
         turnOrder.Clear();
         GenerateTurnOrder(Day);

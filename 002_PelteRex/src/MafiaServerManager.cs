@@ -175,7 +175,7 @@ public class MafiaServerManager : MonoBehaviour
     {
         // The first GetPlayersRole result is discarded; the initializer calls it again.
         LogicInterface.GetPlayersRole();
-        MafiaAction Action = new MafiaAction()
+        MafiaAction Action = new MafiaAction(LogicInterface)
         {
             Turn = (byte)LogicInterface.GetCurrentTurn(),
             playersRole = LogicInterface.GetPlayersRole(),
@@ -222,7 +222,7 @@ public class MafiaServerManager : MonoBehaviour
         byte GameState = LogicInterface.GetGameState();
         byte Turn = (byte)LogicInterface.GetCurrentTurn();
 
-        MafiaAction Action = new MafiaAction()
+        MafiaAction Action = new MafiaAction(LogicInterface)
         {
             showInquiryAccess = LogicInterface.GetShowInquiryAccess(),
             DeadPlayersAtNight = LogicInterface.GetDeadPlayersAtNight(),
@@ -247,7 +247,7 @@ public class MafiaServerManager : MonoBehaviour
         // Win check runs first, so a finish packet can go out before the inquiry start packet.
         FinishGame();
 
-        MafiaAction Action = new MafiaAction()
+        MafiaAction Action = new MafiaAction(LogicInterface)
         {
             showInquiryAccess = LogicInterface.GetShowInquiryAccess(),
             GameState = LogicInterface.GetGameState(),
@@ -274,7 +274,7 @@ public class MafiaServerManager : MonoBehaviour
         if (LogicInterface.GetInquiryVote(PlayerIndex))
         {
             MafiaInquiryResult InquiryCounts = LogicInterface.GetInquiryVoteCount();
-            MafiaAction Action = new MafiaAction()
+            MafiaAction Action = new MafiaAction(LogicInterface)
             {
                 PlayersSnapshot =LogicInterface.GetPlayersSnapshot(),
                 inquiryResult = InquiryCounts
@@ -293,7 +293,7 @@ public class MafiaServerManager : MonoBehaviour
         // s if correct, 5 s if wrong.
         if (isCurrectInquiry.IsCurrect)
         {
-            Action = new MafiaAction()
+            Action = new MafiaAction(LogicInterface)
             {
                 PlayersSnapshot = LogicInterface.GetPlayersSnapshot(),
                 inquiryResult = isCurrectInquiry
@@ -310,7 +310,7 @@ public class MafiaServerManager : MonoBehaviour
         }
         else
         {
-            Action = new MafiaAction()
+            Action = new MafiaAction(LogicInterface)
             {
                 PlayersSnapshot = LogicInterface.GetPlayersSnapshot(),
                 inquiryResult = isCurrectInquiry
@@ -345,7 +345,7 @@ public class MafiaServerManager : MonoBehaviour
     {
         if(LogicInterface.ChangeMicroPhoneActivity(actorIndex, activity))
         {
-            MafiaAction Action = new MafiaAction()
+            MafiaAction Action = new MafiaAction(LogicInterface)
             {
                 PlayersSnapshot = LogicInterface.GetPlayersSnapshot(),
             };
@@ -359,7 +359,7 @@ public class MafiaServerManager : MonoBehaviour
     {
         if (LogicInterface.ChangePlayerTarget(actorIndex, selectedIndex, TargetMode))
         {
-            MafiaAction Action = new MafiaAction()
+            MafiaAction Action = new MafiaAction(LogicInterface)
             {
                 PlayersSnapshot = LogicInterface.GetPlayersSnapshot(),
             };
@@ -379,7 +379,7 @@ public class MafiaServerManager : MonoBehaviour
 
         if (result)
         {
-            MafiaAction Action = new MafiaAction()
+            MafiaAction Action = new MafiaAction(LogicInterface)
             {
                 PlayersSnapshot = LogicInterface.GetPlayersSnapshot(),
             };
@@ -393,7 +393,7 @@ public class MafiaServerManager : MonoBehaviour
     {
         if (LogicInterface.AcceptChallengeRequest(actorIndex, SelectedPlayerIndex))
         {
-            MafiaAction Action = new MafiaAction()
+            MafiaAction Action = new MafiaAction(LogicInterface)
             {
                 PlayersSnapshot = LogicInterface.GetPlayersSnapshot(),
             };
@@ -407,7 +407,7 @@ public class MafiaServerManager : MonoBehaviour
     {
         if (LogicInterface.CanPlayerShowSticker(actorIndex))
         {
-            MafiaAction Action = new MafiaAction()
+            MafiaAction Action = new MafiaAction(LogicInterface)
             {
                 PlayerStickerSenderIndex = actorIndex,
                 StickerId = StickerId
@@ -422,7 +422,7 @@ public class MafiaServerManager : MonoBehaviour
     {
         if (LogicInterface.SendVoteRequest(PlayerIndex))
         {
-            MafiaAction Action = new MafiaAction()
+            MafiaAction Action = new MafiaAction(LogicInterface)
             {
                 PlayersSnapshot = LogicInterface.GetPlayersSnapshot()
             };
@@ -435,7 +435,7 @@ public class MafiaServerManager : MonoBehaviour
     {
         if (LogicInterface.CancelVote(PlayerIndex))
         {
-            MafiaAction Action = new MafiaAction()
+            MafiaAction Action = new MafiaAction(LogicInterface)
             {
                 PlayersSnapshot = LogicInterface.GetPlayersSnapshot()
             };
@@ -449,7 +449,7 @@ public class MafiaServerManager : MonoBehaviour
     {
         FinishGame();
 
-        MafiaAction Action = new MafiaAction()
+        MafiaAction Action = new MafiaAction(LogicInterface)
         {
             GameState = LogicInterface.GetGameState(),
             PlayersSnapshot = LogicInterface.GetPlayersSnapshot(),
@@ -471,7 +471,7 @@ public class MafiaServerManager : MonoBehaviour
     {
         NightActionResult actionResult = LogicInterface.SubmitNightTarget(actor, target);
 
-        MafiaAction Action = new MafiaAction()
+        MafiaAction Action = new MafiaAction(LogicInterface)
         {
             PlayersSnapshot = LogicInterface.GetPlayersSnapshot(),
             ActResult = actionResult
@@ -483,7 +483,16 @@ public class MafiaServerManager : MonoBehaviour
     }
     void CancelNightTarget(byte actor, byte target)
     {
+        NightActionResult actionResult = LogicInterface.CancelNightTarget(actor, target);
 
+        MafiaAction Action = new MafiaAction(LogicInterface)
+        {
+            ActResult = actionResult
+        };
+
+        TurnObject turnObject = new TurnObject() { StartTurnDateTime = DateTime.UtcNow, LengthTurnMiliSeconds = 0 };
+
+        SendPacketToClient(Action, turnObject, TodoEnum.Mafia_Server_CancelNightActResult);
     }
     void EndNight()
     {
@@ -502,7 +511,7 @@ public class MafiaServerManager : MonoBehaviour
         // client asked for.
         var DefendResult = (byte)LogicInterface.ChangeNegotiatorAct(actor, (NightEffect)Effect);
 
-        MafiaAction Action = new MafiaAction()
+        MafiaAction Action = new MafiaAction(LogicInterface)
         {
             PlayersSnapshot = LogicInterface.GetPlayersSnapshot(),
             NegotiatorNightEffect = DefendResult,
@@ -520,7 +529,7 @@ public class MafiaServerManager : MonoBehaviour
         if (winnerTeam == -1)
             return;
 
-        MafiaAction Action = new MafiaAction()
+        MafiaAction Action = new MafiaAction(LogicInterface)
         {
             GameState = LogicInterface.GetGameState(),
             PlayersSnapshot = LogicInterface.GetPlayersSnapshot(),
@@ -538,6 +547,8 @@ public class MafiaServerManager : MonoBehaviour
     /// </summary>
     void SendPacketToClient(MafiaAction action, TurnObject turn, TodoEnum Todo)
     {
+        // The client takes only packets of its room.
+        action.RoomId = SelvoroManager.Instance.gamesManager.ActiveRoom.Id;
         string turnObj = Serializer.Serialize(turn);
         string actionObj = Serializer.Serialize(action);
         ObjectForSend objectForSend = new ObjectForSend()

@@ -593,6 +593,19 @@ public class Mafia_Network : MonoBehaviour
         #region PostToServer
 
         /// <summary>
+        /// A post goes to the rules on the device when the scene holds them (MafiaServerManager, which answers
+        /// through PacketReceiver), else to the game server.
+        /// </summary>
+        void Post(ObjectForSend objectForSend)
+        {
+            MafiaServerManager localServer = FindFirstObjectByType<MafiaServerManager>();
+            if (localServer != null)
+                localServer.PacketReceiver(objectForSend);
+            else
+                SocketService.Instance.Send(objectForSend, true);
+        }
+
+        /// <summary>
         /// Each PostToServer method does nothing once FinishGame is set (any value above -1), so no
         /// actions are sent after the game ends. All of them read ActiveRoom and the user directly,
         /// and assume both exist.
@@ -617,7 +630,7 @@ public class Mafia_Network : MonoBehaviour
                 objectDataType = new List<string>() { RoomClient.GetType().Name, userClient.GetType().Name },
                 objectData = new List<string>() { RoomToServer, userToServer }
             };
-            SocketService.Instance.Send(objectForSend, true);
+            Post(objectForSend);
         }
 
         /// <summary>
@@ -646,7 +659,7 @@ public class Mafia_Network : MonoBehaviour
                 objectDataType = new List<string>() { RoomClient.GetType().Name, userClient.GetType().Name },
                 objectData = new List<string>() { RoomToServer, userToServer }
             };
-            SocketService.Instance.Send(objectForSend, true);
+            Post(objectForSend);
         }
 
         #endregion
@@ -681,7 +694,7 @@ public class Mafia_Network : MonoBehaviour
             objectDataType = new List<string>() { actionToServer.GetType().Name },
             objectData = new List<string>() { actionToServer }
         };
-        SocketService.Instance.Send(objectForSend, true);
+        Post(objectForSend);
     }
 
     public void PostToServer_MicrophoneActivity(byte actorIndex, bool activity)
@@ -699,7 +712,7 @@ public class Mafia_Network : MonoBehaviour
             objectDataType = new List<string>() { actionToServer.GetType().Name },
             objectData = new List<string>() { actionToServer }
         };
-        SocketService.Instance.Send(objectForSend, true);
+        Post(objectForSend);
     }
 
     #endregion
@@ -732,7 +745,7 @@ public class Mafia_Network : MonoBehaviour
             objectDataType = new List<string>() {actionToServer.GetType().Name },
             objectData = new List<string>() { actionToServer }
         };
-        SocketService.Instance.Send(objectForSend, true);
+        Post(objectForSend);
     }
 
     public void PostToServer_ChallengeRequest(byte actorIndex,
@@ -756,7 +769,7 @@ public class Mafia_Network : MonoBehaviour
             objectDataType = new List<string>() { actionToServer.GetType().Name },
             objectData = new List<string>() { actionToServer }
         };
-        SocketService.Instance.Send(objectForSend, true);
+        Post(objectForSend);
     }
 
     /// <summary>
@@ -785,7 +798,7 @@ public class Mafia_Network : MonoBehaviour
             objectDataType = new List<string>() { actionToServer.GetType().Name },
             objectData = new List<string>() { actionToServer }
         };
-        SocketService.Instance.Send(objectForSend, true);
+        Post(objectForSend);
     }
 
     /// <summary>
@@ -813,7 +826,7 @@ public class Mafia_Network : MonoBehaviour
             objectDataType = new List<string>() { actionToServer.GetType().Name },
             objectData = new List<string>() { actionToServer }
         };
-        SocketService.Instance.Send(objectForSend, true);
+        Post(objectForSend);
     }
 
     #endregion
@@ -838,7 +851,7 @@ public class Mafia_Network : MonoBehaviour
             objectDataType = new List<string>() { actionToServer.GetType().Name },
             objectData = new List<string>() { actionToServer }
         };
-        SocketService.Instance.Send(objectForSend, true);
+        Post(objectForSend);
     }
 
     public void PostToServer_SendVote(byte index)
@@ -856,7 +869,7 @@ public class Mafia_Network : MonoBehaviour
             objectDataType = new List<string>() { actionToServer.GetType().Name },
             objectData = new List<string>() { actionToServer }
         };
-        SocketService.Instance.Send(objectForSend, true);
+        Post(objectForSend);
     }
 
     /// <summary>
@@ -876,7 +889,7 @@ public class Mafia_Network : MonoBehaviour
             objectDataType = new List<string>() { actionToServer.GetType().Name },
             objectData = new List<string>() { actionToServer }
         };
-        SocketService.Instance.Send(objectForSend, true);
+        Post(objectForSend);
     }
 
     #endregion
@@ -907,7 +920,7 @@ public class Mafia_Network : MonoBehaviour
             objectDataType = new List<string>() { actionToServer.GetType().Name },
             objectData = new List<string>() { actionToServer }
         };
-        SocketService.Instance.Send(objectForSend, true);
+        Post(objectForSend);
     }
 
     public void PostToServer_CancelNightTarget(byte actorIndex, byte targetIndex)
@@ -930,7 +943,7 @@ public class Mafia_Network : MonoBehaviour
             objectDataType = new List<string>() { actionToServer.GetType().Name },
             objectData = new List<string>() { actionToServer }
         };
-        SocketService.Instance.Send(objectForSend, true);
+        Post(objectForSend);
     }
 
     public void PostToServer_ChangeNegotiatorEffect(byte actorIndex, byte effectMode)
@@ -953,7 +966,7 @@ public class Mafia_Network : MonoBehaviour
             objectDataType = new List<string>() { actionToServer.GetType().Name },
             objectData = new List<string>() { actionToServer }
         };
-        SocketService.Instance.Send(objectForSend, true);
+        Post(objectForSend);
     }
 
     #endregion
@@ -1054,7 +1067,7 @@ public class Mafia_Network : MonoBehaviour
             objectDataType = new List<string>() { actionToServer.GetType().Name },
             objectData = new List<string>() { actionToServer }
         };
-        SocketService.Instance.Send(objectForSend, true);
+        Post(objectForSend);
     }
 
     #endregion

@@ -125,18 +125,19 @@ namespace Program.Tests.BoardGames
             TikTokToeManager m = null;
             Assert.True(EngineHost.RunUntil(() => (m = TikTokToeManager.head) != null && m.Turn != TikTokToeLogic.mode.none, Frames));
             Assert.Equal(2, SelvoroManager.Instance.gamesManager.ActiveRoom.Presents.Count);
-            // The player (O) takes a free cell of the first line still open to it whenever it is its turn and
-            // the board is not blocked; the bot (X) answers; one round decides the match.
+            // The player (O) takes a free cell at random whenever it is its turn and the board is not blocked;
+            // the bot (X) answers; one round decides the match.
             bool Ended() => m.OfflineLogic.FinishGame != 2;
             int moves = 0;
-            while (!Ended() && moves < 40)
+            var random = new System.Random(7);
+            while (!Ended() && moves < 300)
             {
                 Assert.True(EngineHost.RunUntil(() => Ended() || m.Turn == TikTokToeLogic.mode.O && !m.TableBlocker.activeSelf
                     && !m.TurnPanel.gameObject.activeSelf, Frames));
                 if (Ended()) break;
                 var board = m.OfflineLogic.Cells;
-                byte pick = m.OfflineLogic.winModles.Where(l => l.All(c => board[c] != 1)).SelectMany(l => l).Concat(Enumerable.Range(0, 9).Select(i => (byte)i))
-                    .First(c => board[c] == 2);
+                var free = Enumerable.Range(0, 9).Where(c => board[c] == 2).ToList();
+                int pick = free[random.Next(free.Count)];
                 m.cells[pick].OnClick();
                 moves++;
                 EngineHost.RunUntil(() => Ended() || m.Turn != TikTokToeLogic.mode.O, 30);
