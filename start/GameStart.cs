@@ -44,6 +44,7 @@ namespace ProgramStart
             "Backgammon:backgamon_manager,backgamon_dicemanager,backgamon_NutCreator,backgamon_loading,backgamon_network,backgamon_Douve,backgamon_TestDice",
             "Mensch:MenschManager,MenschLoading",
             "Hokm:HokmeManager,HokmeNetwork,HokmeLoading,HokmeTable",
+            "SnakesAndLadders:SnakeAndLaddersManager,SnakeAndLaddersLoading",
         };
 
         // What a scene object holds beyond its own class: "Class.field:Class,Class" puts those components on the object in

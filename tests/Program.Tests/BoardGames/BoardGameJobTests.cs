@@ -125,18 +125,19 @@ namespace Program.Tests.BoardGames
             TikTokToeManager m = null;
             Assert.True(EngineHost.RunUntil(() => (m = TikTokToeManager.head) != null && m.Turn != TikTokToeLogic.mode.none, Frames));
             Assert.Equal(2, SelvoroManager.Instance.gamesManager.ActiveRoom.Presents.Count);
-            // The player (O) takes a free cell of the first line still open to it whenever it is its turn and
-            // the board is not blocked; the bot (X) answers; one round decides the match.
+            // The player (O) takes a free cell at random whenever it is its turn and the board is not blocked;
+            // the bot (X) answers; one round decides the match.
             bool Ended() => m.OfflineLogic.FinishGame != 2;
             int moves = 0;
-            while (!Ended() && moves < 40)
+            var random = new System.Random(7);
+            while (!Ended() && moves < 300)
             {
                 Assert.True(EngineHost.RunUntil(() => Ended() || m.Turn == TikTokToeLogic.mode.O && !m.TableBlocker.activeSelf
                     && !m.TurnPanel.gameObject.activeSelf, Frames));
                 if (Ended()) break;
                 var board = m.OfflineLogic.Cells;
-                byte pick = m.OfflineLogic.winModles.Where(l => l.All(c => board[c] != 1)).SelectMany(l => l).Concat(Enumerable.Range(0, 9).Select(i => (byte)i))
-                    .First(c => board[c] == 2);
+                var free = Enumerable.Range(0, 9).Where(c => board[c] == 2).ToList();
+                int pick = free[random.Next(free.Count)];
                 m.cells[pick].OnClick();
                 moves++;
                 EngineHost.RunUntil(() => Ended() || m.Turn != TikTokToeLogic.mode.O, 30);
@@ -204,6 +205,51 @@ namespace Program.Tests.BoardGames
             ServerSends(1706, 1810, new MenschAction { RoomId = 77, Turn = 1, Dice = 6, NutIndex = 4, Nuts_Data = Nuts(new Dictionary<int, int> { [0] = 0, [4] = 0 }) }, Turn(1));
             Assert.True(EngineHost.RunUntil(() => m.Nuts[4].My_Cell == m.players[1].Nuts_Path[0], Frames));
             Assert.Equal(m.players[0].Nuts_Path[0], m.Nuts[0].My_Cell);
+        }
+
+        [Fact]
+        public void G13_snakes_and_ladders_offline_against_two_bots_to_the_end()
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            OpenOffline("SnakesAndLadders", players: 3);
+            EngineHost.FixedStep = 0.1f;
+            SnakeAndLaddersManager m = null;
+            Assert.True(EngineHost.RunUntil(() => (m = SnakeAndLaddersManager.Head) != null && m.game_panel.gameObject.activeSelf, Frames));
+            Assert.Equal(3, m.server.players.Count);
+            Assert.Equal(3, m.players.Count);
+            // The player rolls whenever the dice is theirs; the bots roll for their seats.
+            for (int step = 0; step < 30000 && !m.Victory_panel.gameObject.activeSelf; step++)
+            {
+                if (m.turn == 0 && !m.Dice.Blocker.activeSelf) m.Dice.ClickDice();
+                EngineHost.Step();
+            }
+            Assert.True(m.server.finishGame && m.Victory_panel.gameObject.activeSelf);
+            // Every pawn stands where the rules put it, snakes and ladders taken; the winner on the last cell.
+            Assert.True(EngineHost.RunUntil(() => !m.players.Any(p => p.go || p.Movelist.Count > 0), Frames));
+            foreach (SnakeAndLaddersLogicPlayer p in m.server.players)
+                Assert.Equal(p.Mycell?.index ?? 0, m.players[p.index].MyCell.Cellindex);
+            Assert.Equal(99, m.server.players[0].Mycell.index);
+        }
+
+        [Fact]
+        public void G13_snakes_and_ladders_online_another_players_pawn_moves_once_and_keeps_its_ladder()
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            OpenOnline("SnakesAndLadders");
+            Assert.True(EngineHost.RunUntil(() => ClientSent(1540), Frames));
+            SnakeAndLaddersManager m = SnakeAndLaddersManager.Head;
+            ServerSends(1501, 1610, new SnakeAndLaddersAction { RoomId = 77, Turn = 1 }, Turn(1));
+            Assert.True(EngineHost.RunUntil(() => m.turn == 1 && m.Dice.Blocker.activeSelf, Frames));
+            // The other player rolls 4: from the start to cell 3, whose ladder leads to 13.
+            ServerSends(1503, 1610, new SnakeAndLaddersAction { RoomId = 77, Turn = 1, TargetCellsIndex = new List<int> { 4, 3 },
+                Players_Cell_Index = new List<int> { -1, 13 } }, Turn(1));
+            Assert.True(EngineHost.RunUntil(() => m.players[1].MyCell.Cellindex == 13 && !m.NutMoving && m.players[1].Movelist.Count == 0, Frames));
+            EngineHost.RunUntil(() => false, 200);
+            Assert.Equal(13, m.players[1].MyCell.Cellindex);
+            Assert.Equal(m.cells[13].MyTrans.localPosition, m.players[1].trans.localPosition);
+            Assert.Equal(0, m.players[0].MyCell.Cellindex);
         }
     }
 }
