@@ -246,7 +246,7 @@ namespace ProgramStart
             string json = SceneData.FirstOrDefault(e => e.StartsWith(c.GetType().Name + ":"));
             if (json == null) return c;
             JsonUtility.FromJsonOverwrite(json.Substring(c.GetType().Name.Length + 1), c);
-            engine.GetType("UnityEngine.Placeholders").GetMethod("Fill", BindingFlags.Static | BindingFlags.NonPublic, new[] { typeof(Component) }).Invoke(null, new object[] { c });
+            engine.GetType("UnityEngine.Placeholders").GetMethod("FillGiven", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { c });
             return c;
         }
 

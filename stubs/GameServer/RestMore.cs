@@ -290,6 +290,7 @@ namespace GameServer
                 var d = S.Catalog["videoAd"]["Details"].AsArray().FirstOrDefault(x => Int(x["Id"]) == Int(r.F("videoAdsDetailsId")) && Int(x["VideoAdsId"]) == Int(r.F("videoAdsId")));
                 if (d == null) return Err(400, 5002, "Unknown video ad reward");
                 S.AddUnit(r.Me, Int(d["MainUnitId"]), Long(d["Value"]));
+                S.AddUnit(r.Me, 7, 1); // main unit 7 counts the tiers claimed
                 return new JsonObject { ["Id"] = S.NextId(), ["UserId"] = r.Me, ["VideoAdsId"] = Clone(d["VideoAdsId"]), ["VideoAdsDetailsId"] = Clone(d["Id"]), ["DateTime"] = Now };
             });
             Get(app, "/api/v2/daily-calendar", r => Calendar(r.Me));

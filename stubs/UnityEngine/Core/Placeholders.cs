@@ -28,14 +28,16 @@ namespace UnityEngine
             return f.IsPublic || f.IsDefined(typeof(SerializeField), true);
         }
 
-        /// <summary>Also the start's, after it has given a scene component its inspector values.</summary>
         internal static void Fill(Component c)
         {
             if (c.GetType().Assembly == engine) return;
-            Fill(c, c, 0);
+            Fill(c, c, 0, false);
         }
 
-        static void Fill(object target, Component owner, int depth)
+        /// <summary>The start's, after it has given a scene component its inspector values: the entries of its lists too.</summary>
+        internal static void FillGiven(Component c) => Fill(c, c, 0, true);
+
+        static void Fill(object target, Component owner, int depth, bool entries)
         {
             if (depth > 7) return;
             foreach (FieldInfo f in SerializedFields(target.GetType()))
@@ -43,10 +45,12 @@ namespace UnityEngine
                 object value = f.GetValue(target);
                 if (value == null) f.SetValue(target, value = Make(f.FieldType, f.Name, owner, depth));
                 else if (value is Object o && !o) f.SetValue(target, Make(f.FieldType, f.Name, owner, depth));
-                else if (IsPlainSerializable(f.FieldType)) Fill(value, owner, depth + 1);
-                else if (value is IList list && !(list is Array a && a.Rank > 1))
-                    for (int i = 0; i < list.Count; i++)
-                        if (list[i] != null && IsPlainSerializable(list[i].GetType())) Fill(list[i], owner, depth + 1);
+                else if (entries && value is IList list)
+                {
+                    foreach (object e in list)
+                        if (e != null && IsPlainSerializable(e.GetType())) Fill(e, owner, depth + 1, true);
+                }
+                else if (IsPlainSerializable(f.FieldType)) Fill(value, owner, depth + 1, entries);
             }
         }
 
@@ -72,7 +76,7 @@ namespace UnityEngine
             if (IsPlainSerializable(type) && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
             {
                 object value = Activator.CreateInstance(type, true);
-                Fill(value, owner, depth + 1);
+                Fill(value, owner, depth + 1, false);
                 return value;
             }
             return null;
