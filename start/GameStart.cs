@@ -58,6 +58,7 @@ namespace ProgramStart
         {
             "SimpleShopManager:{\"categories\":[{\"name\":\"Coins\",\"categoryId\":1},{\"name\":\"Gems\",\"categoryId\":2}]}",
             "VideoAdsPanel:{\"videoAdsElements\":[{},{},{},{},{}]}",
+            "ChestChoicePanel:{\"chestImage\":[null]}",
             "CurrencyAnimationManager:{\"currencyItems\":[{\"currencyType\":0},{\"currencyType\":1},{\"currencyType\":2}]}",
         };
 
@@ -102,7 +103,7 @@ namespace ProgramStart
             foreach (Type t in new[] { typeof(AnalyticsManager), typeof(AdiveryManager), typeof(SelvoroManager), typeof(SoundManager), typeof(PopupSoundManager),
                 typeof(PopupManager), typeof(SocketBootstrap), typeof(NetworkConnectionCheck), typeof(InboxRedDotManager), typeof(InboxBannerAutoShower) })
                 Root(t.Name, t);
-            Given(Root("CurrencyAnimationManager", typeof(RectTransform), typeof(CurrencyIconPool), typeof(CurrencyAnimationManager)).GetComponent<CurrencyAnimationManager>());
+            Root("CurrencyAnimationManager", typeof(RectTransform), typeof(CurrencyIconPool), typeof(CurrencyAnimationManager));
             GameObject canvas = Root("Canvas", typeof(RectTransform), typeof(Canvas), typeof(UiManager));
             var panels = new List<PanelBase>();
             foreach (string[] entry in PanelTable.Split(' ').Select(e => e.Split(':')))
@@ -200,7 +201,7 @@ namespace ProgramStart
         {
             foreach (RequireComponent r in type.GetCustomAttributes<RequireComponent>(true))
                 if (!go.GetComponent(r.m_Type0)) go.AddComponent(r.m_Type0);
-            return go.GetComponent(type) ?? go.AddComponent(type);
+            return go.GetComponent(type) ?? Given(go.AddComponent(type));
         }
 
         // Fills the null serialized fields of the project's own types as a scene holds them: an asset from the
@@ -236,7 +237,7 @@ namespace ProgramStart
                 GameObject go = held as GameObject ?? (held as Component)?.gameObject;
                 if (!go) continue;
                 if (at[1].ToLowerInvariant().Contains("prefab")) go.transform.SetParent(prefabs.transform, false);
-                foreach (string t in entry[1].Split(',')) Given(Add(go, game.GetType(t, true)));
+                foreach (string t in entry[1].Split(',')) Add(go, game.GetType(t, true));
             }
         }
 
@@ -245,7 +246,12 @@ namespace ProgramStart
         {
             string json = SceneData.FirstOrDefault(e => e.StartsWith(c.GetType().Name + ":"));
             if (json == null) return c;
-            JsonUtility.FromJsonOverwrite(json.Substring(c.GetType().Name.Length + 1), c);
+            JsonUtility.FromJsonOverwrite(json = json.Substring(c.GetType().Name.Length + 1), c);
+            // The engine's JsonUtility takes no asset references: a list of assets gets as many (blank) entries as given.
+            foreach (Newtonsoft.Json.Linq.JProperty p in Newtonsoft.Json.Linq.JObject.Parse(json).Properties())
+                if (c.GetType().GetField(p.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) is { FieldType: { IsArray: true } t } f
+                    && typeof(UObject).IsAssignableFrom(t.GetElementType()))
+                    f.SetValue(c, Array.CreateInstance(t.GetElementType(), ((Newtonsoft.Json.Linq.JArray)p.Value).Count));
             engine.GetType("UnityEngine.Placeholders").GetMethod("FillGiven", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { c });
             return c;
         }

@@ -34,7 +34,8 @@ namespace UnityEngine
             Fill(c, c, 0, false);
         }
 
-        /// <summary>The start's, after it has given a scene component its inspector values: the entries of its lists too.</summary>
+        /// <summary>The start's, after it has given a scene component its inspector values: the entries of its lists too (a null
+        /// entry of an engine type gets its placeholder).</summary>
         internal static void FillGiven(Component c) => Fill(c, c, 0, true);
 
         static void Fill(object target, Component owner, int depth, bool entries)
@@ -47,8 +48,10 @@ namespace UnityEngine
                 else if (value is Object o && !o) f.SetValue(target, Make(f.FieldType, f.Name, owner, depth));
                 else if (entries && value is IList list)
                 {
-                    foreach (object e in list)
-                        if (e != null && IsPlainSerializable(e.GetType())) Fill(e, owner, depth + 1, true);
+                    Type entry = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType.GetGenericArguments().FirstOrDefault();
+                    for (int i = 0; i < list.Count; i++)
+                        if (list[i] == null && entry != null && typeof(Object).IsAssignableFrom(entry)) list[i] = Make(entry, f.Name, owner, depth);
+                        else if (list[i] != null && IsPlainSerializable(list[i].GetType())) Fill(list[i], owner, depth + 1, true);
                 }
                 else if (IsPlainSerializable(f.FieldType)) Fill(value, owner, depth + 1, entries);
             }

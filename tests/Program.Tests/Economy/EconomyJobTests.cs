@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -75,6 +76,50 @@ namespace Program.Tests.Economy
             Assert.True(EngineHost.RunUntil(() => { if (shown.LastOrDefault() != counter.text) shown.Add(counter.text); return counter.text == "6.0K"; }, Frames));
             Assert.Equal("1.0K", shown.First(t => t != ""));
             Assert.True(shown.Count > 3, string.Join(" ", shown));
+        }
+
+        // E5: a game's room list, quick match: the chooser shows each chest the game offers with its entry price and
+        // reward ranges; the player picks one. A chest the wallet can pay for is taken (the quick match starts with it),
+        // one it can't pay for leaves the chooser open.
+        [Theory]
+        [InlineData(100, true)]
+        [InlineData(5000, false)]
+        public void E5_a_chest_is_shown_with_its_ranges_and_picked_when_affordable(int price, bool taken)
+        {
+            Serve().State.Catalog["chest"]["Chests"][0]["Price"] = price;
+            Boot(server);
+            PlayToMainMenu();
+            // The game's tile on the grid sets the game and opens its room list (GameInfoPrefab.RunGame).
+            SelvoroManager.Instance.gamesManager.ActiveGame = SelvoroManager.Instance.userData.ServerGames.First(g => g.Id == 7);
+            UiManager.Instance.ShowPanel(PanelType.PanelRoom100);
+            RoomPanel rooms = UiManager.Instance.Panels.OfType<RoomPanel>().First();
+            EngineHost.Step();
+            rooms.quickmatchButton.onClick.Invoke();
+            ChestItem chest = rooms.chestChoicePanel.chestItems.Single();
+            Assert.Equal(("Wooden", price.ToString()), (chest.chestNameText.text, chest.winCoinEnterText.text));
+            Assert.Matches(@"^\d+ - \d+$", chest.winCoinLabelText.text);
+            chest.chestItemButton.onClick.Invoke();
+            Assert.Equal(!taken, rooms.chestChoicePanel.gameObject.activeSelf);
+            Assert.Equal(taken, EngineHost.RunUntil(() => Shows(PanelType.PanelQuickMatch130), taken ? Frames : 30));
+        }
+
+        // E6: the game's analytics events go to GameAnalytics and, in the batcher's next batch, to the analytics
+        // address the settings name (here the stand-in), with the account and the device.
+        [Fact]
+        public void E6_analytics_events_reach_GameAnalytics_and_the_analytics_address_in_a_batch()
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            Assert.True(Logged("[GameAnalytics] design MainMenu:Start"));
+            EngineHost.FixedStep = 0.1f; // the batcher's 10 s interval in game time
+            try
+            {
+                System.Func<JsonObject> batch = () => { lock (server.State.Gate) return server.State.Events.LastOrDefault(); };
+                Assert.True(EngineHost.RunUntil(() => batch()?["Events"]?.AsArray().Any(e => (string)e["EventString"] == "MainMenu:Start") == true, Frames));
+                Assert.Equal(SelvoroManager.Instance.userData.user.Id, (int)batch()["AccountId"]);
+                Assert.Equal(SystemInfo.deviceUniqueIdentifier, (string)batch()["DeviceGuid"]);
+            }
+            finally { EngineHost.FixedStep = 0; }
         }
     }
 }
