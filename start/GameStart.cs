@@ -70,6 +70,7 @@ namespace ProgramStart
         {
             "SimpleShopManager:{\"categories\":[{\"name\":\"Coins\",\"categoryId\":1},{\"name\":\"Gems\",\"categoryId\":2}]}",
             "VideoAdsPanel:{\"videoAdsElements\":[{},{},{},{},{}]}",
+            "ChestChoicePanel:{\"chestImage\":[null]}",
             "CurrencyAnimationManager:{\"currencyItems\":[{\"currencyType\":0},{\"currencyType\":1},{\"currencyType\":2}]}",
         };
 
@@ -119,7 +120,7 @@ namespace ProgramStart
                 typeof(PopupManager), typeof(SocketBootstrap), typeof(NetworkConnectionCheck), typeof(InboxRedDotManager), typeof(InboxBannerAutoShower), typeof(GoftinoNetwork),
                 typeof(TutorialManager), typeof(FriendController), typeof(SelvoroInGameConsole) })
                 Root(t.Name, t);
-            Given(Root("CurrencyAnimationManager", typeof(RectTransform), typeof(CurrencyIconPool), typeof(CurrencyAnimationManager)).GetComponent<CurrencyAnimationManager>());
+            Root("CurrencyAnimationManager", typeof(RectTransform), typeof(CurrencyIconPool), typeof(CurrencyAnimationManager));
             GameObject canvas = Root("Canvas", typeof(RectTransform), typeof(Canvas), typeof(UiManager));
             var panels = new List<PanelBase>();
             foreach (string[] entry in PanelTable.Split(' ').Select(e => e.Split(':')))
@@ -252,7 +253,7 @@ namespace ProgramStart
         {
             foreach (RequireComponent r in type.GetCustomAttributes<RequireComponent>(true))
                 if (!go.GetComponent(r.m_Type0)) go.AddComponent(r.m_Type0);
-            return go.GetComponent(type) ?? go.AddComponent(type);
+            return go.GetComponent(type) ?? Given(go.AddComponent(type));
         }
 
         // Fills the null serialized fields of the project's own types as a scene holds them: an asset from the
@@ -296,7 +297,7 @@ namespace ProgramStart
             if (made) { go = new GameObject(prefab ? types[0].Name : f.Name, typeof(RectTransform)); go.transform.SetParent(owner.transform, false); }
             if (prefab) go.transform.SetParent(prefabs.transform, false);
             foreach (Type type in types.Where(type => !go.GetComponent(type)))
-                if (Given(Add(go, type)) is MonoBehaviour component) queue.Enqueue(component);
+                if (Add(go, type) is MonoBehaviour component) queue.Enqueue(component);
             if (made) f.SetValue(target, f.FieldType == typeof(GameObject) ? go : go.GetComponent(f.FieldType));
         }
 
@@ -305,8 +306,13 @@ namespace ProgramStart
         {
             string json = SceneData.FirstOrDefault(e => e.StartsWith(c.GetType().Name + ":"));
             if (json == null) return c;
-            JsonUtility.FromJsonOverwrite(json.Substring(c.GetType().Name.Length + 1), c);
-            engine.GetType("UnityEngine.Placeholders").GetMethod("Fill", BindingFlags.Static | BindingFlags.NonPublic, new[] { typeof(Component) }).Invoke(null, new object[] { c });
+            JsonUtility.FromJsonOverwrite(json = json.Substring(c.GetType().Name.Length + 1), c);
+            // The engine's JsonUtility takes no asset references: a list of assets gets as many (blank) entries as given.
+            foreach (Newtonsoft.Json.Linq.JProperty p in Newtonsoft.Json.Linq.JObject.Parse(json).Properties())
+                if (c.GetType().GetField(p.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) is { FieldType: { IsArray: true } t } f
+                    && typeof(UObject).IsAssignableFrom(t.GetElementType()))
+                    f.SetValue(c, Array.CreateInstance(t.GetElementType(), ((Newtonsoft.Json.Linq.JArray)p.Value).Count));
+            engine.GetType("UnityEngine.Placeholders").GetMethod("FillGiven", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { c });
             return c;
         }
 
