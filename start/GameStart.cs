@@ -35,9 +35,11 @@ namespace ProgramStart
             + "Panel_LanguageSetting:PanelLanguageSetting Store:PanelStore Achivement:PanelAchivement PanelListTicket:PanelTicketList "
             + "PanelCreateTicket:PanelCreateTicket ChatRoom:SocialUIManager";
 
-        // Fields of an engine type on whose object (or, for a prefab, its copies) the code asks for a component: "Class.field:Component".
+        // Fields of an engine type on whose object (or, for a prefab, its copies) the code asks for a component: "Class.field:Component"
+        // (a list of objects: "Class.field:Component,Component").
         const string HeldTable = "ChatPageController.myMessagePrefab:UIKit.Samples.ChatCell ChatPageController.otherMessagePrefab:UIKit.Samples.ChatCell "
-            + "ChatPageController.profileImage:ProfileImage ChatPageController.scrollToBottomButton:UnityEngine.UI.Button ConversationUIItem.avatarImage:ProfileImage";
+            + "ChatPageController.profileImage:ProfileImage ChatPageController.scrollToBottomButton:UnityEngine.UI.Button ConversationUIItem.avatarImage:ProfileImage "
+            + "IncomingRequestsPageManager.requestRowPrefab:FriendListItemView PanelPeopel.ChildPanels:FriendPageManager,IncomingRequestsPageManager,FriendPageManager";
 
         // The games' scenes, loaded by name (the catalog's game name): each scene's root objects, one per class, as
         // "SceneName:Class,Class"; the classes' references are wired as the first scene's are.
@@ -78,7 +80,7 @@ namespace ProgramStart
             Root("Main Camera", typeof(Camera)).tag = "MainCamera";
             Root("EventSystem", typeof(EventSystem));
             foreach (Type t in new[] { typeof(AnalyticsManager), typeof(SelvoroManager), typeof(SoundManager), typeof(PopupSoundManager),
-                typeof(PopupManager), typeof(SocketBootstrap), typeof(NetworkConnectionCheck), typeof(InboxRedDotManager), typeof(InboxBannerAutoShower) })
+                typeof(PopupManager), typeof(SocketBootstrap), typeof(NetworkConnectionCheck), typeof(InboxRedDotManager), typeof(InboxBannerAutoShower), typeof(FriendController) })
                 Root(t.Name, t);
             GameObject canvas = Root("Canvas", typeof(RectTransform), typeof(Canvas), typeof(UiManager));
             var panels = new List<PanelBase>();
@@ -192,9 +194,9 @@ namespace ProgramStart
                     string held = HeldTable.Split(' ').FirstOrDefault(e => e.StartsWith(t.Name + "." + f.Name + ":"));
                     if (held != null)
                     {
-                        string name = held.Split(':')[1];
-                        Component c = Reference(game.GetType(name) ?? engine.GetType(name, true), f.Name, owner, queue, true);
-                        f.SetValue(target, f.FieldType == typeof(GameObject) ? c.gameObject : c);
+                        Component[] made = held.Split(':')[1].Split(',').Select(n => Reference(game.GetType(n) ?? engine.GetType(n, true), f.Name, owner, queue, true)).ToArray();
+                        f.SetValue(target, f.FieldType == typeof(List<GameObject>) ? made.Select(c => c.gameObject).ToList()
+                            : f.FieldType == typeof(GameObject) ? made[0].gameObject : made[0]);
                         continue;
                     }
                     if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.FieldType.Assembly == engine) continue;

@@ -90,7 +90,7 @@ public class FriendListItemView : MonoBehaviour
             addFriendButton.interactable = false;
             try
             {
-                await _controller.SendRequestAsync(targetUserId);
+                await Run(() => _controller.SendRequestAsync(targetUserId));
                 PopupManager.Instance.ShowSuccessToast("درخواست دوستی ارسال شد.", 2f);
                 onStateChanged?.Invoke();
             }
@@ -124,7 +124,7 @@ public class FriendListItemView : MonoBehaviour
             PopupManager.Instance.ShowLoading("Loading...");
             try
             {
-                await _controller.CancelRequestAsync(pendingRequestId.Value);
+                await Run(() => _controller.CancelRequestAsync(pendingRequestId.Value));
                 PopupManager.Instance.ShowSuccessToast("درخواست دوستی لغو شد.", 2f);
                 onStateChanged?.Invoke();
             }
@@ -156,9 +156,8 @@ public class FriendListItemView : MonoBehaviour
             if (!searchData.pendingRequestId.HasValue) return;
             SetButtonsInteractable(false);
             PopupManager.Instance.ShowLoading("Loading...");
-            // No catch here: an exception escapes the async lambda after finally restores the
-            // loading popup and buttons.
-            try { await _controller.AcceptRequestAsync(searchData.pendingRequestId.Value); PopupManager.Instance.ShowSuccessToast("درخواست پذیرفته شد.", 2f); }
+            try { await Run(() => _controller.AcceptRequestAsync(searchData.pendingRequestId.Value)); PopupManager.Instance.ShowSuccessToast("درخواست پذیرفته شد.", 2f); }
+            catch (Exception ex) { Failed(ex); }
             finally { PopupManager.Instance.HideLoading(); SetButtonsInteractable(true); }
         });
 
@@ -168,7 +167,8 @@ public class FriendListItemView : MonoBehaviour
             if (!searchData.pendingRequestId.HasValue) return;
             SetButtonsInteractable(false);
             PopupManager.Instance.ShowLoading("Loading...");
-            try { await _controller.RejectRequestAsync(searchData.pendingRequestId.Value, searchData.user.userId); PopupManager.Instance.ShowSuccessToast("درخواست رد شد.", 2f); }
+            try { await Run(() => _controller.RejectRequestAsync(searchData.pendingRequestId.Value, searchData.user.userId)); PopupManager.Instance.ShowSuccessToast("درخواست رد شد.", 2f); }
+            catch (Exception ex) { Failed(ex); }
             finally { PopupManager.Instance.HideLoading(); SetButtonsInteractable(true); }
         });
     }
@@ -221,7 +221,8 @@ public class FriendListItemView : MonoBehaviour
             PopupManager.Instance.ShowLoading("Loading...");
             // Buttons are not re-enabled afterwards; onActionComplete is expected to refresh or
             // remove the row, and it runs on failure too.
-            try { await controller.AcceptRequestAsync(requestDto.requestId); PopupManager.Instance.ShowSuccessToast("درخواست پذیرفته شد.", 2f); }
+            try { await Run(() => controller.AcceptRequestAsync(requestDto.requestId), controller); PopupManager.Instance.ShowSuccessToast("درخواست پذیرفته شد.", 2f); }
+            catch (Exception ex) { Failed(ex); }
             finally { PopupManager.Instance.HideLoading(); onActionComplete?.Invoke(); }
         });
 
@@ -230,13 +231,14 @@ public class FriendListItemView : MonoBehaviour
         {
             SetButtonsInteractable(false);
             PopupManager.Instance.ShowLoading("Loading...");
-            try { await controller.RejectRequestAsync(requestDto.requestId, requestDto.user.userId); PopupManager.Instance.ShowSuccessToast("درخواست رد شد.", 2f); }
+            try { await Run(() => controller.RejectRequestAsync(requestDto.requestId, requestDto.user.userId), controller); PopupManager.Instance.ShowSuccessToast("درخواست رد شد.", 2f); }
+            catch (Exception ex) { Failed(ex); }
             finally { PopupManager.Instance.HideLoading(); onActionComplete?.Invoke(); }
         });
     }
 
     /// <summary>
-    /// async void because it is a button listener; failures propagate unobserved, but finally still
+    /// async void because it is a button listener; a failure shows an error toast, and finally
     /// re-enables the button.
     /// </summary>
     private async void ToggleFavoriteAsync()
@@ -247,14 +249,39 @@ public class FriendListItemView : MonoBehaviour
         favoriteButton.interactable = false;
         try
         {
-            // Local state and the star icon change only after the server call succeeds, so a
-            // failed call leaves the UI unchanged.
-            await _controller.SetFavoriteAsync(_currentFriendDto.user.userId, newState);
+            // The controller sets the row's flag (this dto) at once and puts it back when the call
+            // fails, so the star shows the flag as it stands afterwards.
+            await Run(() => _controller.SetFavoriteAsync(_currentFriendDto.user.userId, newState));
             _currentFriendDto.isFavorite = newState;
-            if (favoriteFillIcon != null) favoriteFillIcon.SetActive(newState);
             PopupManager.Instance.ShowSuccessToast(newState ? "به علاقه‌مندی‌ها اضافه شد." : "از علاقه‌مندی‌ها حذف شد.", 2f);
         }
-        finally { favoriteButton.interactable = true; }
+        catch (Exception ex) { Failed(ex); }
+        finally
+        {
+            favoriteButton.interactable = true;
+            if (favoriteFillIcon != null) favoriteFillIcon.SetActive(_currentFriendDto.isFavorite);
+        }
+    }
+
+    /// <summary>
+    /// Runs a controller action; a failure it reports through OnError is thrown, so the callers'
+    /// catch blocks show it.
+    /// </summary>
+    private async System.Threading.Tasks.Task Run(Func<System.Threading.Tasks.Task> action, FriendController controller = null)
+    {
+        controller = controller ?? _controller;
+        string error = null;
+        Action<int, string> onError = (code, message) => error = $"{code}: {message}";
+        controller.OnError += onError;
+        try { await action(); }
+        finally { controller.OnError -= onError; }
+        if (error != null) throw new InvalidOperationException(error);
+    }
+
+    private static void Failed(Exception ex)
+    {
+        SelvoroLog.Error(ex, null);
+        PopupManager.Instance.ShowErrorToast("عملیات انجام نشد.", 3f);
     }
 
     private void SetUserInfo(string username, string name, string avatar, int userId)

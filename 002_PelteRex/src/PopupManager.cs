@@ -665,7 +665,10 @@ public class ToastSubManager
 
         if (requestQueue.Count > 0)
         {
-            processCoroutine = context.CoroutineRunner.StartCoroutine(ProcessQueueRoutine());
+            Coroutine started = context.CoroutineRunner.StartCoroutine(ProcessQueueRoutine());
+            // The routine runs to its first wait within StartCoroutine; one that ended there (the queue
+            // emptied) has cleared the field already and must not be kept as still running.
+            if (requestQueue.Count > 0) processCoroutine = started;
         }
     }
 

@@ -45,6 +45,10 @@ namespace Program.Tests.Social
         protected static Button ButtonOf(Component root, string name) =>
             root.GetComponentsInChildren<Button>(true).First(b => b.name == name);
 
+        // A toast on screen with this text.
+        protected static bool Toasted(string text) => Object.FindObjectsByType<ToastPopup>(FindObjectsSortMode.None)
+            .Any(t => t.GetComponentsInChildren<RTLTMPro.RTLTextMeshPro>(true).Any(m => m.text == text));
+
         protected T Locked<T>(Func<ServerState, T> read) { lock (server.State.Gate) return read(server.State); }
     }
 }

@@ -1,0 +1,70 @@
+using System.Linq;
+using System.Text.Json.Nodes;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Program.Tests.Social
+{
+    public sealed class FriendsJobTests : SocialSession
+    {
+        static FriendListItemView Row(Component page, string username) => page.GetComponentsInChildren<FriendListItemView>()
+            .FirstOrDefault(r => r.GetComponentsInChildren<RTLTMPro.RTLTextMeshPro>(true).Any(t => t.name == "usernameText" && t.text == username));
+
+        static Button Shown(FriendListItemView row, string button) => row == null ? null
+            : row.GetComponentsInChildren<Button>().FirstOrDefault(b => b.name == button && b.interactable);
+
+        static bool Starred(FriendListItemView row) => row != null && row.GetComponentsInChildren<Transform>(true).First(t => t.name == "favoriteFillIcon").gameObject.activeSelf;
+
+        [Fact]
+        public void C3_search_add_accept_and_favourite_a_friend_with_failures_shown_and_rolled_back()
+        {
+            Boot(Serve());
+            var peer = new Peer(server, "peer");
+            var other = new Peer(server, "other");
+            var blocker = new Peer(server, "blocker");
+            PlayToMainMenu();
+            other.Call("POST", "/api/v2/friends/requests", new JsonObject { ["targetUserId"] = Me });
+            blocker.Call("POST", "/api/v2/friends/blocks", new JsonObject { ["targetUserId"] = Me });
+            UiManager.Instance.ShowPanel(PanelType.People);
+            var people = (PanelPeopel)UiManager.Instance.ActivePanel;
+            people.ShowPanelListFriends();
+            EngineHost.Step();
+            FriendPageManager friends = people.GetComponentsInChildren<FriendPageManager>().Single();
+            var search = friends.GetComponentsInChildren<TMPro.TMP_InputField>(true).First(i => i.name == "searchInput");
+
+            // Search and add: the request is in the other user's list.
+            search.text = "user";
+            Button add = null;
+            Assert.True(EngineHost.RunUntil(() => (add = Shown(Row(friends, "user" + peer.Id), "addFriendButton")) != null, Frames));
+            add.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Toasted("درخواست دوستی ارسال شد."), Frames));
+            Assert.Equal(Me, peer.Call("GET", "/api/v2/friends/requests/incoming?size=20")["items"][0]["user"]["userId"].GetValue<int>());
+            // Adding a user who blocked the player fails, and shows so.
+            Assert.True(EngineHost.RunUntil(() => (add = Shown(Row(friends, "user" + blocker.Id), "addFriendButton")) != null, Frames));
+            add.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Toasted("ارسال درخواست انجام نشد.") && add.interactable, Frames));
+
+            // Accept the incoming request.
+            people.ShowPanelListRequestFriends();
+            var requests = people.GetComponentsInChildren<IncomingRequestsPageManager>().Single();
+            Button accept = null;
+            Assert.True(EngineHost.RunUntil(() => (accept = Shown(Row(requests, "user" + other.Id), "acceptButton")) != null, Frames));
+            accept.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => other.Call("GET", "/api/v2/friends?size=20")["items"].AsArray().Count == 1, Frames));
+
+            // Favourite the new friend; then, once the friend has gone, the favourite fails and is rolled back.
+            people.ShowPanelListFriends();
+            FriendListItemView row = null;
+            // The search's rows give way to the friends list.
+            Assert.True(EngineHost.RunUntil(() => friends.GetComponentsInChildren<FriendListItemView>().Length == 1 && (row = Row(friends, "user" + other.Id)) != null, Frames));
+            Shown(row, "favoriteButton").onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Starred(row = Row(friends, "user" + other.Id)) && Shown(row, "favoriteButton") != null, Frames));
+            Assert.True(Locked(s => s.FriendFlags[Me + ":" + other.Id]["isFavorite"].GetValue<bool>()));
+            other.Call("DELETE", "/api/v2/friends/" + Me);
+            Shown(row, "favoriteButton").onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Toasted("عملیات انجام نشد.") && Shown(row, "favoriteButton") != null, Frames));
+            Assert.True(Starred(row));
+        }
+    }
+}
