@@ -36,10 +36,11 @@ namespace ProgramStart
             + "PanelCreateTicket:PanelCreateTicket ChatRoom:SocialUIManager";
 
         // Fields of an engine type on whose object (or, for a prefab, its copies) the code asks for a component: "Class.field:Component"
-        // (a list of objects: "Class.field:Component,Component").
+        // (a list of objects: "Class.field:Component,Component"). A panel's object is inactive until the code shows it.
         const string HeldTable = "ChatPageController.myMessagePrefab:UIKit.Samples.ChatCell ChatPageController.otherMessagePrefab:UIKit.Samples.ChatCell "
             + "ChatPageController.profileImage:ProfileImage ChatPageController.scrollToBottomButton:UnityEngine.UI.Button ConversationUIItem.avatarImage:ProfileImage "
-            + "IncomingRequestsPageManager.requestRowPrefab:FriendListItemView PanelPeopel.ChildPanels:FriendPageManager,IncomingRequestsPageManager,FriendPageManager";
+            + "IncomingRequestsPageManager.requestRowPrefab:FriendListItemView PanelPeopel.ChildPanels:FriendPageManager,IncomingRequestsPageManager,FriendPageManager "
+            + "MainMenuPanel.inboxPanel:InboxViewController InboxViewController.inboxItemPrefab:InboxItemUI";
 
         // The games' scenes, loaded by name (the catalog's game name): each scene's root objects, one per class, as
         // "SceneName:Class,Class"; the classes' references are wired as the first scene's are.
@@ -195,6 +196,7 @@ namespace ProgramStart
                     if (held != null)
                     {
                         Component[] made = held.Split(':')[1].Split(',').Select(n => Reference(game.GetType(n) ?? engine.GetType(n, true), f.Name, owner, queue, true)).ToArray();
+                        if (f.Name.EndsWith("Panel") || f.Name.EndsWith("Panels")) foreach (Component c in made) c.gameObject.SetActive(false);
                         f.SetValue(target, f.FieldType == typeof(List<GameObject>) ? made.Select(c => c.gameObject).ToList()
                             : f.FieldType == typeof(GameObject) ? made[0].gameObject : made[0]);
                         continue;
