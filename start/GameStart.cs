@@ -49,14 +49,16 @@ namespace ProgramStart
 
         // What a scene object holds beyond its own class: "Class.field:Class,Class" puts those components on the object in
         // that field of the scene's Class, one made where the field is empty (the object of a prefab field is kept with the
-        // prefabs, and its copies hold them too).
+        // prefabs, and its copies hold them too); a list of objects holds one object a class.
         static readonly string[] HeldTable =
         {
             "PanelGameIcons.mainMenuGameIconButtonPrefab:MainMenuGameIconButton", "PresentRoomPanel.PresentItem:PresentItem",
             "RoomItem.SeatPlayerItemPrefab:SeatPlayerItem",
             "ChatPageController.myMessagePrefab:UIKit.Samples.ChatCell", "ChatPageController.otherMessagePrefab:UIKit.Samples.ChatCell",
             "ChatPageController.profileImage:ProfileImage", "ChatPageController.scrollToBottomButton:UnityEngine.UI.Button",
-            "ConversationUIItem.avatarImage:ProfileImage",
+            "ConversationUIItem.avatarImage:ProfileImage", "IncomingRequestsPageManager.requestRowPrefab:FriendListItemView",
+            "PanelPeopel.ChildPanels:FriendPageManager,IncomingRequestsPageManager,FriendPageManager",
+            "MainMenuPanel.inboxPanel:InboxViewController", "InboxViewController.inboxItemPrefab:InboxItemUI",
             "MainMenuPanel.shopPanel:SimpleShopManager", "SimpleShopManager.shopItemPrefab:ItemManager",
             "MainMenuPanel.coinLabelText:CurrencyTargetUI",
             "MainMenuPanel.dailyRewardPanel:DailyRewardPanel", "DailyRewardPanel.videoAdsPanel:VideoAdsPanel",
@@ -289,16 +291,34 @@ namespace ProgramStart
         {
             object value = f.GetValue(target);
             Type[] types = names.Split(',').Select(n => game.GetType(n) ?? engine.GetType(n, true)).ToArray();
+            if (f.FieldType == typeof(List<GameObject>))
+            {
+                f.SetValue(target, types.Select(type => Holding(null, f.Name, new[] { type }, owner, queue)).ToList());
+                return;
+            }
             // The object in the field, unless the field's type is a base of the held class: then one of that class takes its place.
             GameObject go = value as GameObject ? (GameObject)value
                 : value as Component && !f.FieldType.IsAssignableFrom(types[0]) ? ((Component)value).gameObject : null;
-            // A prefab field is named so, or after the class its object holds.
-            bool prefab = f.Name.ToLowerInvariant().Contains("prefab") || f.Name == types[0].Name, made = !go;
-            if (made) { go = new GameObject(prefab ? types[0].Name : f.Name, typeof(RectTransform)); go.transform.SetParent(owner.transform, false); }
+            bool made = !go;
+            go = Holding(go, f.Name, types, owner, queue);
+            if (made) f.SetValue(target, f.FieldType == typeof(GameObject) ? go : go.GetComponent(f.FieldType));
+        }
+
+        // The object (one made where there is none) with the classes added. A prefab field (named so, or after the class its
+        // object holds) keeps its object with the prefabs; a panel made here is inactive until the code shows it.
+        static GameObject Holding(GameObject go, string field, Type[] types, Component owner, Queue<Component> queue)
+        {
+            bool prefab = field.ToLowerInvariant().Contains("prefab") || field == types[0].Name;
+            if (!go)
+            {
+                go = new GameObject(prefab ? types[0].Name : field, typeof(RectTransform));
+                go.transform.SetParent(owner.transform, false);
+                if (field.EndsWith("Panel") || field.EndsWith("Panels")) go.SetActive(false);
+            }
             if (prefab) go.transform.SetParent(prefabs.transform, false);
             foreach (Type type in types.Where(type => !go.GetComponent(type)))
                 if (Add(go, type) is MonoBehaviour component) queue.Enqueue(component);
-            if (made) f.SetValue(target, f.FieldType == typeof(GameObject) ? go : go.GetComponent(f.FieldType));
+            return go;
         }
 
         // Gives a component its inspector values from SceneData, then the engine's placeholders within them.
