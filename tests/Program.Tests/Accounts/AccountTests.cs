@@ -199,11 +199,11 @@ namespace Program.Tests.Accounts
             Part<Button>(bind, "phoneNumberGetOtpButton").onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => phoneMessage.text == AuthV2Error.ToFa(1103), Frames));
             Assert.Equal(0, server.SentCode("phone:09350000000"));
-            Part<InputField>(bind, "phoneNumberInputField").text = "09351112233";
+            Part<InputField>(bind, "phoneNumberInputField").text = "09351112244";
             Part<Button>(bind, "phoneNumberGetOtpButton").onClick.Invoke();
-            Assert.True(EngineHost.RunUntil(() => server.SentCode("phone:09351112233") != 0, Frames));
+            Assert.True(EngineHost.RunUntil(() => server.SentCode("phone:09351112244") != 0, Frames));
             EngineHost.Step();
-            int sent = server.SentCode("phone:09351112233");
+            int sent = server.SentCode("phone:09351112244");
             Part<InputField>(bind, "otpInputField").text = (sent == 9999 ? 1000 : sent + 1).ToString();
             Part<Button>(bind, "verifyOtpButton").onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => otpMessage.text == AuthV2Error.ToFa(1106), Frames));
