@@ -203,4 +203,28 @@ public bool Block()
 
 
 
+    /// <summary>
+    /// The relation to userId as the friend API reports it, its status in FriendStatusType's numbering; null
+    /// when the call failed.
+    /// </summary>
+    public static async System.Threading.Tasks.Task<Friend> GetDataAsync(int userId)
+    {
+        var result = await SelvoroManager.Instance.friendApi.GetRelationshipAsync(userId);
+        if (!result.IsSuccess || result.Value == null)
+            return null;
+        FriendStatusType status = result.Value.status switch
+        {
+            Selvoro.Model.Friend.RelationshipStatus.Friends => FriendStatusType.Verify,
+            Selvoro.Model.Friend.RelationshipStatus.RequestSent => FriendStatusType.Request,
+            Selvoro.Model.Friend.RelationshipStatus.RequestReceived => FriendStatusType.PreVerify,
+            Selvoro.Model.Friend.RelationshipStatus.Blocked => FriendStatusType.Block,
+            _ => FriendStatusType.Error
+        };
+        return new Friend
+        {
+            UserId = SelvoroManager.Instance.userData.user.Id, FriendId = userId, FriendStatusId = (byte)status,
+            Mute = result.Value.isMuted, Favorite = result.Value.isFavorite,
+            Username = result.Value.user?.username, Name = result.Value.user?.name, Avatar = result.Value.user?.avatar
+        };
+    }
 }

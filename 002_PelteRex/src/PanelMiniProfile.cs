@@ -129,14 +129,14 @@ public class PanelMiniProfile : MonoBehaviour
         }
     }
     /// <summary>
-    /// Applies the button state from the stored relation first, then replaces the friend with a new
-    /// Friend holding only this user's id.
+    /// Applies the button state from the server's relation, then keeps that relation (a new Friend when
+    /// there is none) with this user's id.
     /// </summary>
-    public void SetData(User user)
+    public async void SetData(User user)
     {
         if (user!=null)
         {
-            friend = new Friend().GetData(user.Id);
+            friend = await Friend.GetDataAsync(user.Id);
             if (friend!= null)
             {
                 FriendState(friend);
@@ -152,7 +152,7 @@ public class PanelMiniProfile : MonoBehaviour
         }
 
         this.user = new User();
-        this.friend = new Friend();
+        this.friend ??= new Friend();
         this.user = user;
 
         // Uses user.Id without a null check, so a null user throws here even though the block
@@ -253,10 +253,11 @@ public class PanelMiniProfile : MonoBehaviour
     {
     }
 
-    public void SendRequestNewFriend()
+    public async void SendRequestNewFriend()
     {
-        if (friend.SendRequest())
+        if ((await SelvoroManager.Instance.friendApi.SendRequestAsync(friend.FriendId)).IsSuccess)
         {
+            friend.FriendStatusId = (byte)FriendStatusType.Request;
             userStatus.SetStatus(user);
         }
 
@@ -264,12 +265,12 @@ public class PanelMiniProfile : MonoBehaviour
     }
 
     /// <summary>
-    /// Shows the blocked-state buttons even when Block() returns false, since it builds a
+    /// Shows the blocked-state buttons even when the block call fails, since it builds a
     /// block-status friend for FriendState.
     /// </summary>
-    public void AddToBlock()
+    public async void AddToBlock()
     {
-        if (friend.Block())
+        if ((await SelvoroManager.Instance.friendApi.BlockAsync(friend.FriendId)).IsSuccess)
         {
             userStatus.SetStatus(user);
             BtnBlockUser.gameObject.SetActive(false);
@@ -284,10 +285,11 @@ public class PanelMiniProfile : MonoBehaviour
         FriendState(friendTemp);
     }
 
-    public void RemoveFromBlock()
+    public async void RemoveFromBlock()
     {
-        if (friend.UnBlock())
+        if ((await SelvoroManager.Instance.friendApi.UnblockAsync(friend.FriendId)).IsSuccess)
         {
+            friend.FriendStatusId = (byte)FriendStatusType.Error;
             userStatus.SetStatus(user);
         }
 

@@ -14,11 +14,17 @@ public class PanelMuteUser : MonoBehaviour
     {
 
     }
-    private void OnEnable()
+    private async void OnEnable()
     {
 
-        // The result is saved to file before the null check, so a null reply is written as well.
-        SelvoroManager.Instance.userData.user.MutedFriends = SelvoroManager.Instance.friendApi.GetFriends(1, "mute", true);
+        // The muted ones among the friends. The result is saved to file before the null check, so a
+        // null reply (a failed call) is written as well.
+        var page = await SelvoroManager.Instance.friendApi.GetFriendsAsync(size: 100);
+        SelvoroManager.Instance.userData.user.MutedFriends = page.IsSuccess ? page.Value.items.FindAll(f => f.isMuted).ConvertAll(f => new Friend
+        {
+            UserId = SelvoroManager.Instance.userData.user.Id, FriendId = f.user.userId, FriendStatusId = (byte)FriendStatusType.Verify, Mute = true,
+            Favorite = f.isFavorite, Username = f.user.username, Name = f.user.name, Avatar = f.user.avatar
+        }) : null;
         SelvoroManager.Instance.fileManagerController.fileManager.SaveUserOnFile(SelvoroManager.Instance.userData.user);
 
         // A null reply leaves the old rows in place; an empty list clears them.

@@ -154,11 +154,10 @@ public class UserInfo : MonoBehaviour
     /// <summary>
     /// With no friend record the two users are strangers, so only the send-request button is shown.
     /// </summary>
-    public void FriendState(User user)
+    public async void FriendState(User user)
     {
-        // The lookup runs through a fresh Friend instance, which replaces tempFriend.
-        tempFriend = new Friend();
-        Friend friend = tempFriend.GetData(user.Id);
+        // The server's relation replaces tempFriend.
+        Friend friend = tempFriend = await Friend.GetDataAsync(user.Id);
         if (friend != null)
         {
             CheckStatus(friend);
