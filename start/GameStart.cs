@@ -96,6 +96,9 @@ namespace ProgramStart
             ShapeMainMenu(ui.Panels.OfType<MainMenuPanel>().First());
             ShapeFirstProfile(ui.Panels.OfType<UserProfileFirstUpdatePanel>().First());
             ShapeSendMessage(ui.Panels);
+            // The binding panels' privacy text: a panel of its own that only closes.
+            foreach (PanelBase bind in ui.Panels.Where(p => p is UserProfileUpdatePhoneNumberPanel || p is UserProfileUpdateEmailPanel))
+                Add((GameObject)bind.GetType().GetField("privacyPanel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(bind), typeof(UserProfilePrivacyPanel));
             foreach (GameObject root in roots) root.SetActive(true);
             RunInitializers(true);
             UnityEngine.SceneManagement.SceneManager.SceneBuilder = BuildScene;

@@ -238,11 +238,15 @@ namespace Program.Tests.Accounts
             edit.nameInputField.text = "Nima";
             edit.bioInputField.text = "Plays backgammon";
             edit.genderManToggle.isOn = true;
+            foreach (var (dropdown, value) in new[] { ("yearDropdown", 70), ("monthDropdown", 4), ("dayDropdown", 9) })
+                Part<Dropdown>(edit.persianDatePicker, dropdown).value = value;
             edit.editProfileSaveButton.onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelUserProfile200), Frames));
             Assert.Equal("Nima", Stored(Me.Id, "Name")?.ToString());
             Assert.Equal("Plays backgammon", Stored(Me.Id, "Description")?.ToString());
             Assert.Equal("1", Stored(Me.Id, "Gender")?.ToString());
+            Assert.Equal(new System.Globalization.PersianCalendar().ToDateTime(1370, 5, 10, 0, 0, 0, 0), Me.BirthDate);
+            Assert.StartsWith("1991-08-01", Stored(Me.Id, "BirthDate")?.ToString());
 
             foreach (var (kind, contact, open, field, send) in new[] { ("phone", "09351112233", "editProfilePhoneNumberButton", "phoneNumberInputField", "phoneNumberGetOtpButton"),
                          ("email", "nima@example.com", "editProfileEmailButton", "emailInputField", "emailGetOtpButton") })
@@ -250,6 +254,11 @@ namespace Program.Tests.Accounts
                 Press(Panel<UserProfilePanel>().userEditProfileButton);
                 Press(Part<Button>(edit, open));
                 PanelBase bind = UiManager.Instance.ActivePanel;
+                GameObject privacy = Part<Transform>(bind, "privacyPanel").gameObject;
+                Press(Part<Button>(bind, "privacyTextButton"));
+                Assert.True(privacy.activeSelf);
+                Press(privacy.GetComponent<UserProfilePrivacyPanel>().closeButton);
+                Assert.False(privacy.activeSelf);
                 Part<InputField>(bind, field).text = contact;
                 Part<Button>(bind, send).onClick.Invoke();
                 Assert.True(EngineHost.RunUntil(() => server.SentCode(kind + ":" + contact) != 0, Frames));
