@@ -162,6 +162,9 @@ namespace ProgramStart
             foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Tutorials"), "*.csv"))
                 tutorials.tutorialFiles.Add(new TutorialConfig.TutorialFile { tutorialID = Path.GetFileNameWithoutExtension(file), csvFile = new TextAsset(File.ReadAllText(file)) });
             ShapeSendMessage(ui.Panels);
+            // The binding panels' privacy text: a panel of its own that only closes.
+            foreach (PanelBase bind in ui.Panels.Where(p => p is UserProfileUpdatePhoneNumberPanel || p is UserProfileUpdateEmailPanel))
+                Add((GameObject)bind.GetType().GetField("privacyPanel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(bind), typeof(UserProfilePrivacyPanel));
             foreach (GameObject root in roots) root.SetActive(true);
             RunInitializers(true);
             UnityEngine.SceneManagement.SceneManager.SceneBuilder = BuildScene;

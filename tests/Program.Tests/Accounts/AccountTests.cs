@@ -198,11 +198,11 @@ namespace Program.Tests.Accounts
             Part<Button>(bind, "phoneNumberGetOtpButton").onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => phoneMessage.text == AuthV2Error.ToFa(1103), Frames));
             Assert.Equal(0, server.SentCode("phone:09350000000"));
-            Part<InputField>(bind, "phoneNumberInputField").text = "09351112233";
+            Part<InputField>(bind, "phoneNumberInputField").text = "09351112244";
             Part<Button>(bind, "phoneNumberGetOtpButton").onClick.Invoke();
-            Assert.True(EngineHost.RunUntil(() => server.SentCode("phone:09351112233") != 0, Frames));
+            Assert.True(EngineHost.RunUntil(() => server.SentCode("phone:09351112244") != 0, Frames));
             EngineHost.Step();
-            int sent = server.SentCode("phone:09351112233");
+            int sent = server.SentCode("phone:09351112244");
             Part<InputField>(bind, "otpInputField").text = (sent == 9999 ? 1000 : sent + 1).ToString();
             Part<Button>(bind, "verifyOtpButton").onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => otpMessage.text == AuthV2Error.ToFa(1106), Frames));
@@ -237,11 +237,15 @@ namespace Program.Tests.Accounts
             edit.nameInputField.text = "Nima";
             edit.bioInputField.text = "Plays backgammon";
             edit.genderManToggle.isOn = true;
+            foreach (var (dropdown, value) in new[] { ("yearDropdown", 70), ("monthDropdown", 4), ("dayDropdown", 9) })
+                Part<Dropdown>(edit.persianDatePicker, dropdown).value = value;
             edit.editProfileSaveButton.onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelUserProfile200), Frames));
             Assert.Equal("Nima", Stored(Me.Id, "Name")?.ToString());
             Assert.Equal("Plays backgammon", Stored(Me.Id, "Description")?.ToString());
             Assert.Equal("1", Stored(Me.Id, "Gender")?.ToString());
+            Assert.Equal(new System.Globalization.PersianCalendar().ToDateTime(1370, 5, 10, 0, 0, 0, 0), Me.BirthDate);
+            Assert.StartsWith("1991-08-01", Stored(Me.Id, "BirthDate")?.ToString());
 
             foreach (var (kind, contact, open, field, send) in new[] { ("phone", "09351112233", "editProfilePhoneNumberButton", "phoneNumberInputField", "phoneNumberGetOtpButton"),
                          ("email", "nima@example.com", "editProfileEmailButton", "emailInputField", "emailGetOtpButton") })
@@ -249,6 +253,11 @@ namespace Program.Tests.Accounts
                 Press(Panel<UserProfilePanel>().userEditProfileButton);
                 Press(Part<Button>(edit, open));
                 PanelBase bind = UiManager.Instance.ActivePanel;
+                GameObject privacy = Part<Transform>(bind, "privacyPanel").gameObject;
+                Press(Part<Button>(bind, "privacyTextButton"));
+                Assert.True(privacy.activeSelf);
+                Press(privacy.GetComponent<UserProfilePrivacyPanel>().closeButton);
+                Assert.False(privacy.activeSelf);
                 Part<InputField>(bind, field).text = contact;
                 Part<Button>(bind, send).onClick.Invoke();
                 Assert.True(EngineHost.RunUntil(() => server.SentCode(kind + ":" + contact) != 0, Frames));
