@@ -95,13 +95,13 @@ namespace ProgramStart
             UiManager ui = canvas.GetComponent<UiManager>();
             ui.Panels = panels.ToArray();
             ui.FirstShowingPanel = PanelType.PanelFirstLoading10;
+            ShapeMainMenu(ui.Panels.OfType<MainMenuPanel>().First());
             // The referral dashboard (whose code the main menu's share item sends), hidden in the main menu's social tab.
-            GameObject referral = Child(ui.Panels.OfType<MainMenuPanel>().First().socialPanel.transform, "Referral");
+            GameObject referral = Child(ui.Panels.OfType<MainMenuPanel>().First().socialPanel.transform.GetChild(0), "Referral");
             referral.SetActive(false);
             Add(referral, typeof(ReferralController));
             var queue = new Queue<Component>(roots.SelectMany(r => r.GetComponentsInChildren<MonoBehaviour>(true)));
             while (queue.Count > 0) { Component c = queue.Dequeue(); Wire(c, c, queue, 0); }
-            ShapeMainMenu(ui.Panels.OfType<MainMenuPanel>().First());
             // The rate-us panel's two prompts stay hidden until it asks.
             foreach (RateUsPopup rate in ui.Panels.OfType<RateUsPopup>()) { rate.askFeelingPopup.SetActive(false); rate.moveToMarketPopup.SetActive(false); }
             ShapeDialog(roots.Select(r => r.GetComponent<PopupManager>()).First(m => m).context.DialogPrefab);
