@@ -147,7 +147,7 @@ namespace ProgramStart
             // The direct-message socket events' handler, a scene object beside the chat panel it hands them to.
             Root(nameof(SocketChatManager), typeof(SocketChatManager));
             // The referral dashboard (whose code the main menu's share item sends), hidden in the main menu's social tab.
-            GameObject referral = Child(ui.Panels.OfType<MainMenuPanel>().First().socialPanel.transform, "Referral");
+            GameObject referral = Child(ui.Panels.OfType<MainMenuPanel>().First().socialPanel.transform.GetChild(0), "Referral");
             referral.SetActive(false);
             Add(referral, typeof(ReferralController));
             var queue = new Queue<Component>(roots.SelectMany(r => r.GetComponentsInChildren<MonoBehaviour>(true)));
