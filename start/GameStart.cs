@@ -151,7 +151,7 @@ namespace ProgramStart
             referral.SetActive(false);
             Add(referral, typeof(ReferralController));
             var queue = new Queue<Component>(roots.SelectMany(r => r.GetComponentsInChildren<MonoBehaviour>(true)));
-            while (queue.Count > 0) { Component c = queue.Dequeue(); Wire(c, c, queue, 0); }
+            WireAll(queue);
             ShapeFirstProfile(ui.Panels.OfType<UserProfileFirstUpdatePanel>().First());
             // The rate-us panel's two prompts stay hidden until it asks.
             foreach (RateUsPopup rate in ui.Panels.OfType<RateUsPopup>()) { rate.askFeelingPopup.SetActive(false); rate.moveToMarketPopup.SetActive(false); }
@@ -181,7 +181,7 @@ namespace ProgramStart
             // What the scene holds beyond its roots' own fields (seats, prefabs, rows): a "Shape<SceneName>" method, where one is written.
             typeof(GameStart).GetMethod("Shape" + name, BindingFlags.Static | BindingFlags.NonPublic)?.Invoke(null, new object[] { made });
             var queue = new Queue<Component>(made.SelectMany(r => r.GetComponentsInChildren<MonoBehaviour>(true)));
-            while (queue.Count > 0) { Component c = queue.Dequeue(); Wire(c, c, queue, 0); }
+            WireAll(queue);
             BoardGameScenes.Shape(name, made);
             foreach (GameObject root in made) root.SetActive(true);
         }
@@ -264,7 +264,14 @@ namespace ProgramStart
         // Fills the null serialized fields of the project's own types as a scene holds them: an asset from the
         // settings, the scene's component of that type, a prefab (a GameObject holding the component) for a
         // prefab field, else a child object holding the component; [Serializable] classes are wired within.
-        static void Wire(object target, Component owner, Queue<Component> queue, int depth)
+        // What the objects hold (HeldTable) comes first, so that a reference by type finds it; then each is wired.
+        static void WireAll(Queue<Component> queue)
+        {
+            foreach (Component c in queue.ToList()) Wire(c, c, queue, 0, true);
+            while (queue.Count > 0) { Component c = queue.Dequeue(); Wire(c, c, queue, 0); }
+        }
+
+        static void Wire(object target, Component owner, Queue<Component> queue, int depth, bool holdOnly = false)
         {
             for (Type t = target.GetType(); t != null && t.Assembly != engine && t != typeof(object); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
@@ -272,6 +279,7 @@ namespace ProgramStart
                     if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
                     string held = HeldTable.FirstOrDefault(e => e.StartsWith(t.Name + "." + f.Name + ":"));
                     if (held != null) { Hold(target, f, held.Split(':')[1], owner, queue); continue; }
+                    if (holdOnly) continue;
                     // A scene's sprite list holds its art, one per entry the code indexes (chests, tiers, avatars): blank sprites.
                     if (f.FieldType == typeof(Sprite[]) && f.GetValue(target) is Sprite[] { Length: 0 })
                         f.SetValue(target, Enumerable.Range(0, 10).Select(_ => Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.one / 2)).ToArray());
@@ -296,12 +304,12 @@ namespace ProgramStart
             Type[] types = names.Split(',').Select(n => game.GetType(n) ?? engine.GetType(n, true)).ToArray();
             if (f.FieldType == typeof(List<GameObject>))
             {
-                f.SetValue(target, types.Select(type => Holding(null, f.Name, new[] { type }, owner, queue)).ToList());
+                if (((List<GameObject>)value).Count == 0) f.SetValue(target, types.Select(type => Holding(null, f.Name, new[] { type }, owner, queue)).ToList());
                 return;
             }
             // The object in the field, unless the field's type is a base of the held class: then one of that class takes its place.
-            GameObject go = value as GameObject ? (GameObject)value
-                : value as Component && !f.FieldType.IsAssignableFrom(types[0]) ? ((Component)value).gameObject : null;
+            GameObject go = value as GameObject ? (GameObject)value : value as Component
+                && (types[0].IsInstanceOfType(value) || !f.FieldType.IsAssignableFrom(types[0])) ? ((Component)value).gameObject : null;
             bool made = !go;
             go = Holding(go, f.Name, types, owner, queue);
             if (made) f.SetValue(target, f.FieldType == typeof(GameObject) ? go : go.GetComponent(f.FieldType));
