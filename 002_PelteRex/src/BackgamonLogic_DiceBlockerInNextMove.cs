@@ -67,10 +67,10 @@ public class BackgamonLogic_DiceBlockerInNextMove
                 dices = new List<BackgamonLogic_Dice>() { dices[1], dices[0] };
 
             }
-            block_lines_in_dices();
             // Restores the active lines for the die the player really selected after the trial
-            // moves.
+            // moves, then takes the bad ones away (restoring them last would undo the block).
             dicemanager.Active_Lines(dicemanager.SelectedDice.dice, false);
+            block_lines_in_dices();
         }
     }
 

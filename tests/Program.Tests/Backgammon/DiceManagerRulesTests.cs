@@ -137,5 +137,23 @@ namespace Program.Tests.Backgammon
             Assert.Equal(2, off.nuts.Count);
             Assert.Equal(5, g.board_lines[18].nuts.Count);
         }
+
+        [Fact]
+        public void BothDiceMustBePlayed_AMoveThatStrandsTheOtherDieIsRefused()
+        {
+            // White: 13 stuck on 23, singles on 2 and 10; black blocks 3 and 17 (and sits on 5, 12).
+            // 6-1: 10->16 leaves no 1 (16->17 and 2->3 are blocked); 2->8 leaves 8->9.
+            var g = new BackgamonLogic(1);
+            g.board_lines.ForEach(l => { l.nuts.Clear(); l.line_Mode = BackgamonLogic.Nutmode.none; });
+            g.nutcreator.ResetNuts(g.board_lines, new List<int> { 17, 23, 23, 3, 23, 12, 5, 10, 2 },
+                new List<int> { 2, 5, 3, 5, 5, 3, 5, 1, 1 }, new List<int> { 1, 0, 0, 1, 0, 1, 1, 0, 0 });
+            g.SetTurn();
+            var dm = g.dice_manager;
+            Assert.True(dm.ClickDice(0, 6, 1));
+            Assert.False(dm.MoveNut(0, 10));
+            Assert.True(dm.MoveNut(0, 2));
+            Assert.True(dm.MoveNut(1, 8));
+            Assert.Empty(dm.Active_Dices);
+        }
     }
 }
