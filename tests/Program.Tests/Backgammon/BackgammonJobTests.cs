@@ -49,23 +49,40 @@ namespace Program.Tests.Backgammon
                 OpenOffline();
                 backgamon_TestDice next = null;
                 Assert.True(EngineHost.RunUntil(() => (next = UObject.FindFirstObjectByType<backgamon_TestDice>()) != null && Head && Head.Factor.nuts != null, Frames));
-                int turns = 0, undos = 0;
+                int turns = 0, undos = 0, rolls = 0, hits = 0, entries = 0, onBar = 0, onMyBar = 0;
                 bool botMoved = false;
                 string before = null;
+                // The developer panel sets every next roll, the computer's too, from a fixed list; the hits and the
+                // entries from the bar are counted as they show on the board.
+                int[][] script = { new[] { 3, 1 }, new[] { 6, 5 }, new[] { 4, 2 }, new[] { 6, 4 }, new[] { 5, 3 }, new[] { 2, 1 }, new[] { 6, 6 }, new[] { 5, 5 }, new[] { 4, 4 }, new[] { 3, 3 }, new[] { 6, 2 }, new[] { 5, 1 } };
+                Func<bool> frame = () =>
+                {
+                    if (Head.dice_0 == -1)
+                    {
+                        next.Dice_0.text = script[rolls % script.Length][0].ToString();
+                        next.Dice_1.text = script[rolls++ % script.Length][1].ToString();
+                        next.SetDicesValues();
+                    }
+                    // Hits on either side; the player's entries from the bar.
+                    int bar = Head.Die_lines.Sum(l => l.nuts.Count), mine = Head.Die_lines[0].nuts.Count;
+                    if (bar > onBar) hits++;
+                    if (mine < onMyBar) entries++;
+                    onBar = bar;
+                    onMyBar = mine;
+                    return false;
+                };
+                bool Until(Func<bool> done, int frames) => EngineHost.RunUntil(() => frame() || done(), frames);
                 while (true)
                 {
-                    Assert.True(EngineHost.RunUntil(() => Victory() || Still() && Head.turn == 0 && Head.server.turn == 0 && Head.DiceManager.DiceButton.interactable && !Head.panel_Block.activeSelf, Frames * 4), "roll " + turns);
+                    Assert.True(Until(() => Victory() || Still() && Head.turn == 0 && Head.server.turn == 0 && Head.DiceManager.DiceButton.interactable && !Head.panel_Block.activeSelf, Frames * 4), "roll " + turns);
                     if (Victory()) break;
                     if (turns > 0 && Board() != before) botMoved = true;
-                    // The developer panel sets the next roll: doubles from 6 down, so the player runs home fast.
-                    next.Dice_0.text = next.Dice_1.text = (6 - turns % 3).ToString();
-                    next.SetDicesValues();
                     Press(Head.DiceManager.DiceButton.gameObject);
                     turns++;
                     while (true)
                     {
                         backgamon_line line = null;
-                        Assert.True(EngineHost.RunUntil(() => Victory() || Still() && (Head.turn != 0 || (line = Clickable()) != null || Head.DiceManager.Button_Done.activeSelf), Frames), "move " + turns);
+                        Assert.True(Until(() => Victory() || Still() && (Head.turn != 0 || (line = Clickable()) != null || Head.DiceManager.Button_Done.activeSelf), Frames), "move " + turns);
                         if (Victory() || Head.turn != 0) break;
                         if (line == null) { Press(Head.DiceManager.Button_Done); break; }
                         string board = Board();
@@ -73,15 +90,17 @@ namespace Program.Tests.Backgammon
                         Assert.NotEqual(board, Board());
                         if (undos == 0)
                         {
-                            Assert.True(EngineHost.RunUntil(Still, Frames));
+                            Assert.True(Until(Still, Frames));
                             Press(Head.DiceManager.Button_Undo);
-                            Assert.True(EngineHost.RunUntil(() => Still() && Board() == board, Frames));
+                            Assert.True(Until(() => Still() && Board() == board, Frames));
                             undos++;
                         }
                     }
                     before = Board();
                 }
                 Assert.True(botMoved);
+                // Whichever side starts, the list's rolls bring hits and the player's entry from the bar by a point click.
+                Assert.True(hits > 0 && entries > 0, $"hits {hits}, entries {entries}");
                 // The computer asked the engine the settings choose (wildbg); with no weights here it fell back to the rule bot.
                 Assert.Contains(Head.server.players[1]._AiBot.logs, l => l.Contains("wildbg"));
                 // The winner bore off all 15 and scored 1, 2 for a gammon or 3 for a backgammon; the panel says who won.
