@@ -181,6 +181,7 @@ namespace ProgramStart
             m.Player = pawn.gameObject;
             m.Dice.Icons = Sprites(7);
             m.Dice.Glow.AddComponent<Image>();
+            m.Dice.Blocker.SetActive(false);
             m.Dice.gameObject.SetActive(true);
             m.Dice.DiceAnimation.SetActive(false);
             OnClipEnd(m.Dice.anim, "StopDiceAnimation", 0.5f);
