@@ -17,6 +17,7 @@ namespace ProgramStart
         {
             if (scene == "Dooz") Dooz(made[0].GetComponent<TikTokToeManager>(), made[1].GetComponent<TikTokToeLoading>());
             if (scene == "Mensch") Mensch(made[0].GetComponent<MenschManager>());
+            if (scene == "Mafia") Mafia(made[0].GetComponent<MafiaUIGameManager>());
             if (scene == "SnakesAndLadders") Snakes(made[0].GetComponent<SnakeAndLaddersManager>(), made[1].GetComponent<SnakeAndLaddersLoading>());
         }
 
@@ -188,6 +189,34 @@ namespace ProgramStart
             m.network.gameObject.SetActive(true);
             loading.TurnPanel = m.turn_panel.gameObject;
             m.game_panel.gameObject.SetActive(false);
+        }
+
+        // Ten seats, each with its profile, night-effect marker and shot effect, and one role card (MafiaRolesData)
+        // per role, its team as the rules give it; the network and the turn timer run with the scene.
+        static void Mafia(MafiaUIGameManager m)
+        {
+            var rules = new MafiaLogic(null, true);
+            for (int p = 0; p < 10; p++)
+            {
+                MafiaUIPlayer seat = Make<MafiaUIPlayer>(m.transform, "Seat" + p);
+                seat.Profile = Make<ProfileImage>(seat.transform, "Profile");
+                seat.mafiaUIGetPlayerEffect = Make<MafiaUIGetPlayerEffect>(seat.transform, "Effect");
+                Set(seat.mafiaUIGetPlayerEffect, "MyPlayer", seat);
+                seat.ProfileShotEffect = Make<MafiaUIKillByShotEffect>(seat.transform, "Shot");
+                m.players.Add(seat);
+            }
+            foreach (Mafia_Player.PlayerRole role in System.Enum.GetValues(typeof(Mafia_Player.PlayerRole)))
+            {
+                if (role == Mafia_Player.PlayerRole.None) continue;
+                var card = ScriptableObject.CreateInstance<MafiaRolesData>();
+                card.role = role;
+                card.team = rules.GetTeamForRole(role);
+                card.displayName = role.ToString();
+                card.name = role.ToString();
+                m.RolesData.Add(card);
+            }
+            m.network.gameObject.SetActive(true);
+            m.timerManager.gameObject.SetActive(true);
         }
 
         static T Make<T>(Transform parent, string name) where T : Component

@@ -44,14 +44,15 @@ namespace Program.Tests.BoardGames
 
         // What the lobby leaves when an online match starts (PresentRoomPanel.cs:307-319): the online game and its
         // room with the player at chair 0 and a second user at chair 1, then the game's scene loads by name.
-        Room OpenOnline(string game, bool ready = true)
+        Room OpenOnline(string game, bool ready = true, int seats = 2)
         {
             User me = SelvoroManager.Instance.userData.user;
             var room = new Room { Id = 77, GameRound = 1, StarterChairNum = 0, MaxPlayerNumber = 4, Presents = new List<Present>
             {
-                new Present { Id = 1, RoomId = 77, UserId = me.Id, ChairNumber = 0, IsSeat = true, IsReady = ready, user = me },
-                new Present { Id = 2, RoomId = 77, UserId = 901, ChairNumber = 1, IsSeat = true, IsReady = true, user = new User { Id = 901, Name = "Bot1" } }
+                new Present { Id = 1, RoomId = 77, UserId = me.Id, ChairNumber = 0, IsSeat = true, IsReady = ready, user = me }
             } };
+            for (int i = 1; i < seats; i++)
+                room.Presents.Add(new Present { Id = 1 + i, RoomId = 77, UserId = 900 + i, ChairNumber = (byte)i, IsSeat = true, IsReady = true, user = new User { Id = 900 + i, Name = "Bot" + i } });
             Game online = SelvoroManager.Instance.userData.ServerGames.First(g => g.Name == game && g.GameMode == 32);
             online.room = room;
             SelvoroManager.Instance.gamesManager.ActiveGame = online;
@@ -250,6 +251,26 @@ namespace Program.Tests.BoardGames
             Assert.Equal(13, m.players[1].MyCell.Cellindex);
             Assert.Equal(m.cells[13].MyTrans.localPosition, m.players[1].trans.localPosition);
             Assert.Equal(0, m.players[0].MyCell.Cellindex);
+        }
+
+        [Fact]
+        public void G14_mafia_online_roles_from_the_server_then_ready()
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            OpenOnline("Mafia", seats: 10);
+            Assert.True(EngineHost.RunUntil(() => ClientSent(4338), Frames));
+            MafiaUIGameManager m = MafiaUIGameManager.head;
+            // The server deals the roles (seat order: two citizens, armored, sniper, reporter, detective, doctor,
+            // mafia, negotiator, godfather) and gives 2 s to look at them; then the client reports ready.
+            var roles = new List<byte> { 0, 0, 1, 2, 3, 4, 5, 6, 7, 8 };
+            var teams = roles.Select(r => (byte)new MafiaLogic(null, true).GetTeamForRole((Mafia_Player.PlayerRole)r)).ToList();
+            ServerSends(4339, 4410, new MafiaAction { RoomId = 77, playersRole = roles, playersTeam = teams }, new TurnObject { StartTurnDateTime = DateTime.UtcNow, LengthTurnMiliSeconds = 2000 });
+            Assert.True(EngineHost.RunUntil(() => m.ownerPlayer.roleData != null, Frames));
+            Assert.Equal(Mafia_Player.PlayerRole.Citizen, m.ownerPlayer.roleData.role);
+            Assert.Equal(MafiaLogic.GameTeams.Bad, m.players[9].roleData.team);
+            Assert.Equal(9, m.network.MafiaGunman);
+            Assert.True(EngineHost.RunUntil(() => ClientSent(4340), Frames));
         }
     }
 }
