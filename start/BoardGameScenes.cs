@@ -191,8 +191,8 @@ namespace ProgramStart
             m.game_panel.gameObject.SetActive(false);
         }
 
-        // Ten seats, each with its profile, night-effect marker and shot effect, and one role card (MafiaRolesData)
-        // per role, its team as the rules give it; the network and the turn timer run with the scene.
+        // Ten seats, each with its profile, night-effect marker and shot effect, one role card (MafiaRolesData) per
+        // role with its team as the rules give it, the narrator's seat numbers; the network and turn timer run.
         static void Mafia(MafiaUIGameManager m)
         {
             var rules = new MafiaLogic(null, true);
@@ -215,6 +215,8 @@ namespace ProgramStart
                 card.name = role.ToString();
                 m.RolesData.Add(card);
             }
+            // The narrator's seat numbers, one clip per seat.
+            Set(m.narrator, "numbers", Enumerable.Range(1, 10).Select(n => AudioClip.Create("number" + n, 4410, 1, 44100, false)).ToList());
             m.network.gameObject.SetActive(true);
             m.timerManager.gameObject.SetActive(true);
         }

@@ -42,7 +42,7 @@ namespace ProgramStart
             "Dooz:TikTokToeManager,TikTokToeLoading",
             "Mensch:MenschManager,MenschLoading",
             "SnakesAndLadders:SnakeAndLaddersManager,SnakeAndLaddersLoading",
-            "Mafia:MafiaUIGameManager,Mafia_Loading",
+            "Mafia:MafiaUIGameManager,Mafia_Loading,MafiaUISoundManager",
         };
 
         /// <summary>The engine's paths (the player's data under dataFolder), the Resources root and the settings assets.</summary>

@@ -254,7 +254,7 @@ namespace Program.Tests.BoardGames
         }
 
         [Fact]
-        public void G14_mafia_online_roles_from_the_server_then_ready()
+        public void G14_mafia_online_roles_then_the_days_night_report()
         {
             Boot(Serve());
             PlayToMainMenu();
@@ -271,6 +271,17 @@ namespace Program.Tests.BoardGames
             Assert.Equal(MafiaLogic.GameTeams.Bad, m.players[9].roleData.team);
             Assert.Equal(9, m.network.MafiaGunman);
             Assert.True(EngineHost.RunUntil(() => ClientSent(4340), Frames));
+            // Day 2 opens with the night's report: seat 4 (index 3) was shot; the seats show who is dead.
+            var snapshot = Enumerable.Range(0, 10).Select(i => new MafiaPlayerSnapshot { Index = (byte)i, Role = (Mafia_Player.PlayerRole)roles[i],
+                Team = (MafiaLogic.GameTeams)teams[i], Health = i == 3 ? Mafia_Player.PlayerHealthState.Dead : Mafia_Player.PlayerHealthState.Alive }).ToList();
+            ServerSends(4301, 4410, new MafiaAction { RoomId = 77, Turn = 1, DayCount = 2, GameState = 0, showInquiryAccess = true,
+                DeadPlayersAtNight = new List<byte> { 3 }, PlayersSnapshot = snapshot }, Turn(1));
+            var report = m.panelTargetResult.transform.Find("bodyText").GetComponent<RTLTMPro.RTLTextMeshPro>();
+            Assert.True(EngineHost.RunUntil(() => report.text.Contains("کشته شد"), Frames));
+            Assert.Contains("بازیکن4", report.text);
+            Assert.Equal(MafiaLogic.GameState.DayTalking, m.gameState);
+            Assert.True(EngineHost.RunUntil(() => m.players.Count(p => p.state == Mafia_Player.PlayerHealthState.Alive) == 9, Frames));
+            Assert.Equal(Mafia_Player.PlayerHealthState.Dead, m.players[3].state);
         }
     }
 }
