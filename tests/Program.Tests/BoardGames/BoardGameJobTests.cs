@@ -283,5 +283,27 @@ namespace Program.Tests.BoardGames
             Assert.True(EngineHost.RunUntil(() => m.players.Count(p => p.state == Mafia_Player.PlayerHealthState.Alive) == 9, Frames));
             Assert.Equal(Mafia_Player.PlayerHealthState.Dead, m.players[3].state);
         }
+
+        [Fact]
+        public void G14_mafia_rules_on_the_device_answer_the_clients_posts()
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            // A scene that holds the rules on the device: MafiaServerManager, wired to the scene's client as it loads.
+            var rules = new GameObject("MafiaServerManager").AddComponent<MafiaServerManager>();
+            void Wire(UnityEngine.SceneManagement.Scene scene, UnityEngine.SceneManagement.LoadSceneMode mode) => typeof(MafiaServerManager)
+                .GetField("Client", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(rules, MafiaUIGameManager.head.network);
+            UnityEngine.SceneManagement.SceneManager.sceneLoaded += Wire;
+            try { OpenOnline("Mafia", seats: 10); Assert.True(EngineHost.RunUntil(() => MafiaUIGameManager.head != null, Frames)); }
+            finally { UnityEngine.SceneManagement.SceneManager.sceneLoaded -= Wire; }
+            MafiaUIGameManager m = MafiaUIGameManager.head;
+            // The roles come from the device's rules (seat order), the reveal ends, and the first day starts.
+            Assert.True(EngineHost.RunUntil(() => m.ownerPlayer.roleData != null, Frames));
+            Assert.Equal(Mafia_Player.PlayerRole.Citizen, m.ownerPlayer.roleData.role);
+            Assert.Equal(MafiaLogic.GameTeams.Bad, m.players[9].roleData.team);
+            Assert.True(EngineHost.RunUntil(() => m.network.snapshots.Count == 10 && m.gameState == MafiaLogic.GameState.DayTalking, Frames));
+            Assert.False(ClientSent(4338));
+            Assert.False(ClientSent(4340));
+        }
     }
 }
