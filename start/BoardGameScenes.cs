@@ -17,6 +17,7 @@ namespace ProgramStart
         {
             if (scene == "Dooz") Dooz(made[0].GetComponent<TikTokToeManager>(), made[1].GetComponent<TikTokToeLoading>());
             if (scene == "Mensch") Mensch(made[0].GetComponent<MenschManager>());
+            if (scene == "Mafia") Mafia(made[0].GetComponent<MafiaUIGameManager>());
             if (scene == "SnakesAndLadders") Snakes(made[0].GetComponent<SnakeAndLaddersManager>(), made[1].GetComponent<SnakeAndLaddersLoading>());
         }
 
@@ -181,12 +182,43 @@ namespace ProgramStart
             m.Player = pawn.gameObject;
             m.Dice.Icons = Sprites(7);
             m.Dice.Glow.AddComponent<Image>();
+            m.Dice.Blocker.SetActive(false);
             m.Dice.gameObject.SetActive(true);
             m.Dice.DiceAnimation.SetActive(false);
             OnClipEnd(m.Dice.anim, "StopDiceAnimation", 0.5f);
             m.network.gameObject.SetActive(true);
             loading.TurnPanel = m.turn_panel.gameObject;
             m.game_panel.gameObject.SetActive(false);
+        }
+
+        // Ten seats, each with its profile, night-effect marker and shot effect, one role card (MafiaRolesData) per
+        // role with its team as the rules give it, the narrator's seat numbers; the network and turn timer run.
+        static void Mafia(MafiaUIGameManager m)
+        {
+            var rules = new MafiaLogic(null, true);
+            for (int p = 0; p < 10; p++)
+            {
+                MafiaUIPlayer seat = Make<MafiaUIPlayer>(m.transform, "Seat" + p);
+                seat.Profile = Make<ProfileImage>(seat.transform, "Profile");
+                seat.mafiaUIGetPlayerEffect = Make<MafiaUIGetPlayerEffect>(seat.transform, "Effect");
+                Set(seat.mafiaUIGetPlayerEffect, "MyPlayer", seat);
+                seat.ProfileShotEffect = Make<MafiaUIKillByShotEffect>(seat.transform, "Shot");
+                m.players.Add(seat);
+            }
+            foreach (Mafia_Player.PlayerRole role in System.Enum.GetValues(typeof(Mafia_Player.PlayerRole)))
+            {
+                if (role == Mafia_Player.PlayerRole.None) continue;
+                var card = ScriptableObject.CreateInstance<MafiaRolesData>();
+                card.role = role;
+                card.team = rules.GetTeamForRole(role);
+                card.displayName = role.ToString();
+                card.name = role.ToString();
+                m.RolesData.Add(card);
+            }
+            // The narrator's seat numbers, one clip per seat.
+            Set(m.narrator, "numbers", Enumerable.Range(1, 10).Select(n => AudioClip.Create("number" + n, 4410, 1, 44100, false)).ToList());
+            m.network.gameObject.SetActive(true);
+            m.timerManager.gameObject.SetActive(true);
         }
 
         static T Make<T>(Transform parent, string name) where T : Component

@@ -45,6 +45,7 @@ namespace ProgramStart
             "Mensch:MenschManager,MenschLoading",
             "Hokm:HokmeManager,HokmeNetwork,HokmeLoading,HokmeTable",
             "SnakesAndLadders:SnakeAndLaddersManager,SnakeAndLaddersLoading",
+            "Mafia:MafiaUIGameManager,Mafia_Loading,MafiaUISoundManager",
         };
 
         // What a scene object holds beyond its own class: "Class.field:Class,Class" puts those components on the object in
