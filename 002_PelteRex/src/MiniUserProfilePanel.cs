@@ -339,9 +339,9 @@ public class MiniUserProfilePanel : PanelBase
 
         if (!string.IsNullOrEmpty(game.Icon))
         {
-            // Icons are cached under persistentDataPath using the icon value as the relative path;
+            // Icons are cached under persistentDataPath by the name the game grid writes and reads;
             // a miss downloads the image and saves it so the next open reads the file.
-            string filePath = Path.Combine(Application.persistentDataPath, game.Icon);
+            string filePath = Application.persistentDataPath + "\\\\" + game.Icon;
             FileManager fileManager = SelvoroManager.Instance.fileManagerController.fileManager;
 
             if (fileManager.CheckForExistFile(filePath))

@@ -109,7 +109,7 @@ public class ScoreInfo : MonoBehaviour
             {
                 // The icon is read from the app's persistent data folder, and the shared texture
                 // is used when that file is absent.
-                string path = $"{Application.persistentDataPath}/{game.Icon}";
+                string path = Application.persistentDataPath + "\\\\" + game.Icon;
                 if (SelvoroManager.Instance.fileManagerController.fileManager.CheckForExistFile(path))
                 {
                     SelvoroManager.Instance.fileManagerController.fileManager.GetRawImageFromFile(icon, path);
