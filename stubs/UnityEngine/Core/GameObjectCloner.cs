@@ -76,6 +76,8 @@ namespace UnityEngine
                 case null: return null;
                 case Object o: return map.TryGetValue(o, out Object mapped) ? mapped : o;
                 case string _: return value;
+                // Listeners added at run time are not part of the copy (Unity copies only persistent calls).
+                case UnityEngine.Events.UnityEventBase e: return Activator.CreateInstance(e.GetType());
             }
             Type type = value.GetType();
             if (type.IsValueType || depth > 7 || value is Delegate) return value;

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Text.Json.Nodes;
 using Program.Tests.Start;
@@ -12,6 +13,9 @@ namespace Program.Tests.Lobby
     {
         static MainMenuGameIconButton Tile(string name) => Object.FindObjectsByType<MainMenuGameIconButton>(FindObjectsSortMode.None)
             .FirstOrDefault(t => t.gameObject.activeInHierarchy && t.name == name);
+
+        // The game's scene is loaded and its root objects made (a scene of an earlier test stays listed by name).
+        static bool GameSceneLoaded() => SceneManager.GetSceneByName("Backgammon").IsValid() && UnityEngine.Object.FindFirstObjectByType<backgamon_manager>();
 
         static T Panel<T>() where T : PanelBase => UiManager.Instance.Panels.OfType<T>().First();
 
@@ -58,11 +62,10 @@ namespace Program.Tests.Lobby
             info.onlineButton.onClick.Invoke();
             Assert.True(Shows(PanelType.PanelQuickMatch130));
             // The game's scene loads and the social UI is hidden over it.
-            Assert.True(EngineHost.RunUntil(() => SceneManager.GetSceneByName("Backgammon").IsValid() && !UiManager.Instance.gameObject.activeSelf, Frames));
+            Assert.True(EngineHost.RunUntil(() => GameSceneLoaded() && !UiManager.Instance.gameObject.activeSelf, Frames));
             GamesManager games = SelvoroManager.Instance.gamesManager;
             Assert.Equal(2, games.ActiveRoom.Presents.Count);
             Assert.Same(games.ActiveRoom, games.ActiveGame.room);
-            Assert.NotNull(Object.FindFirstObjectByType<backgamon_manager>());
         }
     
         static PanelBase Panel(PanelType type) => UiManager.Instance.Panels.First(p => p.typePanel == type);
@@ -103,15 +106,65 @@ namespace Program.Tests.Lobby
             {
                 // The server made the room with the player in it, and the room list sent the player into its lobby.
                 Assert.True(EngineHost.RunUntil(() => Panel(PanelType.PanelPresentRoom103).gameObject.activeSelf, Frames));
-                Assert.Contains(server.State.Rooms.Values, r => r.GameId == 7 && r.OwnerId == me && r.Members.Contains(me));
+                lock (server.State.Gate) Assert.Contains(server.State.Rooms.Values, r => r.GameId == 7 && r.OwnerId == me && r.Members.Contains(me));
                 return;
             }
             // Offline the player and a bot of the server's list (read again, without blocking the loop) sit ready.
-            Assert.True(EngineHost.RunUntil(() => SceneManager.GetSceneByName("Backgammon").IsValid(), Frames));
+            Assert.True(EngineHost.RunUntil(() => GameSceneLoaded(), Frames));
             Room room = SelvoroManager.Instance.gamesManager.ActiveRoom;
             Assert.Equal(8, room.GameId);
             Assert.Equal(new[] { me, 901 }, room.Presents.Select(p => p.UserId));
             Assert.All(room.Presents, p => Assert.True(p.IsSeat == true && p.IsReady == true));
+        }
+    
+        // A room another player opened on the server (started: a running game with a bot), as the stand-in keeps it.
+        GameServer.Room OthersRoom(bool started)
+        {
+            int other = (int)server.State.NewUser("device-" + started)["Id"];
+            var room = new GameServer.Room { Id = (int)server.State.NextId(), GameId = 7, OwnerId = other, Started = started,
+                Info = new JsonObject { ["MaxPlayerNumber"] = 4, ["IsPrivate"] = false, ["IsQuickMatch"] = false, ["RoomLevel"] = 1 } };
+            foreach (int m in started ? new[] { other, 901 } : new[] { other })
+            {
+                room.Members.Add(m); room.Chairs[m] = room.Members.Count - 1; room.Seated.Add(m); room.Ready.Add(m); room.Entered[m] = DateTime.UtcNow;
+            }
+            if (started) room.StartedAt = DateTime.UtcNow;
+            lock (server.State.Gate) server.State.Rooms[room.Id] = room;
+            return room;
+        }
+
+        static RoomItem Item(long roomId) => UnityEngine.Object.FindObjectsByType<RoomItem>(FindObjectsSortMode.None).FirstOrDefault(i => i.gameObject.activeInHierarchy && i.name == "Room: " + roomId);
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void N5_joins_an_open_room_from_the_list_or_watches_a_running_game(bool watch)
+        {
+            Boot(Serve());
+            GameServer.Room room = OthersRoom(watch);
+            PlayToMainMenu();
+            int me = SelvoroManager.Instance.userData.user.Id;
+            OpenRooms("Backgammon");
+            if (watch) ((RoomPanel)Panel(PanelType.PanelRoom100)).runningGameButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Item(room.Id), Frames));
+            EngineHost.Step();
+            Item(room.Id).roomItemButton.onClick.Invoke();
+            if (!watch)
+            {
+                Assert.True(EngineHost.RunUntil(() => Panel(PanelType.PanelPresentRoom103).gameObject.activeSelf, Frames));
+                lock (server.State.Gate) Assert.Contains(me, room.Members);
+                Assert.Equal(room.Id, SelvoroManager.Instance.gamesManager.ActiveRoom.Id);
+                // The lists' rows finish loading their creators' avatars before the scene goes.
+                EngineHost.RunUntil(() => false, 60);
+                return;
+            }
+            var enter = (PanelEnterRunningGame)Panel(PanelType.PanelEnterRunningGame111);
+            Assert.True(enter.gameObject.activeSelf);
+            EngineHost.Step();
+            enter.runningGameEnterConfirmButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => GameSceneLoaded(), Frames));
+            lock (server.State.Gate) Assert.Contains(me, room.Viewers);
+            Assert.Equal(room.Id, SelvoroManager.Instance.gamesManager.ActiveRoom.Id);
+            EngineHost.RunUntil(() => false, 60);
         }
     }
 }
