@@ -228,9 +228,6 @@ namespace GameServer
             try { return msg["objectData"] is JsonArray a && a.Count > i ? JsonNode.Parse(a[i]?.GetValue<string>() ?? "null") as JsonObject : null; } catch (Exception) { return null; }
         }
 
-        /// <summary>The int a bot request names in objectData[1] (0: none).</summary>
-        static int SecondInt(JsonObject msg) => msg["objectData"] is JsonArray a && a.Count > 1 && int.TryParse(a[1]?.GetValue<string>(), out int v) ? v : 0;
-
         static int[] States(JsonObject msg) => msg["state"] is JsonArray a ? a.Select(Int).ToArray() : new int[0];
 
         Room RoomOf(int userId) => _state.Rooms.Values.FirstOrDefault(r => r.Members.Contains(userId) || r.Viewers.Contains(userId));
@@ -342,23 +339,23 @@ namespace GameServer
                     if (room != null) { room.Viewers.Remove(userId); ToRoom(room, 164, state, outgoing); }
                     outgoing.Add((userId, Reply(todo, state, 200, "Left")));
                     break;
-                case 180: case 182: // AdminSitRobot (the bot user named in objectData[1]) / FillFullRobot: bots take the free chairs
+                case 180: case 182: // AdminSitRobot (the present names the bot user and chair; another free bot if that one sits) / FillFullRobot: bots take the free chairs
                     if (room == null || room.OwnerId != userId) break;
-                    int asked = SecondInt(msg);
-                    foreach (JsonObject bot in _state.Catalog["bots"].AsArray())
+                    int asked = Int(SafeGet(body, "UserId"));
+                    foreach (JsonObject bot in _state.Catalog["bots"].AsArray().OfType<JsonObject>().OrderBy(b => Int(b["UserId"]) != asked))
                     {
                         int bid = bot["UserId"].GetValue<int>(), chair = Rooms.FreeChair(_state, room, todo == 180 ? Int(SafeGet(body, "ChairNumber")) : 255);
                         if (chair == 255) break;
-                        if (room.Members.Contains(bid) || todo == 180 && asked != 0 && bid != asked) continue;
+                        if (room.Members.Contains(bid)) continue;
                         Rooms.Join(room, bid, chair); room.Ready.Add(bid);
                         if (todo == 180) break;
                     }
                     ToRoom(room, todo, state, outgoing);
                     TryStart(room, state, outgoing);
                     break;
-                case 181: // AdminGetUpRobot (the bot user named in objectData[1], else the last bot)
+                case 181: // AdminGetUpRobot (the present names the bot user, else the last bot)
                     if (room == null || room.OwnerId != userId) break;
-                    int named = SecondInt(msg);
+                    int named = Int(SafeGet(body, "UserId"));
                     var botId = room.Members.LastOrDefault(m => IsBot(m) && (named == 0 || m == named));
                     if (botId != 0) { room.Members.Remove(botId); room.Seated.Remove(botId); room.Ready.Remove(botId); room.Chairs.Remove(botId); }
                     ToRoom(room, todo, state, outgoing);

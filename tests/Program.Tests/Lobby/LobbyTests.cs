@@ -166,5 +166,32 @@ namespace Program.Tests.Lobby
             Assert.Equal(room.Id, SelvoroManager.Instance.gamesManager.ActiveRoom.Id);
             EngineHost.RunUntil(() => false, 60);
         }
+    
+        static PresentItem Seat(int chair) => UnityEngine.Object.FindObjectsByType<PresentItem>(FindObjectsSortMode.None)
+            .FirstOrDefault(i => i.gameObject.activeInHierarchy && i.room != null && i.ChairNumber == chair);
+
+        [Fact]
+        public void N6_the_room_lobby_seats_the_player_and_a_bot_and_starts_when_all_are_ready()
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            OpenRooms("Backgammon");
+            ((RoomPanel)Panel(PanelType.PanelRoom100)).creteRoomButton.onClick.Invoke();
+            EngineHost.Step();
+            ((RoomConfigPanel)Panel(PanelType.PanelRoomConfig102)).confirmButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Seat(0) && Seat(1), Frames));
+            EngineHost.Step();
+            int me = SelvoroManager.Instance.userData.user.Id;
+            Seat(0).isSeatPresentButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Seat(0).present?.UserId == me && Seat(0).present.IsSeat == true, Frames));
+            Seat(1).addBotButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Seat(1).present?.UserId == 901, Frames));
+            Seat(0).isReadyButton.onClick.Invoke();
+            // Every chair is taken by a ready player: the server starts the room and the lobby loads the game's scene.
+            Assert.True(EngineHost.RunUntil(GameSceneLoaded, Frames));
+            Room room = SelvoroManager.Instance.gamesManager.ActiveRoom;
+            Assert.Same(room, SelvoroManager.Instance.gamesManager.ActiveGame.room);
+            Assert.Equal(new[] { me, 901 }, room.Presents.OrderBy(p => p.ChairNumber).Select(p => p.UserId));
+        }
     }
 }
