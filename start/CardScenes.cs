@@ -51,6 +51,34 @@ namespace ProgramStart
             made.Select(m => m.GetComponent<HokmeLoading>()).First(l => l).TurnPanel = manager.turn_panel.gameObject;
         }
 
+        static void ShapeUno(List<GameObject> made)
+        {
+            uno_manager manager = made[0].GetComponent<uno_manager>();
+            manager.table = made.Select(m => m.GetComponent<uno_table>()).First(t => t);
+            manager.table.CancelDragPlace.anchoredPosition = new Vector2(0, -800);
+            manager.table.ChangeColorPanel.gameObject.SetActive(false);
+            manager.startturn = Part<uno_startturn>(manager, "StartTurn", false);
+            manager.startturn.StartTurn = manager.startturn.gameObject;
+            made.Select(m => m.GetComponent<uno_loading>()).First(l => l).startTurn = manager.startturn.gameObject;
+            Fill(manager.startturn, 8, "Profiles");
+            for (int i = 0; i < 8; i++)
+            {
+                uno_player player = Part<uno_player>(manager, "Player" + i, true);
+                player.index = i;
+                player.IsOwner = i == 0;
+                player.cardsCounttext = Part<TMPro.TextMeshProUGUI>(player, "cardsCounttext", true);
+                player.sortingcardssystem = Part<UnoSortingCardsSystem>(player, "Hand", true);
+                player.sortingcardssystem.MyPlayer = player;
+                typeof(uno_startturn).GetField("SetTurn" + i + "_player").SetValue(manager.startturn, player);
+                manager.players.Add(player);
+            }
+            manager.factory = Part<uno_factory>(manager, "Cards", true);
+            manager.factory.Card = Prefab("Card", typeof(uno_card), typeof(uno_card_draggable));
+            Fill(manager.factory, 54, "sprites");
+            manager.victory = manager.table.victory = Part<uno_victory>(manager, "Victory", false);
+            Fill(manager.victory, 8, "playersPanels");
+        }
+
         // A child object holding the component, active or not, as the scene places it.
         static T Part<T>(Component owner, string name, bool active) where T : Component
         {

@@ -40,6 +40,7 @@ namespace ProgramStart
         static readonly string[] SceneTable =
         {
             "Hokm:HokmeManager,HokmeNetwork,HokmeLoading,HokmeTable",
+            "Uno:uno_manager,uno_network,uno_loading,uno_table",
         };
 
         /// <summary>The engine's paths (the player's data under dataFolder), the Resources root and the settings assets.</summary>

@@ -1573,6 +1573,10 @@ public class RoomConfigPanel : PanelBase
             case (int) GameId.TarneebOffline:
                 SetPlayer();
                 break;
+
+            default:
+                SetPlayer();
+                break;
         }
         AnalyticsManager.LogEvent($"RoomConfig:{SelvoroManager.Instance.gamesManager.ActiveGame.Name}:ConfirmOfflineButton");
         AnalyticsManager.LogEvent($"RoomConfig:{SelvoroManager.Instance.gamesManager.ActiveGame.Name}:End");

@@ -307,20 +307,22 @@ public class uno_player : MonoBehaviour
         if (uno_manager.head.turn == index && uno_manager.head.server.FinishGame == -1)
         {
             yield return new WaitForSeconds(0.7f);
-            if (cardAccessCount > 0)
+            // The seat's logic bot (LogicPlyerBot) chooses: the card to play and a wild's colour, or a draw.
+            LogicPlyerBot bot = uno_manager.head.server.players[index].bot;
+            if (bot.MoveByState() == (int)EnumStatusRequest.ActionRequest)
             {
-                // The bot always plays the first playable card in list order.
-                accessCards[0].MoveCard(true);
-                if (accessCards[0].ability == Uno_Modes.CardAbility.Take4CardAndChangeColor||
-                    accessCards[0].ability == Uno_Modes.CardAbility.ChangeColor)
+                uno_card card = uno_manager.head.cards[bot.CardIndex.Value];
+                card.MoveCard(true);
+                if (card.ability == Uno_Modes.CardAbility.Take4CardAndChangeColor||
+                    card.ability == Uno_Modes.CardAbility.ChangeColor)
                 {
                     yield return new WaitForSeconds(0.7f);
                     uno_manager.head.server.table.ChangeColorPanel=true;
-                    Uno_Modes.CardColor color = BotPickColor();
+                    Uno_Modes.CardColor color = (Uno_Modes.CardColor)bot.Color.Value;
                     // The bot's color goes through the server table, and the table color is set
                     // from the value it returns.
                     uno_manager.head.table.tableColor = (Uno_Modes.CardColor)uno_manager.head.server.table.ChangeTableColor((LogicUnoModes.CardColor)color);
-                    accessCards[0].ShowColorIcon((int)uno_manager.head.table.tableColor);
+                    card.ShowColorIcon((int)uno_manager.head.table.tableColor);
                     // The turn is advanced only after a wild; for other cards it is left to the
                     // card move.
                     uno_manager.head.SetTurn(-1);
