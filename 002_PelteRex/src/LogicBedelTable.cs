@@ -162,8 +162,8 @@ public class LogicBedelTable
     }
 
     /// <summary>
-    /// Enables the cards that follow suit; if the player has none, or no suit is set yet, every
-    /// card is enabled. Cards are only switched on here, never off.
+    /// Enables the cards that follow suit and disables the rest; if the player has none, or no suit
+    /// is set yet, every card is enabled.
     /// </summary>
     public void ActiveCards(List<LogicBedelCard> cards)
     {
@@ -177,6 +177,8 @@ public class LogicBedelTable
                     card.isActive = true;
                     flag = true;
                 }
+                else
+                    card.isActive = false;
             }
         }
 

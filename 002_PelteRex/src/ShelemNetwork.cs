@@ -18,7 +18,7 @@ public class ShelemNetwork : MonoBehaviour
     public List<ShelemPlayerData> playersDataBeforeAction { get; private set; }
 
     // ذخیره کردن کارت های هر بازیکن برای محک زدن ورژن سرور و ورژن کلاینت جهت رهگیری باگ ها تا رفع نمودن آن
-    public List<List<byte>> playersCards { get; private set; }
+    public List<List<byte>> playersCards { get; private set; } = new List<List<byte>>();
     public int team0TotalScore;
     public int team1TotalScore;
     public int team0RoundScore;
@@ -59,12 +59,8 @@ public class ShelemNetwork : MonoBehaviour
 
     #region Give Buffer and Safe according ontime disconnect over internet
 
-    /// <summary>
-    /// The buffer is never created and the capacity stays 0 in the shown code; with capacity 0,
-    /// ReceiveMessage would dequeue from an empty queue and throw.
-    /// </summary>
-    protected Queue<ObjectForSend> buffer;
-    protected int bufferCapacity = 0;
+    protected Queue<ObjectForSend> buffer = new Queue<ObjectForSend>();
+    protected int bufferCapacity = 100;
 
 
 

@@ -112,12 +112,11 @@ public class SpadesManager : MonoBehaviour
         }
     }
     /// <summary>
-    /// Adds 1 + mode to the current gamehokme value, so the result depends on what gamehokme held
-    /// before the call.
+    /// Sets the trump suit to mode (0 to 3).
     /// </summary>
     public void NormalHokm(int mode)
     {
-        gamehokme += 1 + mode;
+        gamehokme = (SpadesCard.CardMode)mode;
         for (int i = 0; i < PassoreCards.Count; i++)
         {
             if ((int)PassoreCards[i].mode == mode || PassoreCards[i].mode == SpadesCard.CardMode.joker)

@@ -20,7 +20,7 @@ public class SpadesTable : MonoBehaviour
     public int team_2_round;
     public bool winGame;
     public int DastScore = 5;
-    public int win = 4;
+    public int win = 13;
     /// <summary>
     /// The delay leaves the last card visible before the trick is cleared.
     /// </summary>

@@ -1,0 +1,80 @@
+using System.Collections.Generic;
+using System.Linq;
+using Xunit;
+
+namespace Program.Tests.Cards
+{
+    // The rules the card games rest on, in their logic classes: the legal card, the trick's winner, a round's score.
+    public sealed class CardRulesTests
+    {
+        // Gives each seat the listed deck indexes as its whole hand.
+        static HokmeLogic Hokm(params int[][] hands)
+        {
+            var hokm = new HokmeLogic(7);
+            for (int seat = 0; seat < 4; seat++)
+            {
+                hokm.Users[seat].Cards.Clear();
+                foreach (int i in hands[seat]) { hokm.Cards[i].MyPlayer = seat; hokm.Users[seat].Cards.Add(hokm.Cards[i]); }
+            }
+            return hokm;
+        }
+
+        [Fact]
+        public void Hokm_the_led_suit_must_be_followed_and_a_trump_takes_the_trick()
+        {
+            // Deck: Del 0-12, Ghishniz 13-25, Khesht 26-38, Pik 39-51 (value = position in suit + 1). Trump: Pik.
+            HokmeLogic hokm = Hokm(new[] { 4, 30 }, new[] { 12, 39 }, new[] { 40, 27 }, new[] { 25, 41 });
+            hokm.UserTurn = 0;
+            hokm.PickNormalHokme((int)HokmeLogic.CardMode.Pik);
+            Assert.Equal(-1, hokm.table.PutCardOnTable(4));                    // seat 0 leads Del 5
+            Assert.False(hokm.Cards[39].IsActive);                               // seat 1 holds Del: its trump may not be played
+            Assert.Equal(403, hokm.table.PutCardOnTable(39));
+            Assert.Equal(-1, hokm.table.PutCardOnTable(12));                   // Del ace
+            Assert.True(hokm.Cards[40].IsActive && hokm.Cards[27].IsActive);     // seat 2 has no Del: any card
+            Assert.Equal(-1, hokm.table.PutCardOnTable(40));                   // Pik 3 cuts
+            Assert.Equal(2, hokm.table.PutCardOnTable(25));                    // Ghishniz ace is off suit: seat 2 wins
+            Assert.Equal(1, hokm.table.team_1_dast);
+            Assert.Equal(2, hokm.UserTurn);
+            Assert.Equal(2, hokm.Histories.Last().winner);
+        }
+
+        [Theory]
+        [InlineData(6, 3, 1, 1)]   // 7 to 3: one round point
+        [InlineData(6, 0, 1, 2)]   // 7 to 0 by the king's team: two
+        [InlineData(6, 0, 2, 3)]   // 7 to 0 against the king: three
+        public void Hokm_a_round_is_won_at_seven_tricks(int team1Tricks, int team2Tricks, int kingTeam, int points)
+        {
+            HokmeLogic hokm = Hokm(new int[0], new int[0], new int[0], new int[0]);
+            hokm.teamking = kingTeam;
+            hokm.table.team_1_dast = team1Tricks;
+            hokm.table.team_2_dast = team2Tricks;
+            hokm.table.DastScore(2);
+            hokm.table.CheckWinRound();
+            Assert.Equal(points, hokm.table.team_1_round);
+            Assert.Equal(0, hokm.table.team_1_dast);
+        }
+
+        [Fact]
+        public void Bedel_follows_the_led_suit_in_every_trick_and_the_taker_scores_hearts_and_the_queen()
+        {
+            var bedel = new BedelLogic(100);
+            int[][] hands = { new[] { 13, 14 }, new[] { 21, 0 }, new[] { 4, 5 }, new[] { 49, 26 } };
+            for (int seat = 0; seat < 4; seat++)
+            {
+                bedel.Players[seat].Cards.Clear();
+                foreach (int i in hands[seat]) { bedel.Cards[i].Myplayer = bedel.Players[seat]; bedel.Players[seat].Cards.Add(bedel.Cards[i]); }
+            }
+            bedel.Cards.ForEach(c => c.isActive = false);
+            bedel.Cards[0].isActive = true;   // left over from an earlier trick
+            bedel.Turn = 0;
+            bedel.Cards[13].isActive = true;
+            Assert.Equal(-1, bedel.table.PutCardOnTable(13));                  // Ghishniz led
+            Assert.False(bedel.Cards[0].isActive);                              // seat 1 holds Ghishniz: its Del may not be played
+            Assert.Equal(403, bedel.table.PutCardOnTable(0));
+            Assert.Equal(-1, bedel.table.PutCardOnTable(21));
+            Assert.Equal(-1, bedel.table.PutCardOnTable(4));                   // no Ghishniz: a Del
+            Assert.Equal(1, bedel.table.PutCardOnTable(49));                   // the Pik queen; seat 1's Ghishniz 10 wins
+            Assert.Equal(1 + 13, bedel.Players[1].Score);
+        }
+    }
+}
