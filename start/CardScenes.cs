@@ -79,6 +79,24 @@ namespace ProgramStart
             Fill(manager.victory, 8, "playersPanels");
         }
 
+        static void ShapeBedel(List<GameObject> made)
+        {
+            BeDelManager manager = made[0].GetComponent<BeDelManager>();
+            manager.table = made.Select(m => m.GetComponent<BedelTable>()).First(t => t);
+            manager.rotation = made.Select(m => m.GetComponent<BedelRotationPlayersCard>()).First(r => r);
+            manager.creator = Part<PassoreCardFactor>(manager, "Cards", true);
+            Fill(manager.creator, 52, "Cardsprite");
+            manager.CardPrefab = Prefab("Card", typeof(BedelCard));
+            for (int i = 0; i < 4; i++)
+            {
+                BedelPlayer player = Part<BedelPlayer>(manager, "Player" + i, true);
+                player.table = manager.table;
+                player.AIController = Part<BedelBot>(player, "Bot", true);
+                Fill(player, 13, "HandPoints", "dast");
+                manager.PlayerList.Add(player);
+            }
+        }
+
         // A child object holding the component, active or not, as the scene places it.
         static T Part<T>(Component owner, string name, bool active) where T : Component
         {
