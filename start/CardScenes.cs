@@ -97,6 +97,34 @@ namespace ProgramStart
             }
         }
 
+        static void ShapeSpades(List<GameObject> made)
+        {
+            SpadesManager manager = made[0].GetComponent<SpadesManager>();
+            SpadesTable table = manager.table = made.Select(m => m.GetComponent<SpadesTable>()).First(t => t);
+            table.TableMode = SpadesCard.CardMode.none;
+            manager.turn_panel = made.Select(m => m.GetComponent<SpadesStarterPlayer>()).First(t => t);
+            manager.commitment = manager.turn_panel.Commitment = table.commitment = Part<SpadesCommitment>(manager, "Commitment", true);
+            manager.commitment.table = table;
+            manager.commitment.starter = manager.turn_panel;
+            for (int i = 0; i < 4; i++)
+            {
+                SpadesPlayers player = Part<SpadesPlayers>(manager, "Player" + i, true);
+                player.index = i;
+                player.table = table;
+                player.Commitment = manager.commitment;
+                player.AIController = Part<SpadesBot>(player, "Bot", true);
+                player.AIController.player = player;
+                Fill(player, 13, "HandPoints", "dast");
+                foreach (GameObject d in player.dast.Append(player.sumdasts)) d.AddComponent<UnityEngine.UI.Text>();
+                manager.PlayerList.Add(player);
+            }
+            table.team_1 = new List<SpadesPlayers> { manager.PlayerList[0], manager.PlayerList[2] };
+            table.team_2 = new List<SpadesPlayers> { manager.PlayerList[1], manager.PlayerList[3] };
+            SpadesCardCreator creator = Part<SpadesCardCreator>(manager, "Cards", true);
+            creator.Card = Prefab("Card", typeof(SpadesCard));
+            Fill(creator, 52, "Cardsprite");
+        }
+
         // A child object holding the component, active or not, as the scene places it.
         static T Part<T>(Component owner, string name, bool active) where T : Component
         {

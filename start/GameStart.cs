@@ -42,6 +42,7 @@ namespace ProgramStart
             "Hokm:HokmeManager,HokmeNetwork,HokmeLoading,HokmeTable",
             "Uno:uno_manager,uno_network,uno_loading,uno_table",
             "Bedel:BeDelManager,BedelTable,BedelRotationPlayersCard",
+            "Spades:SpadesManager,SpadesTable,SpadesStarterPlayer",
         };
 
         /// <summary>The engine's paths (the player's data under dataFolder), the Resources root and the settings assets.</summary>

@@ -36,6 +36,7 @@ namespace UnityEngine
         static readonly LoopContext context = new LoopContext();
         static Thread loopThread;
         static double lastFrame;
+        static float fixedDue;
 
         /// <summary>When above zero, every frame advances Time by this many seconds instead of the real time passed.</summary>
         public static float FixedStep { get; set; }
@@ -88,6 +89,10 @@ namespace UnityEngine
             RunTimers();
             foreach (MonoBehaviour mb in LiveBehaviours())
                 if (Lifecycle.Started.Add(mb)) Lifecycle.Call(mb, "Start");
+            // FixedUpdate: once for each fixed step (Time.fixedDeltaTime) of game time the frame covers, before Update.
+            for (fixedDue += Time.deltaTime; fixedDue >= Time.fixedDeltaTime; fixedDue -= Time.fixedDeltaTime)
+                foreach (MonoBehaviour mb in LiveBehaviours())
+                    if (Lifecycle.Started.Contains(mb) && mb.isActiveAndEnabled) Lifecycle.Call(mb, "FixedUpdate");
             foreach (MonoBehaviour mb in LiveBehaviours())
                 if (Lifecycle.Started.Contains(mb) && mb.isActiveAndEnabled) Lifecycle.Call(mb, "Update");
             foreach (MonoBehaviour mb in Running()) foreach (Coroutine c in mb.coroutines.ToArray()) c.Tick(false);

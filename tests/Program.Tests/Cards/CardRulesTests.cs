@@ -76,5 +76,16 @@ namespace Program.Tests.Cards
             Assert.Equal(1, bedel.table.PutCardOnTable(49));                   // the Pik queen; seat 1's Ghishniz 10 wins
             Assert.Equal(1 + 13, bedel.Players[1].Score);
         }
+
+        [Theory]
+        [InlineData(3, 3, 30)]    // bid made: 10 a trick
+        [InlineData(0, 0, 50)]    // nil made
+        [InlineData(4, 2, -40)]   // bid missed
+        [InlineData(4, 6, 42)]    // overtricks: 1 each
+        public void Spades_a_seat_scores_its_bid(int bid, int taken, int score)
+        {
+            var seat = new SpadesPlayers { TargetDast = bid, Dastvalue = taken };
+            Assert.Equal(score, new ScoresSpades().SetTeamScore(seat));
+        }
     }
 }
