@@ -896,9 +896,8 @@ public class HokmeManager : MonoBehaviour
         Result = result;
         if (table.Cards.Count >= 4)
         {
-            // The flight target is taken by list position, while the parent layer is found by seat
-            // index. The two agree only when position and index match.
-            _target_position = PlayerList[result].Timer.GetComponent<RectTransform>();
+            // The flight target and the parent layer are the seat whose index won.
+            _target_position = PlayerList.Find(p => p.index == result).Timer.GetComponent<RectTransform>();
             players_Layer = PlayerList.Find(p => p.index == result).Dast_target;
 
 

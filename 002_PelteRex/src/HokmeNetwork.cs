@@ -395,6 +395,7 @@ public class HokmeNetwork : MonoBehaviour
                             HokmeManager._head.GiveCardSingle(Players[3], playersCardCount[3]);
 
                         }
+                        OnConnected();
 
                         #endregion
 
@@ -590,7 +591,7 @@ public class HokmeNetwork : MonoBehaviour
             var sendobject = new ObjectForSend
             {
                 sendDateTime = DateTime.UtcNow,
-                todoEnum = ObjectForSend.TodoEnum.Hokm_ActionFromClientWasWrong,
+                todoEnum = ObjectForSend.TodoEnum.Hokm_ActionFromClient,
                 objectDataType = new List<string> { HokmeActData.GetType().Name },
                 stateEnum = new ObjectForSend.StateEnum[] { ObjectForSend.StateEnum.Hokm_InGame },
                 objectData = new List<String> { PackedCardsListMessage },
@@ -928,7 +929,7 @@ public class HokmeNetwork : MonoBehaviour
                 card.Score *= 100;
             }
         }
-        HokmeManager._head.PlayerList[King].SetHokmeIcon(Hokm, true);
+        HokmeManager._head.PlayerList.Find(p => p.index == King).SetHokmeIcon(Hokm, true);
     }
     #endregion
 }

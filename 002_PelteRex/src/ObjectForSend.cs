@@ -225,6 +225,7 @@ public class ObjectForSend
         Hokm_EndGameFromServer = 1306,
         Hokm_PlayerConnectAgain = 1307,
         Hokm_GetHistories = 1320,
+        Hokm_ActionFromClient = 1308,
         //<== SnakesAndLadders ==> 
         SnakesAndLadders_ReadyFromClient = 1540,
         SnakesAndLadders_StartGameFromServer = 1501,

@@ -40,9 +40,8 @@ public class ShelemUIFinishGame : MonoBehaviour
     }
     public void ShowFhinishGame(ShelemLogic.State winState)
     {
-        // The sound follows the local player's team, so the cast relies on the winning State
-        // values matching team numbers.
-        if (ShelemUIManager.Instance.players[0].team == (byte)winState)
+        // The sound follows the local player's team: Team0Win is team 0, Team1Win team 1.
+        if (ShelemUIManager.Instance.players[0].team == (byte)winState - (byte)ShelemLogic.State.Team0Win)
         {
             ShelemUIManager.Instance.soundManager.PlaySound(ShelemUIManager.Instance.soundManager.winGameSound);
         }

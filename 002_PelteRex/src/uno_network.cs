@@ -224,6 +224,8 @@ public class uno_network : MonoBehaviour
                     // point where a rejoining client sees the table.
                     uno_manager.head.loadingPanel.gameObject.SetActive(false);
                     uno_manager.head.gamePanel.gameObject.SetActive(true);
+                    // The viewer's or rejoining player's deal from this state.
+                    StartCoroutine(UpdateGameState());
                     break;
             }
         else

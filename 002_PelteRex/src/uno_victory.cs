@@ -92,7 +92,7 @@ public class uno_victory : MonoBehaviour
 
             AnalyticsManager.LogEvent(SelvoroManager.Instance.gamesManager.ActiveGame.Name + ":Game:Online:End");
 
-            if (playersIndexes[0] == 0)
+            if (playersIndexes[0] == uno_manager.head.OwnerPlayer.index)
             {
                 uno_manager.head.PlaySound(uno_manager.head.SoundWinGame);
             }
