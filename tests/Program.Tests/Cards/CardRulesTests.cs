@@ -87,5 +87,35 @@ namespace Program.Tests.Cards
             var seat = new SpadesPlayers { TargetDast = bid, Dastvalue = taken };
             Assert.Equal(score, new ScoresSpades().SetTeamScore(seat));
         }
+    
+        [Fact]
+        public void Shelem_the_top_bidder_is_king_takes_the_six_extra_cards_and_declares_trump_with_the_first_card()
+        {
+            var shelem = new ShelemLogic();
+            // The deck's ids are list positions, the two jokers last (52, 53), as the scene's cards are numbered.
+            Assert.Equal(Enumerable.Range(0, 54).Select(i => (byte)i), shelem.cards.Select(c => c.id));
+            Assert.Equal(ShelemCard.CardType.Joker, shelem.cards[52].type);
+            shelem.StartBidding();
+            Assert.All(shelem.players, p => Assert.Equal(12, p.cards.Count));
+            Assert.Equal(6, shelem.table.kingExtraCards.Count);
+            byte bidder = shelem.turn;
+            Assert.False(shelem.ChangeBidderTurn(bidder, 100));            // not above the opening 100
+            Assert.True(shelem.ChangeBidderTurn(bidder, 120));
+            for (int pass = 0; pass < 3; pass++) Assert.True(shelem.ChangeBidderTurn(shelem.turn, 0));
+            Assert.Equal(bidder, shelem.GetKing());
+            Assert.Equal(ShelemLogic.State.RemoveExtraCards, shelem.gameState);
+            Assert.Empty(shelem.GetExtraCards((byte)((bidder + 1) % 4)));  // only the king takes them
+            Assert.Equal(6, shelem.GetExtraCards(bidder).Count);
+            ShelemPlayer king = shelem.players[bidder];
+            Assert.Equal(18, king.cards.Count);
+            shelem.ApplyExtraCardsAndStartPlayFirstCard(bidder, king.cards.Where(c => c.type != ShelemCard.CardType.Joker).Take(6).Select(c => c.id).ToList());
+            Assert.Equal(12, king.cards.Count);
+            Assert.Equal(ShelemLogic.State.DeclaringHokm, shelem.gameState);
+            Assert.Equal(bidder, shelem.turn);
+            ShelemCard first = king.cards.First(c => c.type != ShelemCard.CardType.Joker);
+            Assert.False(shelem.PlayCard(bidder, first.id, null));           // the first card must name the trump
+            Assert.True(shelem.PlayCard(bidder, first.id, (byte)first.type));
+            Assert.Equal(first.type, shelem.table.Hokme);
+        }
     }
 }
