@@ -125,6 +125,30 @@ namespace ProgramStart
             Fill(creator, 52, "Cardsprite");
         }
 
+        static void ShapeShelem(List<GameObject> made)
+        {
+            ShelemUIManager manager = made[0].GetComponent<ShelemUIManager>();
+            manager.network = made.Select(m => m.GetComponent<ShelemNetwork>()).First(n => n);
+            manager.loadingPanel = made.Select(m => m.GetComponent<ShelemUILoading>()).First(l => l);
+            ShelemCardCreator creator = Part<ShelemCardCreator>(manager, "Cards", true);
+            typeof(ShelemUILoading).GetField("shelemCardCreator", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(manager.loadingPanel, creator);
+            creator.card = Prefab("Card", typeof(ShelemUICard));
+            Fill(creator, 52, "cardsSprites");
+            // The two jokers lie in the scene's card list (ids 52 and 53) before the creator adds the 52 others.
+            for (int j = 0; j < 2; j++) manager.cards.Add(Part<ShelemUICard>(manager, "Joker" + j, true));
+            manager.cards[0].id = 52;
+            manager.cards[1].id = 53;
+            manager.setTurnPanel = Part<ShelemUISetTurn>(manager, "SetTurn", true);
+            for (int i = 0; i < 4; i++)
+            {
+                ShelemUIPlayer player = Part<ShelemUIPlayer>(manager, "Player" + i, true);
+                player.sortingCardsSystem = Part<ShelemSortingCardsSystem>(player, "Hand", true);
+                player.sortingCardsSystem.myPlayer = player;
+                player.glow = Part<ShelemUIPlayerGlow>(player, "Glow", true);
+                manager.players.Add(player);
+            }
+        }
+
         // A child object holding the component, active or not, as the scene places it.
         static T Part<T>(Component owner, string name, bool active) where T : Component
         {

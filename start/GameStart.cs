@@ -43,6 +43,7 @@ namespace ProgramStart
             "Uno:uno_manager,uno_network,uno_loading,uno_table",
             "Bedel:BeDelManager,BedelTable,BedelRotationPlayersCard",
             "Spades:SpadesManager,SpadesTable,SpadesStarterPlayer",
+            "Shelem:ShelemUIManager,ShelemNetwork,ShelemUILoading",
         };
 
         /// <summary>The engine's paths (the player's data under dataFolder), the Resources root and the settings assets.</summary>
