@@ -51,6 +51,104 @@ namespace ProgramStart
             made.Select(m => m.GetComponent<HokmeLoading>()).First(l => l).TurnPanel = manager.turn_panel.gameObject;
         }
 
+        static void ShapeUno(List<GameObject> made)
+        {
+            uno_manager manager = made[0].GetComponent<uno_manager>();
+            manager.table = made.Select(m => m.GetComponent<uno_table>()).First(t => t);
+            manager.table.CancelDragPlace.anchoredPosition = new Vector2(0, -800);
+            manager.table.ChangeColorPanel.gameObject.SetActive(false);
+            manager.startturn = Part<uno_startturn>(manager, "StartTurn", false);
+            manager.startturn.StartTurn = manager.startturn.gameObject;
+            made.Select(m => m.GetComponent<uno_loading>()).First(l => l).startTurn = manager.startturn.gameObject;
+            Fill(manager.startturn, 8, "Profiles");
+            for (int i = 0; i < 8; i++)
+            {
+                uno_player player = Part<uno_player>(manager, "Player" + i, true);
+                player.index = i;
+                player.IsOwner = i == 0;
+                player.cardsCounttext = Part<TMPro.TextMeshProUGUI>(player, "cardsCounttext", true);
+                player.sortingcardssystem = Part<UnoSortingCardsSystem>(player, "Hand", true);
+                player.sortingcardssystem.MyPlayer = player;
+                typeof(uno_startturn).GetField("SetTurn" + i + "_player").SetValue(manager.startturn, player);
+                manager.players.Add(player);
+            }
+            manager.factory = Part<uno_factory>(manager, "Cards", true);
+            manager.factory.Card = Prefab("Card", typeof(uno_card), typeof(uno_card_draggable));
+            Fill(manager.factory, 54, "sprites");
+            manager.victory = manager.table.victory = Part<uno_victory>(manager, "Victory", false);
+            Fill(manager.victory, 8, "playersPanels");
+        }
+
+        static void ShapeBedel(List<GameObject> made)
+        {
+            BeDelManager manager = made[0].GetComponent<BeDelManager>();
+            manager.table = made.Select(m => m.GetComponent<BedelTable>()).First(t => t);
+            manager.rotation = made.Select(m => m.GetComponent<BedelRotationPlayersCard>()).First(r => r);
+            manager.creator = Part<PassoreCardFactor>(manager, "Cards", true);
+            Fill(manager.creator, 52, "Cardsprite");
+            manager.CardPrefab = Prefab("Card", typeof(BedelCard));
+            for (int i = 0; i < 4; i++)
+            {
+                BedelPlayer player = Part<BedelPlayer>(manager, "Player" + i, true);
+                player.table = manager.table;
+                player.AIController = Part<BedelBot>(player, "Bot", true);
+                Fill(player, 13, "HandPoints", "dast");
+                manager.PlayerList.Add(player);
+            }
+        }
+
+        static void ShapeSpades(List<GameObject> made)
+        {
+            SpadesManager manager = made[0].GetComponent<SpadesManager>();
+            SpadesTable table = manager.table = made.Select(m => m.GetComponent<SpadesTable>()).First(t => t);
+            table.TableMode = SpadesCard.CardMode.none;
+            manager.turn_panel = made.Select(m => m.GetComponent<SpadesStarterPlayer>()).First(t => t);
+            manager.commitment = manager.turn_panel.Commitment = table.commitment = Part<SpadesCommitment>(manager, "Commitment", true);
+            manager.commitment.table = table;
+            manager.commitment.starter = manager.turn_panel;
+            for (int i = 0; i < 4; i++)
+            {
+                SpadesPlayers player = Part<SpadesPlayers>(manager, "Player" + i, true);
+                player.index = i;
+                player.table = table;
+                player.Commitment = manager.commitment;
+                player.AIController = Part<SpadesBot>(player, "Bot", true);
+                player.AIController.player = player;
+                Fill(player, 13, "HandPoints", "dast");
+                foreach (GameObject d in player.dast.Append(player.sumdasts)) d.AddComponent<UnityEngine.UI.Text>();
+                manager.PlayerList.Add(player);
+            }
+            table.team_1 = new List<SpadesPlayers> { manager.PlayerList[0], manager.PlayerList[2] };
+            table.team_2 = new List<SpadesPlayers> { manager.PlayerList[1], manager.PlayerList[3] };
+            SpadesCardCreator creator = Part<SpadesCardCreator>(manager, "Cards", true);
+            creator.Card = Prefab("Card", typeof(SpadesCard));
+            Fill(creator, 52, "Cardsprite");
+        }
+
+        static void ShapeShelem(List<GameObject> made)
+        {
+            ShelemUIManager manager = made[0].GetComponent<ShelemUIManager>();
+            manager.network = made.Select(m => m.GetComponent<ShelemNetwork>()).First(n => n);
+            manager.loadingPanel = made.Select(m => m.GetComponent<ShelemUILoading>()).First(l => l);
+            ShelemCardCreator creator = Part<ShelemCardCreator>(manager, "Cards", true);
+            typeof(ShelemUILoading).GetField("shelemCardCreator", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(manager.loadingPanel, creator);
+            creator.card = Prefab("Card", typeof(ShelemUICard));
+            Fill(creator, 52, "cardsSprites");
+            // The two jokers lie in the scene's card list (ids 52 and 53) before the creator adds the 52 others.
+            for (int j = 0; j < 2; j++) manager.cards.Add(Part<ShelemUICard>(manager, "Joker" + j, true));
+            manager.cards[0].id = 52;
+            manager.cards[1].id = 53;
+            manager.setTurnPanel = Part<ShelemUISetTurn>(manager, "SetTurn", true);
+            for (int i = 0; i < 4; i++)
+            {
+                ShelemUIPlayer player = Part<ShelemUIPlayer>(manager, "Player" + i, true);
+                player.sortingCardsSystem = Part<ShelemSortingCardsSystem>(player, "Hand", true);
+                player.sortingCardsSystem.myPlayer = player;
+                player.glow = Part<ShelemUIPlayerGlow>(player, "Glow", true);
+                manager.players.Add(player);
+            }
+        }
+
         // A child object holding the component, active or not, as the scene places it.
         static T Part<T>(Component owner, string name, bool active) where T : Component
         {

@@ -46,6 +46,10 @@ namespace ProgramStart
             "Hokm:HokmeManager,HokmeNetwork,HokmeLoading,HokmeTable",
             "SnakesAndLadders:SnakeAndLaddersManager,SnakeAndLaddersLoading",
             "Mafia:MafiaUIGameManager,Mafia_Loading,MafiaUISoundManager",
+            "Uno:uno_manager,uno_network,uno_loading,uno_table",
+            "Bedel:BeDelManager,BedelTable,BedelRotationPlayersCard",
+            "Spades:SpadesManager,SpadesTable,SpadesStarterPlayer",
+            "Shelem:ShelemUIManager,ShelemNetwork,ShelemUILoading",
         };
 
         // What a scene object holds beyond its own class: "Class.field:Class,Class" puts those components on the object in

@@ -1596,9 +1596,7 @@ public class RoomConfigPanel : PanelBase
                 SetPlayer();
                 break;
 
-            case (int) GameId.DoozOffline:
-            case (int) GameId.MenschOffline:
-            case (int) GameId.SnakesAndLaddersOffline:
+            default:
                 SetPlayer();
                 break;
         }
