@@ -36,11 +36,13 @@ namespace ProgramStart
             + "PanelCreateTicket:PanelCreateTicket ChatRoom:SocialUIManager";
 
         // Fields of an engine type on whose object (or, for a prefab, its copies) the code asks for a component: "Class.field:Component"
-        // (a list of objects: "Class.field:Component,Component"). A panel's object is inactive until the code shows it.
+        // (a list: "Class.field:Component,Component", or "Component*count"). A panel's object is inactive until the code shows it.
         const string HeldTable = "ChatPageController.myMessagePrefab:UIKit.Samples.ChatCell ChatPageController.otherMessagePrefab:UIKit.Samples.ChatCell "
             + "ChatPageController.profileImage:ProfileImage ChatPageController.scrollToBottomButton:UnityEngine.UI.Button ConversationUIItem.avatarImage:ProfileImage "
             + "IncomingRequestsPageManager.requestRowPrefab:FriendListItemView PanelPeopel.ChildPanels:FriendPageManager,IncomingRequestsPageManager,FriendPageManager "
-            + "MainMenuPanel.inboxPanel:InboxViewController InboxViewController.inboxItemPrefab:InboxItemUI";
+            + "MainMenuPanel.inboxPanel:InboxViewController InboxViewController.inboxItemPrefab:InboxItemUI MainMenuPanel.dailyRewardPanel:DailyRewardPanel "
+            + "DailyRewardPanel.dailyCalenderPanel:DailyCalendarPanelController DailyRewardPanel.miningCoinPanel:CoinMiningView "
+            + "DailyCalendarPanelController.blocks:DailyCalendarDayBlockView*14";
 
         // The games' scenes, loaded by name (the catalog's game name): each scene's root objects, one per class, as
         // "SceneName:Class,Class"; the classes' references are wired as the first scene's are.
@@ -195,10 +197,17 @@ namespace ProgramStart
                     string held = HeldTable.Split(' ').FirstOrDefault(e => e.StartsWith(t.Name + "." + f.Name + ":"));
                     if (held != null)
                     {
-                        Component[] made = held.Split(':')[1].Split(',').Select(n => Reference(game.GetType(n) ?? engine.GetType(n, true), f.Name, owner, queue, true)).ToArray();
+                        Component[] made = held.Split(':')[1].Split(',').SelectMany(n => Enumerable.Repeat(n.Split('*')[0], n.Contains('*') ? int.Parse(n.Split('*')[1]) : 1))
+                            .Select(n => Reference(game.GetType(n) ?? engine.GetType(n, true), f.Name, owner, queue, true)).ToArray();
                         if (f.Name.EndsWith("Panel") || f.Name.EndsWith("Panels")) foreach (Component c in made) c.gameObject.SetActive(false);
-                        f.SetValue(target, f.FieldType == typeof(List<GameObject>) ? made.Select(c => c.gameObject).ToList()
-                            : f.FieldType == typeof(GameObject) ? made[0].gameObject : made[0]);
+                        object set = f.FieldType == typeof(GameObject) ? made[0].gameObject : made[0];
+                        if (typeof(System.Collections.IList).IsAssignableFrom(f.FieldType))
+                        {
+                            var list = (System.Collections.IList)Activator.CreateInstance(f.FieldType);
+                            foreach (Component c in made) list.Add(f.FieldType.GetGenericArguments()[0] == typeof(GameObject) ? c.gameObject : c);
+                            set = list;
+                        }
+                        f.SetValue(target, set);
                         continue;
                     }
                     if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.FieldType.Assembly == engine) continue;

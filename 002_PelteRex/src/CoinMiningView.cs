@@ -350,7 +350,7 @@ public class CoinMiningView : MonoBehaviour
                 .OnComplete(() =>
                 {
                     claimButton.transform
-                        .DOScale(4f, 0.15f)
+                        .DOScale(1f, 0.15f)
                         .SetEase(Ease.OutQuad)
                         .SetTarget(this);
                 })

@@ -154,7 +154,12 @@ public class NotificationSyncService : MonoBehaviour
             .ToDictionary(g => g.Key, g => g.Last());
 
             SelvoroLog.Log("[NotificationSync] Non-Android environment: Skipping actual AndroidNotification scheduling.");
-            local.items = oldByKey.Values.ToList();
+            local.items = newByKey.Values.Select(x => new LocalStoredItem
+            {
+                key = x.key,
+                signature = GenerateSignature(x),
+                notificationIds = oldByKey.TryGetValue(x.key, out var old) && old.signature == GenerateSignature(x) ? old.notificationIds : new List<int>()
+            }).ToList();
             SaveLocalState(local);
             // The saved JSON is read back for the log, so the log shows exactly what was stored.
             var rawJson = PlayerPrefs.GetString(LocalStateStorageKey, "");

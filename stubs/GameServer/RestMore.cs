@@ -122,7 +122,7 @@ namespace GameServer
             return new JsonObject
             {
                 ["currentDay"] = today ? (claimed - 1) % days.Count + 1 : current, ["canClaimToday"] = !today, ["serverDate"] = DateTime.UtcNow.ToString("yyyy-MM-dd"),
-                ["days"] = new JsonArray(days.Select(d => (JsonNode)new JsonObject { ["day"] = Clone(d["day"]), ["mainUnitId"] = Clone(d["mainUnitId"]), ["value"] = Clone(d["amount"]), ["status"] = Int(d["day"]) <= claimed % days.Count + (today && claimed % days.Count == 0 ? days.Count : 0) ? "claimed" : Int(d["day"]) == current && !today ? "available" : "locked" }).ToArray())
+                ["days"] = new JsonArray(days.Select(d => (JsonNode)new JsonObject { ["day"] = Clone(d["day"]), ["mainUnitId"] = Clone(d["mainUnitId"]), ["value"] = Clone(d["amount"]), ["status"] = Int(d["day"]) <= claimed % days.Count + (today && claimed % days.Count == 0 ? days.Count : 0) ? "claimed" : Int(d["day"]) == current && !today ? "can_claim" : "can_not_claim" }).ToArray())
             };
         }
 
@@ -308,7 +308,7 @@ namespace GameServer
             Post(app, "/api/v2/daily-calendar/claim", r =>
             {
                 var st = Calendar(r.Me);
-                if (!st["canClaimToday"].GetValue<bool>()) return Err(409, 5003, "Already claimed today");
+                if (!st["canClaimToday"].GetValue<bool>()) return Err(409, 2101, "Already claimed today");
                 var day = S.Catalog["calendar"].AsArray()[st["currentDay"].GetValue<int>() - 1];
                 S.AddUnit(r.Me, Int(day["mainUnitId"]), Long(day["amount"]));
                 var c = S.Calendar[r.Me];
