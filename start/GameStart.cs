@@ -41,7 +41,7 @@ namespace ProgramStart
             + "ChatPageController.profileImage:ProfileImage ChatPageController.scrollToBottomButton:UnityEngine.UI.Button ConversationUIItem.avatarImage:ProfileImage "
             + "IncomingRequestsPageManager.requestRowPrefab:FriendListItemView PanelPeopel.ChildPanels:FriendPageManager,IncomingRequestsPageManager,FriendPageManager "
             + "MainMenuPanel.inboxPanel:InboxViewController InboxViewController.inboxItemPrefab:InboxItemUI MainMenuPanel.dailyRewardPanel:DailyRewardPanel "
-            + "DailyRewardPanel.dailyCalenderPanel:DailyCalendarPanelController DailyRewardPanel.miningCoinPanel:CoinMiningView "
+            + "DailyRewardPanel.dailyCalenderPanel:DailyCalendarPanelController DailyRewardPanel.miningCoinPanel:CoinMiningView DailyRewardPanel.inviteFriendPanel:ReferralController "
             + "DailyCalendarPanelController.blocks:DailyCalendarDayBlockView*14";
 
         // The games' scenes, loaded by name (the catalog's game name): each scene's root objects, one per class, as

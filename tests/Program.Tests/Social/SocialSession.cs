@@ -21,10 +21,10 @@ namespace Program.Tests.Social
             readonly string token;
             public readonly int Id;
 
-            public Peer(StandInServer s, string device)
+            public Peer(StandInServer s, string device, string referralCode = null)
             {
                 http.BaseAddress = new Uri("http://127.0.0.1:" + s.WebApiPort);
-                JsonNode login = Call("POST", "/api/v2/auth/authenticate", new JsonObject { ["deviceGuid"] = device });
+                JsonNode login = Call("POST", "/api/v2/auth/authenticate", new JsonObject { ["deviceGuid"] = device, ["referralCode"] = referralCode });
                 token = login["accessToken"].ToString();
                 Id = login["userId"].GetValue<int>();
             }
