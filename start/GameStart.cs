@@ -76,6 +76,8 @@ namespace ProgramStart
         {
             EngineHost.Install();
             adjustNetwork?.Invoke(Asset<NetworkConfigAsset>());
+            // The support chat's service (Goftino) answers from the game server's stand-in: its host is pointed there.
+            UnityEngine.Networking.UnityWebRequest.HostRedirects["api.goftino.com"] = Asset<NetworkConfigAsset>().FullWebApiUrl;
             RunInitializers(false);
             roots.Clear();
             prefabs = new GameObject("[Prefabs]");
@@ -83,7 +85,7 @@ namespace ProgramStart
             Root("Main Camera", typeof(Camera)).tag = "MainCamera";
             Root("EventSystem", typeof(EventSystem));
             foreach (Type t in new[] { typeof(AnalyticsManager), typeof(SelvoroManager), typeof(SoundManager), typeof(PopupSoundManager),
-                typeof(PopupManager), typeof(SocketBootstrap), typeof(NetworkConnectionCheck), typeof(InboxRedDotManager), typeof(InboxBannerAutoShower), typeof(FriendController) })
+                typeof(PopupManager), typeof(SocketBootstrap), typeof(NetworkConnectionCheck), typeof(InboxRedDotManager), typeof(InboxBannerAutoShower), typeof(FriendController), typeof(GoftinoNetwork) })
                 Root(t.Name, t);
             GameObject canvas = Root("Canvas", typeof(RectTransform), typeof(Canvas), typeof(UiManager));
             var panels = new List<PanelBase>();

@@ -98,6 +98,7 @@ namespace GameServer
             S = state;
             MapBoot(app);
             MapMore(app);
+            MapGoftino(app);
             app.MapFallback((HttpContext c) => Err(404, 4040, "No route " + c.Request.Method + " " + c.Request.Path));
         }
 

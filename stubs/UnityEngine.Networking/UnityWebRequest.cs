@@ -100,9 +100,16 @@ namespace UnityEngine.Networking
             return operation;
         }
 
+        /// <summary>The host's setting: a host name pointed at another base address (a service's stand-in on this
+        /// machine), so that the code's addresses stay as written.</summary>
+        public static readonly Dictionary<string, string> HostRedirects = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
+        static string Redirected(string url) => Uri.TryCreate(url, UriKind.Absolute, out Uri u) && HostRedirects.TryGetValue(u.Host, out string to)
+            ? to.TrimEnd('/') + u.PathAndQuery : url;
+
         HttpRequestMessage BuildMessage()
         {
-            var message = new HttpRequestMessage(new HttpMethod(method ?? "GET"), url);
+            var message = new HttpRequestMessage(new HttpMethod(method ?? "GET"), Redirected(url));
             string contentType = uploadHandler?.contentType ?? "application/octet-stream";
             if (uploadHandler?.data != null) message.Content = new ByteArrayContent(uploadHandler.data);
             // Content headers (Content-Type among them) go with the body; a request without a body drops them.
