@@ -41,5 +41,25 @@ namespace Program.Tests.Social
             claim.onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => Coins() >= before + 119, Frames));
         }
+
+        // Claimed meanwhile on another device: the server refuses, and the panel takes the already-claimed branch.
+        [Fact]
+        public void A_day_claimed_meanwhile_is_refused_as_already_claimed()
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            MainMenuPanel menu = UiManager.Instance.Panels.OfType<MainMenuPanel>().Single();
+            menu.dailyRewardButton.onClick.Invoke();
+            EngineHost.Step();
+            var days = menu.dailyRewardPanel.GetComponent<DailyRewardPanel>().dailyCalenderPanel.GetComponentsInChildren<DailyCalendarDayBlockView>()
+                .OrderBy(d => d.DayNumber).ToArray();
+            Assert.True(EngineHost.RunUntil(() => days[0].DayNumber == 1 && !Locked(days[0]) && Locked(days[13]), Frames));
+            Locked(s => s.Calendar[Me] = new JsonObject { ["claimed"] = 1, ["lastClaim"] = DateTime.UtcNow.ToString("yyyy-MM-dd") });
+            long before = Coins();
+            ButtonOf(days[0], "claimButton").onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Logged("[DailyCalendarPanel] جایزه امروز قبلاً دریافت شده."), Frames));
+            Assert.False(Logged("[DailyCalendarPanel] Claim failed."));
+            Assert.Equal(before, Coins());
+        }
     }
 }
