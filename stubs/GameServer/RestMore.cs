@@ -88,7 +88,7 @@ namespace GameServer
 
         static object PostMessage(Req r, long convId, long? roomId)
         {
-            if (!S.Messages.ContainsKey(convId)) return Err(404, 7004, "Conversation not found");
+            if (!S.Messages.ContainsKey(convId)) return Err(404, 2020, "Conversation not found");
             if (roomId == null && Conversation(convId, r.Me)["PeerLeft"].GetValue<bool>()) return Err(409, 2022, "The other member left the conversation");
             var u = U(r.Me);
             var m = new JsonObject
@@ -486,7 +486,7 @@ namespace GameServer
             });
             Del(app, "/api/v2/conversations/{id}", r =>
             {
-                if (!S.Conversations.TryGetValue(r.L("id"), out var c)) return Err(404, 7004, "Conversation not found");
+                if (!S.Conversations.TryGetValue(r.L("id"), out var c)) return Err(404, 2020, "Conversation not found");
                 var members = c["members"].AsArray();
                 var mine = members.FirstOrDefault(m => Int(m) == r.Me);
                 if (mine != null) members.Remove(mine);
@@ -497,7 +497,7 @@ namespace GameServer
             });
             Get(app, "/api/v2/conversations/{id}/messages", r =>
             {
-                if (!S.Messages.TryGetValue(r.L("id"), out var list)) return Err(404, 7004, "Conversation not found");
+                if (!S.Messages.TryGetValue(r.L("id"), out var list)) return Err(404, 2020, "Conversation not found");
                 long before = long.TryParse(r.Q("before"), out var b) && b > 0 ? b : long.MaxValue;
                 var older = list.Where(m => Long(m["Id"]) < before).ToList();
                 var page = older.Skip(Math.Max(0, older.Count - Size(r))).ToList();
@@ -523,16 +523,16 @@ namespace GameServer
             Post(app, "/api/v2/conversations/{id}/messages/{mid}/report", r => { S.Reports.Add(new JsonObject { ["userId"] = r.Me, ["conversationId"] = r.L("id"), ["messageId"] = r.L("mid"), ["createdAt"] = Now }); return new JsonObject { ["ok"] = true }; });
             Post(app, "/api/v2/conversations/{id}/read", r =>
             {
-                if (!S.Conversations.TryGetValue(r.L("id"), out var c)) return Err(404, 7004, "Conversation not found");
+                if (!S.Conversations.TryGetValue(r.L("id"), out var c)) return Err(404, 2020, "Conversation not found");
                 c["read"][r.Me.ToString()] = S.Messages[r.L("id")].Select(m => Long(m["Id"])).DefaultIfEmpty(0).Max();
                 return new JsonObject { ["ok"] = true };
             });
             Get(app, "/api/v2/conversations/{id}/members", r => S.Conversations.TryGetValue(r.L("id"), out var c)
                 ? new JsonArray(c["members"].AsArray().Select(m => (JsonNode)new JsonObject { ["UserId"] = Int(m), ["RoleId"] = 1, ["IsRemoved"] = false, ["id"] = m.ToString(), ["username"] = Clone(U(Int(m))?["Username"]), ["avatar"] = Clone(U(Int(m))?["Avatar"]) }).ToArray())
-                : Err(404, 7004, "Conversation not found"));
+                : Err(404, 2020, "Conversation not found"));
             Post(app, "/api/v2/conversations/{id}/members", r =>
             {
-                if (!S.Conversations.TryGetValue(r.L("id"), out var c)) return Err(404, 7004, "Conversation not found");
+                if (!S.Conversations.TryGetValue(r.L("id"), out var c)) return Err(404, 2020, "Conversation not found");
                 int uid = Int(r.F("userId"));
                 if (U(uid) == null) return Err(404, 2004, "User not found");
                 if (!c["members"].AsArray().Any(m => Int(m) == uid)) c["members"].AsArray().Add(uid);
@@ -540,7 +540,7 @@ namespace GameServer
             });
             Del(app, "/api/v2/conversations/{id}/members/{uid}", r =>
             {
-                if (!S.Conversations.TryGetValue(r.L("id"), out var c)) return Err(404, 7004, "Conversation not found");
+                if (!S.Conversations.TryGetValue(r.L("id"), out var c)) return Err(404, 2020, "Conversation not found");
                 var m = c["members"].AsArray().FirstOrDefault(x => Int(x) == r.I("uid"));
                 if (m == null) return Err(404, 7006, "Not a member");
                 c["members"].AsArray().Remove(m);

@@ -64,5 +64,26 @@ namespace Program.Tests.Social
             peer.Call("DELETE", $"/api/v2/conversations/{id}");
             Assert.True(EngineHost.RunUntil(() => !chat.sendButton.interactable && !chat.inputField.interactable, Frames));
         }
+
+        // A conversation gone from the server: the next send is answered 404/2020, which closes the chat and drops its row.
+        [Fact]
+        public void A_conversation_gone_from_the_server_closes_on_the_next_send()
+        {
+            Boot(Serve());
+            var peer = new Peer(server, "peer");
+            PlayToMainMenu();
+            long id = peer.Call("POST", "/api/v2/conversations/instant", new JsonObject { ["userId"] = Me })["Id"].GetValue<long>();
+            UiManager.Instance.ShowPanel(PanelType.ChatRoom);
+            ConversationUIItem row = null;
+            Assert.True(EngineHost.RunUntil(() => (row = Object.FindObjectsByType<ConversationUIItem>(FindObjectsSortMode.None)
+                .FirstOrDefault(r => r.gameObject.activeInHierarchy && r._currentData?.Id == id)) != null, Frames));
+            ButtonOf(row, "conversationUIItemButton").onClick.Invoke();
+            ChatPageController chat = Object.FindFirstObjectByType<SocialUIManager>().chatPageController;
+            Assert.True(EngineHost.RunUntil(() => chat.CurrentConversationId == id && chat.panelMessage.activeSelf, Frames));
+            Locked(s => s.Conversations.Remove(id) && s.Messages.Remove(id));
+            chat.inputField.text = "anyone?";
+            chat.sendButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => chat.CurrentConversationId == 0 && !chat.panelMessage.activeSelf && row == null, Frames));
+        }
     }
 }
