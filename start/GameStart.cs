@@ -54,7 +54,7 @@ namespace ProgramStart
 
         // What a scene object holds beyond its own class: "Class.field:Class,Class" puts those components on the object in
         // that field of the scene's Class, one made where the field is empty (the object of a prefab field is kept with the
-        // prefabs, and its copies hold them too); a list of objects holds one object a class.
+        // prefabs, and its copies hold them too); a list holds one object a class ("Class*count": so many).
         static readonly string[] HeldTable =
         {
             "PanelGameIcons.mainMenuGameIconButtonPrefab:MainMenuGameIconButton", "PresentRoomPanel.PresentItem:PresentItem",
@@ -64,6 +64,8 @@ namespace ProgramStart
             "ConversationUIItem.avatarImage:ProfileImage", "IncomingRequestsPageManager.requestRowPrefab:FriendListItemView",
             "PanelPeopel.ChildPanels:FriendPageManager,IncomingRequestsPageManager,FriendPageManager",
             "MainMenuPanel.inboxPanel:InboxViewController", "InboxViewController.inboxItemPrefab:InboxItemUI",
+            "DailyRewardPanel.dailyCalenderPanel:DailyCalendarPanelController", "DailyRewardPanel.miningCoinPanel:CoinMiningView",
+            "DailyRewardPanel.inviteFriendPanel:ReferralController", "DailyCalendarPanelController.blocks:DailyCalendarDayBlockView*14",
             "MainMenuPanel.shopPanel:SimpleShopManager", "SimpleShopManager.shopItemPrefab:ItemManager",
             "MainMenuPanel.coinLabelText:CurrencyTargetUI",
             "MainMenuPanel.dailyRewardPanel:DailyRewardPanel", "DailyRewardPanel.videoAdsPanel:VideoAdsPanel",
@@ -110,7 +112,8 @@ namespace ProgramStart
         {
             EngineHost.Install();
             adjustNetwork?.Invoke(Asset<NetworkConfigAsset>());
-            GoftinoUrlData.Host = Asset<NetworkConfigAsset>().ActiveEnvironment.WebApi.FullUrl;
+            // The support chat's service (Goftino) answers from the game server's stand-in: its host is pointed there.
+            UnityEngine.Networking.UnityWebRequest.HostRedirects["api.goftino.com"] = Asset<NetworkConfigAsset>().FullWebApiUrl;
             // Each start is a launch: the once-a-launch guards start clear, as after Unity's domain reload.
             foreach (string[] guard in LaunchGuards.Split(' ').Select(g => g.Split('.')))
             {
@@ -306,10 +309,16 @@ namespace ProgramStart
         static void Hold(object target, FieldInfo f, string names, Component owner, Queue<Component> queue)
         {
             object value = f.GetValue(target);
-            Type[] types = names.Split(',').Select(n => game.GetType(n) ?? engine.GetType(n, true)).ToArray();
-            if (f.FieldType == typeof(List<GameObject>))
+            Type[] types = names.Split(',').SelectMany(n => Enumerable.Repeat(n.Split('*')[0], n.Contains('*') ? int.Parse(n.Split('*')[1]) : 1))
+                .Select(n => game.GetType(n) ?? engine.GetType(n, true)).ToArray();
+            if (value is System.Collections.IList list)
             {
-                if (((List<GameObject>)value).Count == 0) f.SetValue(target, types.Select(type => Holding(null, f.Name, new[] { type }, owner, queue)).ToList());
+                if (list.Count == 0)
+                    foreach (Type type in types)
+                    {
+                        GameObject one = Holding(null, f.Name, new[] { type }, owner, queue);
+                        list.Add(f.FieldType.GetGenericArguments()[0] == typeof(GameObject) ? one : one.GetComponent(type));
+                    }
                 return;
             }
             // The object in the field, unless the field's type is a base of the held class: then one of that class takes its place.

@@ -1,5 +1,6 @@
-// Stands in for the Goftino support-chat service (its /v1 routes that GoftinoNetwork calls): chats opened for a
-// player, the player's messages kept per chat and read back, in the shapes GoftinoNetwork's DTOs read.
+// The support-chat service's stand-in (Goftino's REST API, /v1/...): chats created, messages kept and read back,
+// served beside the game server's routes; the client reaches it through the engine stand-in's host setting
+// (UnityWebRequest.HostRedirects), its own addresses unchanged.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,38 +11,48 @@ namespace GameServer
 {
     static partial class Rest
     {
-        /// <summary>The support chats by chat id: each one's messages in order.</summary>
-        public static readonly Dictionary<string, List<JsonObject>> SupportChats = new Dictionary<string, List<JsonObject>>();
+        /// <summary>The chats by id: {chat_id, user_id, messages:[{message_id, sender:{from,id}, date, content, type, is_seen}]}.</summary>
+        public static readonly Dictionary<string, JsonObject> GoftinoChats = new Dictionary<string, JsonObject>();
 
-        static JsonObject SupportMessage(string content, string from) => new JsonObject
+        static JsonObject GoftinoMessage(JsonObject chat, string from, string content)
         {
-            ["message_id"] = S.NextId().ToString(), ["sender"] = new JsonObject { ["from"] = from, ["id"] = "0" },
-            ["date"] = Now, ["content"] = content, ["type"] = "text", ["is_seen"] = false
-        };
+            var m = new JsonObject
+            {
+                ["message_id"] = S.NextId().ToString(), ["sender"] = new JsonObject { ["from"] = from, ["id"] = from == "user" ? Clone(chat["user_id"]) : "operator" },
+                ["date"] = Now, ["content"] = content, ["type"] = "text", ["is_seen"] = false
+            };
+            chat["messages"].AsArray().Add(m);
+            return m;
+        }
+
+        static object GoftinoChat(Req r, Func<JsonObject, object> then)
+        {
+            if (string.IsNullOrEmpty(r.Ctx.Request.Headers["goftino-key"].ToString())) return Err(401, 1, "goftino-key is required");
+            string id = r.Q("chat_id") != "" ? r.Q("chat_id") : r.F("chat_id")?.ToString();
+            return id != null && GoftinoChats.TryGetValue(id, out var chat) ? then(chat) : Err(404, 2, "chat not found");
+        }
 
         static void MapGoftino(WebApplication app)
         {
+            lock (GoftinoChats) GoftinoChats.Clear();
             Post(app, "/v1/create_chat", r =>
             {
-                string chat = "chat-" + S.NextId(), user = "guser-" + S.NextId();
-                SupportChats[chat] = new List<JsonObject> { SupportMessage(r.F("user_message")?.ToString(), "user") };
-                return new JsonObject { ["status"] = "success", ["data"] = new JsonObject { ["chat_id"] = chat, ["user_id"] = user } };
+                if (string.IsNullOrEmpty(r.Ctx.Request.Headers["goftino-key"].ToString())) return Err(401, 1, "goftino-key is required");
+                string id = "c" + S.NextId();
+                var chat = GoftinoChats[id] = new JsonObject { ["chat_id"] = id, ["user_id"] = "u" + S.NextId(), ["messages"] = new JsonArray() };
+                GoftinoMessage(chat, "user", r.F("user_message")?.ToString() ?? "");
+                return new JsonObject { ["status"] = "success", ["data"] = new JsonObject { ["chat_id"] = id, ["user_id"] = Clone(chat["user_id"]) } };
             }, false);
-            Post(app, "/v1/send_message_from_user", r =>
+            Get(app, "/v1/chat_data", r => GoftinoChat(r, chat =>
             {
-                if (!SupportChats.TryGetValue(r.F("chat_id")?.ToString() ?? "", out var chat)) return Err(404, 8004, "Chat not found");
-                var m = SupportMessage(r.F("message")?.ToString(), "user");
-                chat.Add(m);
-                return new JsonObject { ["status"] = "success", ["data"] = Clone(m) };
-            }, false);
-            Get(app, "/v1/chat_data", r =>
-            {
-                if (!SupportChats.TryGetValue(r.Q("chat_id"), out var chat)) return Err(404, 8004, "Chat not found");
-                var since = DateTime.TryParse(r.Q("from_date"), out var d) ? d.ToUniversalTime() : DateTime.MinValue;
-                var list = chat.Where(m => DateTime.Parse(m["date"].ToString()).ToUniversalTime() > since).ToList();
-                if (int.TryParse(r.Q("limit"), out var limit) && limit > 0) list = list.Skip(Math.Max(0, list.Count - limit)).ToList();
-                return new JsonObject { ["status"] = "success", ["data"] = new JsonObject { ["messages"] = Arr(list), ["messages_count"] = list.Count, ["chat_status"] = "open", ["current_owner"] = new JsonArray(), ["all_operators"] = new JsonArray() } };
-            }, false);
+                var all = chat["messages"].AsArray().OfType<JsonObject>().ToList();
+                // from_date: the messages after it, where it reads as a date; limit: the newest so many.
+                if (DateTime.TryParse(r.Q("from_date"), out var from)) all = all.Where(m => DateTime.Parse(m["date"].ToString()).ToUniversalTime() > from.ToUniversalTime()).ToList();
+                if (int.TryParse(r.Q("limit"), out int limit)) all = all.Skip(Math.Max(0, all.Count - limit)).ToList();
+                return new JsonObject { ["status"] = "success", ["data"] = new JsonObject { ["messages"] = Arr(all), ["messages_count"] = all.Count, ["chat_status"] = "open", ["user_id"] = Clone(chat["user_id"]) } };
+            }), false);
+            Post(app, "/v1/send_message_from_user", r => GoftinoChat(r, chat =>
+                new JsonObject { ["status"] = "success", ["data"] = new JsonObject { ["message_id"] = Clone(GoftinoMessage(chat, "user", r.F("message")?.ToString() ?? "")["message_id"]) } }), false);
         }
     }
 }
