@@ -79,7 +79,8 @@ namespace ProgramStart
             Root("Main Camera", typeof(Camera)).tag = "MainCamera";
             Root("EventSystem", typeof(EventSystem));
             foreach (Type t in new[] { typeof(AnalyticsManager), typeof(SelvoroManager), typeof(SoundManager), typeof(PopupSoundManager),
-                typeof(PopupManager), typeof(SocketBootstrap), typeof(NetworkConnectionCheck), typeof(InboxRedDotManager), typeof(InboxBannerAutoShower) })
+                typeof(PopupManager), typeof(SocketBootstrap), typeof(NetworkConnectionCheck), typeof(InboxRedDotManager), typeof(InboxBannerAutoShower),
+                typeof(MediaStreamController) })
                 Root(t.Name, t);
             GameObject canvas = Root("Canvas", typeof(RectTransform), typeof(Canvas), typeof(UiManager));
             var panels = new List<PanelBase>();
@@ -119,10 +120,13 @@ namespace ProgramStart
             foreach (GameObject root in made) root.SetActive(true);
         }
 
-        /// <summary>Destroys every object (the scene's and those the code made), then runs frames for two seconds so that
+        /// <summary>Unloads the games' scenes and destroys every object (the scene's and those the code made), then runs frames for two seconds so that
         /// the awaits still pending from that scene (e.g. the inbox banners' 1.5 s delay) end before the next start.</summary>
         public static void Unload()
         {
+            // The games' scenes go too: the next start begins with its first scene alone.
+            for (int i = UnityEngine.SceneManagement.SceneManager.sceneCount - 1; i > 0; i--)
+                UnityEngine.SceneManagement.SceneManager.UnloadSceneAsync(UnityEngine.SceneManagement.SceneManager.GetSceneAt(i));
             foreach (Transform t in UObject.FindObjectsByType<Transform>(FindObjectsInactive.Include, FindObjectsSortMode.None))
                 if (t && t.parent == null) UObject.DestroyImmediate(t.gameObject);
             float until = Time.realtimeSinceStartup + 2f;

@@ -587,6 +587,7 @@ public class MediaStreamController : BaseSocketObserver
 
         registry.Register(this);
         registry.RegisterTodoHandler(ObjectForSend.TodoEnum.GetVoiceJoinInfo, HandleVoiceJoinInfo);
+        registry.RegisterTodoHandler(ObjectForSend.TodoEnum.VoiceJoinInfo, HandleVoiceJoinInfo);
         registry.RegisterTodoHandler(ObjectForSend.TodoEnum.VoicePolicyUpdated, HandleVoicePolicyUpdated);
         _socketHandlersRegistered = true;
         SelvoroLog.Log("[MediaStream] Socket ready — call RequestJoin after Present.");
@@ -599,6 +600,7 @@ public class MediaStreamController : BaseSocketObserver
         if (SocketServiceLocator.TryGetObserverRegistry( out var registry))
         {
             registry.UnregisterTodoHandler(ObjectForSend.TodoEnum.GetVoiceJoinInfo, HandleVoiceJoinInfo);
+            registry.UnregisterTodoHandler(ObjectForSend.TodoEnum.VoiceJoinInfo, HandleVoiceJoinInfo);
             registry.UnregisterTodoHandler(ObjectForSend.TodoEnum.VoicePolicyUpdated, HandleVoicePolicyUpdated);
             registry.Unregister(this);
         }

@@ -377,6 +377,19 @@ namespace GameServer
                         outgoing.Add((userId, r != null ? Message(todo, state, Rooms.Data(_state, new[] { r })) : Reply(todo, state, 400, "RoomNotFound")));
                         break;
                     }
+                case 520: // GetVoiceJoinInfo: a room member gets the voice room's address and grants (reply 521, VoiceJoinInfo)
+                    {
+                        int roomId = Int(SafeGet(body, "roomId") ?? SafeGet(body, "RoomId"));
+                        if (room == null || room.Id != roomId) { outgoing.Add((userId, Reply(521, state, 403, "NotInRoom", new JsonObject { ["error"] = "not a member of the room", ["code"] = 403 }))); break; }
+                        outgoing.Add((userId, Reply(521, state, 200, "OK", new JsonObject
+                        {
+                            ["url"] = "ws://127.0.0.1:7880", ["roomName"] = "room-" + room.Id, ["token"] = Convert.ToBase64String(Guid.NewGuid().ToByteArray()),
+                            ["identity"] = userId.ToString(), ["canPublish"] = room.Seated.Contains(userId), ["canSubscribe"] = true, ["iceServers"] = new JsonArray()
+                        })));
+                        break;
+                    }
+                case 522: // LeaveVoiceRoom
+                    break;
                 default:
                     // Chat, stickers, stream signalling and game messages go to the other members of the sender's room.
                     if (room != null && (todo == 35 || todo == 100101 || (todo >= 500 && todo < 600) || (todo >= 1000 && todo < 100000)))

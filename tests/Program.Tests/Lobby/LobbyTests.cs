@@ -4,6 +4,7 @@ using System.Text.Json.Nodes;
 using Program.Tests.Start;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Program.Tests.Lobby
@@ -192,6 +193,37 @@ namespace Program.Tests.Lobby
             Room room = SelvoroManager.Instance.gamesManager.ActiveRoom;
             Assert.Same(room, SelvoroManager.Instance.gamesManager.ActiveGame.room);
             Assert.Equal(new[] { me, 901 }, room.Presents.OrderBy(p => p.ChairNumber).Select(p => p.UserId));
+        }
+    
+        [Fact]
+        public void N9_voice_joins_when_seated_mutes_shows_its_status_and_leaves_when_standing()
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            OpenRooms("Backgammon");
+            ((RoomPanel)Panel(PanelType.PanelRoom100)).creteRoomButton.onClick.Invoke();
+            EngineHost.Step();
+            ((RoomConfigPanel)Panel(PanelType.PanelRoomConfig102)).confirmButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Seat(0), Frames));
+            EngineHost.Step();
+            // The room's voice widgets: the status dot and the bridge's mute button.
+            var widgets = new GameObject("Voice");
+            var dot = widgets.AddComponent<VoiceStatusIndicator>();
+            var bridge = widgets.AddComponent<MyVoiceBridge>();
+            Seat(0).isSeatPresentButton.onClick.Invoke();
+            MediaStreamController voice = MediaStreamController.Resolve();
+            // Seated, the lobby asks for the voice room (520); the server's reply (521) connects the voice client.
+            Assert.True(EngineHost.RunUntil(() => voice.CurrentState == MediaStreamController.VoiceState.Connected, Frames));
+            Assert.True(voice.CanPublish);
+            Image statusDot = widgets.GetComponentsInChildren<Image>(true).First(i => i.name == "statusDot");
+            Assert.Equal(Color.green, statusDot.color);
+            bridge.ToggleMute();
+            Assert.True(voice.IsUserLocallyMuted);
+            // Standing up leaves the voice room (522).
+            Seat(0).isSeatPresentButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => voice.CurrentState == MediaStreamController.VoiceState.Disconnected, Frames));
+            Assert.Contains(server.Received(SelvoroManager.Instance.userData.user.Id), m => m.Contains("\"todo\":522"));
+            Assert.Equal(Color.gray, statusDot.color);
         }
     }
 }
