@@ -88,12 +88,13 @@ namespace ProgramStart
         {
             EngineHost.Install();
             adjustNetwork?.Invoke(Asset<NetworkConfigAsset>());
-            // Each start is a launch: the once-a-launch guards start clear, as after Unity's domain reload.
+            // Each start is a launch: the once-a-launch guards start clear, as after Unity's domain reload, and so does the ad SDK.
             foreach (string[] guard in LaunchGuards.Split(' ').Select(g => g.Split('.')))
             {
                 FieldInfo f = game.GetTypes().First(t => t.Name == guard[0]).GetField(guard[1], BindingFlags.Static | BindingFlags.NonPublic);
                 f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
             }
+            AdiveryUnity.Adivery.Reset();
             RunInitializers(false);
             roots.Clear();
             prefabs = new GameObject("[Prefabs]");

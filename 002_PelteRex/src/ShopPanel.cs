@@ -101,7 +101,7 @@ public class ShopPanel : MonoBehaviour
 
         // Deliver purchases a previous session crashed before granting.
         if (StoreManager.Instance != null
-            && StoreManager.Instance.StoreKind != StoreKind.Personal)
+            && StoreManager.Instance.StoreKind != StoreKind.None)
         {
             // Fire-and-forget. The panel does not wait for recovery and does not report its
             // result.

@@ -30,6 +30,9 @@ namespace AdiveryUnity
 
         public static void Configure(string appId) { AppId = appId; }
 
+        /// <summary>The host's part: a new launch of the program starts with the SDK unconfigured, no listeners, no ads.</summary>
+        public static void Reset() { AppId = null; listeners.Clear(); prepared.Clear(); loaded.Clear(); }
+
         public static void PrepareRewardedAd(string placementId)
         {
             EngineHost.Post(() =>

@@ -38,5 +38,25 @@ namespace Program.Tests.Economy
             PlayToMainMenu();
             Assert.Equal(ConsentState.Denied, SelvoroTracker.GetStatus().Consent.analytics);
         }
+
+        // The consent gate before the outbox, as the program feeds it: a rewarded ad's revenue needs the advertising
+        // consent, which the default (no decision: analytics and attribution only) lacks; with the player's granted
+        // decision it is stored and routed, while a denied decision denies the analytics too.
+        [Theory]
+        [InlineData(null, false, ConsentState.Granted)]
+        [InlineData(true, true, ConsentState.Granted)]
+        [InlineData(false, false, ConsentState.Denied)]
+        public void A_rewarded_ads_revenue_passes_the_gate_only_with_advertising_consent(bool? decision, bool revenue, ConsentState analytics)
+        {
+            Boot(Serve());
+            if (decision.HasValue) SelvoroAttributionConsentGate.SetDecision(decision.Value);
+            PlayToMainMenu();
+            Assert.True(EngineHost.RunUntil(() => Logged("Attribution hub: state="), Frames));
+            OpenVideoAds().videoAdsElements[0].watchVideoAdsButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Wallet(7) == 1, Frames));
+            EngineHost.RunUntil(() => false, 30);
+            Assert.Equal(revenue, Logged("Queued AdRevenue 'ad_revenue'"));
+            Assert.Equal(analytics, SelvoroTracker.GetStatus().Consent.analytics);
+        }
     }
 }

@@ -48,13 +48,7 @@ namespace Program.Tests.Economy
             Boot(Serve());
             PlayToMainMenu();
             long before = Wallet(1);
-            Menu.dailyRewardButton.onClick.Invoke();
-            DailyRewardPanel daily = Menu.dailyRewardPanel.GetComponent<DailyRewardPanel>();
-            EngineHost.Step();
-            daily.videoAdsButton.isOn = true;
-            VideoAdsPanel ads = daily.videoAdsPanel.GetComponent<VideoAdsPanel>();
-            Assert.True(EngineHost.RunUntil(() => ads.videoAdsElements[4].videoAdsElementObject.activeInHierarchy
-                && AdiveryUnity.Adivery.IsLoaded("YOUR_ADIVERY_REWARDED_PLACEMENT_ID"), Frames));
+            VideoAdsPanel ads = OpenVideoAds();
             Assert.True(ads.videoAdsElements[0].watchVideoAdsButton.interactable);
             Assert.False(ads.videoAdsElements[1].watchVideoAdsButton.interactable);
             ads.videoAdsElements[0].watchVideoAdsButton.onClick.Invoke();

@@ -35,6 +35,19 @@ namespace Program.Tests.Economy
 
         protected static long Local(int unit) => SelvoroManager.Instance.userData.userMainUnit.FirstOrDefault(u => u.IdMainUnit == unit)?.Amount ?? 0;
 
+        // The daily rewards' video tab, once its cards are up and the rewarded ad has loaded.
+        protected static VideoAdsPanel OpenVideoAds()
+        {
+            Menu.dailyRewardButton.onClick.Invoke();
+            DailyRewardPanel daily = Menu.dailyRewardPanel.GetComponent<DailyRewardPanel>();
+            EngineHost.Step();
+            daily.videoAdsButton.isOn = true;
+            VideoAdsPanel ads = daily.videoAdsPanel.GetComponent<VideoAdsPanel>();
+            Assert.True(EngineHost.RunUntil(() => ads.videoAdsElements[4].videoAdsElementObject.activeInHierarchy
+                && AdiveryUnity.Adivery.IsLoaded("YOUR_ADIVERY_REWARDED_PLACEMENT_ID"), Frames));
+            return ads;
+        }
+
         // The shop tab, then the coin pack's buy button; paid or not as the test says.
         protected static void BuyCoins(bool paid = true, string toast = "خرید با موفقیت انجام شد !")
         {

@@ -11,6 +11,8 @@ namespace PelteRex.Domain.StoreCore
         GooglePlay,
         AppStore,
         Steam,
-        Personal
+        Personal,
+        // No store: no STORE_* symbol resolves to it.
+        None
     }
 }
