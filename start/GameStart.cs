@@ -114,12 +114,13 @@ namespace ProgramStart
             adjustNetwork?.Invoke(Asset<NetworkConfigAsset>());
             // The support chat's service (Goftino) answers from the game server's stand-in: its host is pointed there.
             UnityEngine.Networking.UnityWebRequest.HostRedirects["api.goftino.com"] = Asset<NetworkConfigAsset>().FullWebApiUrl;
-            // Each start is a launch: the once-a-launch guards start clear, as after Unity's domain reload.
+            // Each start is a launch: the once-a-launch guards start clear, as after Unity's domain reload, and so does the ad SDK.
             foreach (string[] guard in LaunchGuards.Split(' ').Select(g => g.Split('.')))
             {
                 FieldInfo f = game.GetTypes().First(t => t.Name == guard[0]).GetField(guard[1], BindingFlags.Static | BindingFlags.NonPublic);
                 f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
             }
+            AdiveryUnity.Adivery.Reset();
             RunInitializers(false);
             roots.Clear();
             prefabs = new GameObject("[Prefabs]");
