@@ -20,14 +20,15 @@ namespace ProgramStart
         static readonly List<GameObject> roots = new List<GameObject>();
         static GameObject prefabs;
 
-        // The panels the game's UiManager shows by PanelType, each with the class that shows it.
+        // The panels the game's UiManager shows by PanelType, each with the class that shows it (then the classes of the
+        // parts it holds, each on a child object: "Type:Class,Part").
         const string PanelTable = "PanelFirstLoading10:PanelFirstLoadingLoadGameData PanelLogin11:PanelFirstPanel "
             + "PanelGetOtpCode12:OtpPanel PanelPrivacyAndSecurity13:PanelPrivacyAndSecurity PanelVerifyOtp14:VerifyOtpCode "
             + "PanelGuest15:PanelGuest PanelMainMenu20:MainMenuPanel PanelGameInfo21:PanelGameInfo PanelContact22:ContactPanel "
             + "PopupRateUs23:RateUsPopup PanelTutorial80:TutorialPanel PanelRoom100:RoomPanel PanelRoomConfig102:RoomConfigPanel "
             + "PanelPresentRoom103:PresentRoomPanel PanelPresentList104:PresentListPanel PanelRunningGame110:RunningGamePanel "
             + "PanelEnterRunningGame111:PanelEnterRunningGame PanelQuickMatch130:PanelQuickMatch PanelUserProfile200:UserProfilePanel "
-            + "PanelUserProfileEdit201:UserProfileEditPanel PanelUserProfilePicChoice203:UserProfilePicChoicePanel "
+            + "PanelUserProfileEdit201:UserProfileEditPanel PanelUserProfilePicChoice203:UserProfilePicChoicePanel,ProfilePicturesListView "
             + "PanelProfileUpdateUsername204:UserProfileUpdateUsernamePanel PanelProfileUpdatePhoneNumber205:UserProfileUpdatePhoneNumberPanel "
             + "PanelProfileUpdateEmail206:UserProfileUpdateEmailPanel PanelProfileFirstUpdate207:UserProfileFirstUpdatePanel "
             + "PanelProfileReferralCode208:UserProfileReferralCodePanel People:PanelPeopel PanelViewProfile:PanelViewProfile "
@@ -94,7 +95,9 @@ namespace ProgramStart
                 var go = new GameObject(entry[0], typeof(RectTransform));
                 go.SetActive(false);
                 go.transform.SetParent(canvas.transform, false);
-                var panel = (PanelBase)Add(go, game.GetType(entry[1], true));
+                string[] classes = entry[1].Split(',');
+                var panel = (PanelBase)Add(go, game.GetType(classes[0], true));
+                foreach (string part in classes.Skip(1)) Add(Child(go.transform, part), game.GetType(part, true));
                 panel.typePanel = Enum.Parse<PanelType>(entry[0]);
                 panels.Add(panel);
             }

@@ -200,6 +200,8 @@ namespace GameServer
                 var name = r.F("username")?.ToString();
                 if (name != null && S.Users.Values.Any(x => x["Username"]?.ToString() == name && Int(x["Id"]) != r.Me)) return Err(409, 2001, "Username is taken");
                 ServerState.Merge(U(r.Me), r.B, "username", "name", "birthDate", "gender", "avatar", "description", "profilePictureId", "gameContentId");
+                // An equipped gallery picture becomes the avatar.
+                if (S.Catalog["profilePictures"].AsArray().FirstOrDefault(p => r.F("profilePictureId") != null && Int(p["id"]) == Int(r.F("profilePictureId"))) is JsonNode pic) U(r.Me)["Avatar"] = Clone(pic["path"]);
                 return Me(r.Me);
             });
             Put(app, "/api/v2/users/me/settings", r => { ServerState.Merge(U(r.Me), r.B, "soundEffect", "music"); return Me(r.Me); });
