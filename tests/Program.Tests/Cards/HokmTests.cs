@@ -35,6 +35,9 @@ namespace Program.Tests.Cards
             }
             Assert.True(hokm.win_panel.gameObject.activeSelf);
             Assert.True(played >= 7, "played " + played);
+            // The trick history (the menu's history button) fills one row per trick of the last round.
+            hokm.menu.HistoryPanelActivity(true);
+            Assert.Equal(hokm.server.Histories.Count, hokm.menu.historymatches.Count(m => m.IsActive));
             Assert.True(hokm.server.Histories.Count > 0);
         }
     }
