@@ -43,5 +43,20 @@ namespace Program.Tests.Economy
                     Assert.Equal(paid.OrderId, (string)server.State.Transactions.Single(t => (int?)t["state"] == 2)["orderId"]);
             }
         }
+
+        // A pack the server no longer sells: its purchase init fails, so the store is never asked to charge (though it
+        // would be paid) and nothing is granted or left owned.
+        [Fact]
+        public void A_pack_whose_purchase_init_fails_is_never_charged_nor_granted()
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            long before = Wallet(1);
+            lock (server.State.Gate) server.State.Catalog["market"]["mainItems"].AsArray().RemoveAt(0);
+            BuyCoins(true, "مشکل در خرید سکه !");
+            Assert.Equal((before, before), (Wallet(1), Local(1)));
+            Assert.False(PlayerPrefs.HasKey("Selvoro.Store.FakeOwned.coin_5000"));
+            lock (server.State.Gate) Assert.Empty(server.State.Transactions);
+        }
     }
 }
