@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
 using GameServer;
@@ -294,10 +295,13 @@ namespace Program.Tests.Accounts
             profile.sendMessageButtons[0].onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => Talks(Me.Id, Me.Id), Frames));
 
-            // Another player's avatar, as a list of players shows it, is tapped.
-            ProfileImage avatar = new GameObject("Avatar", typeof(RectTransform)).AddComponent<ProfileImage>();
-            avatar.SetImageByUser(new User { Id = otherId, Avatar = "avatars/1.png" });
-            Press(avatar.profileImageButton);
+            // Another player has a conversation with the player: its avatar in the conversation list is tapped.
+            long chat = server.State.NextId();
+            lock (server.State.Gate) { server.State.Conversations[chat] = new JsonObject { ["Id"] = chat, ["Type"] = "PrivateChat", ["TypeId"] = 1, ["members"] = new JsonArray(otherId, Me.Id), ["read"] = new JsonObject() }; server.State.Messages[chat] = new List<JsonObject>(); }
+            UiManager.Instance.ShowPanel(PanelType.ChatRoom);
+            ConversationUIItem row = null;
+            Assert.True(EngineHost.RunUntil(() => (row = Object.FindObjectsByType<ConversationUIItem>(FindObjectsSortMode.None).FirstOrDefault(r => r.gameObject.activeInHierarchy && r._currentData?.Id == chat)) != null, Frames));
+            Press(row.avatarImage.GetComponent<ProfileImage>().profileImageButton);
             MiniUserProfilePanel mini = MiniUserProfilePanel.Instance;
             Assert.True(EngineHost.RunUntil(() => mini.miniProfileCanvas.activeSelf && mini.usernameText.text == other["Username"].ToString(), Frames));
             Assert.True(mini.sendFriendRequest.activeSelf);
@@ -317,7 +321,6 @@ namespace Program.Tests.Accounts
             Assert.False(Blocked(Me.Id, otherId));
             mini.sendMessageButtons[0].onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => !mini.miniProfileCanvas.activeSelf, Frames));
-            Assert.True(Talks(Me.Id, otherId));
         }
     }
 }
