@@ -35,7 +35,7 @@ namespace ProgramStart
             + "Help:PanelSupport PanelContact:ContactPanel Panel_Setting:PanelSettingApplication Panel_SoundSetting:PanelSoundSetting "
             + "Panel_LanguageSetting:PanelLanguageSetting Store:PanelStore Achivement:PanelAchivement PanelListTicket:PanelTicketList "
             + "PanelCreateTicket:PanelCreateTicket MiniProfile:MiniUserProfilePanel PanelEditProfile:UserProfileEditPanel "
-            + "PanelCreateRoom101:RoomConfigPanel ChatRoom:SocialUIManager";
+            + "PanelCreateRoom101:RoomConfigPanel ChatRoom:SocialUIManager,StickerController";
 
         // The games' scenes, loaded by name (the catalog's game name): each scene's root objects, one per class, as
         // "SceneName:Class,Class"; the classes' references are wired as the first scene's are.

@@ -98,6 +98,7 @@ namespace GameServer
                 ["sticker"] = r.F("stickerId") != null ? new JsonObject { ["stickerId"] = Int(r.F("stickerId")) } : null, ["SentAt"] = Now, ["IsDeleted"] = false
             };
             S.Messages[convId].Add(m);
+            StickerSent(r);
             if (roomId == null) PushToMembers(convId, r.Me, 100151, m);
             return Clone(m);
         }
@@ -549,24 +550,8 @@ namespace GameServer
                 return new JsonObject { ["ok"] = true };
             });
 
-            // ---- stickers: the catalog holds no packs; favourites and recents are the user's own ----
-            Get(app, "/api/v2/sticker-packs", r => new JsonArray());
-            Get(app, "/api/v2/sticker-packs/{id}", r => Err(404, 9104, "Sticker pack not found"));
-            Post(app, "/api/v2/sticker-packs/{id}/purchase", r => Err(404, 9104, "Sticker pack not found"));
-            Get(app, "/api/v2/stickers/{id}", r => Err(404, 9105, "Sticker not found"));
-            Get(app, "/api/v2/sticker-categories", r => new JsonArray());
-            Get(app, "/api/v2/sticker-categories/{id}/stickers", r => new JsonArray());
-            Get(app, "/api/v2/stickers/me/recents", r => new JsonArray());
-            Get(app, "/api/v2/stickers/me/favorites", r => Clone(U(r.Me)["stickerFavorites"]) ?? new JsonArray());
-            Put(app, "/api/v2/stickers/me/favorites", r => { U(r.Me)["stickerFavorites"] = new JsonArray((r.F("stickerIds") as JsonArray ?? new JsonArray()).Select(i => (JsonNode)new JsonObject { ["id"] = Int(i) }).ToArray()); return Clone(U(r.Me)["stickerFavorites"]); });
-            Del(app, "/api/v2/stickers/me/favorites/{id}", r =>
-            {
-                var fav = U(r.Me)["stickerFavorites"] as JsonArray ?? new JsonArray();
-                var hit = fav.FirstOrDefault(f => Int(f["id"]) == r.I("id"));
-                if (hit != null) fav.Remove(hit);
-                U(r.Me)["stickerFavorites"] = fav;
-                return Clone(fav);
-            });
+            // ---- stickers (Stickers.cs) ----
+            MapStickers(app);
         }
     }
 }
