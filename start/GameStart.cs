@@ -24,7 +24,7 @@ namespace ProgramStart
         // parts it holds, each on a child object: "Type:Class,Part").
         const string PanelTable = "PanelFirstLoading10:PanelFirstLoadingLoadGameData PanelLogin11:PanelFirstPanel "
             + "PanelGetOtpCode12:OtpPanel PanelPrivacyAndSecurity13:PanelPrivacyAndSecurity PanelVerifyOtp14:VerifyOtpCode "
-            + "PanelGuest15:PanelGuest PanelMainMenu20:MainMenuPanel PanelGameInfo21:PanelGameInfo PanelContact22:ContactPanel "
+            + "PanelGuest15:PanelGuest PanelMainMenu20:MainMenuPanel,LotteryListDisplay PanelGameInfo21:PanelGameInfo PanelContact22:ContactPanel "
             + "PopupRateUs23:RateUsPopup PanelTutorial80:TutorialPanel PanelRoom100:RoomPanel PanelRoomConfig102:RoomConfigPanel "
             + "PanelPresentRoom103:PresentRoomPanel PanelPresentList104:PresentListPanel PanelRunningGame110:RunningGamePanel "
             + "PanelEnterRunningGame111:PanelEnterRunningGame PanelQuickMatch130:PanelQuickMatch PanelUserProfile200:UserProfilePanel "
@@ -70,6 +70,7 @@ namespace ProgramStart
             "MainMenuPanel.shopPanel:SimpleShopManager", "SimpleShopManager.shopItemPrefab:ItemManager",
             "MainMenuPanel.coinLabelText:CurrencyTargetUI",
             "MainMenuPanel.dailyRewardPanel:DailyRewardPanel", "DailyRewardPanel.videoAdsPanel:VideoAdsPanel",
+            "LotteryListDisplay.dotPrefab:UnityEngine.UI.Image",
         };
 
         // The game's static fields that hold for one launch only (Class.field).
@@ -163,6 +164,7 @@ namespace ProgramStart
             GameObject referral = Child(ui.Panels.OfType<MainMenuPanel>().First().socialPanel.transform.GetChild(0), "Referral");
             referral.SetActive(false);
             Add(referral, typeof(ReferralController));
+            ShapeLottery(canvas.transform);
             var queue = new Queue<Component>(roots.SelectMany(r => r.GetComponentsInChildren<MonoBehaviour>(true)));
             WireAll(queue);
             ShapeFirstProfile(ui.Panels.OfType<UserProfileFirstUpdatePanel>().First());
@@ -397,6 +399,18 @@ namespace ProgramStart
                     avatarSelectButtonImage = avatar.AddComponent<UnityEngine.UI.Image>(), avatarImageSprite = Child(avatar.transform, "Picture").AddComponent<UnityEngine.UI.Image>()
                 });
             }
+        }
+
+        // The lottery event's detail: an overlay of the canvas, hidden until the banner carousel, the game info or an inbox banner
+        // opens it; its tabs' panels hold the leaderboard and the history.
+        static void ShapeLottery(Transform canvas)
+        {
+            GameObject lottery = Child(canvas, "LotteryEvent");
+            lottery.SetActive(false);
+            Add(lottery, typeof(LotteryEventController));
+            var tabs = (LotteryPanelTabs)Add(lottery, typeof(LotteryPanelTabs));
+            foreach ((string tab, Type part) in new[] { ("leaderboardTab", typeof(LotteryLeaderboardController)), ("historyTab", typeof(LotteryHistoryManager)) })
+                Add(((LotteryPanelTabs.Tab)typeof(LotteryPanelTabs).GetField(tab, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tabs)).panel, part);
         }
 
         // What the dialog prefab holds without art: each of its three buttons inside the object it shows, its label inside it.

@@ -86,6 +86,10 @@ namespace GameServer
             return c;
         }
 
+        /// <summary>A lottery's ticket holders, most tickets first.</summary>
+        static List<(int user, int n)> RankedTickets(int lotteryId) =>
+            S.Tickets.Select(kv => (user: kv.Key, n: kv.Value.Count(t => Int(t["lotteryId"]) == lotteryId))).Where(x => x.n > 0).OrderByDescending(x => x.n).ToList();
+
         static object PostMessage(Req r, long convId, long? roomId)
         {
             if (!S.Messages.ContainsKey(convId)) return Err(404, 2020, "Conversation not found");
@@ -347,14 +351,30 @@ namespace GameServer
 
             // ---- lottery ----
             Get(app, "/api/v2/lottery", r => Arr(S.Catalog["lotteries"].AsArray().Select(l => Lottery((JsonObject)l, r.Me))), false);
-            Get(app, "/api/v2/lottery/history", r => new JsonArray());
+            // The draws ended (past their end): each prize, in order, to the next of the ranked ticket holders.
+            Get(app, "/api/v2/lottery/history", r => new JsonArray(S.Catalog["lotteries"].AsArray().OfType<JsonObject>().Where(l => l["endDateTime"] != null && DateTime.Parse(l["endDateTime"].ToString()) < DateTime.Now).Select(l =>
+            {
+                var o = (JsonObject)Lottery(l, r.Me);
+                var ranked = RankedTickets(Int(l["id"]));
+                o["winners"] = new JsonArray((l["prizes"] as JsonArray ?? new JsonArray()).Take(ranked.Count).Select((p, i) => (JsonNode)new JsonObject
+                    { ["user"] = new JsonObject { ["id"] = ranked[i].user, ["username"] = Clone(U(ranked[i].user)?["Username"]), ["name"] = Clone(U(ranked[i].user)?["Name"]), ["avatar"] = Clone(U(ranked[i].user)?["Avatar"]) }, ["prize"] = Clone(p["prize"]) }).ToArray());
+                return (JsonNode)o;
+            }).ToArray()));
             Get(app, "/api/v2/lottery/winners", r => new JsonArray());
             Get(app, "/api/v2/lottery/{id}", r => S.Catalog["lotteries"].AsArray().FirstOrDefault(l => Int(l["id"]) == r.I("id")) is JsonObject l ? Lottery(l, r.Me) : Err(404, 8004, "Lottery not found"));
-            Get(app, "/api/v2/lottery/{id}/tickets", r => Arr(Of(S.Tickets, r.Me).Where(t => Int(t["lotteryId"]) == r.I("id"))));
-            Get(app, "/api/v2/lottery/{id}/leaderboard", r => new JsonObject
+            // The lottery with the user's and all tickets counted, as the client's LotteryModel list reads it.
+            Get(app, "/api/v2/lottery/{id}/tickets", r => Arr(S.Catalog["lotteries"].AsArray().Where(l => Int(l["id"]) == r.I("id")).Select(l => Lottery((JsonObject)l, r.Me))));
+            Get(app, "/api/v2/lottery/{id}/leaderboard", r =>
             {
-                ["lotteryId"] = r.I("id"),
-                ["items"] = new JsonArray(S.Tickets.Select(kv => (kv.Key, n: kv.Value.Count(t => Int(t["lotteryId"]) == r.I("id")))).Where(x => x.n > 0).OrderByDescending(x => x.n).Select(x => (JsonNode)new JsonObject { ["userId"] = x.Key, ["username"] = Clone(U(x.Key)?["Username"]), ["tickets"] = x.n }).ToArray())
+                var ranked = RankedTickets(r.I("id"));
+                int mine = ranked.FindIndex(x => x.user == r.Me);
+                return new JsonObject
+                {
+                    ["lotteryId"] = r.I("id"), ["generatedAt"] = Now,
+                    ["top"] = new JsonArray(ranked.Select((x, i) => (JsonNode)new JsonObject { ["rank"] = i + 1, ["ticketAmount"] = x.n,
+                        ["user"] = new JsonObject { ["id"] = x.user, ["name"] = Clone(U(x.user)?["Name"]), ["username"] = Clone(U(x.user)?["Username"]), ["avatar"] = Clone(U(x.user)?["Avatar"]) } }).ToArray()),
+                    ["me"] = new JsonObject { ["rank"] = mine < 0 ? null : mine + 1, ["ticketAmount"] = mine < 0 ? 0 : ranked[mine].n }
+                };
             });
 
             // ---- bug reports, user reports, support tickets, analytics ----

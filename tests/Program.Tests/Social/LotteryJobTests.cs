@@ -1,0 +1,71 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Text.Json.Nodes;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Program.Tests.Social
+{
+    // C6: the lottery banner in the main menu, its detail, leaderboard, history and quick match, from the start.
+    public sealed class LotteryJobTests : SocialSession
+    {
+        static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
+
+        [Fact]
+        public void C6_the_banner_opens_the_event_with_its_progress_timer_leaderboard_history_and_quick_match()
+        {
+            Serve();
+            var peer = new Peer(server, "peer");
+            // The weekly lottery runs on backgammon for two more days; last week's has ended, its prize won by the peer.
+            Locked(s =>
+            {
+                var l = (JsonObject)s.Catalog["lotteries"][0];
+                l["gameIds"] = new JsonArray("7");
+                l["description"] = "Win big";
+                l["startDateTime"] = DateTime.Now.AddDays(-1).ToString("s");
+                l["endDateTime"] = DateTime.Now.AddDays(2).AddHours(3).ToString("s");
+                var ended = (JsonObject)l.DeepClone();
+                ended["id"] = 2;
+                ended["endDateTime"] = DateTime.Now.AddDays(-2).ToString("s");
+                ended["startDateTime"] = DateTime.Now.AddDays(-9).ToString("s");
+                ended["prizes"] = new JsonArray(new JsonObject { ["prize"] = new JsonObject { ["id"] = 1, ["name"] = "Phone" }, ["ticketRequired"] = 1 });
+                s.Catalog["lotteries"].AsArray().Add(ended);
+                s.Tickets[peer.Id] = new JsonArray(new[] { 1, 1, 1, 2 }.Select(id => (JsonNode)new JsonObject { ["lotteryId"] = id, ["userId"] = peer.Id }).ToArray());
+                return 0;
+            });
+            Boot(server);
+            PlayToMainMenu();
+
+            LotteryListDisplay banner = UnityEngine.Object.FindFirstObjectByType<LotteryListDisplay>();
+            Assert.True(banner.isActiveAndEnabled);
+            Field<Button>(banner, "detailButton").onClick.Invoke();
+            LotteryEventController lottery = UnityEngine.Object.FindFirstObjectByType<LotteryEventController>();
+            Assert.True(lottery != null && lottery.CurrentLotteryId == 1);
+            Assert.Equal("Win big", Field<RTLTMPro.RTLTextMeshPro>(lottery, "descriptionText").text);
+            Assert.StartsWith("2 روز", Field<RTLTMPro.RTLTextMeshPro>(lottery, "timerText").text);
+            Assert.True(EngineHost.RunUntil(() => Field<RTLTMPro.RTLTextMeshPro>(lottery, "totalTicketsText").text == "3", Frames));
+            Assert.Equal("0", Field<RTLTMPro.RTLTextMeshPro>(lottery, "userTicketsText").text);
+
+            // The leaderboard tab ranks the peer first; the history tab shows last week's winner.
+            var tabs = lottery.GetComponent<LotteryPanelTabs>();
+            Field<LotteryPanelTabs.Tab>(tabs, "leaderboardTab").button.onClick.Invoke();
+            var board = lottery.GetComponentInChildren<LotteryLeaderboardController>();
+            Assert.True(EngineHost.RunUntil(() => board.GetComponentsInChildren<LotteryLeaderboardItemView>()
+                .Any(v => Field<RTLTMPro.RTLTextMeshPro>(v, "usernameText").text.Contains("user" + peer.Id)), Frames));
+            Field<LotteryPanelTabs.Tab>(tabs, "historyTab").button.onClick.Invoke();
+            var history = lottery.GetComponentInChildren<LotteryHistoryManager>();
+            Assert.True(EngineHost.RunUntil(() => history.Lotteries.Count == 1, Frames));
+            Assert.Equal(peer.Id, history.Lotteries[0].winners.Single().user.id);
+
+            // Its quick match: the player sits in a backgammon quick-match room and waits.
+            Field<LotteryPanelTabs.Tab>(tabs, "lotteryTab").button.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => NetworkConnectionCheck.Instance.IsOnline, Frames));
+            lottery.OpenGamePanel();
+            Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelQuickMatch130)
+                && Locked(s => s.Rooms.Values.Any(r => r.GameId == 7 && r.Seated.Contains(Me))), Frames));
+            Assert.False(lottery.gameObject.activeSelf);
+        }
+    }
+}
