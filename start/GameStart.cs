@@ -189,7 +189,8 @@ namespace ProgramStart
             string[] entry = SceneTable.Select(e => e.Split(':')).FirstOrDefault(e => e[0] == name);
             if (entry == null) { Debug.LogWarning("[Start] no scene " + name); return; }
             roots.RemoveAll(r => !r);
-            var made = entry[1].Split(',').Select(t => Root(t, game.GetType(t, true))).ToList();
+            // Every game scene holds the timed play events' sender (GamePlayTimedAnalytics: "attach ... inside the Game scene").
+            var made = (entry[1] + ",GamePlayTimedAnalytics").Split(',').Select(t => Root(t, game.GetType(t, true))).ToList();
             if (name == "Backgammon") BackgammonScene.Shape(made);
             // What the scene holds beyond its roots' own fields (seats, prefabs, rows): a "Shape<SceneName>" method, where one is written.
             typeof(GameStart).GetMethod("Shape" + name, BindingFlags.Static | BindingFlags.NonPublic)?.Invoke(null, new object[] { made });

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.UI;
@@ -41,12 +42,14 @@ namespace Program.Tests.Economy
         }
 
         // E3: the daily rewards' video tab, the first tier's card; the ad (the SDK's stand-in) plays to its reward and the
-        // tier is claimed on the server: its coins credited, the card claimed and the next one playable.
+        // tier is claimed on the server: its coins credited, the card claimed and the next one playable. A banner popup shows.
         [Fact]
         public void E3_a_rewarded_ad_claims_the_next_reward_tier()
         {
             Boot(Serve());
             PlayToMainMenu();
+            // The inbox's row made a banner (category 10) before the main menu's delayed fetch: it is queued and shown.
+            lock (server.State.Gate) server.State.Inbox[SelvoroManager.Instance.userData.user.Id][0]["category"] = 10;
             long before = Wallet(1);
             VideoAdsPanel ads = OpenVideoAds();
             Assert.True(ads.videoAdsElements[0].watchVideoAdsButton.interactable);
@@ -56,6 +59,8 @@ namespace Program.Tests.Economy
             Assert.Equal(before + 50, Wallet(1));
             Assert.True(ads.videoAdsElements[0].claimedText.gameObject.activeSelf);
             Assert.True(ads.videoAdsElements[1].watchVideoAdsButton.interactable);
+            Assert.True(EngineHost.RunUntil(() => Object.FindObjectsByType<BannerPopup>(FindObjectsSortMode.None).Any(b => b.gameObject.activeInHierarchy
+                && b.transform.Find("titleText").GetComponent<TMPro.TMP_Text>().text == "Welcome"), Frames));
         }
 
         // E4: a granted pack's coins fly to the wallet counter, which counts up from the old balance to the new one.
@@ -98,7 +103,7 @@ namespace Program.Tests.Economy
         }
 
         // E6: the game's analytics events go to GameAnalytics and, in the batcher's next batch, to the analytics
-        // address the settings name (here the stand-in), with the account and the device.
+        // address the settings name (here the stand-in), with the account and the device; a game's scene sends timed play events.
         [Fact]
         public void E6_analytics_events_reach_GameAnalytics_and_the_analytics_address_in_a_batch()
         {
@@ -114,6 +119,22 @@ namespace Program.Tests.Economy
                 Assert.Equal(SystemInfo.deviceUniqueIdentifier, (string)batch()["DeviceGuid"]);
             }
             finally { EngineHost.FixedStep = 0; }
+            // Timed play events: an offline match from the grid's tile, its info card and the room config loads the game's
+            // scene, whose sender logs an event each interval (its inspector value, 60 s: shortened here, the sender restarted).
+            MainMenuGameIconButton tile = null;
+            Assert.True(EngineHost.RunUntil(() => tile = Object.FindObjectsByType<MainMenuGameIconButton>(FindObjectsSortMode.None)
+                .FirstOrDefault(t => t.gameObject.activeInHierarchy && t.name == "Backgammon"), Frames));
+            tile.ButtonClick();
+            Assert.True(EngineHost.RunUntil(() => Logged("GameInfo:Backgammon:Start"), Frames));
+            UiManager.Instance.Panels.OfType<PanelGameInfo>().First().offlineButton.onClick.Invoke();
+            EngineHost.Step();
+            UiManager.Instance.Panels.OfType<RoomConfigPanel>().First(p => p.gameObject.activeSelf).confirmButton.onClick.Invoke();
+            GamePlayTimedAnalytics timed = null;
+            Assert.True(EngineHost.RunUntil(() => timed = Object.FindFirstObjectByType<GamePlayTimedAnalytics>(), Frames));
+            typeof(GamePlayTimedAnalytics).GetField("intervalSeconds", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(timed, 0.2f);
+            timed.gameObject.SetActive(false);
+            timed.gameObject.SetActive(true);
+            Assert.True(EngineHost.RunUntil(() => Logged("[GameAnalytics] design Backgammon:Game:Offline:Time2"), Frames));
         }
     }
 }
