@@ -88,7 +88,8 @@ namespace Program.Tests.Economy
             Serve().State.Catalog["chest"]["Chests"][0]["Price"] = price;
             Boot(server);
             PlayToMainMenu();
-            // The game's tile on the grid sets the game and opens its room list (GameInfoPrefab.RunGame).
+            // What a room list's game tile does (GameInfoPrefab.Click, RunGame): the main menu's grid and info card lead to no
+            // room list nor chooser (its online button takes the first chest), so the test stands in for that tile.
             SelvoroManager.Instance.gamesManager.ActiveGame = SelvoroManager.Instance.userData.ServerGames.First(g => g.Id == 7);
             UiManager.Instance.ShowPanel(PanelType.PanelRoom100);
             RoomPanel rooms = UiManager.Instance.Panels.OfType<RoomPanel>().First();
