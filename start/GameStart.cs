@@ -136,6 +136,8 @@ namespace ProgramStart
                 Root(t.Name, t);
             Root("CurrencyAnimationManager", typeof(RectTransform), typeof(CurrencyIconPool), typeof(CurrencyAnimationManager));
             GameObject canvas = Root("Canvas", typeof(RectTransform), typeof(Canvas), typeof(UiManager));
+            // The bottom navigation bar: the scene's way to the store, people and chat panels.
+            Add(Child(canvas.transform, nameof(BottomPanel)), typeof(BottomPanel));
             var panels = new List<PanelBase>();
             foreach (string[] entry in PanelTable.Split(' ').Select(e => e.Split(':')))
             {

@@ -21,7 +21,7 @@ namespace Program.Tests.Social
             PlayToMainMenu();
             long id = peer.Call("POST", "/api/v2/conversations/instant", new JsonObject { ["userId"] = Me })["Id"].GetValue<long>();
             long hello = peer.Call("POST", $"/api/v2/conversations/{id}/messages", new JsonObject { ["body"] = "hello", ["typeId"] = 1 })["Id"].GetValue<long>();
-            UiManager.Instance.ShowPanel(PanelType.ChatRoom);
+            OpenChats();
             ConversationUIItem row = null;
             Assert.True(EngineHost.RunUntil(() => (row = Object.FindObjectsByType<ConversationUIItem>(FindObjectsSortMode.None)
                 .FirstOrDefault(r => r.gameObject.activeInHierarchy && r._currentData?.Id == id)) != null, Frames));
@@ -73,7 +73,7 @@ namespace Program.Tests.Social
             var peer = new Peer(server, "peer");
             PlayToMainMenu();
             long id = peer.Call("POST", "/api/v2/conversations/instant", new JsonObject { ["userId"] = Me })["Id"].GetValue<long>();
-            UiManager.Instance.ShowPanel(PanelType.ChatRoom);
+            OpenChats();
             ConversationUIItem row = null;
             Assert.True(EngineHost.RunUntil(() => (row = Object.FindObjectsByType<ConversationUIItem>(FindObjectsSortMode.None)
                 .FirstOrDefault(r => r.gameObject.activeInHierarchy && r._currentData?.Id == id)) != null, Frames));

@@ -19,7 +19,7 @@ namespace Program.Tests.Social
             var peer = new Peer(server, "peer");
             PlayToMainMenu();
             long id = peer.Call("POST", "/api/v2/conversations/instant", new JsonObject { ["userId"] = Me })["Id"].GetValue<long>();
-            UiManager.Instance.ShowPanel(PanelType.ChatRoom);
+            OpenChats();
             ConversationUIItem row = null;
             Assert.True(EngineHost.RunUntil(() => (row = Object.FindObjectsByType<ConversationUIItem>(FindObjectsSortMode.None)
                 .FirstOrDefault(r => r.gameObject.activeInHierarchy && r._currentData?.Id == id)) != null, Frames));

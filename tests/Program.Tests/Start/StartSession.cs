@@ -30,7 +30,8 @@ namespace Program.Tests.Start
             GameStart.Unload();
             Application.logMessageReceived -= OnLog;
             Stop();
-            Directory.Delete(data, true);
+            // A file the last start still writes (a log line, a cached download) may land while the folder goes: leave it then.
+            try { Directory.Delete(data, true); } catch (IOException) { }
         }
 
         // The server starts and stops off the loop's thread, so that none of its awaits waits for the loop.
@@ -63,6 +64,9 @@ namespace Program.Tests.Start
             DialogPopup dialog = UnityEngine.Object.FindObjectsByType<DialogPopup>(FindObjectsSortMode.None).FirstOrDefault(d => d.IsVisible);
             return dialog?.GetComponentsInChildren<Button>().FirstOrDefault(b => b.GetComponentInChildren<RTLTextMeshPro>()?.text == label);
         }
+
+        // The bottom bar's chat button: the player's way to the conversation list.
+        protected static void OpenChats() => GameObject.Find("Canvas/BottomPanel/BtnChat").GetComponent<Button>().onClick.Invoke();
 
         protected bool Logged(string text) { lock (log) return log.Any(l => l.Contains(text)); }
 
