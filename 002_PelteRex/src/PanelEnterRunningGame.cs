@@ -128,6 +128,7 @@ public class PanelEnterRunningGame : PanelBase
                         // name.
                         serverRooms = Serializer.Deserialize<List<Room>>(reciveobjectForSend.objectData[0]);
                         currentRoom = serverRooms[0];
+                        currentRoom.Presents = Serializer.Deserialize<List<Present>>(reciveobjectForSend.objectData[1]).Where(x => x.RoomId == currentRoom.Id).ToList();
                         SelvoroManager.Instance.gamesManager.ActiveRoom = currentRoom;
                         SelvoroManager.Instance.gamesManager.ActiveGame.room = currentRoom;
 

@@ -68,7 +68,7 @@ namespace GameServer
 
         /// <summary>A room message's data: the rooms, then all their presents.</summary>
         public static object[] Data(ServerState s, IEnumerable<Room> rooms) =>
-            new object[] { new JsonArray(rooms.Select(r => (JsonNode)Json(s, r, false)).ToArray()), new JsonArray(rooms.SelectMany(r => r.Members.Select(m => (JsonNode)Present(s, r, m))).ToArray()) };
+            new object[] { new JsonArray(rooms.Select(r => (JsonNode)Json(s, r, false)).ToArray()), new JsonArray(rooms.SelectMany(r => r.Members.Concat(r.Viewers).Distinct().Select(m => (JsonNode)Present(s, r, m))).ToArray()) };
 
         /// <summary>GET /api/v2/rooms/me/current: whether the user sits in a room, its phase ("waiting", "playing"), the room and the user's present.</summary>
         public static JsonObject Current(ServerState s, int userId)

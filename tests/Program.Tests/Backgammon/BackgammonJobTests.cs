@@ -115,7 +115,7 @@ namespace Program.Tests.Backgammon
 
         // G2: the test plays the game server's side over the socket (the stand-in only relays): its BackgamonLogic
         // answers the client's requests (1940, 1902, 1904, 1906, 1913) with the server's confirmations.
-        const long RoomId = 4242;
+        long RoomId;
         int me;
         BackgamonLogic logic;
 
@@ -159,22 +159,63 @@ namespace Program.Tests.Backgammon
 
         string LogicBoard() => string.Join("|", new[] { logic.board_lines, logic.dead_lines, logic.win_lines }.SelectMany(g => g.Select(l => string.Join(",", l.nuts.Select(n => n.Index)))));
 
+        // The player's way in: the room lobby from the room list (as the lobby's N6 does); a viewer watches a game another
+        // player runs from the room list's running games (as N5 does). The scene is the one the code loads.
         void OpenOnline(bool viewer)
         {
             Boot(server ?? Serve());
+            GameServer.Room running = null;
+            if (viewer)
+            {
+                running = new GameServer.Room { Id = (int)server.State.NextId(), GameId = 7, OwnerId = (int)server.State.NewUser("device-first")["Id"], Started = true, StartedAt = DateTime.UtcNow,
+                    Info = new System.Text.Json.Nodes.JsonObject { ["MaxPlayerNumber"] = 2, ["IsPrivate"] = false, ["IsQuickMatch"] = false, ["RoomLevel"] = 1, ["GameMode"] = 32, ["GameRound"] = 3, ["StarterChairNum"] = 0 } };
+                foreach (int m in new[] { running.OwnerId, 901 })
+                {
+                    running.Members.Add(m); running.Chairs[m] = running.Members.Count - 1; running.Seated.Add(m); running.Ready.Add(m); running.Entered[m] = DateTime.UtcNow;
+                }
+                lock (server.State.Gate) server.State.Rooms[running.Id] = running;
+            }
             PlayToMainMenu();
-            User user = SelvoroManager.Instance.userData.user;
-            me = user.Id;
+            me = SelvoroManager.Instance.userData.user.Id;
+            // What the room list's game tile does (GameInfoPrefab.Click): the game becomes active and its rooms show.
             Game game = SelvoroManager.Instance.userData.ServerGames.First(g => g.Name == "Backgammon" && g.GameMode == 32);
-            var presents = new List<Present> { new Present { UserId = 901, user = new User { Id = 901, Name = "Other" }, ChairNumber = 1, IsSeat = true } };
-            // A viewer holds no seat: its chair is past the two seats.
-            presents.Add(new Present { UserId = me, user = user, ChairNumber = (byte)(viewer ? 2 : 0), IsSeat = !viewer });
-            if (viewer) presents.Add(new Present { UserId = 902, user = new User { Id = 902, Name = "First" }, ChairNumber = 0, IsSeat = true });
-            // What the lobby hands the scene when the match starts (N6): the room with its seats, then the scene load.
-            game.room = new Room { Id = RoomId, GameId = game.Id, GameMode = 32, GameRound = 3, StarterChairNum = 0, AdminUserId = me, Presents = presents };
             SelvoroManager.Instance.gamesManager.ActiveGame = game;
-            SelvoroManager.Instance.gamesManager.ActiveRoom = game.room;
-            SelvoroManager.Instance.SceneManage.loadScene(game.Name, UnityEngine.SceneManagement.LoadSceneMode.Additive);
+            game.room = new Room().CreateRoom(game);
+            UiManager.Instance.ShowPanel(PanelType.PanelRoom100);
+            EngineHost.Step();
+            var rooms = UiManager.Instance.Panels.OfType<RoomPanel>().First();
+            if (!viewer)
+            {
+                // A room of three rounds (a quick match plays one, and doubling needs more), a bot in the other seat, ready.
+                rooms.creteRoomButton.onClick.Invoke();
+                EngineHost.Step();
+                var config = UiManager.Instance.Panels.OfType<RoomConfigPanel>().First();
+                config.roundNumberItemDropdown.value = config.roundNumberItemDropdown.options.FindIndex(o => o.text == "3");
+                config.confirmButton.onClick.Invoke();
+                PresentItem Seat(int chair) => UObject.FindObjectsByType<PresentItem>(FindObjectsSortMode.None).FirstOrDefault(i => i.gameObject.activeInHierarchy && i.room != null && i.ChairNumber == chair);
+                Assert.True(EngineHost.RunUntil(() => Seat(0) && Seat(1), Frames));
+                EngineHost.Step();
+                Seat(0).isSeatPresentButton.onClick.Invoke();
+                Assert.True(EngineHost.RunUntil(() => Seat(0).present?.UserId == me && Seat(0).present.IsSeat == true, Frames));
+                Seat(1).addBotButton.onClick.Invoke();
+                Assert.True(EngineHost.RunUntil(() => Seat(1).present?.UserId == 901, Frames));
+                Seat(0).isReadyButton.onClick.Invoke();
+            }
+            else
+            {
+                // The running games, the room's row, then the confirm to watch.
+                rooms.runningGameButton.onClick.Invoke();
+                RoomItem item = null;
+                Assert.True(EngineHost.RunUntil(() => (item = UObject.FindObjectsByType<RoomItem>(FindObjectsSortMode.None).FirstOrDefault(i => i.gameObject.activeInHierarchy && i.name == "Room: " + running.Id)) != null, Frames));
+                EngineHost.Step();
+                item.roomItemButton.onClick.Invoke();
+                var enter = UiManager.Instance.Panels.OfType<PanelEnterRunningGame>().First();
+                Assert.True(enter.gameObject.activeSelf);
+                EngineHost.Step();
+                enter.runningGameEnterConfirmButton.onClick.Invoke();
+            }
+            Assert.True(EngineHost.RunUntil(() => Head && Head.nuts.Count == 30, Frames));
+            RoomId = SelvoroManager.Instance.gamesManager.ActiveRoom.Id;
         }
 
         [Fact]
