@@ -263,6 +263,7 @@ namespace GameServer
             r.Started = true;
             r.StartedAt = DateTime.UtcNow;
             r.Info["StarterUserId"] = r.OwnerId;
+            r.Info["StarterChairNum"] = r.Chairs.GetValueOrDefault(r.OwnerId);
             ToRoom(r, 159, state, outgoing);
         }
 
