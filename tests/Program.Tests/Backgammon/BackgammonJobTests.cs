@@ -10,7 +10,7 @@ using UObject = UnityEngine.Object;
 
 namespace Program.Tests.Backgammon
 {
-    // G1-G2 from the start: offline from the info card's button and the room config; online from the room the lobby hands on.
+    // G1-G2 from the start: offline from the info card's button and the room config; online through the room lobby, and as a late viewer through the running games.
     public sealed class BackgammonJobTests : StartSession
     {
         static backgamon_manager Head => backgamon_manager.head;
