@@ -16,6 +16,7 @@ namespace ProgramStart
         {
             HokmeManager manager = made[0].GetComponent<HokmeManager>();
             HokmeTable table = made.Select(m => m.GetComponent<HokmeTable>()).First(t => t);
+            manager.HokmeMode = PassoreCard.CardMode.none;
             for (int i = 0; i < 4; i++)
             {
                 HokmePlayer player = Part<HokmePlayer>(manager, "Player" + i, true);

@@ -52,6 +52,7 @@ namespace GameServer
             o["Id"] = r.Id; o["GameId"] = r.GameId; o["CreatorUserId"] = r.OwnerId; o["AdminUserId"] = r.OwnerId;
             o["CreateRoomDateTime"] = r.Created.ToString("o"); o["StartGameDateTime"] = r.StartedAt?.ToString("o");
             o["CloseRoomDateTime"] = null;
+            o["StarterChairNum"] ??= r.Chairs.GetValueOrDefault(r.OwnerId);
             o["SeatCounter"] = r.Seated.Count; o["ReadyCounter"] = r.Ready.Count;
             if (withPresents) o["Presents"] = Presents(s, r);
             return o;
@@ -64,11 +65,11 @@ namespace GameServer
             ["ExitRoomDateTime"] = null, ["user"] = s.Users.TryGetValue(m, out var u) ? u.DeepClone() : null
         };
 
-        public static JsonArray Presents(ServerState s, Room r) => new JsonArray(r.Members.Select(m => (JsonNode)Present(s, r, m)).ToArray());
+        public static JsonArray Presents(ServerState s, Room r) => new JsonArray(r.Members.Concat(r.Viewers).Select(m => (JsonNode)Present(s, r, m)).ToArray());
 
         /// <summary>A room message's data: the rooms, then all their presents.</summary>
         public static object[] Data(ServerState s, IEnumerable<Room> rooms) =>
-            new object[] { new JsonArray(rooms.Select(r => (JsonNode)Json(s, r, false)).ToArray()), new JsonArray(rooms.SelectMany(r => r.Members.Select(m => (JsonNode)Present(s, r, m))).ToArray()) };
+            new object[] { new JsonArray(rooms.Select(r => (JsonNode)Json(s, r, false)).ToArray()), new JsonArray(rooms.SelectMany(r => r.Members.Concat(r.Viewers).Select(m => (JsonNode)Present(s, r, m))).ToArray()) };
 
         /// <summary>GET /api/v2/rooms/me/current: whether the user sits in a room, its phase ("waiting", "playing"), the room and the user's present.</summary>
         public static JsonObject Current(ServerState s, int userId)

@@ -331,7 +331,7 @@ namespace GameServer
                         int roomId = Int(SafeGet(body, "RoomId") ?? SafeGet(body, "IdRoom") ?? SafeGet(body, "Id"));
                         if (!_state.Rooms.TryGetValue(roomId, out var r)) { outgoing.Add((userId, Reply(todo, state, 400, "RoomNotFound"))); break; }
                         r.Viewers.Add(userId);
-                        outgoing.Add((userId, Reply(163, state, 200, "OK", Rooms.Data(_state, new[] { r }))));
+                        outgoing.Add((userId, Reply(163, state, 200, "OK", new JsonArray(Rooms.Json(_state, r, true)), Rooms.Presents(_state, r))));
                         ToRoom(r, 163, state, outgoing, userId);
                         break;
                     }

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -39,6 +41,53 @@ namespace Program.Tests.Cards
             hokm.menu.HistoryPanelActivity(true);
             Assert.Equal(hokm.server.Histories.Count, hokm.menu.historymatches.Count(m => m.IsActive));
             Assert.True(hokm.server.Histories.Count > 0);
+        }
+
+        static TurnObject Turn(int chair) => new TurnObject { chairNumber = (byte)chair, StartTurnDateTime = DateTime.UtcNow, LengthTurnMiliSeconds = 30000 };
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void G5_hokm_online_as_a_player_or_a_viewer(bool viewer)
+        {
+            const ObjectForSend.StateEnum InGame = ObjectForSend.StateEnum.Hokm_InGame;
+            if (viewer) Watch("Hokm"); else PlayOnline("Hokm");
+            HokmeManager hokm = null;
+            Assert.True(EngineHost.RunUntil(() => (hokm = HokmeManager._head) != null && hokm.network != null, Frames));
+            HokmeNetwork net = hokm.network;
+            if (viewer)
+            {
+                // The viewer asks for the game (1307) and the server's snapshot restores it (OnConnected): trump, hands, table.
+                Assert.True(EngineHost.RunUntil(() => ClientSent(ObjectForSend.TodoEnum.Hokm_PlayerConnectAgain).Count > 0, Frames));
+                Assert.True(hokm.PanelBlocker.activeSelf);
+                ServerSends(ObjectForSend.TodoEnum.Hokm_PlayerConnectAgain, InGame, new HokmActionForSend { RoomId = RoomId, Mode = 1, King = 0,
+                    tableCards = new List<int> { 3 }, ListCards = Enumerable.Range(0, 52).Where(c => c != 3).ToList(), UselessCards = new List<int>(), PlayersCardsCount = new List<int> { 13, 13, 12, 13 },
+                    RoundTeam1 = 0, RoundTeam2 = 0, DastTeam1 = 0, DastTeam2 = 0 }, Turn(3));
+                Assert.True(EngineHost.RunUntil(() => hokm.IsClientGetAllData, Frames));
+                Assert.Equal(PassoreCard.CardMode.Khesht, hokm.HokmeMode);
+                return;
+            }
+            // The player is ready (1340); the server deals the king (the player) five cards (1301), the player picks the trump (1302).
+            Assert.True(EngineHost.RunUntil(() => ClientSent(ObjectForSend.TodoEnum.Hokm_ReadyFromClient).Count > 0, Frames * 4));
+            int chair = hokm.Client_Index;
+            ServerSends(ObjectForSend.TodoEnum.Hokm_StartGameFromServer, InGame, new HokmActionForSend { RoomId = RoomId, King = chair,
+                ListCards = Enumerable.Range(0, 20).ToList(), RoundTeam1 = 0, RoundTeam2 = 0, DastTeam1 = 0, DastTeam2 = 0 }, Turn(chair));
+            Assert.True(EngineHost.RunUntil(() => hokm.ChoiceHokmeOpition.activeInHierarchy, Frames));
+            hokm.NormalHokm(0);
+            Assert.True(EngineHost.RunUntil(() => ClientSent(ObjectForSend.TodoEnum.Hokm_ChooseHokmFromClient).Count > 0, Frames));
+            ServerSends(ObjectForSend.TodoEnum.Hokm_ConfirmHokmFromServer, InGame, new HokmActionForSend { RoomId = RoomId, Mode = 0,
+                ListCards = Enumerable.Range(0, 52).ToList() }, Turn(chair));
+            HokmePlayer mine = hokm.PlayerList[0];
+            Assert.True(EngineHost.RunUntil(() => mine.Cards.Count == 13 && mine.Cards.Any(c => c.isactive), Frames * 2));
+            // A card dragged onto the table goes out with the card play's own code (1308).
+            PassoreCard card = mine.Cards.First(c => c.isactive);
+            var drag = card.GetComponent<HokmeCard_Draggable>();
+            drag.OnPointerDown(null);
+            EngineHost.RunUntil(() => drag.isDragging, 20);
+            drag.OnPointerUp(null);
+            Assert.True(EngineHost.RunUntil(() => ClientSent(ObjectForSend.TodoEnum.Hokm_ActionFromClient).Count > 0, Frames));
+            Assert.Equal(card.listindex, Serializer.Deserialize<HokmActionForSend>(ClientSent(ObjectForSend.TodoEnum.Hokm_ActionFromClient)[0].objectData[0]).Cardindex);
+            Assert.Empty(ClientSent(ObjectForSend.TodoEnum.Hokm_ActionFromClientWasWrong));
         }
     }
 }
