@@ -42,7 +42,7 @@ namespace ProgramStart
         static readonly string[] SceneTable =
         {
             "Dooz:TikTokToeManager,TikTokToeLoading",
-            "Backgammon:backgamon_manager,backgamon_dicemanager,backgamon_NutCreator,backgamon_loading,backgamon_network,backgamon_Douve,backgamon_TestDice",
+            "Backgammon:backgamon_manager,backgamon_dicemanager,backgamon_NutCreator,backgamon_loading,backgamon_network,backgamon_Douve,backgamon_TestDice,MenuInGamePanel,GamesChatManager,SelvoroPanelInGamesNetwork,StickerSystem,Sticker_Manager,GamesChatReport",
             "Mensch:MenschManager,MenschLoading",
             "Hokm:HokmeManager,HokmeNetwork,HokmeLoading,HokmeTable",
             "SnakesAndLadders:SnakeAndLaddersManager,SnakeAndLaddersLoading",
@@ -70,6 +70,8 @@ namespace ProgramStart
             "MainMenuPanel.shopPanel:SimpleShopManager", "SimpleShopManager.shopItemPrefab:ItemManager",
             "MainMenuPanel.coinLabelText:CurrencyTargetUI",
             "MainMenuPanel.dailyRewardPanel:DailyRewardPanel", "DailyRewardPanel.videoAdsPanel:VideoAdsPanel",
+            "ChatScene.myMessagePrefab:UIKit.Samples.ChatCell", "ChatScene.otherMessagePrefab:UIKit.Samples.ChatCell",
+            "Sticker_Manager.PlayersStickerMessage:StickerMessage*2",
         };
 
         // The game's static fields that hold for one launch only (Class.field).
@@ -81,6 +83,7 @@ namespace ProgramStart
             "SimpleShopManager:{\"categories\":[{\"name\":\"Coins\",\"categoryId\":1},{\"name\":\"Gems\",\"categoryId\":2}]}",
             "VideoAdsPanel:{\"videoAdsElements\":[{},{},{},{},{}]}",
             "ChestChoicePanel:{\"chestImage\":[null]}",
+            "StickerSystem:{\"sticker\":[{\"Id\":1,\"Name\":\"Hello\",\"Priority\":1}]}",
             "CurrencyAnimationManager:{\"currencyItems\":[{\"currencyType\":0},{\"currencyType\":1},{\"currencyType\":2}]}",
         };
 
@@ -131,7 +134,7 @@ namespace ProgramStart
             foreach (Type t in new[] { typeof(AnalyticsManager), typeof(AdiveryManager), typeof(SelvoroManager), typeof(SoundManager), typeof(PopupSoundManager),
                 typeof(PopupManager), typeof(SocketBootstrap), typeof(NetworkConnectionCheck), typeof(InboxRedDotManager), typeof(InboxBannerAutoShower), typeof(GoftinoNetwork),
                 typeof(TutorialManager), typeof(FriendController), typeof(SelvoroInGameConsole),
-                typeof(MediaStreamController) })
+                typeof(MediaStreamController), typeof(GameResultPopup) })
                 Root(t.Name, t);
             Root("CurrencyAnimationManager", typeof(RectTransform), typeof(CurrencyIconPool), typeof(CurrencyAnimationManager));
             GameObject canvas = Root("Canvas", typeof(RectTransform), typeof(Canvas), typeof(UiManager));
@@ -157,6 +160,8 @@ namespace ProgramStart
             foreach (RoomConfigPanel config in ui.Panels.OfType<RoomConfigPanel>())
                 config.difficultyGradeItemDropdown.options.AddRange(new[] { "1", "2", "3" }.Select(g => new UnityEngine.UI.Dropdown.OptionData(g)));
             roots.Select(r => r.GetComponent<SelvoroManager>()).First(m => m).SceneManage.UIRootObject = canvas;
+            // The first scene is the social one the game comes back to (SceneManage.UnloadLastScene shows the menu then).
+            UnityEngine.SceneManagement.SceneManager.NameFirstScene(roots.Select(r => r.GetComponent<SelvoroManager>()).First(m => m).SceneManage.SocialNetworkSceneName);
             // The direct-message socket events' handler, a scene object beside the chat panel it hands them to.
             Root(nameof(SocketChatManager), typeof(SocketChatManager));
             // The referral dashboard (whose code the main menu's share item sends), hidden in the main menu's social tab.
@@ -168,6 +173,9 @@ namespace ProgramStart
             ShapeFirstProfile(ui.Panels.OfType<UserProfileFirstUpdatePanel>().First());
             // The rate-us panel's two prompts stay hidden until it asks.
             foreach (RateUsPopup rate in ui.Panels.OfType<RateUsPopup>()) { rate.askFeelingPopup.SetActive(false); rate.moveToMarketPopup.SetActive(false); }
+            // The result popup's four views stay hidden until a result comes.
+            GameResultPopup result = roots.Select(r => r.GetComponent<GameResultPopup>()).First(m => m);
+            foreach (GameObject view in new[] { result.gameResultWinPopup, result.gameResultLosePopup, result.gameResultLotteryWinPopup, result.gameResultLotteryLosePopup }) view.SetActive(false);
             ShapeDialog(roots.Select(r => r.GetComponent<PopupManager>()).First(m => m).context.DialogPrefab);
             // The tutorials ship as CSV files (Tutorials/<id>.csv), listed in the tutorial manager's config.
             var tutorials = (TutorialConfig)typeof(TutorialManager).GetField("config", BindingFlags.Instance | BindingFlags.NonPublic)
@@ -195,6 +203,12 @@ namespace ProgramStart
             typeof(GameStart).GetMethod("Shape" + name, BindingFlags.Static | BindingFlags.NonPublic)?.Invoke(null, new object[] { made });
             var queue = new Queue<Component>(made.SelectMany(r => r.GetComponentsInChildren<MonoBehaviour>(true)));
             WireAll(queue);
+            // The seats' sticker bubbles, each on its chair.
+            foreach (Sticker_Manager seats in made.Select(r => r.GetComponent<Sticker_Manager>()).Where(s => s))
+                for (int i = 0; i < seats.PlayersStickerMessage.Count; i++) seats.PlayersStickerMessage[i].MyPlayerIndex = i;
+            // The sticker panel's button template holds its icon.
+            foreach (StickerSystem stickers in made.Select(r => r.GetComponent<StickerSystem>()).Where(s => s))
+                if (stickers.stickerButton.transform.childCount == 0) Child(stickers.stickerButton.transform, "Icon").AddComponent<UnityEngine.UI.Image>();
             BoardGameScenes.Shape(name, made);
             foreach (GameObject root in made) root.SetActive(true);
         }

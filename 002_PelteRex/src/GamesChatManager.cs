@@ -186,7 +186,7 @@ public class GamesChatManager : MonoBehaviour
                 message.SenderId,
                 userName,
                 day, month, year, hour, minute, second,
-                message.Id, -1L, imageUrl, avatarUrl
+                message.Id, message.ConversationId, imageUrl, avatarUrl
             );
             // The seat popup for a sticker loads its image separately and skips the sender's own
             // sticker sent within the last few seconds.
@@ -200,7 +200,7 @@ public class GamesChatManager : MonoBehaviour
             message.SenderId,
             userName,
             day, month, year, hour, minute, second,
-            message.Id, -1L, avatarUrl
+            message.Id, message.ConversationId, avatarUrl
         );
         ShowChairText(message);
     }

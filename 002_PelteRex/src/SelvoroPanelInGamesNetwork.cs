@@ -9,6 +9,8 @@ public class SelvoroPanelInGamesNetwork : MonoBehaviour
     {
         4024,
         4015,
+        (int)ObjectForSend.TodoEnum.AddMessage,
+        (int)ObjectForSend.TodoEnum.GamesSticker,
     };
 
     public GamesChatManager gameschatmanager;
@@ -92,6 +94,11 @@ public class SelvoroPanelInGamesNetwork : MonoBehaviour
         {
             case ObjectForSend.TodoEnum.AddMessage:
                 HandleChatMessage(packet);
+                break;
+            case ObjectForSend.TodoEnum.GamesSticker:
+                // Another player's sticker shows on that player's seat.
+                if (TryDeserialize(packet, 0, out StickerAction action))
+                    FindFirstObjectByType<Sticker_Manager>()?.ShowSticker(action);
                 break;
             case ObjectForSend.TodoEnum.ExitViewerPresent:
             case ObjectForSend.TodoEnum.PeresentExitRoom:

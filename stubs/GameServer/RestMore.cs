@@ -522,7 +522,7 @@ namespace GameServer
                 PushToMembers(r.L("id"), r.Me, 100102, m);
                 return new JsonObject { ["ok"] = true };
             });
-            Post(app, "/api/v2/conversations/{id}/messages/{mid}/report", r => { S.Reports.Add(new JsonObject { ["userId"] = r.Me, ["conversationId"] = r.L("id"), ["messageId"] = r.L("mid"), ["createdAt"] = Now }); return new JsonObject { ["ok"] = true }; });
+            Post(app, "/api/v2/conversations/{id}/messages/{mid}/report", r => { if (S.Messages.GetValueOrDefault(r.L("id"))?.Any(x => Long(x["Id"]) == r.L("mid")) != true) return Err(404, 7005, "Message not found"); S.Reports.Add(new JsonObject { ["userId"] = r.Me, ["conversationId"] = r.L("id"), ["messageId"] = r.L("mid"), ["createdAt"] = Now }); return new JsonObject { ["ok"] = true }; });
             Post(app, "/api/v2/conversations/{id}/read", r =>
             {
                 if (!S.Conversations.TryGetValue(r.L("id"), out var c)) return Err(404, 2020, "Conversation not found");

@@ -275,7 +275,7 @@ namespace GameServer
             return row != null && row["Amount"].GetValue<long>() >= Int(chest["Price"]);
         }
 
-        /// <summary>Room requests (todo 112-218) and relay of chat (100101), stickers (35) and game messages (1000-99999).</summary>
+        /// <summary>Room requests (todo 112-218), the room chat (100101) and relay of stickers (35) and game messages (1000-99999).</summary>
         void Handle(int userId, int todo, JsonObject msg, List<(int, JsonObject)> outgoing)
         {
             var state = States(msg);
@@ -390,9 +390,20 @@ namespace GameServer
                     }
                 case 522: // LeaveVoiceRoom
                     break;
+                case 100101: // AddMessage: the room's conversation keeps the chat line with its id, and every member gets it, the sender too
+                    if (room != null && body != null)
+                    {
+                        long conv = -room.Id;
+                        if (!_state.Messages.ContainsKey(conv)) { _state.Conversations[conv] = new JsonObject { ["Id"] = conv, ["Name"] = "Room " + room.Id, ["Type"] = "Room", ["TypeId"] = 3, ["RoomId"] = room.Id, ["members"] = new JsonArray(), ["read"] = new JsonObject() }; _state.Messages[conv] = new List<JsonObject>(); }
+                        body["Id"] = _state.NextId(); body["ConversationId"] = conv; body["SenderId"] = userId; body["SentAt"] = DateTime.UtcNow;
+                        body["SenderName"] = _state.Users.TryGetValue(userId, out var sender) ? sender["Username"]?.DeepClone() : null;
+                        _state.Messages[conv].Add(body);
+                        foreach (var m in room.Members.Concat(room.Viewers).Distinct()) outgoing.Add((m, Message(100101, state, body.DeepClone())));
+                    }
+                    break;
                 default:
-                    // Chat, stickers, stream signalling and game messages go to the other members of the sender's room.
-                    if (room != null && (todo == 35 || todo == 100101 || (todo >= 500 && todo < 600) || (todo >= 1000 && todo < 100000)))
+                    // Stickers, stream signalling and game messages go to the other members of the sender's room.
+                    if (room != null && (todo == 35 || (todo >= 500 && todo < 600) || (todo >= 1000 && todo < 100000)))
                         foreach (var m in room.Members.Concat(room.Viewers).Where(m => m != userId).Distinct())
                         {
                             var copy = (JsonObject)msg.DeepClone();

@@ -53,6 +53,8 @@ namespace UnityEngine.SceneManagement
         public static void SetBuildScenes(params string[] names) { buildScenes.Clear(); buildScenes.AddRange(names); }
 
         internal static SceneInfo Info(int handle) => scenes.FirstOrDefault(s => s.Handle == handle);
+        /// <summary>The host's part: names the first scene, the one the program starts in.</summary>
+        public static void NameFirstScene(string name) { GetActiveScene(); scenes.First(s => s.Loaded).Name = name; }
         internal static Scene GetSceneByHandle(int handle) => new Scene { id = handle };
 
         public static Scene GetActiveScene()

@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using GameServer;
 using Program.Tests.Start;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -13,6 +15,98 @@ namespace Program.Tests.Lobby
     // N7-N10: what the game scenes share (result, menu, timer, chat, voice, loading screens), from the start.
     public sealed class InGameTests : StartSession
     {
+        static bool InBackgammon() => SceneManager.GetSceneByName("Backgammon").IsValid() && UnityEngine.Object.FindFirstObjectByType<backgamon_manager>();
+
+        static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindFirstObjectByType<T>(FindObjectsInactive.Include);
+
+        // The player opens Backgammon's card from the grid and plays online (a quick match a bot fills) or offline.
+        static void PlayBackgammon(bool online)
+        {
+            MainMenuGameIconButton tile = null;
+            Assert.True(EngineHost.RunUntil(() => tile = UnityEngine.Object.FindObjectsByType<MainMenuGameIconButton>(FindObjectsSortMode.None)
+                .FirstOrDefault(t => t.gameObject.activeInHierarchy && t.name == "Backgammon"), Frames));
+            tile.ButtonClick();
+            var info = UiManager.Instance.Panels.OfType<PanelGameInfo>().First();
+            Assert.True(EngineHost.RunUntil(() => info.gameObject.activeSelf && NetworkConnectionCheck.Instance.IsOnline, Frames));
+            EngineHost.Step();
+            UiManager.Instance.Panels.OfType<PanelQuickMatch>().First().WaitTimeToFillFullBot = 1f;
+            (online ? info.onlineButton : info.offlineButton).onClick.Invoke();
+            if (!online)
+            {
+                EngineHost.Step();
+                UiManager.Instance.Panels.OfType<RoomConfigPanel>().First(p => p.typePanel == PanelType.PanelRoomConfig102).confirmButton.onClick.Invoke();
+            }
+            Assert.True(EngineHost.RunUntil(InBackgammon, Frames));
+            EngineHost.Step();
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void N7_the_result_shows_its_rewards_and_the_menu_leaves_the_game(bool online)
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            PlayBackgammon(online);
+            int me = SelvoroManager.Instance.userData.user.Id;
+            // The game's network hands on the server's result; the result popup shows the player's prizes.
+            SelvoroManager.Instance.userData.SetGameResult(new List<GameResult> { new GameResult { UserId = 901, GameState = GameResult.State.Lose },
+                new GameResult { UserId = me, GameState = GameResult.State.Win, prizeGameResults = new List<PrizeGameResult> { new PrizeGameResult { MainUnitId = 1, Amount = 120 } } } });
+            var result = Find<GameResultPopup>();
+            Assert.True(EngineHost.RunUntil(() => result.gameResultWinPopup.activeSelf, Frames));
+            Assert.Equal("120", result.winPopupCoinText.text);
+            Assert.Equal("_", result.winPopupGemText.text);
+            // Its fade-in clip ends in the idle state (no clips here); then the close button flies the coins and hides it.
+            result.gameResultWinPopupAnaimator.Play("GameResultWinPopupAnimationIdle");
+            result.closeButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => !result.gameResultWinPopup.activeSelf, Frames));
+            Assert.True(Logged("GameReward:End"));
+            // The in-game menu's exit asks first; leaving goes back to the main menu (online, the server's room is left).
+            var menu = Find<MenuInGamePanel>();
+            menu.openMenuPanelButton.onClick.Invoke();
+            Assert.True(menu.menuInGamePanel.activeSelf);
+            menu.exitButton.onClick.Invoke();
+            Button leave = null;
+            Assert.True(EngineHost.RunUntil(() => leave = DialogButton("خروج"), Frames));
+            leave.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => !SceneManager.GetSceneByName("Backgammon").IsValid() && UiManager.Instance.gameObject.activeSelf
+                && UiManager.Instance.Panels.First(p => p.typePanel == PanelType.PanelMainMenu20).gameObject.activeSelf, Frames));
+            if (online) lock (server.State.Gate) Assert.DoesNotContain(server.State.Rooms.Values, r => r.Members.Contains(me));
+        }
+
+        [Fact]
+        public void N8_room_chat_shows_own_lines_others_stickers_and_reports_the_right_message()
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            PlayBackgammon(true);
+            int me = SelvoroManager.Instance.userData.user.Id;
+            Room room = SelvoroManager.Instance.gamesManager.ActiveRoom;
+            // The player types a line: the server keeps it in the room's conversation and sends it back, and the chat shows it.
+            var chat = Find<GamesChatManager>();
+            chat.inputfield.text = "salam";
+            chat.inputfield.onSubmit.Invoke("salam");
+            UIKit.Samples.ChatCell cell = null;
+            Assert.True(EngineHost.RunUntil(() => cell = chat.chatscene.content.GetComponentsInChildren<UIKit.Samples.ChatCell>(true).FirstOrDefault(), Frames));
+            Assert.Equal(-room.Id, cell.ConversationId);
+            // The report menu (ChatInAllGames.ReportMessage opens it) reports that message of that conversation.
+            GamesChatReport.instance.ShowPanel(cell, Vector3.zero);
+            GamesChatReport.instance.ReportSelectedMessage();
+            Assert.True(EngineHost.RunUntil(() => { lock (server.State.Gate) return server.State.Reports.Any(r => (long)r["messageId"] == cell.messageID && (long)r["conversationId"] == -room.Id); }, Frames));
+            // The bot's sticker (GamesSticker) shows on its seat.
+            var stickers = Find<Sticker_Manager>();
+            byte chair = room.Presents.First(p => p.UserId == 901).ChairNumber.Value;
+            StickerMessage seat = stickers.PlayersStickerMessage[chair];
+            var sticker = stickers.stickerSystem.sticker[0];
+            string action = Newtonsoft.Json.JsonConvert.SerializeObject(new StickerAction { Id = sticker.Id, Name = sticker.Name, IdUser = 901, ChairNumber = chair, IdRoom = room.Id });
+            server.SendAsync(me, Newtonsoft.Json.JsonConvert.SerializeObject(new { todo = 35, state = new[] { 710 }, objectDataType = new[] { "StickerAction" }, objectData = new[] { action } })).Wait();
+            Assert.True(EngineHost.RunUntil(() => seat.gameObject.activeSelf && seat.sticker.sprite == sticker.sprite, Frames));
+            // The player's own sticker from the sticker panel goes to the room and shows on the player's seat.
+            stickers.stickerSystem.stickerButtons[0].onClick.Invoke();
+            StickerMessage mine = stickers.PlayersStickerMessage[room.Presents.First(p => p.UserId == me).ChairNumber.Value];
+            Assert.True(EngineHost.RunUntil(() => mine.gameObject.activeSelf && server.Received(me).Any(m => m.Contains("\"todo\":35")), Frames));
+        }
+
         [Fact]
         public void N10_each_loading_screen_shows_the_icon_the_grid_downloaded_and_cached()
         {
