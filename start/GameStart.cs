@@ -46,11 +46,11 @@ namespace ProgramStart
             "Mensch:MenschManager,MenschLoading",
             "Hokm:HokmeManager,HokmeNetwork,HokmeLoading,HokmeTable",
             "SnakesAndLadders:SnakeAndLaddersManager,SnakeAndLaddersLoading",
-            "Mafia:MafiaUIGameManager,Mafia_Loading,MafiaUISoundManager",
+            "Mafia:MafiaUIGameManager,Mafia_Loading,MafiaUISoundManager,GamesTimer",
             "Uno:uno_manager,uno_network,uno_loading,uno_table",
             "Bedel:BeDelManager,BedelTable,BedelRotationPlayersCard",
             "Spades:SpadesManager,SpadesTable,SpadesStarterPlayer",
-            "Shelem:ShelemUIManager,ShelemNetwork,ShelemUILoading",
+            "Shelem:ShelemUIManager,ShelemNetwork,ShelemUILoading,GamesTimer",
         };
 
         // What a scene object holds beyond its own class: "Class.field:Class,Class" puts those components on the object in

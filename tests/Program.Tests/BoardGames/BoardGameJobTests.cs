@@ -96,7 +96,8 @@ namespace Program.Tests.BoardGames
                 new List<GameResult> { new GameResult { RoomId = 77, UserId = SelvoroManager.Instance.userData.user.Id, StandingPriority = 1 } });
             Assert.True(EngineHost.RunUntil(() => m.VectoryPanel.activeSelf, Frames));
             Assert.Equal("شما بردید", m.vectory.StateText.text);
-            Assert.Equal(1, SelvoroManager.Instance.userData.gameResult?.Single().StandingPriority);
+            // The first scene's result popup takes the player's result.
+            Assert.True(EngineHost.RunUntil(() => Logged("GameReward:Start"), Frames));
         }
 
         [Fact]

@@ -15,16 +15,14 @@ namespace Program.Tests.Lobby
     // N7-N10: what the game scenes share (result, menu, timer, chat, voice, loading screens), from the start.
     public sealed class InGameTests : StartSession
     {
-        static bool InBackgammon() => SceneManager.GetSceneByName("Backgammon").IsValid() && UnityEngine.Object.FindFirstObjectByType<backgamon_manager>();
-
         static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindFirstObjectByType<T>(FindObjectsInactive.Include);
 
-        // The player opens Backgammon's card from the grid and plays online (a quick match a bot fills) or offline.
-        static void PlayBackgammon(bool online)
+        // The player opens a game's card from the grid and plays online (a quick match a bot fills) or offline.
+        static void Play(string game, bool online)
         {
             MainMenuGameIconButton tile = null;
             Assert.True(EngineHost.RunUntil(() => tile = UnityEngine.Object.FindObjectsByType<MainMenuGameIconButton>(FindObjectsSortMode.None)
-                .FirstOrDefault(t => t.gameObject.activeInHierarchy && t.name == "Backgammon"), Frames));
+                .FirstOrDefault(t => t.gameObject.activeInHierarchy && t.name == game), Frames));
             tile.ButtonClick();
             var info = UiManager.Instance.Panels.OfType<PanelGameInfo>().First();
             Assert.True(EngineHost.RunUntil(() => info.gameObject.activeSelf && NetworkConnectionCheck.Instance.IsOnline, Frames));
@@ -36,7 +34,7 @@ namespace Program.Tests.Lobby
                 EngineHost.Step();
                 UiManager.Instance.Panels.OfType<RoomConfigPanel>().First(p => p.typePanel == PanelType.PanelRoomConfig102).confirmButton.onClick.Invoke();
             }
-            Assert.True(EngineHost.RunUntil(InBackgammon, Frames));
+            Assert.True(EngineHost.RunUntil(() => SceneManager.GetSceneByName(game).IsValid(), Frames));
             EngineHost.Step();
         }
 
@@ -47,7 +45,7 @@ namespace Program.Tests.Lobby
         {
             Boot(Serve());
             PlayToMainMenu();
-            PlayBackgammon(online);
+            Play("Backgammon", online);
             int me = SelvoroManager.Instance.userData.user.Id;
             // The game's network hands on the server's result; the result popup shows the player's prizes.
             SelvoroManager.Instance.userData.SetGameResult(new List<GameResult> { new GameResult { UserId = 901, GameState = GameResult.State.Lose },
@@ -75,11 +73,26 @@ namespace Program.Tests.Lobby
         }
 
         [Fact]
+        public void N7_the_turn_countdown_runs_down_on_the_players_turn()
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            Play("Shelem", false);
+            ShelemUIPlayer player = null;
+            Assert.True(EngineHost.RunUntil(() => (player = ShelemUIManager.Instance?.players.FirstOrDefault(p => p.isTurn)) != null, Frames));
+            // The turn's timer (the game's GamesTimer) fills the player's slider and runs it down from the server's turn time.
+            Assert.True(EngineHost.RunUntil(() => player.timer.value > 0.1f, Frames));
+            float start = player.timer.value;
+            Assert.True(EngineHost.RunUntil(() => player.timer.value < start - 0.02f, Frames));
+            Assert.True(player.timer.value > 0f && player.isTurn);
+        }
+
+        [Fact]
         public void N8_room_chat_shows_own_lines_others_stickers_and_reports_the_right_message()
         {
             Boot(Serve());
             PlayToMainMenu();
-            PlayBackgammon(true);
+            Play("Backgammon", true);
             int me = SelvoroManager.Instance.userData.user.Id;
             Room room = SelvoroManager.Instance.gamesManager.ActiveRoom;
             // The player types a line: the server keeps it in the room's conversation and sends it back, and the chat shows it.
