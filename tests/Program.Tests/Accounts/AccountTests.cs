@@ -298,9 +298,7 @@ namespace Program.Tests.Accounts
             // Another player has a conversation with the player: its avatar in the conversation list is tapped.
             long chat = server.State.NextId();
             lock (server.State.Gate) { server.State.Conversations[chat] = new JsonObject { ["Id"] = chat, ["Type"] = "PrivateChat", ["TypeId"] = 1, ["members"] = new JsonArray(otherId, Me.Id), ["read"] = new JsonObject() }; server.State.Messages[chat] = new List<JsonObject>(); }
-            OpenChats();
-            ConversationUIItem row = null;
-            Assert.True(EngineHost.RunUntil(() => (row = Object.FindObjectsByType<ConversationUIItem>(FindObjectsSortMode.None).FirstOrDefault(r => r.gameObject.activeInHierarchy && r._currentData?.Id == chat)) != null, Frames));
+            ConversationUIItem row = OpenChats(chat);
             Press(row.avatarImage.GetComponent<ProfileImage>().profileImageButton);
             MiniUserProfilePanel mini = MiniUserProfilePanel.Instance;
             Assert.True(EngineHost.RunUntil(() => mini.miniProfileCanvas.activeSelf && mini.usernameText.text == other["Username"].ToString(), Frames));

@@ -21,10 +21,7 @@ namespace Program.Tests.Social
             PlayToMainMenu();
             long id = peer.Call("POST", "/api/v2/conversations/instant", new JsonObject { ["userId"] = Me })["Id"].GetValue<long>();
             long hello = peer.Call("POST", $"/api/v2/conversations/{id}/messages", new JsonObject { ["body"] = "hello", ["typeId"] = 1 })["Id"].GetValue<long>();
-            OpenChats();
-            ConversationUIItem row = null;
-            Assert.True(EngineHost.RunUntil(() => (row = Object.FindObjectsByType<ConversationUIItem>(FindObjectsSortMode.None)
-                .FirstOrDefault(r => r.gameObject.activeInHierarchy && r._currentData?.Id == id)) != null, Frames));
+            ConversationUIItem row = OpenChats(id);
             Assert.Equal("user" + peer.Id, row.nameText.text);
             Assert.True(row.unreadBadgeObj.activeSelf);
             ButtonOf(row, "conversationUIItemButton").onClick.Invoke();
@@ -73,10 +70,7 @@ namespace Program.Tests.Social
             var peer = new Peer(server, "peer");
             PlayToMainMenu();
             long id = peer.Call("POST", "/api/v2/conversations/instant", new JsonObject { ["userId"] = Me })["Id"].GetValue<long>();
-            OpenChats();
-            ConversationUIItem row = null;
-            Assert.True(EngineHost.RunUntil(() => (row = Object.FindObjectsByType<ConversationUIItem>(FindObjectsSortMode.None)
-                .FirstOrDefault(r => r.gameObject.activeInHierarchy && r._currentData?.Id == id)) != null, Frames));
+            ConversationUIItem row = OpenChats(id);
             ButtonOf(row, "conversationUIItemButton").onClick.Invoke();
             ChatPageController chat = Object.FindFirstObjectByType<SocialUIManager>().chatPageController;
             Assert.True(EngineHost.RunUntil(() => chat.CurrentConversationId == id && chat.panelMessage.activeSelf, Frames));

@@ -65,8 +65,15 @@ namespace Program.Tests.Start
             return dialog?.GetComponentsInChildren<Button>().FirstOrDefault(b => b.GetComponentInChildren<RTLTextMeshPro>()?.text == label);
         }
 
-        // The bottom bar's chat button: the player's way to the conversation list.
-        protected static void OpenChats() => GameObject.Find("Canvas/BottomPanel/BtnChat").GetComponent<Button>().onClick.Invoke();
+        // The bottom bar's chat button (the player's way to the conversation list), then the conversation's row once shown.
+        protected static ConversationUIItem OpenChats(long conversation)
+        {
+            GameObject.Find("Canvas/BottomPanel/BtnChat").GetComponent<Button>().onClick.Invoke();
+            ConversationUIItem row = null;
+            Assert.True(EngineHost.RunUntil(() => (row = UnityEngine.Object.FindObjectsByType<ConversationUIItem>(FindObjectsSortMode.None)
+                .FirstOrDefault(r => r.gameObject.activeInHierarchy && r._currentData?.Id == conversation)) != null, Frames));
+            return row;
+        }
 
         protected bool Logged(string text) { lock (log) return log.Any(l => l.Contains(text)); }
 
