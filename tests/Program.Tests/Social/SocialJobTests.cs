@@ -71,9 +71,8 @@ namespace Program.Tests.Social
             PlayToMainMenu();
             long id = peer.Call("POST", "/api/v2/conversations/instant", new JsonObject { ["userId"] = Me })["Id"].GetValue<long>();
             ConversationUIItem row = OpenChats(id);
-            ButtonOf(row, "conversationUIItemButton").onClick.Invoke();
-            ChatPageController chat = Object.FindFirstObjectByType<SocialUIManager>().chatPageController;
-            Assert.True(EngineHost.RunUntil(() => chat.CurrentConversationId == id && chat.panelMessage.activeSelf, Frames));
+            ChatPageController chat = Open(row, id);
+            Assert.True(EngineHost.RunUntil(() => chat.panelMessage.activeSelf, Frames));
             Locked(s => s.Conversations.Remove(id) && s.Messages.Remove(id));
             chat.inputField.text = "anyone?";
             chat.sendButton.onClick.Invoke();

@@ -45,6 +45,15 @@ namespace Program.Tests.Social
         protected static Button ButtonOf(Component root, string name) =>
             root.GetComponentsInChildren<Button>(true).First(b => b.name == name);
 
+        // The conversation's row tapped: the chat page opens on it.
+        protected static ChatPageController Open(ConversationUIItem row, long id)
+        {
+            ButtonOf(row, "conversationUIItemButton").onClick.Invoke();
+            ChatPageController chat = Object.FindFirstObjectByType<SocialUIManager>().chatPageController;
+            Xunit.Assert.True(EngineHost.RunUntil(() => chat.CurrentConversationId == id, Frames));
+            return chat;
+        }
+
         // A toast on screen with this text.
         protected static bool Toasted(string text) => Object.FindObjectsByType<ToastPopup>(FindObjectsSortMode.None)
             .Any(t => t.GetComponentsInChildren<RTLTMPro.RTLTextMeshPro>(true).Any(m => m.text == text));

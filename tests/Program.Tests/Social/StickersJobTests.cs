@@ -19,10 +19,7 @@ namespace Program.Tests.Social
             var peer = new Peer(server, "peer");
             PlayToMainMenu();
             long id = peer.Call("POST", "/api/v2/conversations/instant", new JsonObject { ["userId"] = Me })["Id"].GetValue<long>();
-            ConversationUIItem row = OpenChats(id);
-            ButtonOf(row, "conversationUIItemButton").onClick.Invoke();
-            ChatPageController chat = Object.FindFirstObjectByType<SocialUIManager>().chatPageController;
-            Assert.True(EngineHost.RunUntil(() => chat.CurrentConversationId == id, Frames));
+            ChatPageController chat = Open(OpenChats(id), id);
 
             StickerController picker = Object.FindFirstObjectByType<StickerController>();
             picker.OpenPanel();
