@@ -165,18 +165,24 @@ namespace Program.Tests.Accounts
             Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelFirstLoading10), Frames));
         }
 
+        // A new account keeps its first profile (207) and comes to the referral code panel (208), a frame after it shows.
+        static UserProfileReferralCodePanel ToReferralCode()
+        {
+            Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelProfileFirstUpdate207), Frames));
+            EngineHost.Step();
+            Panel<UserProfileFirstUpdatePanel>().setButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelProfileReferralCode208), Frames));
+            EngineHost.Step();
+            return Panel<UserProfileReferralCodePanel>();
+        }
+
         [Fact]
         public void S6_a_wrong_or_own_referral_code_a_number_of_another_account_and_a_wrong_code_are_refused()
         {
             Serve();
             lock (server.State.Gate) server.State.NewUser("taken-device")["PhoneNumber"] = "09350000000";
             Boot(server);
-            Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelProfileFirstUpdate207), Frames));
-            EngineHost.Step();
-            Panel<UserProfileFirstUpdatePanel>().setButton.onClick.Invoke();
-            Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelProfileReferralCode208), Frames));
-            EngineHost.Step();
-            UserProfileReferralCodePanel referral = Panel<UserProfileReferralCodePanel>();
+            UserProfileReferralCodePanel referral = ToReferralCode();
             foreach (var (code, message) in new[] { ("", 2030), ("NOSUCH1", 2030), (Me.ReferralCode, 2031) })
             {
                 referral.referralCodeMessage.text = "";
@@ -201,8 +207,8 @@ namespace Program.Tests.Accounts
             Assert.Equal(0, server.SentCode("phone:09350000000"));
             Part<InputField>(bind, "phoneNumberInputField").text = "09351112244";
             Part<Button>(bind, "phoneNumberGetOtpButton").onClick.Invoke();
-            Assert.True(EngineHost.RunUntil(() => server.SentCode("phone:09351112244") != 0, Frames));
-            EngineHost.Step();
+            // The player types the code once the panel takes it (the answer to the request has come).
+            Assert.True(EngineHost.RunUntil(() => server.SentCode("phone:09351112244") != 0 && Part<Button>(bind, "verifyOtpButton").interactable, Frames));
             int sent = server.SentCode("phone:09351112244");
             Part<InputField>(bind, "otpInputField").text = (sent == 9999 ? 1000 : sent + 1).ToString();
             Part<Button>(bind, "verifyOtpButton").onClick.Invoke();
@@ -219,12 +225,7 @@ namespace Program.Tests.Accounts
             JsonObject referrer;
             lock (server.State.Gate) referrer = server.State.NewUser("referrer-device");
             Boot(server);
-            Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelProfileFirstUpdate207), Frames));
-            EngineHost.Step();
-            Panel<UserProfileFirstUpdatePanel>().setButton.onClick.Invoke();
-            Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelProfileReferralCode208), Frames));
-            EngineHost.Step();
-            UserProfileReferralCodePanel referral = Panel<UserProfileReferralCodePanel>();
+            UserProfileReferralCodePanel referral = ToReferralCode();
             referral.referralCodeInputField.text = referrer["ReferralCode"].ToString().ToLowerInvariant();
             referral.confirmButton.onClick.Invoke();
             Assert.True(EngineHost.RunUntil(AtMainMenu, Frames));
@@ -261,8 +262,7 @@ namespace Program.Tests.Accounts
                 Assert.False(privacy.activeSelf);
                 Part<InputField>(bind, field).text = contact;
                 Part<Button>(bind, send).onClick.Invoke();
-                Assert.True(EngineHost.RunUntil(() => server.SentCode(kind + ":" + contact) != 0, Frames));
-                EngineHost.Step();
+                Assert.True(EngineHost.RunUntil(() => server.SentCode(kind + ":" + contact) != 0 && Part<Button>(bind, "verifyOtpButton").interactable, Frames));
                 Part<InputField>(bind, "otpInputField").text = server.SentCode(kind + ":" + contact).ToString();
                 Part<Button>(bind, "verifyOtpButton").onClick.Invoke();
                 Assert.True(EngineHost.RunUntil(() => !bind.gameObject.activeSelf, Frames));
