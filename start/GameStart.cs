@@ -59,7 +59,7 @@ namespace ProgramStart
         static readonly string[] HeldTable =
         {
             "PanelGameIcons.mainMenuGameIconButtonPrefab:MainMenuGameIconButton", "PresentRoomPanel.PresentItem:PresentItem",
-            "RoomItem.SeatPlayerItemPrefab:SeatPlayerItem",
+            "RoomItem.SeatPlayerItemPrefab:SeatPlayerItem", "PanelGameChoice.gamePrefab:UnityEngine.UI.Button,GameInfoPrefab",
             "ChatPageController.myMessagePrefab:UIKit.Samples.ChatCell", "ChatPageController.otherMessagePrefab:UIKit.Samples.ChatCell",
             "ChatPageController.profileImage:ProfileImage", "ChatPageController.scrollToBottomButton:UnityEngine.UI.Button",
             "ConversationUIItem.avatarImage:ProfileImage", "IncomingRequestsPageManager.requestRowPrefab:FriendListItemView",
@@ -390,7 +390,7 @@ namespace ProgramStart
 
         // What the main menu's scene objects hold without art: each tab toggle its three graphics (the icon is the
         // third) and each tab panel its content with the CanvasGroup that is faded; the overlays its buttons open are
-        // hidden; the games tab holds the game grid.
+        // hidden; the games tab holds the game grid, and the game choice lists whose tiles open a game's rooms.
         static void ShapeMainMenu(MainMenuPanel menu)
         {
             menu.dailyRewardPanel.SetActive(false);
@@ -401,6 +401,7 @@ namespace ProgramStart
                 else if (f.GetValue(menu) is GameObject tab && f.Name.EndsWith("Panel") && tab.transform.childCount == 0)
                     Child(tab.transform, "Content").AddComponent<CanvasGroup>();
             menu.gamePanel.transform.GetChild(0).gameObject.AddComponent<PanelGameIcons>();
+            Add(Child(menu.gamePanel.transform.GetChild(0), nameof(PanelGameChoice)), typeof(PanelGameChoice));
         }
 
         // The first profile's starter avatars as its scene lists them: the four free pictures, each a button with its

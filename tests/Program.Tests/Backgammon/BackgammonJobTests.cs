@@ -16,16 +16,9 @@ namespace Program.Tests.Backgammon
         static backgamon_manager Head => backgamon_manager.head;
 
         // The player's way from the main menu to the table: the tile, the offline button, the room config's confirm.
-        static void OpenOffline()
+        void OpenOffline()
         {
-            // The grid's tile opens the info card with the catalog's two Backgammon entries (as PanelGameIcons pairs them).
-            var games = SelvoroManager.Instance.userData.ServerGames.Where(g => g.Name == "Backgammon").ToList();
-            var tile = new GameListForShow { Id = games[0].Id, Name = "Backgammon", State = games[0].State, gameOnline = games.First(g => g.GameMode == 32), gameOffline = games.First(g => g.GameMode == 2) };
-            var info = UiManager.Instance.Panels.OfType<PanelGameInfo>().First();
-            info.gameObject.SetActive(true);
-            info.SetData(tile);
-            EngineHost.Step();
-            info.offlineButton.onClick.Invoke();
+            OpenGameCard("Backgammon").offlineButton.onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelRoomConfig102), Frames));
             EngineHost.Step();
             UObject.FindFirstObjectByType<RoomConfigPanel>().confirmButton.onClick.Invoke();
@@ -177,13 +170,7 @@ namespace Program.Tests.Backgammon
             }
             PlayToMainMenu();
             me = SelvoroManager.Instance.userData.user.Id;
-            // What the room list's game tile does (GameInfoPrefab.Click): the game becomes active and its rooms show.
-            Game game = SelvoroManager.Instance.userData.ServerGames.First(g => g.Name == "Backgammon" && g.GameMode == 32);
-            SelvoroManager.Instance.gamesManager.ActiveGame = game;
-            game.room = new Room().CreateRoom(game);
-            UiManager.Instance.ShowPanel(PanelType.PanelRoom100);
-            EngineHost.Step();
-            var rooms = UiManager.Instance.Panels.OfType<RoomPanel>().First();
+            var rooms = OpenRooms("Backgammon");
             if (!viewer)
             {
                 // A room of three rounds (a quick match plays one, and doubling needs more), a bot in the other seat, ready.

@@ -21,19 +21,11 @@ namespace Program.Tests.BoardGames
 
         static T Panel<T>() where T : PanelBase => UiManager.Instance.Panels.OfType<T>().First();
 
-        // The game's info card as its main-menu tile opens it (MainMenuGameIconButton.ButtonClick with the tile's
-        // online/offline pair, PanelGameIcons.cs:64-108), its offline button, the room config's confirm (optionally
+        // The game's info card from its main-menu tile, its offline button, the room config's confirm (optionally
         // choosing the number of players first).
-        static void OpenOffline(string game, int players = 0)
+        void OpenOffline(string game, int players = 0)
         {
-            var games = SelvoroManager.Instance.userData.ServerGames.Where(g => g.Name == game).ToList();
-            var tile = new GameListForShow { Id = games[0].Id, Name = game, Icon = games[0].Icon, State = games[0].State, Priority = games[0].Priority,
-                gameOnline = games.First(g => g.GameMode == 32), gameOffline = games.First(g => g.GameMode == 2) };
-            PanelGameInfo info = Panel<PanelGameInfo>();
-            info.gameObject.SetActive(true);
-            info.SetData(tile);
-            EngineHost.Step();
-            info.offlineButton.onClick.Invoke();
+            OpenGameCard(game).offlineButton.onClick.Invoke();
             RoomConfigPanel config = null;
             Assert.True(EngineHost.RunUntil(() => (config = Panel<RoomConfigPanel>()).isActiveAndEnabled, Frames));
             EngineHost.Step();

@@ -19,21 +19,6 @@ namespace Program.Tests.Cards
             base.Dispose();
         }
 
-        // The game's info card as its main-menu icon opens it (MainMenuGameIconButton.ButtonClick) with the game's two
-        // catalog entries (PanelGameIcons, which makes the icons, is not part of the first scene).
-        protected static PanelGameInfo OpenGameCard(string game)
-        {
-            var games = SelvoroManager.Instance.userData.ServerGames.Where(g => g.Name == game).ToList();
-            Game online = games.First(g => g.GameMode == 32);
-            var show = new GameListForShow { Id = online.Id, Name = game, Icon = online.Icon, Banner = online.Banner, State = online.State,
-                Priority = online.Priority, gameOnline = online, gameOffline = games.First(g => g.GameMode == 2) };
-            PanelGameInfo info = UiManager.Instance.Panels.OfType<PanelGameInfo>().First();
-            info.gameObject.SetActive(true);
-            info.SetData(show);
-            EngineHost.Step();
-            return info;
-        }
-
         // The player opens the game's card from the main menu (its icon's button) and presses Offline, then Confirm
         // on the room config; game time then runs in fixed steps so that the bots' delays pass quickly.
         protected void PlayOffline(string game)
@@ -71,12 +56,7 @@ namespace Program.Tests.Cards
                 room.Members.Add(m); room.Chairs[m] = room.Members.Count - 1; room.Seated.Add(m); room.Ready.Add(m); room.Entered[m] = DateTime.UtcNow;
             }
             lock (server.State.Gate) server.State.Rooms[room.Id] = room;
-            // What a game tile of the room list does (GameInfoPrefab.Click).
-            SelvoroManager.Instance.gamesManager.ActiveGame = online;
-            online.room = new Room().CreateRoom(online);
-            SelvoroManager.Instance.uiManager.ShowPanel(PanelType.PanelRoom100);
-            EngineHost.Step();
-            UiManager.Instance.Panels.OfType<RoomPanel>().First().runningGameButton.onClick.Invoke();
+            OpenRooms(game).runningGameButton.onClick.Invoke();
             RoomItem item = null;
             Assert.True(EngineHost.RunUntil(() => (item = UnityEngine.Object.FindObjectsByType<RoomItem>(FindObjectsSortMode.None)
                 .FirstOrDefault(i => i.gameObject.activeInHierarchy && i.name == "Room: " + room.Id)) != null, Frames));

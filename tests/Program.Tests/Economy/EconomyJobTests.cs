@@ -88,12 +88,8 @@ namespace Program.Tests.Economy
             Serve().State.Catalog["chest"]["Chests"][0]["Price"] = price;
             Boot(server);
             PlayToMainMenu();
-            // What a room list's game tile does (GameInfoPrefab.Click, RunGame): the main menu's grid and info card lead to no
-            // room list nor chooser (its online button takes the first chest), so the test stands in for that tile.
-            SelvoroManager.Instance.gamesManager.ActiveGame = SelvoroManager.Instance.userData.ServerGames.First(g => g.Id == 7);
-            UiManager.Instance.ShowPanel(PanelType.PanelRoom100);
-            RoomPanel rooms = UiManager.Instance.Panels.OfType<RoomPanel>().First();
-            EngineHost.Step();
+            // The games tab's tile opens the room list, whose quick match offers the chests (the info card's takes the first).
+            RoomPanel rooms = OpenRooms("Backgammon");
             rooms.quickmatchButton.onClick.Invoke();
             ChestItem chest = rooms.chestChoicePanel.chestItems.Single();
             Assert.Equal(("Wooden", price.ToString()), (chest.chestNameText.text, chest.winCoinEnterText.text));

@@ -42,22 +42,12 @@ namespace Program.Tests.Lobby
             }
         }
     
-        // The player opens a game's info card from the grid.
-        PanelGameInfo OpenInfo(string name)
-        {
-            Assert.True(EngineHost.RunUntil(() => Tile(name), Frames));
-            Tile(name).ButtonClick();
-            Assert.True(EngineHost.RunUntil(() => Logged("GameInfo:" + name + ":Start"), Frames));
-            EngineHost.Step();
-            return Panel<PanelGameInfo>();
-        }
-
         [Fact]
         public void N3_quick_match_waits_in_the_lobby_fills_with_bots_and_loads_the_game_scene()
         {
             Boot(Serve());
             PlayToMainMenu();
-            PanelGameInfo info = OpenInfo("Backgammon");
+            PanelGameInfo info = OpenGameCard("Backgammon");
             Panel<PanelQuickMatch>().WaitTimeToFillFullBot = 1f;
             Assert.True(EngineHost.RunUntil(() => NetworkConnectionCheck.Instance.IsOnline, Frames));
             info.onlineButton.onClick.Invoke();
@@ -70,16 +60,6 @@ namespace Program.Tests.Lobby
         }
     
         static PanelBase Panel(PanelType type) => UiManager.Instance.Panels.First(p => p.typePanel == type);
-
-        // What a game tile of the room list does (GameInfoPrefab.Click): the game becomes active and its rooms show.
-        static void OpenRooms(string name)
-        {
-            Game game = SelvoroManager.Instance.userData.ServerGames.First(g => g.Name == name && g.GameMode == 32);
-            SelvoroManager.Instance.gamesManager.ActiveGame = game;
-            game.room = new Room().CreateRoom(game);
-            SelvoroManager.Instance.uiManager.ShowPanel(PanelType.PanelRoom100);
-            EngineHost.Step();
-        }
 
         [Theory]
         [InlineData(true)]
@@ -98,7 +78,7 @@ namespace Program.Tests.Lobby
             else
             {
                 SelvoroManager.Instance.BotList = null;
-                OpenInfo("Backgammon").offlineButton.onClick.Invoke();
+                OpenGameCard("Backgammon").offlineButton.onClick.Invoke();
             }
             Assert.True(config.gameObject.activeSelf);
             EngineHost.Step();

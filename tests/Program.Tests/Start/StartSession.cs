@@ -94,6 +94,30 @@ namespace Program.Tests.Start
             Assert.True(AtMainMenu());
         }
 
+        // The player taps a game's icon in the main menu's grid (MainMenuGameIconButton.ButtonClick): its info card opens.
+        protected PanelGameInfo OpenGameCard(string game)
+        {
+            MainMenuGameIconButton tile = null;
+            Assert.True(EngineHost.RunUntil(() => (tile = UnityEngine.Object.FindObjectsByType<MainMenuGameIconButton>(FindObjectsSortMode.None)
+                .FirstOrDefault(t => t.gameObject.activeInHierarchy && t.name == game)) != null, Frames));
+            tile.ButtonClick();
+            Assert.True(EngineHost.RunUntil(() => Logged("GameInfo:" + game + ":Start"), Frames));
+            EngineHost.Step();
+            return UiManager.Instance.Panels.OfType<PanelGameInfo>().First();
+        }
+
+        // The player taps a game's tile in the games tab's online list (GameInfoPrefab.Click): the game's rooms show.
+        protected static RoomPanel OpenRooms(string game)
+        {
+            GameInfoPrefab tile = null;
+            Assert.True(EngineHost.RunUntil(() => (tile = UnityEngine.Object.FindObjectsByType<GameInfoPrefab>(FindObjectsSortMode.None)
+                .FirstOrDefault(t => t.gameObject.activeInHierarchy && t.name == game + " 32")) != null, Frames));
+            tile.GetComponent<Button>().onClick.Invoke();
+            Assert.True(Shows(PanelType.PanelRoom100));
+            EngineHost.Step();
+            return UiManager.Instance.Panels.OfType<RoomPanel>().First();
+        }
+
         protected const int Frames = 60 * 30;
     }
 }
