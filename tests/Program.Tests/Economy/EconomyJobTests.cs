@@ -118,12 +118,7 @@ namespace Program.Tests.Economy
             finally { EngineHost.FixedStep = 0; }
             // Timed play events: an offline match from the grid's tile, its info card and the room config loads the game's
             // scene, whose sender logs an event each interval (its inspector value, 60 s: shortened here, the sender restarted).
-            MainMenuGameIconButton tile = null;
-            Assert.True(EngineHost.RunUntil(() => tile = Object.FindObjectsByType<MainMenuGameIconButton>(FindObjectsSortMode.None)
-                .FirstOrDefault(t => t.gameObject.activeInHierarchy && t.name == "Backgammon"), Frames));
-            tile.ButtonClick();
-            Assert.True(EngineHost.RunUntil(() => Logged("GameInfo:Backgammon:Start"), Frames));
-            UiManager.Instance.Panels.OfType<PanelGameInfo>().First().offlineButton.onClick.Invoke();
+            OpenGameCard("Backgammon").offlineButton.onClick.Invoke();
             EngineHost.Step();
             UiManager.Instance.Panels.OfType<RoomConfigPanel>().First(p => p.gameObject.activeSelf).confirmButton.onClick.Invoke();
             GamePlayTimedAnalytics timed = null;
