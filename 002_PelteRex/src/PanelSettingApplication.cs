@@ -1,6 +1,8 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Newtonsoft.Json;
+using Network;
+using PelteRex.Domain.Attribution;
 
 /// <summary>
 /// Settings hub that shows the version and opens the sound, language and help panels.
@@ -55,7 +57,18 @@ public class PanelSettingApplication : PanelBase
         uiManager.ShowPanel(panelType, true, 1);
     }
 
+    /// <summary>
+    /// Ends the account's session on this device, then opens the sign-in panel: the socket closes with
+    /// its logout clear, attribution forgets the account, and the token and the saved user are cleared.
+    /// </summary>
     public void LogOutSystem()
     {
+        if (SocketService.IsInitialized)
+            SocketService.Instance.Disconnect();
+        if (SelvoroAttributionBootstrap.HasInstance)
+            FindFirstObjectByType<SelvoroAttributionBootstrap>().ClearUserId();
+        AuthSession.ApplyTokenPair(SelvoroManager.Instance, null);
+        SelvoroManager.Instance.fileManagerController.fileManager.SaveUserOnFile(null);
+        uiManager.ShowPanel(PanelType.PanelLogin11);
     }
 }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
 using GameServer;
+using ProgramStart;
 using Program.Tests.Start;
 using RTLTMPro;
 using UnityEngine;
@@ -22,29 +23,37 @@ namespace Program.Tests.Accounts
 
         JsonNode Stored(int userId, string field) { lock (server.State.Gate) return ServerState.Get(server.State.Users[userId], field)?.DeepClone(); }
 
-        // The sign-in screen (the scene's login panel), once it is on screen.
-        static void OpenLogin()
-        {
-            UiManager.Instance.ShowPanel(PanelType.PanelLogin11);
-            EngineHost.Step();
-        }
-
         static void Press(Button button)
         {
             button.onClick.Invoke();
             EngineHost.Step();
         }
 
-        // The way from the start screen to the code panel with a phone number or an e-mail address typed in.
-        static OtpPanel AskForCode(string field, string contact)
+        // The player's way from the main menu to the sign-in screen: the menu, its settings item, log out.
+        static void LogOut()
         {
-            OpenLogin();
+            MainMenuPanel menu = Panel<MainMenuPanel>();
+            Press(menu.menuButton);
+            Press(menu.menuItemSettingButton);
+            Assert.True(Shows(PanelType.Panel_Setting));
+            Press(Panel<PanelSettingApplication>().BtnLogOutAccount);
+            Assert.True(Shows(PanelType.PanelLogin11));
+        }
+
+        // Logged out, the sign-in screen's login button opens the code panel.
+        static OtpPanel ToCodePanel()
+        {
+            LogOut();
             Press(Part<Button>(Panel<PanelFirstPanel>(), "btnLogin"));
             Assert.True(Shows(PanelType.PanelGetOtpCode12));
-            OtpPanel otp = Panel<OtpPanel>();
+            return Panel<OtpPanel>();
+        }
+
+        // A phone number or an e-mail address typed into the code panel, and the code asked for.
+        static void AskForCode(OtpPanel otp, string field, string contact)
+        {
             Part<InputField>(otp, field).text = contact;
             otp.btnVerify.onClick.Invoke();
-            return otp;
         }
 
         [Theory]
@@ -55,7 +64,9 @@ namespace Program.Tests.Accounts
             Boot(Serve());
             PlayToMainMenu();
             int guest = Me.Id;
-            AskForCode(field, contact);
+            OtpPanel otp = ToCodePanel();
+            Assert.Null(SelvoroManager.Instance.userData.token);
+            AskForCode(otp, field, contact);
             Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelVerifyOtp14), Frames));
             EngineHost.Step();
             VerifyOtpCode verify = Panel<VerifyOtpCode>();
@@ -74,6 +85,13 @@ namespace Program.Tests.Accounts
             Assert.Equal(contact, kind == "phone" ? Me.PhoneNumber : Me.Email);
             Assert.Equal("otpplayer1", Me.Username);
             Assert.Equal("otpplayer1", Stored(Me.Id, "Username")?.ToString());
+            // A fresh boot on this device signs in with the new account.
+            int id = Me.Id;
+            GameStart.Unload();
+            Boot(server);
+            PlayToMainMenu();
+            Assert.Equal(id, Me.Id);
+            Assert.Equal("otpplayer1", Me.Username);
         }
 
         [Fact]
@@ -82,14 +100,15 @@ namespace Program.Tests.Accounts
             Boot(Serve());
             PlayToMainMenu();
             int guest = SelvoroManager.Instance.userData.token.UserId;
+            OtpPanel otp = ToCodePanel();
             foreach (string typed in new[] { "", "0912", "player@" })
             {
-                AskForCode(typed.Contains('@') ? "InputEmail" : "InputPhone", typed);
+                AskForCode(otp, typed.Contains('@') ? "InputEmail" : "InputPhone", typed);
                 EngineHost.RunUntil(() => false, 30);
                 Assert.True(Shows(PanelType.PanelGetOtpCode12), typed);
             }
             Assert.True(Logged("خطایی بوجودآمده است."));
-            AskForCode("InputPhone", "9121234567");
+            AskForCode(otp, "InputPhone", "9121234567");
             Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelVerifyOtp14), Frames));
             EngineHost.Step();
             VerifyOtpCode verify = Panel<VerifyOtpCode>();
@@ -100,7 +119,7 @@ namespace Program.Tests.Accounts
                 Press(Part<Button>(verify, "btnVerifyOtp"));
                 EngineHost.RunUntil(() => false, 30);
                 Assert.True(Shows(PanelType.PanelVerifyOtp14), wrong);
-                Assert.Equal(guest, SelvoroManager.Instance.userData.token.UserId);
+                Assert.Null(SelvoroManager.Instance.userData.token);
             }
             Part<InputField>(verify, "inputOtp").text = code.ToString();
             Press(Part<Button>(verify, "btnVerifyOtp"));
@@ -126,7 +145,7 @@ namespace Program.Tests.Accounts
             Assert.Equal("avatars/2.png", Stored(id, "Avatar")?.ToString());
             Assert.Equal("2", Stored(id, "Gender")?.ToString());
 
-            OpenLogin();
+            LogOut();
             Press(Part<Button>(Panel<PanelFirstPanel>(), "btnStartGuest"));
             Assert.True(Shows(PanelType.PanelGuest15));
             Panel<PanelGuest>().guestLoginButton.onClick.Invoke();
@@ -151,7 +170,7 @@ namespace Program.Tests.Accounts
             Boot(server);
             PlayToMainMenu();
             string mine = Me.Username;
-            OpenLogin();
+            LogOut();
             Press(Part<Button>(Panel<PanelFirstPanel>(), "btnStartGuest"));
             Panel<PanelGuest>().guestLoginButton.onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelUserProfilePicChoice203), Frames));
