@@ -40,6 +40,13 @@ namespace Program.Tests.Accounts
             Assert.True(Shows(PanelType.PanelLogin11));
         }
 
+        // The player's way from the main menu to the own profile: the menu, then its profile item.
+        static void OpenProfile()
+        {
+            Press(Panel<MainMenuPanel>().menuButton);
+            Press(Panel<MainMenuPanel>().menuItemProfileButton);
+        }
+
         // Logged out, the sign-in screen's login button opens the code panel.
         static OtpPanel ToCodePanel()
         {
@@ -215,7 +222,7 @@ namespace Program.Tests.Accounts
             referral.cancelButton.onClick.Invoke();
             Assert.True(EngineHost.RunUntil(AtMainMenu, Frames));
 
-            Press(Panel<MainMenuPanel>().menuItemProfileButton);
+            OpenProfile();
             Press(Panel<UserProfilePanel>().userEditProfileButton);
             Press(Panel<UserProfileEditPanel>().editProfilePhoneNumberButton);
             PanelBase bind = UiManager.Instance.ActivePanel;
@@ -250,7 +257,7 @@ namespace Program.Tests.Accounts
             Assert.True(EngineHost.RunUntil(AtMainMenu, Frames));
             lock (server.State.Gate) Assert.Equal(referrer["Id"].GetValue<int>(), server.State.Invites[Me.Id]["referrerId"].GetValue<int>());
 
-            Press(Panel<MainMenuPanel>().menuItemProfileButton);
+            OpenProfile();
             Assert.True(Shows(PanelType.PanelUserProfile200));
             Press(Panel<UserProfilePanel>().userEditProfileButton);
             Assert.True(Shows(PanelType.PanelUserProfileEdit201));
@@ -306,7 +313,7 @@ namespace Program.Tests.Accounts
             int otherId = other["Id"].GetValue<int>();
             Boot(server);
             PlayToMainMenu();
-            Press(Panel<MainMenuPanel>().menuItemProfileButton);
+            OpenProfile();
             Assert.True(Shows(PanelType.PanelUserProfile200));
             UserProfilePanel profile = Panel<UserProfilePanel>();
             Assert.Equal(Me.Username, profile.usernameText.text);
