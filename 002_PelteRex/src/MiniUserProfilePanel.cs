@@ -524,6 +524,10 @@ public class MiniUserProfilePanel : PanelBase
 
     void FullProfileButtonClick()
     {
+        HidePanel();
+        SelvoroManager.Instance.uiManager.user = user;
+        SelvoroManager.Instance.uiManager.typeShowProfile = TypeShowProfile.ViewProfile_Friend;
+        SelvoroManager.Instance.uiManager.ShowPanel(PanelType.PanelViewProfile);
     }
 
     void UserEditProfileButtonClick()
