@@ -53,6 +53,45 @@ namespace Program.Tests.BoardGames
             return room;
         }
 
+        // Online as a player: the game card's Online button starts a quick match, which the server fills with bots; the
+        // game's scene then loads with the room the client holds.
+        Room QuickMatch(string game)
+        {
+            Panel<PanelQuickMatch>().WaitTimeToFillFullBot = 1f;
+            Assert.True(EngineHost.RunUntil(() => NetworkConnectionCheck.Instance.IsOnline, Frames));
+            OpenGameCard(game).onlineButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetSceneByName(game).isLoaded, Frames * 2));
+            return SelvoroManager.Instance.gamesManager.ActiveRoom;
+        }
+
+        // Online as a viewer: a game another user runs on the server with bots in the other chairs, from the games tab's
+        // running games, the room's item and Enter; the game's scene then loads with the room the client holds.
+        Room WatchRunning(string game, int seats = 2)
+        {
+            Game online = SelvoroManager.Instance.userData.ServerGames.First(g => g.Name == game && g.GameMode == 32);
+            int other = (int)server.State.NewUser("device-other")["Id"];
+            var running = new GameServer.Room { Id = (int)server.State.NextId(), GameId = online.Id, OwnerId = other, Started = true, StartedAt = DateTime.UtcNow,
+                Info = new System.Text.Json.Nodes.JsonObject { ["MaxPlayerNumber"] = 1 << seats, ["GameRound"] = 1, ["IsPrivate"] = false, ["StarterUserId"] = other, ["StarterChairNum"] = 0 } };
+            foreach (int u in new[] { other, 901, 902, 903 }.Take(seats))
+            {
+                running.Members.Add(u); running.Chairs[u] = running.Members.Count - 1; running.Seated.Add(u); running.Ready.Add(u); running.Entered[u] = DateTime.UtcNow;
+            }
+            lock (server.State.Gate) server.State.Rooms[running.Id] = running;
+            OpenRooms(game).runningGameButton.onClick.Invoke();
+            RoomItem item = null;
+            Assert.True(EngineHost.RunUntil(() => (item = UnityEngine.Object.FindObjectsByType<RoomItem>(FindObjectsSortMode.None)
+                .FirstOrDefault(i => i.gameObject.activeInHierarchy && i.name == "Room: " + running.Id)) != null, Frames));
+            EngineHost.Step();
+            item.roomItemButton.onClick.Invoke();
+            EngineHost.Step();
+            Panel<PanelEnterRunningGame>().runningGameEnterConfirmButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetSceneByName(game).isLoaded, Frames));
+            return SelvoroManager.Instance.gamesManager.ActiveRoom;
+        }
+
+        // The player's chair in the room the client holds.
+        static byte Chair(Room room) => room.Presents.First(p => p.UserId == SelvoroManager.Instance.userData.user.Id).ChairNumber.Value;
+
         // The game server's side of a match: a message to the player, sent from off the loop's thread.
         void ServerSends(int todo, int state, params object[] data)
         {
@@ -70,22 +109,26 @@ namespace Program.Tests.BoardGames
         {
             Boot(Serve());
             PlayToMainMenu();
-            OpenOnline("Dooz");
+            Room room = QuickMatch("Dooz");
+            byte me = Chair(room), other = (byte)(1 - me);
             Assert.True(EngineHost.RunUntil(() => ClientSent(1140), Frames));
             TikTokToeManager m = TikTokToeManager.head;
-            ServerSends(1101, 1210, new TicTacToeAction { RoomId = 77, FinishMatch = 2, Turn = 0 }, Turn(0));
+            ServerSends(1101, 1210, new TicTacToeAction { RoomId = room.Id, FinishMatch = 2, Turn = me }, Turn(me));
             Assert.True(EngineHost.RunUntil(() => !m.TurnPanel.gameObject.activeSelf, Frames));
             m.cells[4].OnClick();
             Assert.True(EngineHost.RunUntil(() => ClientSent(1104), Frames));
-            // The server confirms the player's move (O at 4) and then the other player's (X at 0).
-            ServerSends(1105, 1210, new TicTacToeAction { RoomId = 77, CellIndex = 4, Turn = 1, Cells = new List<byte> { 2, 2, 2, 2, 0, 2, 2, 2, 2 },
-                Player1Cells = new List<byte> { 4 }, Player2Cells = new List<byte>() }, Turn(1));
-            ServerSends(1105, 1210, new TicTacToeAction { RoomId = 77, CellIndex = 0, Turn = 0, Cells = new List<byte> { 1, 2, 2, 2, 0, 2, 2, 2, 2 },
-                Player1Cells = new List<byte> { 4 }, Player2Cells = new List<byte> { 0 } }, Turn(0));
-            Assert.True(EngineHost.RunUntil(() => m.cellsvalue[0] == 1 && m.Turn == TikTokToeLogic.mode.O, Frames));
-            Assert.Equal(new byte[] { 1, 2, 2, 2, 0, 2, 2, 2, 2 }, m.cellsvalue);
-            ServerSends(1106, 1210, new TicTacToeAction { RoomId = 77, CellIndex = 8, FinishGame = 0, Player1Score = 1, WinArrow = 6 }, Turn(0),
-                new List<GameResult> { new GameResult { RoomId = 77, UserId = SelvoroManager.Instance.userData.user.Id, StandingPriority = 1 } });
+            // The server confirms the player's move (its mark at 4) and then the other player's (at 0); each chair's cells.
+            List<byte> Board(params (int cell, byte mark)[] marks) => Enumerable.Range(0, 9).Select(c => marks.Where(k => k.cell == c).Select(k => k.mark).DefaultIfEmpty((byte)2).First()).ToList();
+            List<byte> Of(byte chair, params (int cell, byte mark)[] marks) => marks.Where(k => k.mark == chair).Select(k => (byte)k.cell).ToList();
+            var mine = (4, me); var theirs = (0, other);
+            ServerSends(1105, 1210, new TicTacToeAction { RoomId = room.Id, CellIndex = 4, Turn = other, Cells = Board(mine),
+                Player1Cells = Of(0, mine), Player2Cells = Of(1, mine) }, Turn(other));
+            ServerSends(1105, 1210, new TicTacToeAction { RoomId = room.Id, CellIndex = 0, Turn = me, Cells = Board(mine, theirs),
+                Player1Cells = Of(0, mine, theirs), Player2Cells = Of(1, mine, theirs) }, Turn(me));
+            Assert.True(EngineHost.RunUntil(() => m.cellsvalue[0] == other && m.Turn == m.Myplayer.playermode, Frames));
+            Assert.Equal(Board(mine, theirs), m.cellsvalue);
+            ServerSends(1106, 1210, new TicTacToeAction { RoomId = room.Id, CellIndex = 8, FinishGame = me, Player1Score = 1, WinArrow = 6 }, Turn(me),
+                new List<GameResult> { new GameResult { RoomId = room.Id, UserId = SelvoroManager.Instance.userData.user.Id, StandingPriority = 1 } });
             Assert.True(EngineHost.RunUntil(() => m.VectoryPanel.activeSelf, Frames));
             Assert.Equal("شما بردید", m.vectory.StateText.text);
             // The first scene's result popup takes the player's result.
@@ -97,11 +140,11 @@ namespace Program.Tests.BoardGames
         {
             Boot(Serve());
             PlayToMainMenu();
-            OpenOnline("Dooz", ready: false);
+            Room room = WatchRunning("Dooz");
             Assert.True(EngineHost.RunUntil(() => ClientSent(1121), Frames));
             TikTokToeManager m = TikTokToeManager.head;
             Assert.True(m.ClientViewer && m.PanelBlocker.activeSelf);
-            ServerSends(1121, 1210, new TicTacToeAction { RoomId = 77, Turn = 1, Player1Score = 1, Player1Cells = new List<byte> { 4, 2 },
+            ServerSends(1121, 1210, new TicTacToeAction { RoomId = room.Id, Turn = 1, Player1Score = 1, Player1Cells = new List<byte> { 4, 2 },
                 Player2Cells = new List<byte> { 0 } }, Turn(1));
             Assert.True(EngineHost.RunUntil(() => m.cellsvalue[0] == 1, Frames));
             Assert.Equal(new byte[] { 1, 2, 0, 2, 0, 2, 2, 2, 2 }, m.cellsvalue);
@@ -170,9 +213,9 @@ namespace Program.Tests.BoardGames
             Assert.All(m.players[m.logic.Winner_Chairnumber].Nuts, n => Assert.True(n.Win));
         }
 
-        // The eight nuts of two seats as the server reports them: at their start, but those named on the path
+        // The nuts of the seats as the server reports them (four a seat): at their start, but those named on the path
         // (nut -> path position) and those allowed to move.
-        static List<MenschLogicNut_DataForSend> Nuts(Dictionary<int, int> onPath, params int[] canMove) => Enumerable.Range(0, 8).Select(k =>
+        static List<MenschLogicNut_DataForSend> Nuts(int seats, Dictionary<int, int> onPath, params int[] canMove) => Enumerable.Range(0, 4 * seats).Select(k =>
             new MenschLogicNut_DataForSend { Nutindex = k % 4, Defult_Cell_Index = 10 * (k / 4) - 1, inBoard = onPath.ContainsKey(k), CanMove = canMove.Contains(k),
                 My_Cell_Index = onPath.TryGetValue(k, out int at) ? (10 * (k / 4) + at) % 40 : 10 * (k / 4) - 1, My_Cell_PlayerList_Index = onPath.GetValueOrDefault(k, -1) }).ToList();
 
@@ -181,24 +224,28 @@ namespace Program.Tests.BoardGames
         {
             Boot(Serve());
             PlayToMainMenu();
-            OpenOnline("Mensch");
+            Room room = QuickMatch("Mensch");
+            int seats = room.Presents.Count(p => p.IsReady == true), me = Chair(room), other = (me + 1) % seats;
             Assert.True(EngineHost.RunUntil(() => ClientSent(1740), Frames));
             MenschManager m = MenschManager.head;
             var none = new Dictionary<int, int>();
-            ServerSends(1701, 1810, new MenschAction { RoomId = 77, Turn = 0, Dice = 0, NutIndex = -1, Nuts_Data = Nuts(none) }, Turn(0));
-            Assert.True(EngineHost.RunUntil(() => m.network.Turn == 0 && m.Dice.image.sprite == m.Dice.Sprites[0], Frames));
+            ServerSends(1701, 1810, new MenschAction { RoomId = room.Id, Turn = me, Dice = 0, NutIndex = -1, Nuts_Data = Nuts(seats, none) }, Turn((byte)me));
+            Assert.True(EngineHost.RunUntil(() => m.network.Turn == me && m.Dice.image.sprite == m.Dice.Sprites[0], Frames));
             m.Dice.ClickeDice();
             Assert.True(EngineHost.RunUntil(() => ClientSent(1702), Frames));
-            ServerSends(1703, 1810, new MenschAction { RoomId = 77, Turn = 0, Dice = 6, NutIndex = -1, Nuts_Data = Nuts(none, 0, 1, 2, 3) }, Turn(0));
-            Assert.True(EngineHost.RunUntil(() => m.Nuts[0].CanMove && m.Dice.DiceEnded, Frames));
-            m.Nuts[0].OnClick();
+            ServerSends(1703, 1810, new MenschAction { RoomId = room.Id, Turn = me, Dice = 6, NutIndex = -1,
+                Nuts_Data = Nuts(seats, none, Enumerable.Range(4 * me, 4).ToArray()) }, Turn((byte)me));
+            Assert.True(EngineHost.RunUntil(() => m.Nuts[4 * me].CanMove && m.Dice.DiceEnded, Frames));
+            m.Nuts[4 * me].OnClick();
             Assert.True(EngineHost.RunUntil(() => ClientSent(1704), Frames));
-            // The server confirms the player's nut entering the board, then the other seat's.
-            ServerSends(1706, 1810, new MenschAction { RoomId = 77, Turn = 1, Dice = 6, NutIndex = 0, Nuts_Data = Nuts(new Dictionary<int, int> { [0] = 0 }) }, Turn(1));
-            Assert.True(EngineHost.RunUntil(() => m.Nuts[0].My_Cell == m.players[0].Nuts_Path[0], Frames));
-            ServerSends(1706, 1810, new MenschAction { RoomId = 77, Turn = 1, Dice = 6, NutIndex = 4, Nuts_Data = Nuts(new Dictionary<int, int> { [0] = 0, [4] = 0 }) }, Turn(1));
-            Assert.True(EngineHost.RunUntil(() => m.Nuts[4].My_Cell == m.players[1].Nuts_Path[0], Frames));
-            Assert.Equal(m.players[0].Nuts_Path[0], m.Nuts[0].My_Cell);
+            // The server confirms the player's nut entering the board, then the next seat's.
+            ServerSends(1706, 1810, new MenschAction { RoomId = room.Id, Turn = other, Dice = 6, NutIndex = 4 * me,
+                Nuts_Data = Nuts(seats, new Dictionary<int, int> { [4 * me] = 0 }) }, Turn((byte)other));
+            Assert.True(EngineHost.RunUntil(() => m.Nuts[4 * me].My_Cell == m.players[me].Nuts_Path[0], Frames));
+            ServerSends(1706, 1810, new MenschAction { RoomId = room.Id, Turn = other, Dice = 6, NutIndex = 4 * other,
+                Nuts_Data = Nuts(seats, new Dictionary<int, int> { [4 * me] = 0, [4 * other] = 0 }) }, Turn((byte)other));
+            Assert.True(EngineHost.RunUntil(() => m.Nuts[4 * other].My_Cell == m.players[other].Nuts_Path[0], Frames));
+            Assert.Equal(m.players[me].Nuts_Path[0], m.Nuts[4 * me].My_Cell);
         }
 
         [Fact]
@@ -231,19 +278,22 @@ namespace Program.Tests.BoardGames
         {
             Boot(Serve());
             PlayToMainMenu();
-            OpenOnline("SnakesAndLadders");
+            Room room = QuickMatch("SnakesAndLadders");
+            int seats = room.Presents.Count(p => p.IsReady == true), me = Chair(room), other = (me + 1) % seats;
             Assert.True(EngineHost.RunUntil(() => ClientSent(1540), Frames));
             SnakeAndLaddersManager m = SnakeAndLaddersManager.Head;
-            ServerSends(1501, 1610, new SnakeAndLaddersAction { RoomId = 77, Turn = 1 }, Turn(1));
-            Assert.True(EngineHost.RunUntil(() => m.turn == 1 && m.Dice.Blocker.activeSelf, Frames));
-            // The other player rolls 4: from the start to cell 3, whose ladder leads to 13.
-            ServerSends(1503, 1610, new SnakeAndLaddersAction { RoomId = 77, Turn = 1, TargetCellsIndex = new List<int> { 4, 3 },
-                Players_Cell_Index = new List<int> { -1, 13 } }, Turn(1));
-            Assert.True(EngineHost.RunUntil(() => m.players[1].MyCell.Cellindex == 13 && !m.NutMoving && m.players[1].Movelist.Count == 0, Frames));
+            ServerSends(1501, 1610, new SnakeAndLaddersAction { RoomId = room.Id, Turn = other }, Turn((byte)other));
+            Assert.True(EngineHost.RunUntil(() => m.turn == other && m.Dice.Blocker.activeSelf, Frames));
+            // The next seat rolls 4: from the start to cell 3, whose ladder leads to 13.
+            var cells = Enumerable.Repeat(-1, seats).ToList();
+            cells[other] = 13;
+            ServerSends(1503, 1610, new SnakeAndLaddersAction { RoomId = room.Id, Turn = other, TargetCellsIndex = new List<int> { 4, 3 },
+                Players_Cell_Index = cells }, Turn((byte)other));
+            Assert.True(EngineHost.RunUntil(() => m.players[other].MyCell.Cellindex == 13 && !m.NutMoving && m.players[other].Movelist.Count == 0, Frames));
             EngineHost.RunUntil(() => false, 200);
-            Assert.Equal(13, m.players[1].MyCell.Cellindex);
-            Assert.Equal(m.cells[13].MyTrans.localPosition, m.players[1].trans.localPosition);
-            Assert.Equal(0, m.players[0].MyCell.Cellindex);
+            Assert.Equal(13, m.players[other].MyCell.Cellindex);
+            Assert.Equal(m.cells[13].MyTrans.localPosition, m.players[other].trans.localPosition);
+            Assert.Equal(0, m.players[me].MyCell.Cellindex);
         }
 
         [Fact]
