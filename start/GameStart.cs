@@ -86,6 +86,9 @@ namespace ProgramStart
             "ChestChoicePanel:{\"chestImage\":[null]}",
             "StickerSystem:{\"sticker\":[{\"Id\":1,\"Name\":\"Hello\",\"Priority\":1}]}",
             "CurrencyAnimationManager:{\"currencyItems\":[{\"currencyType\":0},{\"currencyType\":1},{\"currencyType\":2}]}",
+            // The per-game help pages, by the catalog's online game ids (stubs/GameServer/Seed.cs): three blank pages a game.
+            "TutorialPanel:{\"tutorialData\":[" + string.Join(",", new[] { 1, 3, 5, 7, 9, 11, 13, 15, 25, 33 }
+                .Select(id => "{\"gameId\":" + id + ",\"pageGameObject\":[null,null,null]}")) + "]}",
         };
 
         /// <summary>The engine's paths (the player's data under dataFolder), the Resources root and the settings assets.</summary>
@@ -379,13 +382,22 @@ namespace ProgramStart
             string json = SceneData.FirstOrDefault(e => e.StartsWith(c.GetType().Name + ":"));
             if (json == null) return c;
             JsonUtility.FromJsonOverwrite(json = json.Substring(c.GetType().Name.Length + 1), c);
-            // The engine's JsonUtility takes no asset references: a list of assets gets as many (blank) entries as given.
-            foreach (Newtonsoft.Json.Linq.JProperty p in Newtonsoft.Json.Linq.JObject.Parse(json).Properties())
-                if (c.GetType().GetField(p.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) is { FieldType: { IsArray: true } t } f
-                    && typeof(UObject).IsAssignableFrom(t.GetElementType()))
-                    f.SetValue(c, Array.CreateInstance(t.GetElementType(), ((Newtonsoft.Json.Linq.JArray)p.Value).Count));
+            Sized(c, Newtonsoft.Json.Linq.JObject.Parse(json));
             engine.GetType("UnityEngine.Placeholders").GetMethod("FillGiven", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { c });
             return c;
+        }
+
+        // The engine's JsonUtility takes no asset references: a list of assets gets as many (blank) entries as given, in the
+        // given lists' entries too.
+        static void Sized(object target, Newtonsoft.Json.Linq.JObject json)
+        {
+            foreach (Newtonsoft.Json.Linq.JProperty p in json.Properties())
+                if (target.GetType().GetField(p.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) is { FieldType: { IsArray: true } t } f
+                    && p.Value is Newtonsoft.Json.Linq.JArray items)
+                    if (typeof(UObject).IsAssignableFrom(t.GetElementType())) f.SetValue(target, Array.CreateInstance(t.GetElementType(), items.Count));
+                    else if (f.GetValue(target) is Array entries)
+                        for (int i = 0; i < entries.Length; i++)
+                            if (items[i] is Newtonsoft.Json.Linq.JObject entry && entries.GetValue(i) != null) Sized(entries.GetValue(i), entry);
         }
 
         // What the main menu's scene objects hold without art: each tab toggle its three graphics (the icon is the

@@ -175,6 +175,40 @@ namespace Program.Tests.Ui
         }
 
         [Fact]
+        public void U5_help_on_a_games_info_card_shows_that_games_pages_and_pages_through_them()
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            var help = Panel<TutorialPanel>();
+            foreach (string game in new[] { "Backgammon", "Dooz" })
+            {
+                // The game's tile in the main menu's grid tapped: its info card, whose listeners are added a frame later.
+                MainMenuGameIconButton tile = null;
+                Assert.True(EngineHost.RunUntil(() => (tile = UnityEngine.Object.FindObjectsByType<MainMenuGameIconButton>(FindObjectsSortMode.None)
+                    .FirstOrDefault(t => t.gameObject.activeInHierarchy && t.name == game)) != null, Frames));
+                tile.ButtonClick();
+                Assert.True(EngineHost.RunUntil(() => Logged("GameInfo:" + game + ":Start"), Frames));
+                EngineHost.Step();
+                PanelGameInfo info = Panel<PanelGameInfo>();
+                info.helpButton.onClick.Invoke();
+                Assert.True(Shows(PanelType.PanelTutorial80) && info.gameObject.activeSelf);
+                int id = (int)server.State.Catalog["game"]["Games"].AsArray().First(g => (string)g["Name"] == game && (int)g["GameMode"] == 32)["Id"];
+                GameObject[] pages = help.tutorialData.Single(d => d.gameId == id).pageGameObject;
+                foreach ((Button button, int page) in new[] { (null, 0), (help.nextButton, 1), (help.lastButton, 2), (help.nextButton, 2),
+                             (help.prevButton, 1), (help.firstButton, 0), (help.prevButton, 0) })
+                {
+                    button?.onClick.Invoke();
+                    Assert.Equal(new[] { pages[page] }, help.tutorialData.SelectMany(d => d.pageGameObject).Where(p => p.activeSelf));
+                    Assert.Equal(page + 1 + "/3", help.tutorialPageCounter.text);
+                }
+                help.backButton.onClick.Invoke();
+                Assert.False(help.gameObject.activeSelf);
+                info.closeButton.onClick.Invoke();
+                Assert.False(info.gameObject.activeSelf);
+            }
+        }
+
+        [Fact]
         public void U6_logs_go_to_the_console_the_days_file_and_the_in_game_console()
         {
             Boot(Serve());
@@ -271,15 +305,17 @@ namespace Program.Tests.Ui
         {
             Boot(Serve());
             PlayToMainMenu();
+            MainMenuPanel menu = Menu();
             RateUsPopup rate = Panel<RateUsPopup>();
             LocalData local = SelvoroManager.Instance.userData.localData;
             foreach ((int later, int played, bool rated, bool asks) in new[] { (0, 6, false, false), (0, 7, false, true), (1, 13, false, false),
                          (1, 14, false, true), (2, 33, false, true), (-1, 100, false, false), (0, 100, true, false) })
             {
                 (local.rateUsLaterCounter, local.rateUsGamePlayedCounter, local.rateUs) = (later, played, rated);
-                rate.askFeelingPopup.SetActive(false);
-                rate.CheckShowRateUsPopup();
+                // The menu shown again (settings, then back) asks; a tap beside the prompt closes it.
+                OpenSettings(menu).BtnGoBack.onClick.Invoke();
                 Assert.True(asks == rate.askFeelingPopup.activeSelf, $"{later} {played} {rated}");
+                if (asks) rate.askFeelingBackgroundButton.onClick.Invoke();
             }
         }
 
