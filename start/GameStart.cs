@@ -73,6 +73,8 @@ namespace ProgramStart
             "LotteryListDisplay.dotPrefab:UnityEngine.UI.Image",
             "ChatScene.myMessagePrefab:UIKit.Samples.ChatCell", "ChatScene.otherMessagePrefab:UIKit.Samples.ChatCell",
             "Sticker_Manager.PlayersStickerMessage:StickerMessage*2",
+            "MainMenuPanel.supportPanel:GoftinoManager", "ReportBugPanel.reportBugCategoryButton:ReportBugCategoryButton",
+            "ReportBugPanel.reportBugCategoryDescriptionButton:ReportBugCategoryDescriptionButton", "UiManager.postCommentPanel:PostCommentPanel",
         };
 
         // The game's static fields that hold for one launch only (Class.field).
@@ -137,7 +139,7 @@ namespace ProgramStart
             Root("EventSystem", typeof(EventSystem));
             foreach (Type t in new[] { typeof(AnalyticsManager), typeof(AdiveryManager), typeof(SelvoroManager), typeof(SoundManager), typeof(PopupSoundManager),
                 typeof(PopupManager), typeof(SocketBootstrap), typeof(NetworkConnectionCheck), typeof(InboxRedDotManager), typeof(InboxBannerAutoShower), typeof(GoftinoNetwork),
-                typeof(TutorialManager), typeof(FriendController), typeof(SelvoroInGameConsole),
+                typeof(TutorialManager), typeof(FriendController), typeof(SelvoroInGameConsole), typeof(ReportBugPanel),
                 typeof(MediaStreamController), typeof(GameResultPopup) })
                 Root(t.Name, t);
             Root("CurrencyAnimationManager", typeof(RectTransform), typeof(CurrencyIconPool), typeof(CurrencyAnimationManager));
@@ -180,6 +182,13 @@ namespace ProgramStart
             ShapeFirstProfile(ui.Panels.OfType<UserProfileFirstUpdatePanel>().First());
             // The rate-us panel's two prompts stay hidden until it asks.
             foreach (RateUsPopup rate in ui.Panels.OfType<RateUsPopup>()) { rate.askFeelingPopup.SetActive(false); rate.moveToMarketPopup.SetActive(false); }
+            // The feedback form is a prefab: the rate-us prompt's "no" puts a copy on screen.
+            ui.postCommentPanel.transform.SetParent(prefabs.transform, false);
+            // The bug report (kept across the games' scenes) stays hidden until asked.
+            roots.Select(r => r.GetComponent<ReportBugPanel>()).First(m => m).ReportPanelBug.SetActive(false);
+            // The support tab's send button calls the support chat's send with no text of its own, as the scene's OnClick holds it.
+            GoftinoManager support = ui.Panels.OfType<MainMenuPanel>().First().supportPanel.GetComponent<GoftinoManager>();
+            support.send_btn.onClick.AddListener(() => support.SendMessageToGoftino());
             // The result popup's four views stay hidden until a result comes.
             GameResultPopup result = roots.Select(r => r.GetComponent<GameResultPopup>()).First(m => m);
             foreach (GameObject view in new[] { result.gameResultWinPopup, result.gameResultLosePopup, result.gameResultLotteryWinPopup, result.gameResultLotteryLosePopup }) view.SetActive(false);
@@ -407,6 +416,10 @@ namespace ProgramStart
         {
             menu.dailyRewardPanel.SetActive(false);
             menu.inboxPanel.SetActive(false);
+            // The support tab (whose chat starts as it shows) is hidden until its toggle shows it; the tabs' toggles are one group.
+            menu.supportPanel.SetActive(false);
+            var tabs = menu.gameObject.AddComponent<UnityEngine.UI.ToggleGroup>();
+            foreach (UnityEngine.UI.Toggle tab in new[] { menu.leaderBoardButton, menu.socialButton, menu.gameButton, menu.shopButton, menu.supportButton }) tab.group = tabs;
             foreach (FieldInfo f in typeof(MainMenuPanel).GetFields(BindingFlags.Instance | BindingFlags.Public))
                 if (f.GetValue(menu) is UnityEngine.UI.Toggle toggle)
                     while (toggle.transform.childCount < 3) Child(toggle.transform, "Graphic" + toggle.transform.childCount);

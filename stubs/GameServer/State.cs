@@ -44,6 +44,7 @@ namespace GameServer
         public readonly List<JsonObject> Transactions = new List<JsonObject>();
         public readonly List<JsonObject> Reports = new List<JsonObject>();
         public readonly List<JsonObject> Tickets2 = new List<JsonObject>();         // support tickets
+        public Dictionary<string, JsonObject> SupportChats => Rest.GoftinoChats;    // the support-chat service's chats (Goftino.cs)
         public readonly List<JsonObject> Events = new List<JsonObject>();           // analytics events
         public readonly Dictionary<int, Room> Rooms = new Dictionary<int, Room>();
         public JsonObject Release;

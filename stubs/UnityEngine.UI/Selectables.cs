@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.UI's controls: Selectable, ColorBlock, Button, Toggle, Slider, Scrollbar, Dropdown,
-// InputField and ScrollRect. They keep their values (Slider.value clamped to its range, Scrollbar.value to 0..1,
+// Stand-in for UnityEngine.UI's controls: Selectable, ColorBlock, Button, Toggle, ToggleGroup, Slider, Scrollbar,
+// Dropdown, InputField and ScrollRect. They keep their values (Slider.value clamped to its range, Scrollbar.value to 0..1,
 // Dropdown.value to its options) and raise their events as Unity does: setting value/isOn/text invokes
 // onValueChanged when the value changes, the *WithoutNotify setters don't. Button.onClick is invoked by its
 // caller (the host or a test); nothing else clicks.
@@ -60,7 +60,11 @@ namespace UnityEngine.UI
         bool on;
         ToggleEvent changed = new ToggleEvent();
 
+        ToggleGroup toggles;
+
         public ToggleEvent onValueChanged { get => changed; set => changed = value; }
+        // A toggle turned on in a group turns the group's other toggles off first, then raises its own event.
+        public ToggleGroup group { get => toggles; set { toggles = value; value?.Add(this); } }
         public bool isOn
         {
             get => on;
@@ -68,8 +72,21 @@ namespace UnityEngine.UI
             {
                 if (on == value) return;
                 on = value;
+                if (on && toggles != null) toggles.NotifyToggleOn(this);
                 changed.Invoke(on);
             }
+        }
+    }
+
+    public class ToggleGroup : UIBehaviour
+    {
+        readonly List<Toggle> members = new List<Toggle>();
+
+        internal void Add(Toggle toggle) { if (!members.Contains(toggle)) members.Add(toggle); }
+
+        public void NotifyToggleOn(Toggle toggle)
+        {
+            foreach (Toggle other in members.ToArray()) if (other != toggle) other.isOn = false;
         }
     }
 
