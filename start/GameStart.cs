@@ -182,6 +182,9 @@ namespace ProgramStart
             ShapeFirstProfile(ui.Panels.OfType<UserProfileFirstUpdatePanel>().First());
             // The rate-us panel's two prompts stay hidden until it asks.
             foreach (RateUsPopup rate in ui.Panels.OfType<RateUsPopup>()) { rate.askFeelingPopup.SetActive(false); rate.moveToMarketPopup.SetActive(false); }
+            // The settings hub opens the help panel (its ShowPanelHelp, which no code calls) from its one button without a listener,
+            // ask-question, as the scene's OnClick holds it.
+            foreach (PanelSettingApplication hub in ui.Panels.OfType<PanelSettingApplication>()) hub.BtnAskQuestion.onClick.AddListener(hub.ShowPanelHelp);
             // The feedback form is a prefab: the rate-us prompt's "no" puts a copy on screen.
             ui.postCommentPanel.transform.SetParent(prefabs.transform, false);
             // The bug report (kept across the games' scenes) stays hidden until asked.

@@ -112,7 +112,7 @@ namespace Program.Tests.Social
         }
 
         [Fact]
-        public void C8_the_contact_page_opens_its_links_and_its_support_button_the_support_tab()
+        public void C8_the_contact_page_opens_its_links_and_the_support_tab_and_the_settings_open_the_help_panel()
         {
             Boot(Serve());
             PlayToMainMenu();
@@ -131,6 +131,15 @@ namespace Program.Tests.Social
             Assert.StartsWith("mailto:support@site.example?subject=userid:" + Me + "%20", opened[2]);
             contact.supportButton.onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => AtMainMenu() && menu.supportPanel.activeInHierarchy, Frames));
+            // The settings hub's ask-question button: the help panel, and back to the hub.
+            menu.menuButton.onClick.Invoke();
+            menu.menuItemSettingButton.onClick.Invoke();
+            EngineHost.Step();
+            var hub = (PanelSettingApplication)UiManager.Instance.ActivePanel;
+            hub.BtnAskQuestion.onClick.Invoke();
+            Assert.True(Shows(PanelType.Help));
+            UiManager.Instance.ActivePanel.BtnGoBack.onClick.Invoke();
+            Assert.True(Shows(PanelType.Panel_Setting));
         }
     }
 }
