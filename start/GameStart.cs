@@ -73,6 +73,8 @@ namespace ProgramStart
             "LotteryListDisplay.dotPrefab:UnityEngine.UI.Image",
             "ChatScene.myMessagePrefab:UIKit.Samples.ChatCell", "ChatScene.otherMessagePrefab:UIKit.Samples.ChatCell",
             "Sticker_Manager.PlayersStickerMessage:StickerMessage*2",
+            "MainMenuPanel.supportPanel:GoftinoManager", "ReportBugPanel.reportBugCategoryButton:ReportBugCategoryButton",
+            "ReportBugPanel.reportBugCategoryDescriptionButton:ReportBugCategoryDescriptionButton", "UiManager.postCommentPanel:PostCommentPanel",
         };
 
         // The game's static fields that hold for one launch only (Class.field).
@@ -86,6 +88,9 @@ namespace ProgramStart
             "ChestChoicePanel:{\"chestImage\":[null]}",
             "StickerSystem:{\"sticker\":[{\"Id\":1,\"Name\":\"Hello\",\"Priority\":1}]}",
             "CurrencyAnimationManager:{\"currencyItems\":[{\"currencyType\":0},{\"currencyType\":1},{\"currencyType\":2}]}",
+            // The per-game help pages, by the catalog's online game ids (stubs/GameServer/Seed.cs): three blank pages a game.
+            "TutorialPanel:{\"tutorialData\":[" + string.Join(",", new[] { 1, 3, 5, 7, 9, 11, 13, 15, 25, 33 }
+                .Select(id => "{\"gameId\":" + id + ",\"pageGameObject\":[null,null,null]}")) + "]}",
         };
 
         /// <summary>The engine's paths (the player's data under dataFolder), the Resources root and the settings assets.</summary>
@@ -134,7 +139,7 @@ namespace ProgramStart
             Root("EventSystem", typeof(EventSystem));
             foreach (Type t in new[] { typeof(AnalyticsManager), typeof(AdiveryManager), typeof(SelvoroManager), typeof(SoundManager), typeof(PopupSoundManager),
                 typeof(PopupManager), typeof(SocketBootstrap), typeof(NetworkConnectionCheck), typeof(InboxRedDotManager), typeof(InboxBannerAutoShower), typeof(GoftinoNetwork),
-                typeof(TutorialManager), typeof(FriendController), typeof(SelvoroInGameConsole),
+                typeof(TutorialManager), typeof(FriendController), typeof(SelvoroInGameConsole), typeof(ReportBugPanel),
                 typeof(MediaStreamController), typeof(GameResultPopup) })
                 Root(t.Name, t);
             Root("CurrencyAnimationManager", typeof(RectTransform), typeof(CurrencyIconPool), typeof(CurrencyAnimationManager));
@@ -177,6 +182,16 @@ namespace ProgramStart
             ShapeFirstProfile(ui.Panels.OfType<UserProfileFirstUpdatePanel>().First());
             // The rate-us panel's two prompts stay hidden until it asks.
             foreach (RateUsPopup rate in ui.Panels.OfType<RateUsPopup>()) { rate.askFeelingPopup.SetActive(false); rate.moveToMarketPopup.SetActive(false); }
+            // The settings hub opens the help panel (its ShowPanelHelp, which no code calls) from its one button without a listener,
+            // ask-question, as the scene's OnClick holds it.
+            foreach (PanelSettingApplication hub in ui.Panels.OfType<PanelSettingApplication>()) hub.BtnAskQuestion.onClick.AddListener(hub.ShowPanelHelp);
+            // The feedback form is a prefab: the rate-us prompt's "no" puts a copy on screen.
+            ui.postCommentPanel.transform.SetParent(prefabs.transform, false);
+            // The bug report (kept across the games' scenes) stays hidden until asked.
+            roots.Select(r => r.GetComponent<ReportBugPanel>()).First(m => m).ReportPanelBug.SetActive(false);
+            // The support tab's send button calls the support chat's send with no text of its own, as the scene's OnClick holds it.
+            GoftinoManager support = ui.Panels.OfType<MainMenuPanel>().First().supportPanel.GetComponent<GoftinoManager>();
+            support.send_btn.onClick.AddListener(() => support.SendMessageToGoftino());
             // The result popup's four views stay hidden until a result comes.
             GameResultPopup result = roots.Select(r => r.GetComponent<GameResultPopup>()).First(m => m);
             foreach (GameObject view in new[] { result.gameResultWinPopup, result.gameResultLosePopup, result.gameResultLotteryWinPopup, result.gameResultLotteryLosePopup }) view.SetActive(false);
@@ -379,13 +394,22 @@ namespace ProgramStart
             string json = SceneData.FirstOrDefault(e => e.StartsWith(c.GetType().Name + ":"));
             if (json == null) return c;
             JsonUtility.FromJsonOverwrite(json = json.Substring(c.GetType().Name.Length + 1), c);
-            // The engine's JsonUtility takes no asset references: a list of assets gets as many (blank) entries as given.
-            foreach (Newtonsoft.Json.Linq.JProperty p in Newtonsoft.Json.Linq.JObject.Parse(json).Properties())
-                if (c.GetType().GetField(p.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) is { FieldType: { IsArray: true } t } f
-                    && typeof(UObject).IsAssignableFrom(t.GetElementType()))
-                    f.SetValue(c, Array.CreateInstance(t.GetElementType(), ((Newtonsoft.Json.Linq.JArray)p.Value).Count));
+            Sized(c, Newtonsoft.Json.Linq.JObject.Parse(json));
             engine.GetType("UnityEngine.Placeholders").GetMethod("FillGiven", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { c });
             return c;
+        }
+
+        // The engine's JsonUtility takes no asset references: a list of assets gets as many (blank) entries as given, in the
+        // given lists' entries too.
+        static void Sized(object target, Newtonsoft.Json.Linq.JObject json)
+        {
+            foreach (Newtonsoft.Json.Linq.JProperty p in json.Properties())
+                if (target.GetType().GetField(p.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) is { FieldType: { IsArray: true } t } f
+                    && p.Value is Newtonsoft.Json.Linq.JArray items)
+                    if (typeof(UObject).IsAssignableFrom(t.GetElementType())) f.SetValue(target, Array.CreateInstance(t.GetElementType(), items.Count));
+                    else if (f.GetValue(target) is Array entries)
+                        for (int i = 0; i < entries.Length; i++)
+                            if (items[i] is Newtonsoft.Json.Linq.JObject entry && entries.GetValue(i) != null) Sized(entries.GetValue(i), entry);
         }
 
         // What the main menu's scene objects hold without art: each tab toggle its three graphics (the icon is the
@@ -395,6 +419,10 @@ namespace ProgramStart
         {
             menu.dailyRewardPanel.SetActive(false);
             menu.inboxPanel.SetActive(false);
+            // The support tab (whose chat starts as it shows) is hidden until its toggle shows it; the tabs' toggles are one group.
+            menu.supportPanel.SetActive(false);
+            var tabs = menu.gameObject.AddComponent<UnityEngine.UI.ToggleGroup>();
+            foreach (UnityEngine.UI.Toggle tab in new[] { menu.leaderBoardButton, menu.socialButton, menu.gameButton, menu.shopButton, menu.supportButton }) tab.group = tabs;
             foreach (FieldInfo f in typeof(MainMenuPanel).GetFields(BindingFlags.Instance | BindingFlags.Public))
                 if (f.GetValue(menu) is UnityEngine.UI.Toggle toggle)
                     while (toggle.transform.childCount < 3) Child(toggle.transform, "Graphic" + toggle.transform.childCount);
