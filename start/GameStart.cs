@@ -41,13 +41,13 @@ namespace ProgramStart
         // "SceneName:Class,Class"; the classes' references are wired as the first scene's are.
         static readonly string[] SceneTable =
         {
-            "Dooz:TikTokToeManager,TikTokToeLoading",
+            "Dooz:TikTokToeManager,TikTokToeLoading,MenuInGamePanel,GamesChatManager,SelvoroPanelInGamesNetwork,StickerSystem,Sticker_Manager,GamesChatReport",
             "Backgammon:backgamon_manager,backgamon_dicemanager,backgamon_NutCreator,backgamon_loading,backgamon_network,backgamon_Douve,backgamon_TestDice,MenuInGamePanel,GamesChatManager,SelvoroPanelInGamesNetwork,StickerSystem,Sticker_Manager,GamesChatReport",
-            "Mensch:MenschManager,MenschLoading",
-            "Hokm:HokmeManager,HokmeNetwork,HokmeLoading,HokmeTable",
-            "SnakesAndLadders:SnakeAndLaddersManager,SnakeAndLaddersLoading",
-            "Mafia:MafiaUIGameManager,Mafia_Loading,MafiaUISoundManager,GamesTimer",
-            "Uno:uno_manager,uno_network,uno_loading,uno_table",
+            "Mensch:MenschManager,MenschLoading,MenuInGamePanel,GamesChatManager,SelvoroPanelInGamesNetwork,StickerSystem,Sticker_Manager,GamesChatReport",
+            "Hokm:HokmeManager,HokmeNetwork,HokmeLoading,HokmeTable,MenuInGamePanel,GamesChatManager,SelvoroPanelInGamesNetwork,StickerSystem,Sticker_Manager,GamesChatReport",
+            "SnakesAndLadders:SnakeAndLaddersManager,SnakeAndLaddersLoading,MenuInGamePanel,GamesChatManager,SelvoroPanelInGamesNetwork,StickerSystem,Sticker_Manager,GamesChatReport",
+            "Mafia:MafiaUIGameManager,Mafia_Loading,MafiaUISoundManager,GamesTimer,MenuInGamePanel,GamesChatManager,SelvoroPanelInGamesNetwork,StickerSystem,Sticker_Manager,GamesChatReport",
+            "Uno:uno_manager,uno_network,uno_loading,uno_table,MenuInGamePanel,GamesChatManager,SelvoroPanelInGamesNetwork,StickerSystem,Sticker_Manager,GamesChatReport",
             "Bedel:BeDelManager,BedelTable,BedelRotationPlayersCard",
             "Spades:SpadesManager,SpadesTable,SpadesStarterPlayer",
             "Shelem:ShelemUIManager,ShelemNetwork,ShelemUILoading,GamesTimer",

@@ -19,8 +19,11 @@ public class SceneManage {
 	/// Loading the social scene instead unloads the last loaded scene.
 	/// </summary>
 	public void loadScene (string SceneName, LoadSceneMode sceneMode) {
-		if (SceneName != SocialNetworkSceneName)
+		if (SceneName != SocialNetworkSceneName) {
 			MediaStreamController.PrepareForGameSceneLoad();
+			// The social UI is hidden while a game runs, as on the async path (this scene loads only the next frame).
+			UIRootObject.SetActive(false);
+		}
 
 		SceneManager.LoadScene(SceneName, sceneMode);
 		Scene s = SceneManager.GetSceneByName(SceneName);

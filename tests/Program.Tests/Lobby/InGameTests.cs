@@ -47,6 +47,8 @@ namespace Program.Tests.Lobby
             PlayToMainMenu();
             Play("Backgammon", online);
             int me = SelvoroManager.Instance.userData.user.Id;
+            // While the game runs, offline too, the lobby's UI (its canvas with the bottom bar) is hidden.
+            Assert.False(UiManager.Instance.gameObject.activeInHierarchy);
             // The game's network hands on the server's result; the result popup shows the player's prizes.
             SelvoroManager.Instance.userData.SetGameResult(new List<GameResult> { new GameResult { UserId = 901, GameState = GameResult.State.Lose },
                 new GameResult { UserId = me, GameState = GameResult.State.Win, prizeGameResults = new List<PrizeGameResult> { new PrizeGameResult { MainUnitId = 1, Amount = 120 } } } });
@@ -70,6 +72,37 @@ namespace Program.Tests.Lobby
             Assert.True(EngineHost.RunUntil(() => !SceneManager.GetSceneByName("Backgammon").IsValid() && UiManager.Instance.gameObject.activeSelf
                 && UiManager.Instance.Panels.First(p => p.typePanel == PanelType.PanelMainMenu20).gameObject.activeSelf, Frames));
             if (online) lock (server.State.Gate) Assert.DoesNotContain(server.State.Rooms.Values, r => r.Members.Contains(me));
+        }
+
+        // Each game's scene holds the in-game menu and the room chat its code reaches: Dooz's network and loading screen
+        // (its chat field, its chat, sticker and exit buttons), Hokm's network (the chat, sticker and exit todos it lists)
+        // and seats (their sticker bubbles), Snakes and Ladders' manager (the seats' bubbles found by type).
+        [Theory]
+        [InlineData("Dooz")]
+        [InlineData("Hokm")]
+        [InlineData("SnakesAndLadders")]
+        public void N7_N8_an_online_game_opens_its_menu_sends_a_chat_line_and_leaves(string game)
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            Play(game, true);
+            int me = SelvoroManager.Instance.userData.user.Id;
+            var menu = Find<MenuInGamePanel>();
+            menu.openMenuPanelButton.onClick.Invoke();
+            Assert.True(menu.menuInGamePanel.activeSelf);
+            menu.closeMenuPanelButton.onClick.Invoke();
+            var chat = Find<GamesChatManager>();
+            chat.inputfield.text = "salam";
+            chat.inputfield.onSubmit.Invoke("salam");
+            Assert.True(EngineHost.RunUntil(() => chat.chatscene.content.GetComponentsInChildren<UIKit.Samples.ChatCell>(true).Any(c => c.userId == me), Frames));
+            menu.openMenuPanelButton.onClick.Invoke();
+            menu.exitButton.onClick.Invoke();
+            Button leave = null;
+            Assert.True(EngineHost.RunUntil(() => leave = DialogButton("خروج"), Frames));
+            leave.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => !SceneManager.GetSceneByName(game).IsValid()
+                && UiManager.Instance.Panels.First(p => p.typePanel == PanelType.PanelMainMenu20).gameObject.activeInHierarchy, Frames));
+            lock (server.State.Gate) Assert.DoesNotContain(server.State.Rooms.Values, r => r.Members.Contains(me));
         }
 
         [Fact]
