@@ -71,12 +71,12 @@ namespace Program.Tests.Lobby
             leave.onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => !SceneManager.GetSceneByName("Backgammon").IsValid() && UiManager.Instance.gameObject.activeSelf
                 && UiManager.Instance.Panels.First(p => p.typePanel == PanelType.PanelMainMenu20).gameObject.activeSelf, Frames));
-            if (online) lock (server.State.Gate) Assert.DoesNotContain(server.State.Rooms.Values, r => r.Members.Contains(me));
+            if (online) Assert.True(EngineHost.RunUntil(() => { lock (server.State.Gate) return !server.State.Rooms.Values.Any(r => r.Members.Contains(me)); }, Frames));
         }
 
         // Each game's scene holds the in-game menu and the room chat its code reaches: Dooz's network and loading screen
         // (its chat field, its chat, sticker and exit buttons), Hokm's network (the chat, sticker and exit todos it lists)
-        // and seats (their sticker bubbles), Snakes and Ladders' manager (the seats' bubbles found by type).
+        // and seats (their sticker bubbles), Snakes and Ladders' network (its chat field) and manager (the bubbles it finds by type).
         [Theory]
         [InlineData("Dooz")]
         [InlineData("Hokm")]
@@ -102,7 +102,8 @@ namespace Program.Tests.Lobby
             leave.onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => !SceneManager.GetSceneByName(game).IsValid()
                 && UiManager.Instance.Panels.First(p => p.typePanel == PanelType.PanelMainMenu20).gameObject.activeInHierarchy, Frames));
-            lock (server.State.Gate) Assert.DoesNotContain(server.State.Rooms.Values, r => r.Members.Contains(me));
+            // The server has the player out of the room once the exit (173) reaches it.
+            Assert.True(EngineHost.RunUntil(() => { lock (server.State.Gate) return !server.State.Rooms.Values.Any(r => r.Members.Contains(me)); }, Frames));
         }
 
         [Fact]
