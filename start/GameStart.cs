@@ -48,9 +48,9 @@ namespace ProgramStart
             "SnakesAndLadders:SnakeAndLaddersManager,SnakeAndLaddersLoading,MenuInGamePanel,GamesChatManager,SelvoroPanelInGamesNetwork,StickerSystem,Sticker_Manager,GamesChatReport",
             "Mafia:MafiaUIGameManager,Mafia_Loading,MafiaUISoundManager,GamesTimer,MenuInGamePanel,GamesChatManager,SelvoroPanelInGamesNetwork,StickerSystem,Sticker_Manager,GamesChatReport",
             "Uno:uno_manager,uno_network,uno_loading,uno_table,MenuInGamePanel,GamesChatManager,SelvoroPanelInGamesNetwork,StickerSystem,Sticker_Manager,GamesChatReport",
-            "Bedel:BeDelManager,BedelTable,BedelRotationPlayersCard",
-            "Spades:SpadesManager,SpadesTable,SpadesStarterPlayer",
-            "Shelem:ShelemUIManager,ShelemNetwork,ShelemUILoading,GamesTimer",
+            "Bedel:BeDelManager,BedelTable,BedelRotationPlayersCard,MenuInGamePanel",
+            "Spades:SpadesManager,SpadesTable,SpadesStarterPlayer,MenuInGamePanel",
+            "Shelem:ShelemUIManager,ShelemNetwork,ShelemUILoading,GamesTimer,MenuInGamePanel",
         };
 
         // What a scene object holds beyond its own class: "Class.field:Class,Class" puts those components on the object in

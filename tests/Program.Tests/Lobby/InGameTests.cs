@@ -38,14 +38,16 @@ namespace Program.Tests.Lobby
             EngineHost.Step();
         }
 
+        // Spades: a game whose code has no way out of its own (no victory panel's exit), the in-game menu's is its only one.
         [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void N7_the_result_shows_its_rewards_and_the_menu_leaves_the_game(bool online)
+        [InlineData("Backgammon", true)]
+        [InlineData("Backgammon", false)]
+        [InlineData("Spades", false)]
+        public void N7_the_result_shows_its_rewards_and_the_menu_leaves_the_game(string game, bool online)
         {
             Boot(Serve());
             PlayToMainMenu();
-            Play("Backgammon", online);
+            Play(game, online);
             int me = SelvoroManager.Instance.userData.user.Id;
             // While the game runs, offline too, the lobby's UI (its canvas with the bottom bar) is hidden.
             Assert.False(UiManager.Instance.gameObject.activeInHierarchy);
@@ -69,7 +71,7 @@ namespace Program.Tests.Lobby
             Button leave = null;
             Assert.True(EngineHost.RunUntil(() => leave = DialogButton("خروج"), Frames));
             leave.onClick.Invoke();
-            Assert.True(EngineHost.RunUntil(() => !SceneManager.GetSceneByName("Backgammon").IsValid() && UiManager.Instance.gameObject.activeSelf
+            Assert.True(EngineHost.RunUntil(() => !SceneManager.GetSceneByName(game).IsValid() && UiManager.Instance.gameObject.activeSelf
                 && UiManager.Instance.Panels.First(p => p.typePanel == PanelType.PanelMainMenu20).gameObject.activeSelf, Frames));
             if (online) Assert.True(EngineHost.RunUntil(() => { lock (server.State.Gate) return !server.State.Rooms.Values.Any(r => r.Members.Contains(me)); }, Frames));
         }
