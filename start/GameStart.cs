@@ -41,16 +41,16 @@ namespace ProgramStart
         // "SceneName:Class,Class"; the classes' references are wired as the first scene's are.
         static readonly string[] SceneTable =
         {
-            "Dooz:TikTokToeManager,TikTokToeLoading",
+            "Dooz:TikTokToeManager,TikTokToeLoading,MenuInGamePanel,GamesChatManager,SelvoroPanelInGamesNetwork,StickerSystem,Sticker_Manager,GamesChatReport",
             "Backgammon:backgamon_manager,backgamon_dicemanager,backgamon_NutCreator,backgamon_loading,backgamon_network,backgamon_Douve,backgamon_TestDice,MenuInGamePanel,GamesChatManager,SelvoroPanelInGamesNetwork,StickerSystem,Sticker_Manager,GamesChatReport",
-            "Mensch:MenschManager,MenschLoading",
-            "Hokm:HokmeManager,HokmeNetwork,HokmeLoading,HokmeTable",
-            "SnakesAndLadders:SnakeAndLaddersManager,SnakeAndLaddersLoading",
-            "Mafia:MafiaUIGameManager,Mafia_Loading,MafiaUISoundManager,GamesTimer",
-            "Uno:uno_manager,uno_network,uno_loading,uno_table",
-            "Bedel:BeDelManager,BedelTable,BedelRotationPlayersCard",
-            "Spades:SpadesManager,SpadesTable,SpadesStarterPlayer",
-            "Shelem:ShelemUIManager,ShelemNetwork,ShelemUILoading,GamesTimer",
+            "Mensch:MenschManager,MenschLoading,MenuInGamePanel,GamesChatManager,SelvoroPanelInGamesNetwork,StickerSystem,Sticker_Manager,GamesChatReport",
+            "Hokm:HokmeManager,HokmeNetwork,HokmeLoading,HokmeTable,MenuInGamePanel,GamesChatManager,SelvoroPanelInGamesNetwork,StickerSystem,Sticker_Manager,GamesChatReport",
+            "SnakesAndLadders:SnakeAndLaddersManager,SnakeAndLaddersLoading,MenuInGamePanel,GamesChatManager,SelvoroPanelInGamesNetwork,StickerSystem,Sticker_Manager,GamesChatReport",
+            "Mafia:MafiaUIGameManager,Mafia_Loading,MafiaUISoundManager,GamesTimer,MenuInGamePanel,GamesChatManager,SelvoroPanelInGamesNetwork,StickerSystem,Sticker_Manager,GamesChatReport",
+            "Uno:uno_manager,uno_network,uno_loading,uno_table,MenuInGamePanel,GamesChatManager,SelvoroPanelInGamesNetwork,StickerSystem,Sticker_Manager,GamesChatReport",
+            "Bedel:BeDelManager,BedelTable,BedelRotationPlayersCard,MenuInGamePanel",
+            "Spades:SpadesManager,SpadesTable,SpadesStarterPlayer,MenuInGamePanel",
+            "Shelem:ShelemUIManager,ShelemNetwork,ShelemUILoading,GamesTimer,MenuInGamePanel",
         };
 
         // What a scene object holds beyond its own class: "Class.field:Class,Class" puts those components on the object in
