@@ -187,6 +187,7 @@ namespace ProgramStart
             foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Tutorials"), "*.csv"))
                 tutorials.tutorialFiles.Add(new TutorialConfig.TutorialFile { tutorialID = Path.GetFileNameWithoutExtension(file), csvFile = new TextAsset(File.ReadAllText(file)) });
             ShapeSendMessage(ui.Panels);
+            ShapePeople(ui.Panels.OfType<PanelPeopel>().First());
             // The binding panels' privacy text: a panel of its own that only closes.
             foreach (PanelBase bind in ui.Panels.Where(p => p is UserProfileUpdatePhoneNumberPanel || p is UserProfileUpdateEmailPanel))
                 Add((GameObject)bind.GetType().GetField("privacyPanel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(bind), typeof(UserProfilePrivacyPanel));
@@ -447,6 +448,15 @@ namespace ProgramStart
             foreach (PanelBase panel in panels)
                 if (panel.GetType().GetField("sendMessageButtons")?.GetValue(panel) is UnityEngine.UI.Button[] { Length: 0 })
                     panel.GetType().GetField("sendMessageButtons").SetValue(panel, new[] { Child(panel.transform, "sendMessageButton").AddComponent<UnityEngine.UI.Button>() });
+        }
+
+        // The people panel's side bar: its three tabs' buttons, each showing its list as the scene's OnClick holds it.
+        static void ShapePeople(PanelPeopel people)
+        {
+            var side = (GameObject)typeof(PanelPeopel).GetField("Side", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(people);
+            foreach ((string tab, UnityEngine.Events.UnityAction show) in new (string, UnityEngine.Events.UnityAction)[]
+                { ("BtnFriends", people.ShowPanelListFriends), ("BtnRequests", people.ShowPanelListRequestFriends), ("BtnFindFriends", people.ShowPanelFindFriends) })
+                Child(side.transform, tab).AddComponent<UnityEngine.UI.Button>().onClick.AddListener(show);
         }
 
         static GameObject Child(Transform parent, string name)

@@ -26,9 +26,11 @@ namespace Program.Tests.Social
             PlayToMainMenu();
             other.Call("POST", "/api/v2/friends/requests", new JsonObject { ["targetUserId"] = Me });
             blocker.Call("POST", "/api/v2/friends/blocks", new JsonObject { ["targetUserId"] = Me });
-            UiManager.Instance.ShowPanel(PanelType.People);
+            // The bottom bar's people button, then the side bar's friends tab.
+            GameObject.Find("Canvas/BottomPanel/BtnPeopel").GetComponent<Button>().onClick.Invoke();
+            Assert.True(Shows(PanelType.People));
             var people = (PanelPeopel)UiManager.Instance.ActivePanel;
-            people.ShowPanelListFriends();
+            ButtonOf(people, "BtnFriends").onClick.Invoke();
             EngineHost.Step();
             FriendPageManager friends = people.GetComponentsInChildren<FriendPageManager>().Single();
             var search = friends.GetComponentsInChildren<TMPro.TMP_InputField>(true).First(i => i.name == "searchInput");
@@ -46,7 +48,7 @@ namespace Program.Tests.Social
             Assert.True(EngineHost.RunUntil(() => Toasted("ارسال درخواست انجام نشد.") && add.interactable, Frames));
 
             // Accept the incoming request.
-            people.ShowPanelListRequestFriends();
+            ButtonOf(people, "BtnRequests").onClick.Invoke();
             var requests = people.GetComponentsInChildren<IncomingRequestsPageManager>().Single();
             Button accept = null;
             Assert.True(EngineHost.RunUntil(() => (accept = Shown(Row(requests, "user" + other.Id), "acceptButton")) != null, Frames));
@@ -54,7 +56,7 @@ namespace Program.Tests.Social
             Assert.True(EngineHost.RunUntil(() => other.Call("GET", "/api/v2/friends?size=20")["items"].AsArray().Count == 1, Frames));
 
             // Favourite the new friend; then, once the friend has gone, the favourite fails and is rolled back.
-            people.ShowPanelListFriends();
+            ButtonOf(people, "BtnFriends").onClick.Invoke();
             FriendListItemView row = null;
             // The search's rows give way to the friends list.
             Assert.True(EngineHost.RunUntil(() => friends.GetComponentsInChildren<FriendListItemView>().Length == 1 && (row = Row(friends, "user" + other.Id)) != null, Frames));
