@@ -524,7 +524,8 @@ namespace GameServer
                 long before = long.TryParse(r.Q("before"), out var b) && b > 0 ? b : long.MaxValue;
                 var older = list.Where(m => Long(m["Id"]) < before).ToList();
                 var page = older.Skip(Math.Max(0, older.Count - Size(r))).ToList();
-                return new JsonObject { ["Messages"] = Arr(page), ["NextBeforeId"] = page.Count > 0 ? Long(page[0]["Id"]) : null, ["HasMore"] = older.Count > page.Count };
+                // Newest first: the client's list holds the newest at index 0 (ChatPageController.LoadMessages).
+                return new JsonObject { ["Messages"] = Arr(Enumerable.Reverse(page)), ["NextBeforeId"] = page.Count > 0 ? Long(page[0]["Id"]) : null, ["HasMore"] = older.Count > page.Count };
             });
             Post(app, "/api/v2/conversations/{id}/messages", r => PostMessage(r, r.L("id"), null));
             Put(app, "/api/v2/conversations/{id}/messages/{mid}", r =>

@@ -43,7 +43,7 @@ namespace Program.Tests.Social
             chat.sendButton.onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => Bubbles(chat).SequenceEqual(new[] { "hi there", "hello" }), Frames));
             JsonArray history = peer.Call("GET", $"/api/v2/conversations/{id}/messages?before=0&size=150")["Messages"].AsArray();
-            Assert.Equal(new[] { "hello", "hi there" }, history.Select(m => m["Body"].ToString()));
+            Assert.Equal(new[] { "hi there", "hello" }, history.Select(m => m["Body"].ToString()));
             // Reports the peer's message.
             ButtonOf(chat.tableView.GetLoadedCell<ChatCell>(1), "bubbleButton").onClick.Invoke();
             Assert.False(chat.actionPanel.editButton.gameObject.activeSelf);
@@ -60,6 +60,43 @@ namespace Program.Tests.Social
             // The peer leaves: the chat turns read-only.
             peer.Call("DELETE", $"/api/v2/conversations/{id}");
             Assert.True(EngineHost.RunUntil(() => !chat.sendButton.interactable && !chat.inputField.interactable, Frames));
+        }
+
+        // Reply, copy and delete through a bubble's action panel; an own message older than 12 hours is not edited.
+        [Fact]
+        public void C1_the_player_replies_copies_deletes_and_edits_only_within_twelve_hours()
+        {
+            Boot(Serve());
+            var peer = new Peer(server, "peer");
+            PlayToMainMenu();
+            long id = peer.Call("POST", "/api/v2/conversations/instant", new JsonObject { ["userId"] = Me })["Id"].GetValue<long>();
+            Locked(s => { s.Messages[id].Add(new JsonObject { ["Id"] = s.NextId(), ["SenderId"] = Me, ["ConversationId"] = id, ["typeId"] = 1, ["Body"] = "old",
+                ["SentAt"] = System.DateTime.UtcNow.AddHours(-13).ToString("o"), ["IsDeleted"] = false }); return 0; });
+            long hello = peer.Call("POST", $"/api/v2/conversations/{id}/messages", new JsonObject { ["body"] = "hello", ["typeId"] = 1 })["Id"].GetValue<long>();
+            ChatPageController chat = Open(OpenChats(id), id);
+            ((RectTransform)chat.tableView.transform).sizeDelta = new Vector2(1080, 1920);
+            Assert.True(EngineHost.RunUntil(() => Bubbles(chat).SequenceEqual(new[] { "hello", "old" }), Frames));
+            ChatCell Cell(int i) => chat.tableView.GetLoadedCell<ChatCell>(i);
+
+            ButtonOf(Cell(1), "bubbleButton").onClick.Invoke();
+            chat.actionPanel.editButton.onClick.Invoke();
+            Assert.True(Toasted("امکان ویرایش پیام بعد از ۱۲ ساعت وجود ندارد.") && chat.inputField.text == "");
+
+            ButtonOf(Cell(0), "bubbleButton").onClick.Invoke();
+            chat.actionPanel.copyButton.onClick.Invoke();
+            Assert.Equal("hello", UniClipboard.GetText());
+            ButtonOf(Cell(0), "bubbleButton").onClick.Invoke();
+            chat.actionPanel.replyButton.onClick.Invoke();
+            Assert.True(chat.replyPreviewRoot.activeSelf);
+            chat.inputField.text = "yes";
+            chat.sendButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Bubbles(chat).SequenceEqual(new[] { "yes", "hello", "old" }), Frames));
+            Assert.Equal(hello, Locked(s => s.Messages[id].Last()["ReplyToMessageId"].GetValue<long>()));
+
+            ButtonOf(Cell(0), "bubbleButton").onClick.Invoke();
+            chat.actionPanel.deleteButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Bubbles(chat).SequenceEqual(new[] { "hello", "old" }), Frames));
+            Assert.True(Locked(s => s.Messages[id].Last()["IsDeleted"].GetValue<bool>()));
         }
 
         // A conversation gone from the server: the next send is answered 404/2020, which closes the chat and drops its row.
