@@ -73,6 +73,7 @@ namespace ProgramStart
             "LotteryListDisplay.dotPrefab:UnityEngine.UI.Image",
             "ChatScene.myMessagePrefab:UIKit.Samples.ChatCell", "ChatScene.otherMessagePrefab:UIKit.Samples.ChatCell",
             "Sticker_Manager.PlayersStickerMessage:StickerMessage*2",
+            "StickerController.packPrefab:StickerGridSlot,UnityEngine.UI.Image", "StickerController.stickerPrefab:StickerGridSlot,UnityEngine.UI.Image",
         };
 
         // The game's static fields that hold for one launch only (Class.field).
@@ -188,6 +189,7 @@ namespace ProgramStart
                 tutorials.tutorialFiles.Add(new TutorialConfig.TutorialFile { tutorialID = Path.GetFileNameWithoutExtension(file), csvFile = new TextAsset(File.ReadAllText(file)) });
             ShapeSendMessage(ui.Panels);
             ShapePeople(ui.Panels.OfType<PanelPeopel>().First());
+            ShapeStickers(ui.Panels.OfType<SocialUIManager>().First());
             // The binding panels' privacy text: a panel of its own that only closes.
             foreach (PanelBase bind in ui.Panels.Where(p => p is UserProfileUpdatePhoneNumberPanel || p is UserProfileUpdateEmailPanel))
                 Add((GameObject)bind.GetType().GetField("privacyPanel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(bind), typeof(UserProfilePrivacyPanel));
@@ -457,6 +459,16 @@ namespace ProgramStart
             foreach ((string tab, UnityEngine.Events.UnityAction show) in new (string, UnityEngine.Events.UnityAction)[]
                 { ("BtnFriends", people.ShowPanelListFriends), ("BtnRequests", people.ShowPanelListRequestFriends), ("BtnFindFriends", people.ShowPanelFindFriends) })
                 Child(side.transform, tab).AddComponent<UnityEngine.UI.Button>().onClick.AddListener(show);
+        }
+
+        // The chat's sticker button and the sticker sheet's close button: the picker's OpenPanel and ClosePanel, which nothing
+        // in the code calls, are the scene's OnClick ("Sheet shown by OpenPanel and hidden by ClosePanel").
+        static void ShapeStickers(SocialUIManager chats)
+        {
+            StickerController picker = chats.GetComponentInChildren<StickerController>(true);
+            var sheet = (GameObject)typeof(StickerController).GetField("stickerPanel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(picker);
+            Child(chats.chatPageController.panelMessage.transform, "stickerButton").AddComponent<UnityEngine.UI.Button>().onClick.AddListener(picker.OpenPanel);
+            Child(sheet.transform, "closeButton").AddComponent<UnityEngine.UI.Button>().onClick.AddListener(picker.ClosePanel);
         }
 
         static GameObject Child(Transform parent, string name)

@@ -12,23 +12,33 @@ namespace Program.Tests.Social
         static StickerGridSlot Slot(StickerController picker, int id) => picker.GetComponentsInChildren<StickerGridSlot>()
             .FirstOrDefault(s => s.Id == id && s.gameObject.activeInHierarchy);
 
+        const string Png = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg==";
+
         [Fact]
         public void C2_the_picker_loads_the_catalog_buys_a_pack_and_sends_a_sticker_to_the_chat()
         {
-            Boot(Serve());
+            // The asset server serves the packs' and stickers' images (a 1x1 PNG each).
+            string assets = Directory.CreateDirectory(Path.Combine(data, "assets", "stickers")).FullName;
+            foreach (string image in new[] { "pack1", "pack2", "11", "12", "21", "22" })
+                File.WriteAllBytes(Path.Combine(assets, image + ".png"), System.Convert.FromBase64String(Png));
+            Boot(server = System.Threading.Tasks.Task.Run(() => GameServer.StandInServer.StartAsync(0, 0, 0, Path.GetDirectoryName(assets))).Result);
             var peer = new Peer(server, "peer");
             PlayToMainMenu();
             long id = peer.Call("POST", "/api/v2/conversations/instant", new JsonObject { ["userId"] = Me })["Id"].GetValue<long>();
             ChatPageController chat = Open(OpenChats(id), id);
 
+            // The chat's sticker button opens the picker.
+            ButtonOf(chat, "stickerButton").onClick.Invoke();
             StickerController picker = Object.FindFirstObjectByType<StickerController>();
-            picker.OpenPanel();
             Assert.True(EngineHost.RunUntil(() => picker.HasLoaded, Frames));
             Assert.Equal(new[] { "Hello", "Party" }, picker.Packs.Select(p => p.name));
             Assert.Equal(new[] { "Love", "Happy" }, picker.Categories.Select(c => c.name));
+            // The disk caches: the catalog, and the packs' images as they are shown.
             Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "StickerCache", "catalog-normal.json")));
+            Assert.True(EngineHost.RunUntil(() => Directory.Exists(Path.Combine(Application.persistentDataPath, "StickerImages"))
+                && Directory.GetFiles(Path.Combine(Application.persistentDataPath, "StickerImages")).Length >= 2, Frames));
 
-            // Buys the priced pack: 50 coins go, and its stickers turn usable.
+            // Buys the priced pack: 50 coins go, and its stickers turn usable (no button calls the purchase: a direct call).
             long coins = Locked(s => s.Wallets[Me].First(w => w["IdMainUnit"].GetValue<int>() == 1)["Amount"].GetValue<long>());
             Assert.False(picker.FindPack(2).owned);
             _ = picker.PurchasePackAsync(2);
@@ -40,8 +50,10 @@ namespace Program.Tests.Social
             Assert.True(EngineHost.RunUntil(() => Slot(picker, 21) != null, Frames));
             Slot(picker, 21).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => Locked(s => s.Messages[id].Any(m => m["sticker"]?["stickerId"]?.GetValue<int>() == 21)), Frames));
-            _ = picker.LoadRecentsAsync();
-            Assert.True(EngineHost.RunUntil(() => picker.Recents.Select(c => c.id).SequenceEqual(new[] { 21 }), Frames));
+            // The sent sticker closed the picker; opened again, it shows its history tab, the sticker alone.
+            ButtonOf(chat, "stickerButton").onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Slot(picker, 22) == null && Slot(picker, 21) != null, Frames));
+            Assert.Equal(new[] { 21 }, picker.Recents.Select(c => c.id));
         }
     }
 }
