@@ -38,6 +38,12 @@ namespace Program.Tests.Social
             Assert.True(EngineHost.RunUntil(() => Directory.Exists(Path.Combine(Application.persistentDataPath, "StickerImages"))
                 && Directory.GetFiles(Path.Combine(Application.persistentDataPath, "StickerImages")).Length >= 2, Frames));
 
+            // A sticker of the pack not bought is locked: tapped, it is not sent.
+            Slot(picker, 2).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Slot(picker, 21) != null, Frames));
+            Slot(picker, 21).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.False(Logged("ChatPage send start"));
+
             // Buys the priced pack: 50 coins go, and its stickers turn usable (no button calls the purchase: a direct call).
             long coins = Locked(s => s.Wallets[Me].First(w => w["IdMainUnit"].GetValue<int>() == 1)["Amount"].GetValue<long>());
             Assert.False(picker.FindPack(2).owned);
