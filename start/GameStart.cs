@@ -62,7 +62,7 @@ namespace ProgramStart
             "RoomItem.SeatPlayerItemPrefab:SeatPlayerItem",
             "ChatPageController.myMessagePrefab:UIKit.Samples.ChatCell", "ChatPageController.otherMessagePrefab:UIKit.Samples.ChatCell",
             "ChatPageController.profileImage:ProfileImage", "ChatPageController.scrollToBottomButton:UnityEngine.UI.Button",
-            "ConversationUIItem.avatarImage:ProfileImage", "IncomingRequestsPageManager.requestRowPrefab:FriendListItemView",
+            "ConversationUIItem.avatarImage:ProfileImage", "FriendListItemView.avatarImage:ProfileImage", "IncomingRequestsPageManager.requestRowPrefab:FriendListItemView",
             "PanelPeopel.ChildPanels:FriendPageManager,IncomingRequestsPageManager,FriendPageManager",
             "MainMenuPanel.inboxPanel:InboxViewController", "InboxViewController.inboxItemPrefab:InboxItemUI",
             "DailyRewardPanel.dailyCalenderPanel:DailyCalendarPanelController", "DailyRewardPanel.miningCoinPanel:CoinMiningView",

@@ -68,5 +68,60 @@ namespace Program.Tests.Social
             Assert.True(EngineHost.RunUntil(() => Toasted("عملیات انجام نشد.") && Shown(row, "favoriteButton") != null, Frames));
             Assert.True(Starred(row));
         }
+
+        // Cancel a sent request, reject a received one; mute and report a friend from the mini profile its avatar opens.
+        [Fact]
+        public void C3_cancel_and_reject_requests_then_mute_and_report_a_friend()
+        {
+            Boot(Serve());
+            var target = new Peer(server, "target");
+            var asker = new Peer(server, "asker");
+            var friend = new Peer(server, "friend");
+            PlayToMainMenu();
+            asker.Call("POST", "/api/v2/friends/requests", new JsonObject { ["targetUserId"] = Me });
+            friend.Call("POST", "/api/v2/friends/requests", new JsonObject { ["targetUserId"] = Me });
+            Locked(s => s.FriendRequests.Last()["status"] = 1);
+            GameObject.Find("Canvas/BottomPanel/BtnPeopel").GetComponent<Button>().onClick.Invoke();
+            var people = (PanelPeopel)UiManager.Instance.ActivePanel;
+
+            ButtonOf(people, "BtnRequests").onClick.Invoke();
+            var requests = people.GetComponentsInChildren<IncomingRequestsPageManager>().Single();
+            Button button = null;
+            Assert.True(EngineHost.RunUntil(() => (button = Shown(Row(requests, "user" + asker.Id), "rejectButton")) != null, Frames));
+            button.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Locked(s => s.FriendRequests.Any(x => x["fromUserId"].GetValue<int>() == asker.Id && x["status"].GetValue<int>() == 2)), Frames));
+
+            ButtonOf(people, "BtnFriends").onClick.Invoke();
+            EngineHost.Step();
+            FriendPageManager friends = people.GetComponentsInChildren<FriendPageManager>().Single();
+            var search = friends.GetComponentsInChildren<TMPro.TMP_InputField>(true).First(i => i.name == "searchInput");
+            search.text = "user" + target.Id;
+            Assert.True(EngineHost.RunUntil(() => (button = Shown(Row(friends, "user" + target.Id), "addFriendButton")) != null, Frames));
+            button.onClick.Invoke();
+            // The sent request's row keeps its add button, spent; searched again, it offers the cancel.
+            Assert.True(EngineHost.RunUntil(() => Toasted("درخواست دوستی ارسال شد."), Frames));
+            search.text = "user";
+            Assert.True(EngineHost.RunUntil(() => (button = Shown(Row(friends, "user" + target.Id), "cancelFriendRequestButton")) != null, Frames));
+            button.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Toasted("درخواست دوستی لغو شد.") && Locked(s => !s.FriendRequests.Any(x => x["fromUserId"].GetValue<int>() == Me)), Frames));
+
+            search.text = "";
+            ButtonOf(people, "BtnFriends").onClick.Invoke();
+            FriendListItemView row = null;
+            Assert.True(EngineHost.RunUntil(() => (row = Row(friends, "user" + friend.Id)) != null, Frames));
+            row.GetComponentInChildren<ProfileImage>(true).profileImageButton.onClick.Invoke();
+            MiniUserProfilePanel mini = MiniUserProfilePanel.Instance;
+            // The profile shows the friendship once loaded: mute offered, unmute not.
+            Assert.True(EngineHost.RunUntil(() => mini.miniProfileCanvas.activeSelf && mini.areFriends.activeSelf
+                && mini.MuteUserButton.gameObject.activeSelf && !mini.UnMuteUserButton.gameObject.activeSelf, Frames));
+            mini.menuButton.onClick.Invoke();
+            mini.MuteUserButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => mini.UnMuteUserButton.gameObject.activeSelf && !mini.MuteUserButton.gameObject.activeSelf
+                && Locked(s => s.FriendFlags.TryGetValue(Me + ":" + friend.Id, out var f) && f["isMuted"]?.GetValue<bool>() == true), Frames));
+            mini.menuButton.onClick.Invoke();
+            mini.reportUserButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Toasted("گزارش شما ثبت شد.")
+                && Locked(s => s.Reports.Any(r => r["userId"].GetValue<int>() == Me && r["targetUserId"]?.GetValue<int>() == friend.Id)), Frames));
+        }
     }
 }
