@@ -62,7 +62,7 @@ namespace ProgramStart
             "RoomItem.SeatPlayerItemPrefab:SeatPlayerItem", "PanelGameChoice.gamePrefab:UnityEngine.UI.Button,GameInfoPrefab",
             "ChatPageController.myMessagePrefab:UIKit.Samples.ChatCell", "ChatPageController.otherMessagePrefab:UIKit.Samples.ChatCell",
             "ChatPageController.profileImage:ProfileImage", "ChatPageController.scrollToBottomButton:UnityEngine.UI.Button",
-            "ConversationUIItem.avatarImage:ProfileImage", "IncomingRequestsPageManager.requestRowPrefab:FriendListItemView",
+            "ConversationUIItem.avatarImage:ProfileImage", "FriendListItemView.avatarImage:ProfileImage", "IncomingRequestsPageManager.requestRowPrefab:FriendListItemView",
             "PanelPeopel.ChildPanels:FriendPageManager,IncomingRequestsPageManager,FriendPageManager",
             "MainMenuPanel.inboxPanel:InboxViewController", "InboxViewController.inboxItemPrefab:InboxItemUI",
             "DailyRewardPanel.dailyCalenderPanel:DailyCalendarPanelController", "DailyRewardPanel.miningCoinPanel:CoinMiningView",
@@ -75,6 +75,7 @@ namespace ProgramStart
             "Sticker_Manager.PlayersStickerMessage:StickerMessage*2",
             "MainMenuPanel.supportPanel:GoftinoManager", "ReportBugPanel.reportBugCategoryButton:ReportBugCategoryButton",
             "ReportBugPanel.reportBugCategoryDescriptionButton:ReportBugCategoryDescriptionButton", "UiManager.postCommentPanel:PostCommentPanel",
+            "StickerController.packPrefab:StickerGridSlot,UnityEngine.UI.Image", "StickerController.stickerPrefab:StickerGridSlot,UnityEngine.UI.Image",
         };
 
         // The game's static fields that hold for one launch only (Class.field).
@@ -202,6 +203,8 @@ namespace ProgramStart
             foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Tutorials"), "*.csv"))
                 tutorials.tutorialFiles.Add(new TutorialConfig.TutorialFile { tutorialID = Path.GetFileNameWithoutExtension(file), csvFile = new TextAsset(File.ReadAllText(file)) });
             ShapeSendMessage(ui.Panels);
+            ShapePeople(ui.Panels.OfType<PanelPeopel>().First());
+            ShapeStickers(ui.Panels.OfType<SocialUIManager>().First());
             // The binding panels' privacy text: a panel of its own that only closes.
             foreach (PanelBase bind in ui.Panels.Where(p => p is UserProfileUpdatePhoneNumberPanel || p is UserProfileUpdateEmailPanel))
                 Add((GameObject)bind.GetType().GetField("privacyPanel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(bind), typeof(UserProfilePrivacyPanel));
@@ -476,6 +479,25 @@ namespace ProgramStart
             foreach (PanelBase panel in panels)
                 if (panel.GetType().GetField("sendMessageButtons")?.GetValue(panel) is UnityEngine.UI.Button[] { Length: 0 })
                     panel.GetType().GetField("sendMessageButtons").SetValue(panel, new[] { Child(panel.transform, "sendMessageButton").AddComponent<UnityEngine.UI.Button>() });
+        }
+
+        // The people panel's side bar: its three tabs' buttons, each showing its list as the scene's OnClick holds it.
+        static void ShapePeople(PanelPeopel people)
+        {
+            var side = (GameObject)typeof(PanelPeopel).GetField("Side", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(people);
+            foreach ((string tab, UnityEngine.Events.UnityAction show) in new (string, UnityEngine.Events.UnityAction)[]
+                { ("BtnFriends", people.ShowPanelListFriends), ("BtnRequests", people.ShowPanelListRequestFriends), ("BtnFindFriends", people.ShowPanelFindFriends) })
+                Child(side.transform, tab).AddComponent<UnityEngine.UI.Button>().onClick.AddListener(show);
+        }
+
+        // The chat's sticker button and the sticker sheet's close button: the picker's OpenPanel and ClosePanel, which nothing
+        // in the code calls, are the scene's OnClick ("Sheet shown by OpenPanel and hidden by ClosePanel").
+        static void ShapeStickers(SocialUIManager chats)
+        {
+            StickerController picker = chats.GetComponentInChildren<StickerController>(true);
+            var sheet = (GameObject)typeof(StickerController).GetField("stickerPanel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(picker);
+            Child(chats.chatPageController.panelMessage.transform, "stickerButton").AddComponent<UnityEngine.UI.Button>().onClick.AddListener(picker.OpenPanel);
+            Child(sheet.transform, "closeButton").AddComponent<UnityEngine.UI.Button>().onClick.AddListener(picker.ClosePanel);
         }
 
         static GameObject Child(Transform parent, string name)
