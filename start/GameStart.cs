@@ -241,6 +241,9 @@ namespace ProgramStart
         /// (e.g. the inbox banners' 1.5 s delay, the hub's last flush) end before the next start.</summary>
         public static void Unload()
         {
+            // The teardown runs on the loop's context as the frames do (the test framework may call it on another): what the
+            // destroyed objects' async methods post, errors included, goes to the loop and not to the thread pool.
+            EngineHost.Install();
             // The games' scenes go too: the next start begins with its first scene alone.
             for (int i = UnityEngine.SceneManagement.SceneManager.sceneCount - 1; i > 0; i--)
                 UnityEngine.SceneManagement.SceneManager.UnloadSceneAsync(UnityEngine.SceneManagement.SceneManager.GetSceneAt(i));
