@@ -192,7 +192,8 @@ namespace ProgramStart
         }
 
         // Ten seats, each with its profile, night-effect marker and shot effect, one role card (MafiaRolesData) per
-        // role with its team as the rules give it, the narrator's seat numbers; the network and turn timer run.
+        // role with its team and night act's mode as the rules give them and the effect its act reports, the
+        // narrator's seat numbers; the network and turn timer run.
         static void Mafia(MafiaUIGameManager m)
         {
             var rules = new MafiaLogic(null, true);
@@ -211,15 +212,35 @@ namespace ProgramStart
                 var card = ScriptableObject.CreateInstance<MafiaRolesData>();
                 card.role = role;
                 card.team = rules.GetTeamForRole(role);
+                var holder = new Mafia_Player();
+                holder.SetRole(rules, role);
+                card.ActionExecuteMode = holder.RoleAction.ActionExecuteMode;
+                card.nightEffect = NightEffects.TryGetValue(role, out NightEffect effect) ? effect : NightEffect.None;
                 card.displayName = role.ToString();
                 card.name = role.ToString();
                 m.RolesData.Add(card);
             }
+            // The result's row prefab (kept under an inactive holder, as an asset outside the scene).
+            GameObject prefabs = Make<RectTransform>(m.transform, "Prefabs").gameObject;
+            prefabs.SetActive(false);
+            MafiaVictoryPanelBoard row = Make<MafiaVictoryPanelBoard>(prefabs.transform, "Row");
+            row.rect = (RectTransform)row.transform;
+            Set(row, "profileImage", Make<ProfileImage>(row.transform, "Profile"));
+            m.panelVictory.childBoard = row.gameObject;
             // The narrator's seat numbers, one clip per seat.
             Set(m.narrator, "numbers", Enumerable.Range(1, 10).Select(n => AudioClip.Create("number" + n, 4410, 1, 44100, false)).ToList());
             m.network.gameObject.SetActive(true);
             m.timerManager.gameObject.SetActive(true);
         }
+
+        // The effect each role's night act reports (the Mafia_*Action results).
+        static readonly Dictionary<Mafia_Player.PlayerRole, NightEffect> NightEffects = new()
+        {
+            [Mafia_Player.PlayerRole.Detective] = NightEffect.Investigated, [Mafia_Player.PlayerRole.Doctor] = NightEffect.Healed,
+            [Mafia_Player.PlayerRole.Mafia] = NightEffect.Killed, [Mafia_Player.PlayerRole.Godfather] = NightEffect.Killed,
+            [Mafia_Player.PlayerRole.Sniper] = NightEffect.KilledBySniper, [Mafia_Player.PlayerRole.Negotiator] = NightEffect.Negotiated,
+            [Mafia_Player.PlayerRole.Reporter] = NightEffect.Reported
+        };
 
         static T Make<T>(Transform parent, string name) where T : Component
         {

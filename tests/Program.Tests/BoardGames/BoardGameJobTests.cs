@@ -254,35 +254,157 @@ namespace Program.Tests.BoardGames
             Assert.Equal(0, m.players[0].MyCell.Cellindex);
         }
 
+        // The player's way into an online match: the game's tile on the main menu, its info card's Online button, the
+        // quick match the server fills with bots; the game's scene then loads.
+        static void PlayOnline(string game)
+        {
+            MainMenuGameIconButton tile = null;
+            Assert.True(EngineHost.RunUntil(() => (tile = UnityEngine.Object.FindObjectsByType<MainMenuGameIconButton>(FindObjectsSortMode.None)
+                .FirstOrDefault(t => t.gameObject.activeInHierarchy && t.name == game)) != null, Frames));
+            tile.ButtonClick();
+            PanelGameInfo info = Panel<PanelGameInfo>();
+            Assert.True(EngineHost.RunUntil(() => info.gameObject.activeSelf && NetworkConnectionCheck.Instance.IsOnline, Frames));
+            EngineHost.Step();
+            Panel<PanelQuickMatch>().WaitTimeToFillFullBot = 1f;
+            info.onlineButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetSceneByName(game).IsValid(), Frames));
+        }
+
+        // Mafia's seats in the server's order: the player (chair 0) is the detective.
+        static readonly Mafia_Player.PlayerRole[] MafiaRoles =
+        {
+            Mafia_Player.PlayerRole.Detective, Mafia_Player.PlayerRole.Citizen, Mafia_Player.PlayerRole.Citizen, Mafia_Player.PlayerRole.Armored,
+            Mafia_Player.PlayerRole.Sniper, Mafia_Player.PlayerRole.Reporter, Mafia_Player.PlayerRole.Doctor, Mafia_Player.PlayerRole.Mafia,
+            Mafia_Player.PlayerRole.Negotiator, Mafia_Player.PlayerRole.Godfather
+        };
+
+        // The seats as the server reports them: the dead, then one seat's state changed.
+        static List<MafiaPlayerSnapshot> Seats(int[] dead, int seat = -1, Action<MafiaPlayerSnapshot> change = null) => Enumerable.Range(0, 10).Select(i =>
+        {
+            var s = new MafiaPlayerSnapshot { Index = (byte)i, Role = MafiaRoles[i], Team = new MafiaLogic(null, true).GetTeamForRole(MafiaRoles[i]),
+                Health = dead.Contains(i) ? Mafia_Player.PlayerHealthState.Dead : Mafia_Player.PlayerHealthState.Alive, IsNightActActive = !dead.Contains(i) };
+            if (i == seat) change(s);
+            return s;
+        }).ToList();
+
+        // The Mafia server's message to the player, in the room the quick match made, with the turn's length.
+        void MafiaServer(int todo, MafiaAction action, int turnMs = 10000, params object[] more)
+        {
+            action.RoomId = SelvoroManager.Instance.gamesManager.ActiveRoom.Id;
+            ServerSends(todo, 4410, new object[] { action, new TurnObject { StartTurnDateTime = DateTime.UtcNow, LengthTurnMiliSeconds = turnMs } }.Concat(more).ToArray());
+        }
+
+        int SentCount(int todo) => server.Received(SelvoroManager.Instance.userData.user.Id).Count(m => m.Contains("\"todo\":" + todo + ","));
+
         [Fact]
-        public void G14_mafia_online_roles_then_the_days_night_report()
+        public void G14_mafia_online_a_whole_game_from_the_quick_match_to_the_result()
         {
             Boot(Serve());
             PlayToMainMenu();
-            OpenOnline("Mafia", seats: 10);
+            PlayOnline("Mafia");
             Assert.True(EngineHost.RunUntil(() => ClientSent(4338), Frames));
+            EngineHost.FixedStep = 0.1f;
             MafiaUIGameManager m = MafiaUIGameManager.head;
-            // The server deals the roles (seat order: two citizens, armored, sniper, reporter, detective, doctor,
-            // mafia, negotiator, godfather) and gives 2 s to look at them; then the client reports ready.
-            var roles = new List<byte> { 0, 0, 1, 2, 3, 4, 5, 6, 7, 8 };
-            var teams = roles.Select(r => (byte)new MafiaLogic(null, true).GetTeamForRole((Mafia_Player.PlayerRole)r)).ToList();
-            ServerSends(4339, 4410, new MafiaAction { RoomId = 77, playersRole = roles, playersTeam = teams }, new TurnObject { StartTurnDateTime = DateTime.UtcNow, LengthTurnMiliSeconds = 2000 });
-            Assert.True(EngineHost.RunUntil(() => m.ownerPlayer.roleData != null, Frames));
-            Assert.Equal(Mafia_Player.PlayerRole.Citizen, m.ownerPlayer.roleData.role);
-            Assert.Equal(MafiaLogic.GameTeams.Bad, m.players[9].roleData.team);
-            Assert.Equal(9, m.network.MafiaGunman);
+            MafiaUIPlayerInputPanelManager input = m.panelMafiaUIPlayerInputPanelManager;
+            Assert.Equal(10, SelvoroManager.Instance.gamesManager.ActiveRoom.Presents.Count);
+            var none = new int[0];
+
+            // The roles, 2 s to look at them; then the client reports ready.
+            MafiaServer(4339, new MafiaAction { playersRole = MafiaRoles.Select(r => (byte)r).ToList(),
+                playersTeam = Seats(none).Select(s => (byte)s.Team).ToList() }, 2000);
             Assert.True(EngineHost.RunUntil(() => ClientSent(4340), Frames));
-            // Day 2 opens with the night's report: seat 4 (index 3) was shot; the seats show who is dead.
-            var snapshot = Enumerable.Range(0, 10).Select(i => new MafiaPlayerSnapshot { Index = (byte)i, Role = (Mafia_Player.PlayerRole)roles[i],
-                Team = (MafiaLogic.GameTeams)teams[i], Health = i == 3 ? Mafia_Player.PlayerHealthState.Dead : Mafia_Player.PlayerHealthState.Alive }).ToList();
-            ServerSends(4301, 4410, new MafiaAction { RoomId = 77, Turn = 1, DayCount = 2, GameState = 0, showInquiryAccess = true,
-                DeadPlayersAtNight = new List<byte> { 3 }, PlayersSnapshot = snapshot }, Turn(1));
+            Assert.Equal(Mafia_Player.PlayerRole.Detective, m.ownerPlayer.roleData.role);
+            Assert.Equal(9, m.network.MafiaGunman);
+
+            // Day 2 (the introductions' day and night are left out): seat 2 speaks, the player is next. The player asks
+            // for a challenge, the speaker accepts it; the ready-to-talk prompt comes and the player accepts to speak.
+            MafiaServer(4301, new MafiaAction { Turn = 1, NextTurn = 0, DayCount = 1, GameState = 0,
+                PlayersSnapshot = Seats(none, 1, s => { s.State = Mafia_Player.PlayerGameState.Speaking; s.IsCurrentTurn = true; }) }, 7000);
+            Assert.True(EngineHost.RunUntil(() => m.network.Turn == 1 && input.ChallengeButton.interactable, Frames));
+            input.ChallengeRequest();
+            Assert.True(EngineHost.RunUntil(() => ClientSent(4310), Frames));
+            MafiaServer(4311, new MafiaAction { DayCount = 1, PlayersSnapshot = Seats(none, 0, s => s.IsRequestForChallenge = true) });
+            Assert.True(EngineHost.RunUntil(() => m.ownerPlayer.IsRequestForChallenge && m.ownerPlayer.Other_challengeRequest.activeSelf, Frames));
+            MafiaServer(4309, new MafiaAction { Turn = 1, DayCount = 1, PlayersSnapshot = Seats(none, 0, s => { s.IsRequestForChallenge = true; s.IsChallengeAccepted = true; }) });
+            Assert.True(EngineHost.RunUntil(() => input.Image_ChallengeState.gameObject.activeSelf && input.Text_ChallengeState.text == "قبول شد", Frames));
+            MafiaUIReadyToTalkPanel ready = m.panelTargetResult.readyToTalkPanel;
+            Assert.True(EngineHost.RunUntil(() => ready.Panel.activeSelf, Frames));
+            ready.ClickAccept();
+            Assert.True(EngineHost.RunUntil(() => ClientSent(4304), Frames));
+
+            // The player's turn: the microphone is open; the player mutes it (the server echoes it), then ends the turn.
+            MediaStreamController voice = MediaStreamController.Resolve();
+            MafiaServer(4301, new MafiaAction { Turn = 0, NextTurn = 2, DayCount = 1, GameState = 0,
+                PlayersSnapshot = Seats(none, 0, s => { s.State = Mafia_Player.PlayerGameState.Speaking; s.IsCurrentTurn = true; }) });
+            Assert.True(EngineHost.RunUntil(() => !voice.IsUserLocallyMuted && input.Panel_YourTurnOptions.activeSelf, Frames));
+            input.ChangeMicrophoneMode();
+            Assert.True(EngineHost.RunUntil(() => SentCount(4304) == 2, Frames));
+            MafiaServer(4305, new MafiaAction { DayCount = 1, PlayersSnapshot = Seats(none, 0, s => { s.State = Mafia_Player.PlayerGameState.Mute; s.IsCurrentTurn = true; }) });
+            Assert.True(EngineHost.RunUntil(() => voice.IsUserLocallyMuted && !m.ownerPlayer.IsMicrophoneActive, Frames));
+            input.SkipTurn();
+            Assert.True(EngineHost.RunUntil(() => ClientSent(4302), Frames));
+
+            // The vote: seat 10 is on the vote and the player votes; the server counts it.
+            MafiaServer(4315, new MafiaAction { Turn = 9, DayCount = 1, GameState = 1, PlayersSnapshot = Seats(none, 9, s => s.State = Mafia_Player.PlayerGameState.GettingVote) });
+            Assert.True(EngineHost.RunUntil(() => m.gameState == MafiaLogic.GameState.Vote && input.Panel_OthersTurnOptions_VoteMode.activeSelf, Frames));
+            input.SendVoteRequest();
+            Assert.True(EngineHost.RunUntil(() => ClientSent(4316), Frames));
+            var voted = Seats(none, 9, s => { s.State = Mafia_Player.PlayerGameState.GettingVote; s.VoteCount = 6; });
+            voted[0].IsPlayerVoted = true;
+            MafiaServer(4317, new MafiaAction { DayCount = 1, PlayersSnapshot = voted });
+            Assert.True(EngineHost.RunUntil(() => m.ownerPlayer.IsVoted && m.players[9].VoteCounterText.text == "6", Frames));
+
+            // Seat 10 defends itself, the final vote takes it, and it says its last words.
+            MafiaServer(4319, new MafiaAction { Turn = 9, DayCount = 1, GameState = 2, PlayersSnapshot = Seats(none, 9, s => { s.State = Mafia_Player.PlayerGameState.Accused; s.IsPlayerAccused = true; }) });
+            Assert.True(EngineHost.RunUntil(() => m.gameState == MafiaLogic.GameState.Vindication && m.players[9].ProfileIconPanel.activeSelf, Frames));
+            MafiaServer(4315, new MafiaAction { Turn = 9, DayCount = 1, GameState = 3, PlayersSnapshot = Seats(none, 9, s => { s.State = Mafia_Player.PlayerGameState.GettingVote; s.IsPlayerAccused = true; }) });
+            Assert.True(EngineHost.RunUntil(() => m.gameState == MafiaLogic.GameState.FinalVote && input.Panel_OthersTurnOptions_VoteMode.activeSelf, Frames));
+            input.SendVoteRequest();
+            Assert.True(EngineHost.RunUntil(() => SentCount(4316) == 2, Frames));
+            MafiaServer(4321, new MafiaAction { Turn = 9, DayCount = 1, GameState = 4, PlayersSnapshot = Seats(none, 9, s => { s.State = Mafia_Player.PlayerGameState.Speaking; s.IsPlayerAccused = true; }) });
+            Assert.True(EngineHost.RunUntil(() => m.gameState == MafiaLogic.GameState.Execution && input.Panel_NoneAction_Parent.activeSelf, Frames));
+
+            // The night: seat 10 is out, the gun passes to the mafia (seat 8). The player, the detective, asks about
+            // seat 8 and the server answers: mafia. The mafia's shot is not the detective's to see.
+            var executed = new[] { 9 };
+            MafiaServer(4323, new MafiaAction { DayCount = 1, GameState = 5, GunmanMafia = 7, PlayersSnapshot = Seats(executed, 9, s => s.State = Mafia_Player.PlayerGameState.Killed) });
+            Assert.True(EngineHost.RunUntil(() => m.nightPanel.activeSelf && input.Panel_Night.gameObject.activeSelf, Frames));
+            Assert.Equal(Mafia_Player.PlayerHealthState.Dead, m.players[9].state);
+            MafiaUIGetPlayerEffect seat8 = m.players[7].mafiaUIGetPlayerEffect;
+            seat8.ClickProfile();
+            Assert.Equal(MafiaUIGetPlayerEffect.GetPlayerEffectModes.SelectedWithDone, seat8.Mode);
+            seat8.SendTarget();
+            Assert.True(EngineHost.RunUntil(() => ClientSent(4324), Frames));
+            MafiaServer(4325, new MafiaAction { DayCount = 1, ActResult = new NightActionResult { Effect = NightEffect.Investigated, ActorRole = Mafia_Player.PlayerRole.Detective,
+                actorIndex = 0, IsActDone = true, ActResult = true, TargetsIndex = new List<byte> { 7 } } });
             var report = m.panelTargetResult.transform.Find("bodyText").GetComponent<RTLTMPro.RTLTextMeshPro>();
-            Assert.True(EngineHost.RunUntil(() => report.text.Contains("کشته شد"), Frames));
-            Assert.Contains("بازیکن4", report.text);
-            Assert.Equal(MafiaLogic.GameState.DayTalking, m.gameState);
-            Assert.True(EngineHost.RunUntil(() => m.players.Count(p => p.state == Mafia_Player.PlayerHealthState.Alive) == 9, Frames));
-            Assert.Equal(Mafia_Player.PlayerHealthState.Dead, m.players[3].state);
+            Assert.True(EngineHost.RunUntil(() => report.text == "شخص مورد نظر از اعضای مافیا است", Frames));
+            MafiaServer(4325, new MafiaAction { DayCount = 1, ActResult = new NightActionResult { Effect = NightEffect.Killed, ActorRole = Mafia_Player.PlayerRole.Mafia,
+                actorIndex = 7, IsActDone = true, ActResult = true, MafiaNightAct = MafiaLogic.MafiaNightAct.Shoot, TargetsIndex = new List<byte> { 4 } } });
+            MafiaServer(4325, new MafiaAction { DayCount = 1, ActResult = new NightActionResult { Effect = NightEffect.Healed, ActorRole = Mafia_Player.PlayerRole.Doctor,
+                actorIndex = 6, IsActDone = true, ActResult = true, TargetsIndex = new List<byte> { 6 } } });
+            EngineHost.RunUntil(() => false, 30);
+            Assert.Equal(MafiaUIGetPlayerEffect.GetPlayerEffectModes.ReadyForSelect, m.players[4].mafiaUIGetPlayerEffect.Mode);
+            Assert.Equal(MafiaUIGetPlayerEffect.GetPlayerEffectModes.ReadyForSelect, m.players[6].mafiaUIGetPlayerEffect.Mode);
+
+            // The morning: the report names the night's dead (seat 5, shot); the doctor saved only himself.
+            var shot = new[] { 4, 9 };
+            MafiaServer(4301, new MafiaAction { Turn = 1, NextTurn = 2, DayCount = 2, GameState = 0, showInquiryAccess = true, DeadPlayersAtNight = new List<byte> { 4 },
+                PlayersSnapshot = Seats(shot, 1, s => { s.State = Mafia_Player.PlayerGameState.Speaking; s.IsCurrentTurn = true; }) });
+            Assert.True(EngineHost.RunUntil(() => report.text.Contains("بازیکن5کشته شد"), Frames));
+            Assert.True(EngineHost.RunUntil(() => m.players[4].state == Mafia_Player.PlayerHealthState.Dead && !m.nightPanel.activeSelf, Frames));
+            Assert.Equal(8, m.players.Count(p => p.state == Mafia_Player.PlayerHealthState.Alive));
+
+            // The end (the rest of the day's vote and the next night are left out): the town has taken the last of the
+            // mafia and wins; the boards show every seat, the first scene's result popup takes the player's result.
+            var over = new[] { 4, 7, 8, 9 };
+            MafiaServer(4329, new MafiaAction { DayCount = 3, FinishGame = 0, PlayersSnapshot = Seats(over) }, 10000,
+                new List<GameResult> { new GameResult { RoomId = SelvoroManager.Instance.gamesManager.ActiveRoom.Id, UserId = SelvoroManager.Instance.userData.user.Id, GameState = GameResult.State.Win } });
+            Assert.True(EngineHost.RunUntil(() => m.panelVictory.gameObject.activeSelf, Frames));
+            Assert.Equal(MafiaLogic.GameState.FinishGame, m.gameState);
+            Assert.Equal(3, m.panelVictory.mafiaBoard.childCount);
+            Assert.Equal(7, m.panelVictory.citizenBoard.childCount);
+            Assert.True(EngineHost.RunUntil(() => Logged("GameReward:Start"), Frames));
         }
 
         [Fact]
