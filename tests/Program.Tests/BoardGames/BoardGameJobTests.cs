@@ -387,13 +387,24 @@ namespace Program.Tests.BoardGames
             Assert.Equal(MafiaUIGetPlayerEffect.GetPlayerEffectModes.ReadyForSelect, m.players[4].mafiaUIGetPlayerEffect.Mode);
             Assert.Equal(MafiaUIGetPlayerEffect.GetPlayerEffectModes.ReadyForSelect, m.players[6].mafiaUIGetPlayerEffect.Mode);
 
-            // The morning: the report names the night's dead (seat 5, shot); the doctor saved only himself.
+            // The morning of the inquiry's day: the report names the night's dead (seat 5, shot; the doctor saved only
+            // himself), then the town votes to hear how many of each side are out: the player votes, the server counts
+            // the votes and answers.
             var shot = new[] { 4, 9 };
-            MafiaServer(4301, new MafiaAction { Turn = 1, NextTurn = 2, DayCount = 2, GameState = 0, showInquiryAccess = true, DeadPlayersAtNight = new List<byte> { 4 },
-                PlayersSnapshot = Seats(shot, 1, s => { s.State = Mafia_Player.PlayerGameState.Speaking; s.IsCurrentTurn = true; }) });
+            MafiaServer(4333, new MafiaAction { DayCount = 2, GameState = 6, showInquiryAccess = true, DeadPlayersAtNight = new List<byte> { 4 }, PlayersSnapshot = Seats(shot) }, 8000);
             Assert.True(EngineHost.RunUntil(() => report.text.Contains("بازیکن5کشته شد"), Frames));
             Assert.True(EngineHost.RunUntil(() => m.players[4].state == Mafia_Player.PlayerHealthState.Dead && !m.nightPanel.activeSelf, Frames));
             Assert.Equal(8, m.players.Count(p => p.state == Mafia_Player.PlayerHealthState.Alive));
+            Transform results = m.panelTargetResult.transform;
+            Assert.True(EngineHost.RunUntil(() => results.Find("inquiryGetVoteBoard").gameObject.activeSelf && input.Panel_OthersTurnOptions_VoteMode.activeSelf, Frames));
+            input.SendVoteRequest();
+            Assert.True(EngineHost.RunUntil(() => ClientSent(4334), Frames));
+            MafiaServer(4335, new MafiaAction { DayCount = 2, GameState = 6, PlayersSnapshot = Seats(shot), inquiryResult = new MafiaInquiryResult { VottersCount = 6 } });
+            Assert.True(EngineHost.RunUntil(() => results.Find("inquiryVotersCount").GetComponent<RTLTMPro.RTLTextMeshPro>().text == "X6", Frames));
+            MafiaServer(4337, new MafiaAction { DayCount = 2, GameState = 6, PlayersSnapshot = Seats(shot),
+                inquiryResult = new MafiaInquiryResult { IsCurrect = true, VottersCount = 6, MafiaDeadsCount = 1, CitizenDeadsCount = 1 } });
+            Assert.True(EngineHost.RunUntil(() => results.Find("inquiryResultBoard").gameObject.activeSelf, Frames));
+            Assert.Equal("1", results.Find("mafiaDeadCountText").GetComponent<RTLTMPro.RTLTextMeshPro>().text);
 
             // The end (the rest of the day's vote and the next night are left out): the town has taken the last of the
             // mafia and wins; the boards show every seat, the first scene's result popup takes the player's result.
