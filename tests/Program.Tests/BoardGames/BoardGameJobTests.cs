@@ -428,7 +428,7 @@ namespace Program.Tests.BoardGames
             void Wire(UnityEngine.SceneManagement.Scene scene, UnityEngine.SceneManagement.LoadSceneMode mode) => typeof(MafiaServerManager)
                 .GetField("Client", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(rules, MafiaUIGameManager.head.network);
             UnityEngine.SceneManagement.SceneManager.sceneLoaded += Wire;
-            try { OpenOnline("Mafia", seats: 10); Assert.True(EngineHost.RunUntil(() => MafiaUIGameManager.head != null, Frames)); }
+            try { PlayOnline("Mafia"); Assert.True(EngineHost.RunUntil(() => MafiaUIGameManager.head != null, Frames)); }
             finally { UnityEngine.SceneManagement.SceneManager.sceneLoaded -= Wire; }
             MafiaUIGameManager m = MafiaUIGameManager.head;
             // The roles come from the device's rules (seat order), the reveal ends, and the first day starts.
