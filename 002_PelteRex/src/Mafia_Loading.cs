@@ -21,6 +21,7 @@ public class Mafia_Loading : MonoBehaviour
     void Start()
     {
         GetGameIcon(icon);
+        JoinToVoiceRoom();
         // Role data is requested before the bar starts so the reply can arrive during the 3
         // seconds.
         MafiaUIGameManager.head.network.PostToServer_GetPlayersRole();

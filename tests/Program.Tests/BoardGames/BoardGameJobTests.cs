@@ -307,6 +307,9 @@ namespace Program.Tests.BoardGames
             MafiaUIGameManager m = MafiaUIGameManager.head;
             MafiaUIPlayerInputPanelManager input = m.panelMafiaUIPlayerInputPanelManager;
             Assert.Equal(10, SelvoroManager.Instance.gamesManager.ActiveRoom.Presents.Count);
+            // The scene joins the room's voice (520) and connects with the grants the server gives.
+            MediaStreamController voice = MediaStreamController.Resolve();
+            Assert.True(EngineHost.RunUntil(() => ClientSent(520) && voice.CurrentState == MediaStreamController.VoiceState.Connected, Frames));
             var none = new int[0];
 
             // The roles, 2 s to look at them; then the client reports ready.
@@ -333,7 +336,6 @@ namespace Program.Tests.BoardGames
             Assert.True(EngineHost.RunUntil(() => ClientSent(4304), Frames));
 
             // The player's turn: the microphone is open; the player mutes it (the server echoes it), then ends the turn.
-            MediaStreamController voice = MediaStreamController.Resolve();
             MafiaServer(4301, new MafiaAction { Turn = 0, NextTurn = 2, DayCount = 1, GameState = 0,
                 PlayersSnapshot = Seats(none, 0, s => { s.State = Mafia_Player.PlayerGameState.Speaking; s.IsCurrentTurn = true; }) });
             Assert.True(EngineHost.RunUntil(() => !voice.IsUserLocallyMuted && input.Panel_YourTurnOptions.activeSelf, Frames));
