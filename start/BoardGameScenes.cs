@@ -203,6 +203,9 @@ namespace ProgramStart
                 seat.Profile = Make<ProfileImage>(seat.transform, "Profile");
                 seat.mafiaUIGetPlayerEffect = Make<MafiaUIGetPlayerEffect>(seat.transform, "Effect");
                 Set(seat.mafiaUIGetPlayerEffect, "MyPlayer", seat);
+                // The marker's buttons: Done sends the previewed target, Cancel takes a sent one back.
+                Get<Button>(seat.mafiaUIGetPlayerEffect, "Done").onClick.AddListener(seat.mafiaUIGetPlayerEffect.SendTarget);
+                Get<Button>(seat.mafiaUIGetPlayerEffect, "Cancel").onClick.AddListener(seat.mafiaUIGetPlayerEffect.CancelTarget);
                 seat.ProfileShotEffect = Make<MafiaUIKillByShotEffect>(seat.transform, "Shot");
                 m.players.Add(seat);
             }
@@ -229,6 +232,7 @@ namespace ProgramStart
             m.panelVictory.childBoard = row.gameObject;
             // The narrator's seat numbers, one clip per seat.
             Set(m.narrator, "numbers", Enumerable.Range(1, 10).Select(n => AudioClip.Create("number" + n, 4410, 1, 44100, false)).ToList());
+            m.panelMafiaUIPlayerInputPanelManager.ChallengeButton.onClick.AddListener(m.panelMafiaUIPlayerInputPanelManager.ChallengeRequest);
             m.network.gameObject.SetActive(true);
             m.timerManager.gameObject.SetActive(true);
         }
@@ -250,6 +254,9 @@ namespace ProgramStart
         }
 
         static Sprite[] Sprites(int n) => Enumerable.Range(0, n).Select(_ => Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero)).ToArray();
+
+        static T Get<T>(object target, string field)
+            => (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
 
         static void Set(object target, string field, object value)
             => target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);

@@ -324,7 +324,7 @@ namespace Program.Tests.BoardGames
             MafiaServer(4301, new MafiaAction { Turn = 1, NextTurn = 0, DayCount = 1, GameState = 0,
                 PlayersSnapshot = Seats(none, 1, s => { s.State = Mafia_Player.PlayerGameState.Speaking; s.IsCurrentTurn = true; }) }, 7000);
             Assert.True(EngineHost.RunUntil(() => m.network.Turn == 1 && input.ChallengeButton.interactable, Frames));
-            input.ChallengeRequest();
+            input.ChallengeButton.onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => ClientSent(4310), Frames));
             MafiaServer(4311, new MafiaAction { DayCount = 1, PlayersSnapshot = Seats(none, 0, s => s.IsRequestForChallenge = true) });
             Assert.True(EngineHost.RunUntil(() => m.ownerPlayer.IsRequestForChallenge && m.ownerPlayer.Other_challengeRequest.activeSelf, Frames));
@@ -375,7 +375,9 @@ namespace Program.Tests.BoardGames
             MafiaUIGetPlayerEffect seat8 = m.players[7].mafiaUIGetPlayerEffect;
             seat8.ClickProfile();
             Assert.Equal(MafiaUIGetPlayerEffect.GetPlayerEffectModes.SelectedWithDone, seat8.Mode);
-            seat8.SendTarget();
+            var done = seat8.transform.Find("Done").GetComponent<UnityEngine.UI.Button>();
+            Assert.True(done.gameObject.activeSelf);
+            done.onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => ClientSent(4324), Frames));
             MafiaServer(4325, new MafiaAction { DayCount = 1, ActResult = new NightActionResult { Effect = NightEffect.Investigated, ActorRole = Mafia_Player.PlayerRole.Detective,
                 actorIndex = 0, IsActDone = true, ActResult = true, TargetsIndex = new List<byte> { 7 } } });
