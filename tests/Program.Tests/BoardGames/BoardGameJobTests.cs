@@ -270,22 +270,33 @@ namespace Program.Tests.BoardGames
             Assert.True(EngineHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetSceneByName(game).IsValid(), Frames));
         }
 
-        // Mafia's seats in the server's order: the player (chair 0) is the detective.
-        static readonly Mafia_Player.PlayerRole[] MafiaRoles =
-        {
-            Mafia_Player.PlayerRole.Detective, Mafia_Player.PlayerRole.Citizen, Mafia_Player.PlayerRole.Citizen, Mafia_Player.PlayerRole.Armored,
-            Mafia_Player.PlayerRole.Sniper, Mafia_Player.PlayerRole.Reporter, Mafia_Player.PlayerRole.Doctor, Mafia_Player.PlayerRole.Mafia,
-            Mafia_Player.PlayerRole.Negotiator, Mafia_Player.PlayerRole.Godfather
-        };
+        // Mafia's roles in the server's seat order (the player sits at chair 0).
+        Mafia_Player.PlayerRole[] mafiaRoles;
 
         // The seats as the server reports them: the dead, then one seat's state changed.
-        static List<MafiaPlayerSnapshot> Seats(int[] dead, int seat = -1, Action<MafiaPlayerSnapshot> change = null) => Enumerable.Range(0, 10).Select(i =>
+        List<MafiaPlayerSnapshot> Seats(int[] dead, int seat = -1, Action<MafiaPlayerSnapshot> change = null) => Enumerable.Range(0, 10).Select(i =>
         {
-            var s = new MafiaPlayerSnapshot { Index = (byte)i, Role = MafiaRoles[i], Team = new MafiaLogic(null, true).GetTeamForRole(MafiaRoles[i]),
+            var s = new MafiaPlayerSnapshot { Index = (byte)i, Role = mafiaRoles[i], Team = new MafiaLogic(null, true).GetTeamForRole(mafiaRoles[i]),
                 Health = dead.Contains(i) ? Mafia_Player.PlayerHealthState.Dead : Mafia_Player.PlayerHealthState.Alive, IsNightActActive = !dead.Contains(i) };
             if (i == seat) change(s);
             return s;
         }).ToList();
+
+        // A Mafia match as the player starts it (the quick match), the server's roles dealt by seat and 2 s to look at
+        // them; then the client reports ready.
+        MafiaUIGameManager MafiaMatch(params Mafia_Player.PlayerRole[] roles)
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            PlayOnline("Mafia");
+            Assert.True(EngineHost.RunUntil(() => ClientSent(4338), Frames));
+            EngineHost.FixedStep = 0.1f;
+            mafiaRoles = roles;
+            MafiaServer(4339, new MafiaAction { playersRole = roles.Select(r => (byte)r).ToList(), playersTeam = Seats(new int[0]).Select(s => (byte)s.Team).ToList() }, 2000);
+            Assert.True(EngineHost.RunUntil(() => ClientSent(4340), Frames));
+            Assert.Equal(roles[0], MafiaUIGameManager.head.ownerPlayer.roleData.role);
+            return MafiaUIGameManager.head;
+        }
 
         // The Mafia server's message to the player, in the room the quick match made, with the turn's length.
         void MafiaServer(int todo, MafiaAction action, int turnMs = 10000, params object[] more)
@@ -299,24 +310,16 @@ namespace Program.Tests.BoardGames
         [Fact]
         public void G14_mafia_online_a_whole_game_from_the_quick_match_to_the_result()
         {
-            Boot(Serve());
-            PlayToMainMenu();
-            PlayOnline("Mafia");
-            Assert.True(EngineHost.RunUntil(() => ClientSent(4338), Frames));
-            EngineHost.FixedStep = 0.1f;
-            MafiaUIGameManager m = MafiaUIGameManager.head;
+            // The player is the detective.
+            MafiaUIGameManager m = MafiaMatch(Mafia_Player.PlayerRole.Detective, Mafia_Player.PlayerRole.Citizen, Mafia_Player.PlayerRole.Citizen,
+                Mafia_Player.PlayerRole.Armored, Mafia_Player.PlayerRole.Sniper, Mafia_Player.PlayerRole.Reporter, Mafia_Player.PlayerRole.Doctor,
+                Mafia_Player.PlayerRole.Mafia, Mafia_Player.PlayerRole.Negotiator, Mafia_Player.PlayerRole.Godfather);
             MafiaUIPlayerInputPanelManager input = m.panelMafiaUIPlayerInputPanelManager;
             Assert.Equal(10, SelvoroManager.Instance.gamesManager.ActiveRoom.Presents.Count);
-            // The scene joins the room's voice (520) and connects with the grants the server gives.
+            // The scene joined the room's voice (520) and connected with the grants the server gave.
             MediaStreamController voice = MediaStreamController.Resolve();
             Assert.True(EngineHost.RunUntil(() => ClientSent(520) && voice.CurrentState == MediaStreamController.VoiceState.Connected, Frames));
             var none = new int[0];
-
-            // The roles, 2 s to look at them; then the client reports ready.
-            MafiaServer(4339, new MafiaAction { playersRole = MafiaRoles.Select(r => (byte)r).ToList(),
-                playersTeam = Seats(none).Select(s => (byte)s.Team).ToList() }, 2000);
-            Assert.True(EngineHost.RunUntil(() => ClientSent(4340), Frames));
-            Assert.Equal(Mafia_Player.PlayerRole.Detective, m.ownerPlayer.roleData.role);
             Assert.Equal(9, m.network.MafiaGunman);
 
             // Day 2 (the introductions' day and night are left out): seat 2 speaks, the player is next. The player asks
@@ -420,6 +423,43 @@ namespace Program.Tests.BoardGames
             Assert.Equal(3, m.panelVictory.mafiaBoard.childCount);
             Assert.Equal(7, m.panelVictory.citizenBoard.childCount);
             Assert.True(EngineHost.RunUntil(() => Logged("GameReward:Start"), Frames));
+        }
+
+        [Fact]
+        public void G14_mafia_online_the_mafia_team_sees_its_shot_and_not_the_towns_acts()
+        {
+            // The player is a plain mafia; the godfather (seat 10) holds the gun.
+            MafiaUIGameManager m = MafiaMatch(Mafia_Player.PlayerRole.Mafia, Mafia_Player.PlayerRole.Citizen, Mafia_Player.PlayerRole.Citizen,
+                Mafia_Player.PlayerRole.Armored, Mafia_Player.PlayerRole.Sniper, Mafia_Player.PlayerRole.Reporter, Mafia_Player.PlayerRole.Detective,
+                Mafia_Player.PlayerRole.Doctor, Mafia_Player.PlayerRole.Negotiator, Mafia_Player.PlayerRole.Godfather);
+            Assert.Equal(9, m.network.MafiaGunman);
+            // The night after the godfather's execution: the gun passes to the player, and the team's seats show their roles.
+            MafiaServer(4323, new MafiaAction { DayCount = 1, GameState = 5, GunmanMafia = 0, PlayersSnapshot = Seats(new[] { 9 }, 9, s => s.State = Mafia_Player.PlayerGameState.Killed) });
+            var report = m.panelTargetResult.transform.Find("bodyText").GetComponent<RTLTMPro.RTLTextMeshPro>();
+            Assert.True(EngineHost.RunUntil(() => m.nightPanel.activeSelf && m.network.MafiaGunman == 0, Frames));
+            Assert.Equal("اکنون تنفگ به دست بازیکن 1 داده شد!", report.text);
+            Assert.True(m.players[8].RoleBoard.gameObject.activeSelf);
+            Assert.Equal("Negotiator", m.players[8].RoleText.text);
+            // The player shoots seat 5 (a mafia's shot is sent at once); the server's result marks its target for the team
+            // and takes the negotiator's act for the night. The doctor's heal on the same seat is not the team's to see.
+            MafiaUIGetPlayerEffect seat5 = m.players[4].mafiaUIGetPlayerEffect;
+            seat5.ClickProfile();
+            Assert.True(EngineHost.RunUntil(() => ClientSent(4324), Frames));
+            MafiaServer(4325, new MafiaAction { DayCount = 1, ActResult = new NightActionResult { Effect = NightEffect.Killed, ActorRole = Mafia_Player.PlayerRole.Mafia,
+                actorIndex = 0, IsActDone = true, ActResult = true, MafiaNightAct = MafiaLogic.MafiaNightAct.Shoot, TargetsIndex = new List<byte> { 4 } } });
+            var cancel = seat5.transform.Find("Cancel").GetComponent<UnityEngine.UI.Button>();
+            Assert.True(EngineHost.RunUntil(() => seat5.Mode == MafiaUIGetPlayerEffect.GetPlayerEffectModes.SelectedWithCancel && cancel.gameObject.activeSelf, Frames));
+            Assert.False(m.players[8].CanActAtNight);
+            MafiaServer(4325, new MafiaAction { DayCount = 1, ActResult = new NightActionResult { Effect = NightEffect.Healed, ActorRole = Mafia_Player.PlayerRole.Doctor,
+                actorIndex = 7, IsActDone = true, ActResult = true, TargetsIndex = new List<byte> { 4 } } });
+            EngineHost.RunUntil(() => false, 30);
+            Assert.True(seat5.IsSelected && cancel.gameObject.activeSelf);
+            // The player takes the shot back; the server's answer clears the mark.
+            cancel.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => ClientSent(4326), Frames));
+            MafiaServer(4327, new MafiaAction { DayCount = 1, ActResult = new NightActionResult { Effect = NightEffect.Killed, ActorRole = Mafia_Player.PlayerRole.Mafia,
+                actorIndex = 0, IsActDone = true } });
+            Assert.True(EngineHost.RunUntil(() => seat5.Mode == MafiaUIGetPlayerEffect.GetPlayerEffectModes.ReadyForSelect && !seat5.IsSelected, Frames));
         }
 
         [Fact]
