@@ -209,7 +209,7 @@ namespace ProgramStart
                 seat.ProfileShotEffect = Make<MafiaUIKillByShotEffect>(seat.transform, "Shot");
                 m.players.Add(seat);
             }
-            foreach (Mafia_Player.PlayerRole role in System.Enum.GetValues(typeof(Mafia_Player.PlayerRole)))
+            foreach (Mafia_Player.PlayerRole role in System.Enum.GetValues(typeof(Mafia_Player.PlayerRole)).Cast<Mafia_Player.PlayerRole>().Distinct())
             {
                 if (role == Mafia_Player.PlayerRole.None) continue;
                 var card = ScriptableObject.CreateInstance<MafiaRolesData>();

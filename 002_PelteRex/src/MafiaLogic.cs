@@ -22,7 +22,9 @@ public class MafiaLogic
         Night = 5,
         Inquiry = 6,
         FinishGame = 7,
-        none = -1
+        none = -1,
+        // The UI's name for the day's talk.
+        Day = DayTalking
     }
     public bool IsArmoredLostHisSheild = false;
     public enum GameTeams : int

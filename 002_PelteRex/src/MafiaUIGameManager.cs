@@ -244,7 +244,7 @@ public class MafiaUIGameManager : MonoBehaviour
         }
         else
         {
-            CurrentTargetIndex = (byte)Mafia_Player.PlayerTarget.none;
+            CurrentTargetIndex = (byte)Mafia_Player.PlayerTarget.None;
         }
 
         network.PostToServer_SelectProfileTarget(ownerPlayer.index, TargetPlayerindex, CurrentTargetIndex);
@@ -513,11 +513,11 @@ public class MafiaUIGameManager : MonoBehaviour
             }
             else
             {
-                // With no targets left, every marker resets except those still in SelectedWithDone mode,
+                // With no targets left, every marker resets except those still in Selecting mode,
                 // so a choice the owner is making is not wiped by someone else's cancel.
                 for (int i = 0; i < players.Count; i++)
                 {
-                    if (players[i].mafiaUIGetPlayerEffect.Mode != MafiaUIGetPlayerEffect.GetPlayerEffectModes.SelectedWithDone)
+                    if (players[i].mafiaUIGetPlayerEffect.Mode != MafiaUIGetPlayerEffect.GetPlayerEffectModes.Selecting)
                     {
                         players[i].mafiaUIGetPlayerEffect
                         .RefreshState(

@@ -10,7 +10,9 @@ public class MafiaUIGetPlayerEffect : MonoBehaviour
 {
     public enum GetPlayerEffectModes
     {
-        ReadyForSelect, SelectedWithDone, SelectedWithCancel
+        ReadyForSelect, SelectedWithDone, SelectedWithCancel,
+        // The owner's pick shown with its Done button.
+        Selecting = SelectedWithDone
     }
 
     public Animator effectsAnimations;

@@ -358,7 +358,7 @@ public class MafiaUIPlayer : MonoBehaviour
                 );
             }
             //در صورت زده شدن توسط مافیا
-            else if (MafiaUIGameManager.head.gameState == MafiaLogic.GameState.DayTalking)
+            else if (MafiaUIGameManager.head.gameState == MafiaLogic.GameState.Day)
             {
                 MafiaUIGameManager.head.panelTargetResult.ShowPopularPanel(
                     "شما کشته شدید",
@@ -416,7 +416,7 @@ public class MafiaUIPlayer : MonoBehaviour
                 ShowProfileIcon(profileIcon_Speak, false);
 
                 //بازیکنی دیگر هر کاربر خوب
-                if (this.IsOwner == true && roleData.role != Mafia_Player.PlayerRole.Citizen || roleData.role != Mafia_Player.PlayerRole.Armored)
+                if (this.IsOwner == true && roleData.role != Mafia_Player.PlayerRole.Good || roleData.role != Mafia_Player.PlayerRole.Armored)
                 {
                     return;
                 }

@@ -48,7 +48,7 @@ public class Mafia_Player
 
     }
 
-    public enum PlayerTarget { none, Red, Green }
+    public enum PlayerTarget { none, Red, Green, None = none }
     public enum PlayerRole
     {
         None = -1,
@@ -60,7 +60,9 @@ public class Mafia_Player
         Doctor = 5,
         Mafia = 6,
         Negotiator = 7,
-        Godfather = 8
+        Godfather = 8,
+        // The UI's name for the plain good role.
+        Good = Citizen
     }
     #endregion
     #region Getter Setter
