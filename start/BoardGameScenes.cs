@@ -192,7 +192,8 @@ namespace ProgramStart
         }
 
         // Ten seats, each with its profile, night-effect marker and shot effect, one role card (MafiaRolesData) per
-        // role with its team as the rules give it, the narrator's seat numbers; the network and turn timer run.
+        // role with its team and night act's mode as the rules give them and the effect its act reports, the
+        // narrator's seat numbers; the network and turn timer run.
         static void Mafia(MafiaUIGameManager m)
         {
             var rules = new MafiaLogic(null, true);
@@ -202,24 +203,48 @@ namespace ProgramStart
                 seat.Profile = Make<ProfileImage>(seat.transform, "Profile");
                 seat.mafiaUIGetPlayerEffect = Make<MafiaUIGetPlayerEffect>(seat.transform, "Effect");
                 Set(seat.mafiaUIGetPlayerEffect, "MyPlayer", seat);
+                // The marker's buttons: Done sends the previewed target, Cancel takes a sent one back.
+                Get<Button>(seat.mafiaUIGetPlayerEffect, "Done").onClick.AddListener(seat.mafiaUIGetPlayerEffect.SendTarget);
+                Get<Button>(seat.mafiaUIGetPlayerEffect, "Cancel").onClick.AddListener(seat.mafiaUIGetPlayerEffect.CancelTarget);
                 seat.ProfileShotEffect = Make<MafiaUIKillByShotEffect>(seat.transform, "Shot");
                 m.players.Add(seat);
             }
-            foreach (Mafia_Player.PlayerRole role in System.Enum.GetValues(typeof(Mafia_Player.PlayerRole)))
+            foreach (Mafia_Player.PlayerRole role in System.Enum.GetValues(typeof(Mafia_Player.PlayerRole)).Cast<Mafia_Player.PlayerRole>().Distinct())
             {
                 if (role == Mafia_Player.PlayerRole.None) continue;
                 var card = ScriptableObject.CreateInstance<MafiaRolesData>();
                 card.role = role;
                 card.team = rules.GetTeamForRole(role);
+                var holder = new Mafia_Player();
+                holder.SetRole(rules, role);
+                card.ActionExecuteMode = holder.RoleAction.ActionExecuteMode;
+                card.nightEffect = NightEffects.TryGetValue(role, out NightEffect effect) ? effect : NightEffect.None;
                 card.displayName = role.ToString();
                 card.name = role.ToString();
                 m.RolesData.Add(card);
             }
+            // The result's row prefab (kept under an inactive holder, as an asset outside the scene).
+            GameObject prefabs = Make<RectTransform>(m.transform, "Prefabs").gameObject;
+            prefabs.SetActive(false);
+            MafiaVictoryPanelBoard row = Make<MafiaVictoryPanelBoard>(prefabs.transform, "Row");
+            row.rect = (RectTransform)row.transform;
+            Set(row, "profileImage", Make<ProfileImage>(row.transform, "Profile"));
+            m.panelVictory.childBoard = row.gameObject;
             // The narrator's seat numbers, one clip per seat.
             Set(m.narrator, "numbers", Enumerable.Range(1, 10).Select(n => AudioClip.Create("number" + n, 4410, 1, 44100, false)).ToList());
+            m.panelMafiaUIPlayerInputPanelManager.ChallengeButton.onClick.AddListener(m.panelMafiaUIPlayerInputPanelManager.ChallengeRequest);
             m.network.gameObject.SetActive(true);
             m.timerManager.gameObject.SetActive(true);
         }
+
+        // The effect each role's night act reports (the Mafia_*Action results).
+        static readonly Dictionary<Mafia_Player.PlayerRole, NightEffect> NightEffects = new()
+        {
+            [Mafia_Player.PlayerRole.Detective] = NightEffect.Investigated, [Mafia_Player.PlayerRole.Doctor] = NightEffect.Healed,
+            [Mafia_Player.PlayerRole.Mafia] = NightEffect.Killed, [Mafia_Player.PlayerRole.Godfather] = NightEffect.Killed,
+            [Mafia_Player.PlayerRole.Sniper] = NightEffect.KilledBySniper, [Mafia_Player.PlayerRole.Negotiator] = NightEffect.Negotiated,
+            [Mafia_Player.PlayerRole.Reporter] = NightEffect.Reported
+        };
 
         static T Make<T>(Transform parent, string name) where T : Component
         {
@@ -229,6 +254,9 @@ namespace ProgramStart
         }
 
         static Sprite[] Sprites(int n) => Enumerable.Range(0, n).Select(_ => Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero)).ToArray();
+
+        static T Get<T>(object target, string field)
+            => (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
 
         static void Set(object target, string field, object value)
             => target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
