@@ -71,6 +71,8 @@ namespace ProgramStart
             "MainMenuPanel.coinLabelText:CurrencyTargetUI",
             "MainMenuPanel.dailyRewardPanel:DailyRewardPanel", "DailyRewardPanel.videoAdsPanel:VideoAdsPanel",
             "LotteryListDisplay.dotPrefab:UnityEngine.UI.Image",
+            "DailyRewardPanel.luckyWheelPanel:LuckySpinnerPanel", "MainMenuPanel.dailyRewardButton:DailyRewardsAttentionIndicator",
+            "DailyRewardPanel.socialChannelPanel:SocialMediaRewardController,SocialMediaRewardListView", "SocialMediaRewardListView.itemPrefab:SocialMediaRewardItemView",
             "ChatScene.myMessagePrefab:UIKit.Samples.ChatCell", "ChatScene.otherMessagePrefab:UIKit.Samples.ChatCell",
             "Sticker_Manager.PlayersStickerMessage:StickerMessage*2",
         };
@@ -86,6 +88,9 @@ namespace ProgramStart
             "ChestChoicePanel:{\"chestImage\":[null]}",
             "StickerSystem:{\"sticker\":[{\"Id\":1,\"Name\":\"Hello\",\"Priority\":1}]}",
             "CurrencyAnimationManager:{\"currencyItems\":[{\"currencyType\":0},{\"currencyType\":1},{\"currencyType\":2}]}",
+            // The wheel's eight slots, each landing in its eighth of a turn.
+            "LuckySpinnerPanel:{\"luckySpinnerElement\":[" + string.Join(",", Enumerable.Range(0, 8).Select(i => $"{{\"minAngel\":{i * 45 + 5},\"maxAngel\":{i * 45 + 40}}}")) + "],"
+                + "\"animationTimeMin\":1,\"animationTimeMax\":2,\"roundCountAnimatioanMin\":2,\"roundCountAnimatioanMax\":4}",
         };
 
         /// <summary>The engine's paths (the player's data under dataFolder), the Resources root and the settings assets.</summary>
@@ -424,7 +429,10 @@ namespace ProgramStart
         {
             GameObject lottery = Child(canvas, "LotteryEvent");
             lottery.SetActive(false);
-            Add(lottery, typeof(LotteryEventController));
+            var controller = (LotteryEventController)Add(lottery, typeof(LotteryEventController));
+            // The single-game key's button starts the event's quick match, as the scene's OnClick holds it.
+            ((GameObject)typeof(LotteryEventController).GetField("singleGameConnectKey", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller))
+                .AddComponent<UnityEngine.UI.Button>().onClick.AddListener(controller.OpenGamePanel);
             var tabs = (LotteryPanelTabs)Add(lottery, typeof(LotteryPanelTabs));
             foreach ((string tab, Type part) in new[] { ("leaderboardTab", typeof(LotteryLeaderboardController)), ("historyTab", typeof(LotteryHistoryManager)) })
                 Add(((LotteryPanelTabs.Tab)typeof(LotteryPanelTabs).GetField(tab, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tabs)).panel, part);

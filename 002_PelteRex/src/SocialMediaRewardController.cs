@@ -103,8 +103,13 @@ public class SocialMediaRewardController : MonoBehaviour
             return;
         }
 
-        // A new load cancels any pending load or claim, so only the newest request's result is
-        // applied.
+        // A claim in flight is left to finish: its answer carries the full list. Otherwise a new load
+        // cancels any pending load, so only the newest request's result is applied.
+        if (_claimInFlight)
+        {
+            return;
+        }
+
         CancelPending();
         _cts = new CancellationTokenSource();
         CancellationToken token = _cts.Token;
@@ -200,8 +205,9 @@ public class SocialMediaRewardController : MonoBehaviour
             return;
         }
 
-        // IsBusy also covers a running load, so a claim cannot start during a refresh.
-        if (_claimInFlight || IsBusy)
+        // A running load (the reload on return from the followed link) does not block the claim: it is cancelled
+        // below, and the claim's answer carries the full list.
+        if (_claimInFlight)
         {
             SelvoroLog.Warning("<color=orange>[SocialReward] Claim aborted: Busy or claim in flight.</color>");
             return;

@@ -217,7 +217,7 @@ namespace GameServer
             Get(app, "/api/v2/users/me/profile-pictures", r => new JsonArray(S.Catalog["profilePictures"].AsArray().Select(p => (JsonNode)new JsonObject
             {
                 ["id"] = Clone(p["id"]), ["name"] = "Avatar " + p["id"], ["imageUrl"] = Clone(p["path"]), ["displayOrder"] = Clone(p["id"]), ["inMarket"] = Int(p["price"]) > 0,
-                ["owned"] = Int(p["price"]) == 0 || Of(S.Entitlements, r.Me).Any(e => Int(e["targetId"]) == Int(p["id"])), ["contentShopItemId"] = Int(p["price"]) > 0 ? 1 : null,
+                ["owned"] = Int(p["price"]) == 0 || Of(S.Entitlements, r.Me).Any(e => Int(e["targetId"]) == Int(p["id"])), ["contentShopItemId"] = Int(p["price"]) > 0 ? 100 + Int(p["id"]) : null,
                 ["mainUnitId"] = Clone(p["mainUnitId"]), ["basePrice"] = Clone(p["price"])
             }).ToArray()));
             Post(app, "/api/User/ProfileImageUpload", r => { U(r.Me)["Avatar"] = $"profile/{r.Me}.png"; return new JsonObject { ["avatar"] = $"profile/{r.Me}.png" }; });
@@ -267,8 +267,12 @@ namespace GameServer
             {
                 int id = Int(r.F("contentShopItemId"));
                 var item = S.Catalog["market"]["contentItems"].AsArray().FirstOrDefault(i => Int(i["id"]) == id);
+                // A priced profile picture is a content item of its own (100 + its id), whose reward is that picture.
+                var picture = S.Catalog["profilePictures"].AsArray().FirstOrDefault(p => Int(p["price"]) > 0 && 100 + Int(p["id"]) == id);
+                if (picture != null) item = new JsonObject { ["id"] = id, ["mainUnitId"] = Clone(picture["mainUnitId"]), ["basePrice"] = Clone(picture["price"]) };
                 if (item == null) return Err(404, 3004, "Content item not found");
                 if (!S.AddUnit(r.Me, Int(item["mainUnitId"]), -Long(item["basePrice"]))) return Err(400, 3007, "Not enough balance");
+                if (picture != null) Of(S.Entitlements, r.Me).Add(new JsonObject { ["id"] = S.NextId(), ["rewardType"] = 2, ["targetId"] = Clone(picture["id"]), ["shopScope"] = 2, ["ownedDateTime"] = Now, ["state"] = 1 });
                 foreach (var rw in S.Catalog["market"]["rewards"].AsArray().Where(x => Int(x["shopScope"]) == 2 && Int(x["shopItemId"]) == id))
                     Of(S.Entitlements, r.Me).Add(new JsonObject { ["id"] = S.NextId(), ["rewardType"] = Clone(rw["rewardType"]), ["targetId"] = Clone(rw["targetId"]), ["shopScope"] = 2, ["ownedDateTime"] = Now, ["state"] = 1 });
                 return new JsonObject { ["transactionId"] = S.NextId(), ["contentShopItemId"] = id, ["finalPrice"] = Clone(item["basePrice"]), ["payMainUnitId"] = Clone(item["mainUnitId"]), ["state"] = 2 };
@@ -297,8 +301,13 @@ namespace GameServer
             // ---- rewards: spinner, video ads, calendar, mining, social media ----
             Post(app, "/api/v2/spinner/claim", r =>
             {
-                var d = S.Catalog["spinner"]["Details"].AsArray().FirstOrDefault(x => Int(x["Id"]) == Int(r.F("luckySpinnerDetailsId")) && Int(x["LuckySpinnerId"]) == Int(r.F("luckySpinnerId")));
+                // The server draws the slot by the slots' chances, unless the request names one; each spin takes one of the user's spins (unit 6).
+                var slots = S.Catalog["spinner"]["Details"].AsArray().Where(x => Int(x["LuckySpinnerId"]) == Int(r.F("luckySpinnerId"))).ToList();
+                double roll = Rng.NextDouble() * slots.Sum(x => (double)x["Chance"]);
+                var d = r.F("luckySpinnerDetailsId") != null ? slots.FirstOrDefault(x => Int(x["Id"]) == Int(r.F("luckySpinnerDetailsId")))
+                    : slots.FirstOrDefault(x => (roll -= (double)x["Chance"]) < 0) ?? slots.LastOrDefault();
                 if (d == null) return Err(400, 5001, "Unknown spinner slot");
+                if (!S.AddUnit(r.Me, 6, -1)) return Err(409, 5003, "No spins left");
                 S.AddUnit(r.Me, Int(d["MainUnitId"]), Long(d["Value"]));
                 return new JsonObject { ["Id"] = S.NextId(), ["UserId"] = r.Me, ["LuckySpinnerId"] = Clone(d["LuckySpinnerId"]), ["LuckySpinnerDetailsId"] = Clone(d["Id"]), ["DateTime"] = Now };
             });

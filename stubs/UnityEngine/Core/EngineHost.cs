@@ -151,6 +151,14 @@ namespace UnityEngine
             return condition();
         }
 
+        /// <summary>The player leaves the app (OnApplicationFocus(false), then OnApplicationPause(true)) or comes back to it
+        /// (OnApplicationPause(false), then OnApplicationFocus(true)), as the device reports it to every live behaviour.</summary>
+        public static void Focus(bool focused)
+        {
+            foreach (string name in focused ? new[] { "OnApplicationPause", "OnApplicationFocus" } : new[] { "OnApplicationFocus", "OnApplicationPause" })
+                foreach (MonoBehaviour mb in LiveBehaviours().ToArray()) Lifecycle.Call(mb, name, name == "OnApplicationPause" ? !focused : focused);
+        }
+
         /// <summary>Runs frames until Application.Quit is called.</summary>
         public static void Run() => RunUntil(() => Application.QuitRequested, int.MaxValue);
 

@@ -42,6 +42,67 @@ namespace Program.Tests.Social
             Assert.True(EngineHost.RunUntil(() => Coins() >= before + 119, Frames));
         }
 
+        // The hub's red dot shows while a reward waits (today's day, a spin); the wheel spends the spin on the slot the server
+        // draws and pays it; the calendar's claim and the spin clear the dot, and the wheel's tab closes the hub.
+        [Fact]
+        public void C4_the_lucky_spinner_pays_the_drawn_slot_and_the_red_dot_clears()
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            MainMenuPanel menu = UiManager.Instance.Panels.OfType<MainMenuPanel>().Single();
+            GameObject dot = menu.dailyRewardButton.GetComponentsInChildren<Transform>(true).First(t => t.name == "attentionIcon").gameObject;
+            Assert.True(EngineHost.RunUntil(() => dot.activeSelf, Frames));
+            menu.dailyRewardButton.onClick.Invoke();
+            EngineHost.Step();
+            var rewards = menu.dailyRewardPanel.GetComponent<DailyRewardPanel>();
+            var day = rewards.dailyCalenderPanel.GetComponentsInChildren<DailyCalendarDayBlockView>().OrderBy(d => d.DayNumber).First();
+            Assert.True(EngineHost.RunUntil(() => day.DayNumber == 1 && !Locked(day), Frames));
+            ButtonOf(day, "claimButton").onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Logged("Claim OK: day=1"), Frames));
+            Assert.True(dot.activeSelf);
+
+            rewards.luckyWheelButton.isOn = true;
+            var wheel = rewards.luckyWheelPanel.GetComponent<LuckySpinnerPanel>();
+            EngineHost.Step();
+            Assert.Equal("1x", wheel.luckySpinnerValueText.text);
+            JsonArray before = Locked(s => (JsonArray)s.Wallets[Me].DeepClone());
+            wheel.spinButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Locked(s => Unit(s.Wallets[Me], 6)) == 0 && !SelvoroManager.Instance.uiManager.lockPanel.activeSelf
+                && wheel.luckySpinnerValueText.text == "0x", Frames));
+            // The slot the server drew is paid on both sides.
+            var won = Locked(s => s.Catalog["spinner"]["Details"].AsArray().Single(d => Unit(s.Wallets[Me], (int)d["MainUnitId"]) == Unit(before, (int)d["MainUnitId"]) + (long)d["Value"]));
+            Assert.Equal(Locked(s => Unit(s.Wallets[Me], (int)won["MainUnitId"])), SelvoroManager.Instance.userData.userMainUnit.First(u => u.IdMainUnit == (int)won["MainUnitId"]).Amount);
+            Assert.True(EngineHost.RunUntil(() => !dot.activeSelf, Frames));
+
+            rewards.luckyWheelPanelCloseButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => !menu.dailyRewardPanel.activeSelf, Frames));
+        }
+
+        static long Unit(JsonArray wallet, int unit) => wallet.First(w => w["IdMainUnit"].GetValue<int>() == unit)["Amount"].GetValue<long>();
+
+        // Following a channel opens its link; back in the game, the reward is claimed once and paid.
+        [Fact]
+        public void C4_following_a_social_channel_pays_its_reward_on_return()
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            MainMenuPanel menu = UiManager.Instance.Panels.OfType<MainMenuPanel>().Single();
+            menu.dailyRewardButton.onClick.Invoke();
+            EngineHost.Step();
+            var rewards = menu.dailyRewardPanel.GetComponent<DailyRewardPanel>();
+            rewards.socialChannelButton.isOn = true;
+            SocialMediaRewardItemView row = null;
+            Assert.True(EngineHost.RunUntil(() => (row = rewards.socialChannelPanel.GetComponentsInChildren<SocialMediaRewardItemView>().FirstOrDefault(v => v.ItemId == 1)) != null, Frames));
+            long coins = Coins();
+            ButtonOf(row, "followButton").onClick.Invoke();
+            Assert.Contains("https://instagram.com/", Application.OpenedURLs);
+            EngineHost.Focus(false);
+            EngineHost.Step();
+            EngineHost.Focus(true);
+            Assert.True(EngineHost.RunUntil(() => Coins() == coins + 200, Frames));
+            Assert.True(Locked(s => s.Claimed[Me].Contains(1)));
+        }
+
         // Claimed meanwhile on another device: the server refuses, and the panel takes the already-claimed branch.
         [Fact]
         public void A_day_claimed_meanwhile_is_refused_as_already_claimed()

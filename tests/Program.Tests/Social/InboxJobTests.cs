@@ -17,6 +17,7 @@ namespace Program.Tests.Social
             GameObject dot = Object.FindFirstObjectByType<InboxRedDotManager>().GetComponentsInChildren<Transform>(true).First(t => t.name == "redDot").gameObject;
             Assert.True(EngineHost.RunUntil(() => dot.activeSelf, Frames));
             MainMenuPanel menu = UiManager.Instance.Panels.OfType<MainMenuPanel>().Single();
+            menu.menuButton.onClick.Invoke();
             menu.menuItemInboxButton.onClick.Invoke();
             InboxItemUI row = null;
             Assert.True(EngineHost.RunUntil(() => (row = menu.inboxPanel.GetComponentsInChildren<InboxItemUI>().SingleOrDefault()) != null, Frames));

@@ -62,7 +62,7 @@ namespace Program.Tests.Social
             // Its quick match: the player sits in a backgammon quick-match room and waits.
             Field<LotteryPanelTabs.Tab>(tabs, "lotteryTab").button.onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => NetworkConnectionCheck.Instance.IsOnline, Frames));
-            lottery.OpenGamePanel();
+            Field<GameObject>(lottery, "singleGameConnectKey").GetComponent<Button>().onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelQuickMatch130)
                 && Locked(s => s.Rooms.Values.Any(r => r.GameId == 7 && r.Seated.Contains(Me))), Frames));
             Assert.False(lottery.gameObject.activeSelf);

@@ -6,20 +6,33 @@ namespace Program.Tests.Social
 {
     public sealed class ProfilePicturesJobTests : SocialSession
     {
+        // The player's way to the gallery: the menu's profile picture, the profile's picture, the edit page's picture.
         [Fact]
-        public void C9_the_gallery_equips_an_owned_picture()
+        public void C9_the_gallery_buys_a_picture_and_equips_it()
         {
             Boot(Serve());
             PlayToMainMenu();
-            UiManager.Instance.ShowPanel(PanelType.PanelUserProfilePicChoice203);
-            var gallery = UiManager.Instance.ActivePanel.GetComponentInChildren<ProfilePicturesListView>();
-            ProfilePicturesItemView second = null;
-            Assert.True(EngineHost.RunUntil(() => (second = gallery.GetComponentsInChildren<ProfilePicturesItemView>().FirstOrDefault(v => v.ItemId == 2)) != null, Frames));
+            UiManager.Instance.Panels.OfType<MainMenuPanel>().Single().menuItemProfileButton_InProfileImage.onClick.Invoke();
+            Assert.True(Shows(PanelType.PanelUserProfile200));
             EngineHost.Step();
-            ButtonOf(second, "selectButton").onClick.Invoke();
+            ((UserProfilePanel)UiManager.Instance.ActivePanel).editProfileImageButton.onClick.Invoke();
+            Assert.True(Shows(PanelType.PanelUserProfileEdit201));
+            EngineHost.Step();
+            ((UserProfileEditPanel)UiManager.Instance.ActivePanel).editProfileImageButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelUserProfilePicChoice203), Frames));
+            var gallery = UiManager.Instance.ActivePanel.GetComponentInChildren<ProfilePicturesListView>();
+            ProfilePicturesItemView fifth = null;
+            Assert.True(EngineHost.RunUntil(() => (fifth = gallery.GetComponentsInChildren<ProfilePicturesItemView>().FirstOrDefault(v => v.ItemId == 5)) != null, Frames));
+            Assert.False(fifth.IsOwned);
+            EngineHost.Step();
+            ButtonOf(fifth, "selectButton").onClick.Invoke();
             ButtonOf(gallery, "confirmButton").onClick.Invoke();
-            Assert.True(EngineHost.RunUntil(() => Locked(s => s.Users[Me]["Avatar"]?.ToString()) == "avatars/2.png", Frames));
-            Assert.True(EngineHost.RunUntil(() => SelvoroManager.Instance.userData.user.Avatar == "avatars/2.png", Frames));
+            // The price (10 gems) is asked first.
+            Assert.True(EngineHost.RunUntil(() => DialogButton("بله") != null, Frames));
+            DialogButton("بله").onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Locked(s => s.Users[Me]["Avatar"]?.ToString()) == "avatars/5.png", Frames));
+            Assert.True(EngineHost.RunUntil(() => SelvoroManager.Instance.userData.user.Avatar == "avatars/5.png", Frames));
+            Assert.Equal(0, Locked(s => s.Wallets[Me].First(w => w["IdMainUnit"].GetValue<int>() == 2)["Amount"].GetValue<long>()));
         }
     }
 }
