@@ -314,6 +314,7 @@ using DG.Tweening;
                     // keeping the cache in step with the accepted spin.
                     SelvoroManager.Instance.userData.userMainUnit.Where(x => x.IdMainUnit == 6).FirstOrDefault().Amount = SelvoroManager.Instance.userData.userMainUnit.Where(x => x.IdMainUnit == 6).FirstOrDefault().Amount - 1;
                     luckySpinnerValueText.text = SelvoroManager.Instance.userData.userMainUnit.Where(x => x.IdMainUnit == 6).FirstOrDefault().Amount.ToString() + "x";
+                    DailyRewardsAttentionIndicator.NotifyRewardsChanged();
 
                     int luckySpinnerElementIndex = -1;
                     // If several slots share the awarded detail id, the last one found is used.
@@ -404,8 +405,6 @@ using DG.Tweening;
             // Re-initialising refreshes the spin count and button colours before the input lock is
             // released.
             InitilizePanel();
-            // The badge's recheck reloads the wallet, which then holds the prize: asked once the prize is added here, it is not counted twice.
-            DailyRewardsAttentionIndicator.NotifyRewardsChanged();
 
             SelvoroManager.Instance.uiManager.lockPanel.SetActive(false);
         }

@@ -103,13 +103,8 @@ public class SocialMediaRewardController : MonoBehaviour
             return;
         }
 
-        // A claim in flight is left to finish: its answer carries the full list. Otherwise a new load
-        // cancels any pending load, so only the newest request's result is applied.
-        if (_claimInFlight)
-        {
-            return;
-        }
-
+        // A new load cancels any pending load or claim, so only the newest request's result is
+        // applied.
         CancelPending();
         _cts = new CancellationTokenSource();
         CancellationToken token = _cts.Token;

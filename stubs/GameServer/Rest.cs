@@ -132,7 +132,7 @@ namespace GameServer
             Get(app, "/api/v2/bots", r => Arr(S.Catalog["bots"].AsArray().Where(b => b["IsEnable"]?.GetValue<bool>() != false)));
             Get(app, "/api/v2/users/{id}/game-levels", r => S.Users.ContainsKey(r.I("id")) ? Clone(Of(S.GameLevels, r.I("id"))) : Err(404, 2004, "User not found"));
             Get(app, "/api/v2/market/config", r => Clone(S.Catalog["market"]));
-            Get(app, "/api/v2/market/me/wallet", r => Clone(Of(S.Wallets, r.Me)));
+            Get(app, "/api/v2/market/me/wallet", r => { AddSpins(r.Me); return Clone(Of(S.Wallets, r.Me)); });
             Get(app, "/api/v2/lottery/detailed", r => Arr(S.Catalog["lotteries"].AsArray().Select(l => Lottery((JsonObject)l, r.Me))));
             Get(app, "/api/v2/game/config", r => Clone(S.Catalog["game"]), false);
             Get(app, "/api/v2/chest/config", r => Clone(S.Catalog["chest"]), false);

@@ -131,6 +131,25 @@ namespace GameServer
             };
         }
 
+        /// <summary>Adds the user's spins (unit 6) for the ends of the active spinner's cycles (TimeToAdd seconds each, from its
+        /// start) since they were last counted, up to its MaxValue.</summary>
+        static void AddSpins(int me)
+        {
+            var now = DateTime.UtcNow;
+            var sp = S.Catalog["spinner"]["Spinners"].AsArray().FirstOrDefault(x => DateTime.Parse(x["StartDateTime"].ToString()).ToUniversalTime() < now
+                && DateTime.Parse(x["EndDateTime"].ToString()).ToUniversalTime() > now);
+            if (sp == null || Int(sp["TimeToAdd"]) <= 0) return;
+            var start = DateTime.Parse(sp["StartDateTime"].ToString()).ToUniversalTime();
+            long Cycles(DateTime t) => (long)((t - start).TotalSeconds / Int(sp["TimeToAdd"]));
+            lock (S.Gate)
+            {
+                long ended = S.SpinsAt.TryGetValue(me, out var last) ? Cycles(now) - Cycles(last) : 0;
+                S.SpinsAt[me] = now;
+                long have = Long(Of(S.Wallets, me).OfType<JsonObject>().FirstOrDefault(w => Int(w["IdMainUnit"]) == 6)?["Amount"]);
+                if (ended > 0 && have < Int(sp["MaxValue"])) S.AddUnit(me, 6, Math.Min(ended, Int(sp["MaxValue"]) - have));
+            }
+        }
+
         static JsonObject Mining(int me, long? claimed = null)
         {
             const int cap = 500, rate = 60;
@@ -301,6 +320,7 @@ namespace GameServer
             // ---- rewards: spinner, video ads, calendar, mining, social media ----
             Post(app, "/api/v2/spinner/claim", r =>
             {
+                AddSpins(r.Me);
                 // The server draws the slot by the slots' chances, unless the request names one; each spin takes one of the user's spins (unit 6).
                 var slots = S.Catalog["spinner"]["Details"].AsArray().Where(x => Int(x["LuckySpinnerId"]) == Int(r.F("luckySpinnerId"))).ToList();
                 double roll = Rng.NextDouble() * slots.Sum(x => (double)x["Chance"]);

@@ -35,6 +35,7 @@ namespace GameServer
         public readonly Dictionary<int, JsonObject> Calendar = new Dictionary<int, JsonObject>();
         public readonly Dictionary<int, JsonObject> Mining = new Dictionary<int, JsonObject>();
         public readonly Dictionary<int, HashSet<int>> Claimed = new Dictionary<int, HashSet<int>>();
+        public readonly Dictionary<int, DateTime> SpinsAt = new Dictionary<int, DateTime>();     // when a user's spins were last counted
         public readonly Dictionary<int, JsonObject> Invites = new Dictionary<int, JsonObject>();
         public readonly List<JsonObject> FriendRequests = new List<JsonObject>();   // {id, fromUserId, toUserId, status, createdAt}
         public readonly List<JsonObject> Blocks = new List<JsonObject>();           // {userId, targetUserId, createdAt}

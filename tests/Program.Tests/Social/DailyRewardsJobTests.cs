@@ -71,7 +71,8 @@ namespace Program.Tests.Social
                 && wheel.luckySpinnerValueText.text == "0x", Frames));
             // The slot the server drew is paid on both sides.
             var won = Locked(s => s.Catalog["spinner"]["Details"].AsArray().Single(d => Unit(s.Wallets[Me], (int)d["MainUnitId"]) == Unit(before, (int)d["MainUnitId"]) + (long)d["Value"]));
-            Assert.Equal(Locked(s => Unit(s.Wallets[Me], (int)won["MainUnitId"])), SelvoroManager.Instance.userData.userMainUnit.First(u => u.IdMainUnit == (int)won["MainUnitId"]).Amount);
+            Assert.True(EngineHost.RunUntil(() => Locked(s => Unit(s.Wallets[Me], (int)won["MainUnitId"]))
+                == SelvoroManager.Instance.userData.userMainUnit.First(u => u.IdMainUnit == (int)won["MainUnitId"]).Amount, Frames));
             Assert.True(EngineHost.RunUntil(() => !dot.activeSelf, Frames));
 
             rewards.luckyWheelPanelCloseButton.onClick.Invoke();
