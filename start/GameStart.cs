@@ -180,6 +180,10 @@ namespace ProgramStart
             var queue = new Queue<Component>(roots.SelectMany(r => r.GetComponentsInChildren<MonoBehaviour>(true)));
             WireAll(queue);
             ShapeFirstProfile(ui.Panels.OfType<UserProfileFirstUpdatePanel>().First());
+            // The rewards' red dot rechecks when the rewards hub closes: its hub field holds the main menu's hub.
+            MainMenuPanel menu = ui.Panels.OfType<MainMenuPanel>().First();
+            typeof(DailyRewardsAttentionIndicator).GetField("dailyRewardsPanel", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(menu.dailyRewardButton.GetComponent<DailyRewardsAttentionIndicator>(), menu.dailyRewardPanel);
             // The rate-us panel's two prompts stay hidden until it asks.
             foreach (RateUsPopup rate in ui.Panels.OfType<RateUsPopup>()) { rate.askFeelingPopup.SetActive(false); rate.moveToMarketPopup.SetActive(false); }
             // The result popup's four views stay hidden until a result comes.
