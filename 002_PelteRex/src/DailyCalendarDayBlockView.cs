@@ -124,8 +124,12 @@ public class DailyCalendarDayBlockView : MonoBehaviour
         try
         {
             await _onClaimClickedCallback(_dayNumber);
-            // Runs only when the callback completes without throwing. The last argument reads the
-            // player's balance for main unit 1 after the claim has been awaited.
+            // The callback reports a refused or failed claim by leaving the day claimable: no coins fly then.
+            if (_canClaimThisDay)
+            {
+                return;
+            }
+            // The last argument reads the player's balance for main unit 1 after the claim has been awaited.
             CurrencyAnimationManager.Instance.PlayFromTransformToDefaultCurrencyPos(
                 CurrencyType.Coin,
                 transform.position,

@@ -29,6 +29,8 @@ namespace Program.Tests.Social
             ButtonOf(days[0], "claimButton").onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => Coins() == before + 100, Frames));
             Assert.True(EngineHost.RunUntil(() => Logged("Claim OK: day=1"), Frames));
+            // The day's coins fly to the counter, which shows the new balance.
+            Assert.True(EngineHost.RunUntil(() => Counter(menu).text == "1.1K", Frames));
 
             rewards.miningCoinButton.isOn = true;
             var mining = rewards.miningCoinPanel.GetComponent<CoinMiningView>();
@@ -79,6 +81,8 @@ namespace Program.Tests.Social
             Assert.True(EngineHost.RunUntil(() => !menu.dailyRewardPanel.activeSelf, Frames));
         }
 
+        static UnityEngine.UI.Text Counter(MainMenuPanel menu) => menu.coinLabelText.GetComponent<CurrencyTargetUI>().transform.Find("currencyText").GetComponent<UnityEngine.UI.Text>();
+
         static long Unit(JsonArray wallet, int unit) => wallet.First(w => w["IdMainUnit"].GetValue<int>() == unit)["Amount"].GetValue<long>();
 
         // Following a channel opens its link; back in the game, the reward is claimed once and paid.
@@ -122,6 +126,10 @@ namespace Program.Tests.Social
             Assert.True(EngineHost.RunUntil(() => Logged("[DailyCalendarPanel] جایزه امروز قبلاً دریافت شده."), Frames));
             Assert.False(Logged("[DailyCalendarPanel] Claim failed."));
             Assert.Equal(before, Coins());
+            // No coins fly to the counter for the refused claim: it still shows the balance.
+            string shown = Counter(menu).text;
+            EngineHost.RunUntil(() => false, 4 * 60);
+            Assert.Equal(shown, Counter(menu).text);
         }
     }
 }
