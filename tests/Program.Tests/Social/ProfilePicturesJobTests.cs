@@ -8,7 +8,7 @@ namespace Program.Tests.Social
     {
         // The player's way to the gallery: the menu's profile picture, the profile's picture, the edit page's picture.
         [Fact]
-        public void C9_the_gallery_buys_a_picture_and_equips_it()
+        public void C9_the_gallery_buys_a_picture_and_equips_pictures()
         {
             Boot(Serve());
             PlayToMainMenu();
@@ -18,7 +18,8 @@ namespace Program.Tests.Social
             ((UserProfilePanel)UiManager.Instance.ActivePanel).editProfileImageButton.onClick.Invoke();
             Assert.True(Shows(PanelType.PanelUserProfileEdit201));
             EngineHost.Step();
-            ((UserProfileEditPanel)UiManager.Instance.ActivePanel).editProfileImageButton.onClick.Invoke();
+            var edit = (UserProfileEditPanel)UiManager.Instance.ActivePanel;
+            edit.editProfileImageButton.onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelUserProfilePicChoice203), Frames));
             var gallery = UiManager.Instance.ActivePanel.GetComponentInChildren<ProfilePicturesListView>();
             ProfilePicturesItemView fifth = null;
@@ -33,6 +34,18 @@ namespace Program.Tests.Social
             Assert.True(EngineHost.RunUntil(() => Locked(s => s.Users[Me]["Avatar"]?.ToString()) == "avatars/5.png", Frames));
             Assert.True(EngineHost.RunUntil(() => SelvoroManager.Instance.userData.user.Avatar == "avatars/5.png", Frames));
             Assert.Equal(0, Locked(s => s.Wallets[Me].First(w => w["IdMainUnit"].GetValue<int>() == 2)["Amount"].GetValue<long>()));
+
+            // The gallery closed on the equip; opened again, an owned picture is equipped at once, with no price asked.
+            Assert.True(EngineHost.RunUntil(() => !gallery.gameObject.activeInHierarchy, Frames));
+            edit.editProfileImageButton.onClick.Invoke();
+            ProfilePicturesItemView second = null;
+            var pictures = Object.FindFirstObjectByType<ProfilePicturesController>();
+            EngineHost.Step();
+            Assert.True(EngineHost.RunUntil(() => !pictures.IsBusy
+                && (second = gallery.GetComponentsInChildren<ProfilePicturesItemView>().FirstOrDefault(v => v.ItemId == 2 && v.IsOwned)) != null, Frames));
+            ButtonOf(second, "selectButton").onClick.Invoke();
+            ButtonOf(gallery, "confirmButton").onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Locked(s => s.Users[Me]["Avatar"]?.ToString()) == "avatars/2.png", Frames));
         }
     }
 }
