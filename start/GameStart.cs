@@ -71,6 +71,8 @@ namespace ProgramStart
             "MainMenuPanel.coinLabelText:CurrencyTargetUI",
             "MainMenuPanel.dailyRewardPanel:DailyRewardPanel", "DailyRewardPanel.videoAdsPanel:VideoAdsPanel",
             "LotteryListDisplay.dotPrefab:UnityEngine.UI.Image",
+            "DailyRewardPanel.luckyWheelPanel:LuckySpinnerPanel", "MainMenuPanel.dailyRewardButton:DailyRewardsAttentionIndicator",
+            "DailyRewardPanel.socialChannelPanel:SocialMediaRewardController,SocialMediaRewardListView", "SocialMediaRewardListView.itemPrefab:SocialMediaRewardItemView",
             "ChatScene.myMessagePrefab:UIKit.Samples.ChatCell", "ChatScene.otherMessagePrefab:UIKit.Samples.ChatCell",
             "Sticker_Manager.PlayersStickerMessage:StickerMessage*2",
             "MainMenuPanel.supportPanel:GoftinoManager", "ReportBugPanel.reportBugCategoryButton:ReportBugCategoryButton",
@@ -92,6 +94,9 @@ namespace ProgramStart
             // The per-game help pages, by the catalog's online game ids (stubs/GameServer/Seed.cs): three blank pages a game.
             "TutorialPanel:{\"tutorialData\":[" + string.Join(",", new[] { 1, 3, 5, 7, 9, 11, 13, 15, 25, 33 }
                 .Select(id => "{\"gameId\":" + id + ",\"pageGameObject\":[null,null,null]}")) + "]}",
+            // The wheel's eight slots, each landing in its eighth of a turn.
+            "LuckySpinnerPanel:{\"luckySpinnerElement\":[" + string.Join(",", Enumerable.Range(0, 8).Select(i => $"{{\"minAngel\":{i * 45 + 5},\"maxAngel\":{i * 45 + 40}}}")) + "],"
+                + "\"animationTimeMin\":1,\"animationTimeMax\":2,\"roundCountAnimatioanMin\":2,\"roundCountAnimatioanMax\":4}",
         };
 
         /// <summary>The engine's paths (the player's data under dataFolder), the Resources root and the settings assets.</summary>
@@ -181,6 +186,10 @@ namespace ProgramStart
             var queue = new Queue<Component>(roots.SelectMany(r => r.GetComponentsInChildren<MonoBehaviour>(true)));
             WireAll(queue);
             ShapeFirstProfile(ui.Panels.OfType<UserProfileFirstUpdatePanel>().First());
+            // The rewards' red dot rechecks when the rewards hub closes: its hub field holds the main menu's hub.
+            MainMenuPanel menu = ui.Panels.OfType<MainMenuPanel>().First();
+            typeof(DailyRewardsAttentionIndicator).GetField("dailyRewardsPanel", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(menu.dailyRewardButton.GetComponent<DailyRewardsAttentionIndicator>(), menu.dailyRewardPanel);
             // The rate-us panel's two prompts stay hidden until it asks.
             foreach (RateUsPopup rate in ui.Panels.OfType<RateUsPopup>()) { rate.askFeelingPopup.SetActive(false); rate.moveToMarketPopup.SetActive(false); }
             // The settings hub opens the help panel (its ShowPanelHelp, which no code calls) from its one button without a listener,
@@ -459,7 +468,10 @@ namespace ProgramStart
         {
             GameObject lottery = Child(canvas, "LotteryEvent");
             lottery.SetActive(false);
-            Add(lottery, typeof(LotteryEventController));
+            var controller = (LotteryEventController)Add(lottery, typeof(LotteryEventController));
+            // The single-game key's button starts the event's quick match, as the scene's OnClick holds it.
+            ((GameObject)typeof(LotteryEventController).GetField("singleGameConnectKey", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller))
+                .AddComponent<UnityEngine.UI.Button>().onClick.AddListener(controller.OpenGamePanel);
             var tabs = (LotteryPanelTabs)Add(lottery, typeof(LotteryPanelTabs));
             foreach ((string tab, Type part) in new[] { ("leaderboardTab", typeof(LotteryLeaderboardController)), ("historyTab", typeof(LotteryHistoryManager)) })
                 Add(((LotteryPanelTabs.Tab)typeof(LotteryPanelTabs).GetField(tab, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tabs)).panel, part);

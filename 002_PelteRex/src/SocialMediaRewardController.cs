@@ -200,8 +200,9 @@ public class SocialMediaRewardController : MonoBehaviour
             return;
         }
 
-        // IsBusy also covers a running load, so a claim cannot start during a refresh.
-        if (_claimInFlight || IsBusy)
+        // A running load (the reload on return from the followed link) does not block the claim: it is cancelled
+        // below, and the claim's answer carries the full list.
+        if (_claimInFlight)
         {
             SelvoroLog.Warning("<color=orange>[SocialReward] Claim aborted: Busy or claim in flight.</color>");
             return;
