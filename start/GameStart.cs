@@ -252,6 +252,7 @@ namespace ProgramStart
         {
             // The teardown runs on the loop's context as the frames do (the test framework may call it on another): what the
             // destroyed objects' async methods post, errors included, goes to the loop and not to the thread pool.
+            var caller = System.Threading.SynchronizationContext.Current;
             EngineHost.Install();
             // The games' scenes go too: the next start begins with its first scene alone.
             for (int i = UnityEngine.SceneManagement.SceneManager.sceneCount - 1; i > 0; i--)
@@ -260,6 +261,7 @@ namespace ProgramStart
                 if (t && t.parent == null) UObject.DestroyImmediate(t.gameObject);
             float until = Time.realtimeSinceStartup + 2f;
             EngineHost.RunUntil(() => Time.realtimeSinceStartup > until && !PelteRex.Domain.Attribution.SelvoroTracker.IsInitialized);
+            System.Threading.SynchronizationContext.SetSynchronizationContext(caller);
         }
 
         public static int Main(string[] args)
