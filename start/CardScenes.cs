@@ -139,6 +139,24 @@ namespace ProgramStart
             for (int j = 0; j < 2; j++) manager.cards.Add(Part<ShelemUICard>(manager, "Joker" + j, true));
             manager.cards[0].id = 52;
             manager.cards[1].id = 53;
+            for (int j = 0; j < 2; j++) { manager.cards[j].type = ShelemCard.CardType.Joker; manager.cards[j].basicRank = j == 0 ? ShelemCard.Rank.BlackJoker : ShelemCard.Rank.RedJoker; }
+            // The bid panel opens at 100; its scroller's cells (100 to 200 by 5) lie on a scroll view whose content is the scroller's.
+            manager.bidPanel = Part<ShelemUIBidManager>(manager, "Bid", true);
+            manager.bidPanel.bid = 100;
+            ShelemUIBidScroller scroller = manager.bidPanel.shelemUIBidScroller = Part<ShelemUIBidScroller>(manager.bidPanel.selectBidPanel, "Scroller", true);
+            scroller.bidManager = manager.bidPanel;
+            var content = (RectTransform)typeof(ShelemUIBidScroller).GetField("content", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(scroller);
+            content.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
+            ((UnityEngine.UI.ScrollRect)typeof(ShelemUIBidScroller).GetField("scrollRect", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(scroller)).content = content;
+            typeof(ShelemUIBidScroller).GetField("cells", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(scroller, Enumerable.Range(0, 21).Select(i => Part<ShelemUIBidCell>(content, "Bid" + i, true)).ToArray());
+            // The king's six places for the extra cards, and the Done button under them; the trump icons by suit; the table.
+            manager.removeExtraCards = Part<ShelemUIRemoveExtraCards>(manager, "RemoveExtraCards", false);
+            Fill(manager.removeExtraCards, 6, "cardsPlaces");
+            manager.removeExtraCards.doneButton.onClick.AddListener(manager.removeExtraCards.SendExtraToServer);
+            manager.setHokme = Part<ShelemUISetHokme>(manager, "SetHokme", true);
+            manager.table = Part<ShelemUITable>(manager, "Table", true);
+            Fill(manager.setHokme, 4, "hokmesSprites");
             manager.setTurnPanel = Part<ShelemUISetTurn>(manager, "SetTurn", true);
             for (int i = 0; i < 4; i++)
             {
