@@ -24,7 +24,7 @@ public class ShelemUIBidManager : MonoBehaviour
 
     public void SetBidPanelActivity (byte id)
     {
-        if (ShelemUIManager.Instance.players[id].isOwner)
+        if (ShelemUIManager.Instance.players.Find(p => p.id == id).isOwner)
         {
             SetRaiseButtonActivity(false, -1);
             selectBidPanel.gameObject.SetActive(true);

@@ -128,11 +128,11 @@ public class ShelemUIManager : MonoBehaviour
         foreach (var player in players)
             player.HideBid();
         SetTurn();
-        // Indexes players by king as a seat index, while turn is compared against chair ids.
-        if (players[king].isOwner)
+        var kingPlayer = players.Find(p => p.id == king);
+        if (kingPlayer.isOwner)
             removeExtraCards.StartRemoveExtraCards(table.extraCards);
         else
-            players[king].AddCards(table.extraCards);
+            kingPlayer.AddCards(table.extraCards);
     }
 
     public void MoveCrown(RectTransform crownPlace)
@@ -251,8 +251,7 @@ public class ShelemUIManager : MonoBehaviour
         {
             yield return new WaitForSeconds(1);
         }
-        // Indexes players by winnerPlayerId as a seat index, not as a chair id.
-        players[(int)extraMatches.winnerPlayerId].sortCardsByHokme();
+        players.Find(p => p.id == extraMatches.winnerPlayerId).sortCardsByHokme();
         table.SetMatchWinner(extraMatches);
         SetTurn();
     }

@@ -44,7 +44,7 @@ public class ShelemUITable : MonoBehaviour
         {
             ShelemUIManager.Instance.network.PostToServer_PlayHokmeDeclaringCard(actorId, cardId);
         }
-        else if (ShelemUIManager.Instance.players[actorId].isKing && ShelemUIManager.Instance.cards[cardId].type == ShelemCard.CardType.Joker && SelectedHokmeToSend == ShelemCard.CardType.None)
+        else if (ShelemUIManager.Instance.players.Find(p => p.id == actorId).isKing && ShelemUIManager.Instance.cards[cardId].type == ShelemCard.CardType.Joker && SelectedHokmeToSend == ShelemCard.CardType.None)
         {
             ShelemUIManager.Instance.setHokme.ShowHokmePanel(actorId, cardId);
         }
@@ -112,8 +112,8 @@ public class ShelemUITable : MonoBehaviour
                 ShelemUIManager.Instance.bidPanel.bid);
         });
 
-        // winnerPlayerId must have a value and index a seat in players.
-        StartCoroutine(ShelemUIManager.Instance.players[match.winnerPlayerId.Value].CollectingCardsFromTable(match.cardsPlayed, afterMoveAction));
+        // winnerPlayerId must have a value: the winner's chair.
+        StartCoroutine(ShelemUIManager.Instance.players.Find(p => p.id == match.winnerPlayerId.Value).CollectingCardsFromTable(match.cardsPlayed, afterMoveAction));
     }
 
     public void ResetRound()

@@ -1,7 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -81,6 +81,131 @@ namespace Program.Tests.Cards
             Assert.Equal(trick.winnerPlayerId, (byte)shelem.turn);
             Assert.Equal(before + trick.score, shelem.network.team0RoundScore + shelem.network.team1RoundScore);
             Assert.All(trick.cardsPlayed, id => Assert.Equal(ShelemCard.Position.InUsedCards, shelem.cards[id].position));
+        }
+
+        // A card of the deck by suit and rank: ids run suit by suit (Hearts, Clubs, Diamonds, Spades), ranks 2 to Ace; 52, 53 the jokers.
+        static byte Card(ShelemCard.CardType suit, int rank) => (byte)((int)suit * 13 + rank - 2);
+
+        [Fact]
+        public void Shelem_the_led_suit_is_followed_a_joker_follows_trump_and_the_trick_goes_to_the_highest_trump()
+        {
+            const ShelemCard.CardType H = ShelemCard.CardType.Hearts, C = ShelemCard.CardType.Clubs, D = ShelemCard.CardType.Diamonds, S = ShelemCard.CardType.Spades;
+            var shelem = new ShelemLogic();
+            shelem.StartBidding();
+            byte king = shelem.turn;
+            Assert.True(shelem.ChangeBidderTurn(king, 120));
+            for (int pass = 0; pass < 3; pass++) Assert.True(shelem.ChangeBidderTurn(shelem.turn, 0));
+            shelem.GetExtraCards(king);
+            shelem.ApplyExtraCardsAndStartPlayFirstCard(king, new List<byte>());
+            // The hands, seat by seat from the king: three cards each.
+            byte[][] hands =
+            {
+                new[] { Card(C, 2), Card(H, 14), Card(S, 3) },
+                new[] { Card(C, 14), Card(C, 5), Card(S, 9) },
+                new byte[] { 52, Card(D, 2), Card(H, 3) },
+                new[] { Card(D, 13), Card(H, 4), Card(S, 4) },
+            };
+            ShelemPlayer Seat(int i) => shelem.players[(king + i) % 4];
+            for (int i = 0; i < 4; i++) { Seat(i).cards.Clear(); Seat(i).AddCard(hands[i].Select(id => shelem.cards[id]).ToList()); }
+            Seat(0).StartTurn();
+            void Plays(int seat, byte card, byte[] legal, byte? trump = null)
+            {
+                Assert.Equal((king + seat) % 4, shelem.turn);
+                Assert.Equal(legal.OrderBy(i => i), Seat(seat).cards.Where(c => c.IsActive).Select(c => c.id).OrderBy(i => i));
+                foreach (byte other in hands[seat].Where(id => !legal.Contains(id) && Seat(seat).cards.Any(c => c.id == id)))
+                    Assert.False(shelem.PlayCard(shelem.turn, other, null));
+                Assert.True(shelem.PlayCard(shelem.turn, card, trump));
+            }
+            int Points(int seat) => Seat(seat).team.CurrentRoundScore;
+            int kingTeam = Points(0), otherTeam = Points(1);
+            // The king's first card names clubs trump; clubs must follow; with no club a joker follows trump; void, anything.
+            Plays(0, Card(C, 2), hands[0], (byte)C);
+            Plays(1, Card(C, 5), new[] { Card(C, 14), Card(C, 5) });
+            Plays(2, 52, new byte[] { 52 });
+            Plays(3, Card(H, 4), hands[3]);
+            // The joker takes it (5 a trick, 5 for a five, 15 for the black joker); its taker leads.
+            Assert.Equal(kingTeam + 25, Points(2));
+            Assert.Equal((king + 2) % 4, shelem.turn);
+            // Diamonds led: the diamond follows; the king, void, throws an ace; a trump takes it over the led suit.
+            Plays(2, Card(D, 2), new[] { Card(D, 2), Card(H, 3) });
+            Plays(3, Card(D, 13), new[] { Card(D, 13) });
+            Plays(0, Card(H, 14), new[] { Card(H, 14), Card(S, 3) });
+            Plays(1, Card(C, 14), new[] { Card(C, 14), Card(S, 9) });
+            Assert.Equal(otherTeam + 25, Points(1));
+            Assert.Equal((king + 1) % 4, shelem.turn);
+        }
+
+        [Theory]
+        [InlineData(true, 120, 130, 6, 130)]    // the king's team makes its bid: its points
+        [InlineData(true, 120, 110, 6, -120)]   // short of the bid: minus the bid
+        [InlineData(true, 120, 30, 0, -240)]    // no trick (the extra cards' points only): minus twice the bid
+        [InlineData(true, 120, 200, 12, 400)]   // every trick: 400
+        [InlineData(false, 120, 70, 6, 70)]     // the other team: its points
+        [InlineData(false, 120, 170, 12, 400)]  // the other team takes every trick: 400
+        public void Shelem_a_round_scores_the_kings_team_against_its_bid(bool king, int bid, int points, int tricks, int score)
+        {
+            var team = new ShelemTeam();
+            if (king) team.SetTeamKing(bid);
+            team.GetExtraCardsScore(points - 5 * tricks);
+            for (int i = 0; i < tricks; i++) team.WinMatch(5);
+            team.CalculateRoundScore();
+            Assert.Equal(score, team.TotalScore);
+        }
+
+        [Fact]
+        public void Shelem_the_engine_deals_round_after_round_until_a_team_has_400_and_then_ends_the_game()
+        {
+            // The local engine as the scene's network uses it (its turns are stamped with the program's server time), each
+            // seat sending what its bot plays when its timer ends.
+            Boot(Serve());
+            Assert.True(EngineHost.RunUntil(() => SelvoroManager.Instance?.userData?.localData != null, Frames));
+            var engine = new ShelemLogicInterface(null) { UseInternalTimer = false };
+            var sent = new List<(ShelemAction action, ObjectForSend.TodoEnum todo)>();
+            // Each reply as the network gets it: serialized when sent (its score rows are the engine's own list).
+            engine.OnResponse = (action, turn, todo) => sent.Add((Serializer.Deserialize<ShelemAction>(Serializer.Serialize(action)), todo));
+            ShelemLogic logic = engine.Logic;
+            engine.HandleData(new ShelemAction(), ObjectForSend.TodoEnum.Shelem_Client_ReadyToPlay);
+            for (int moves = 0; moves < 10000 && logic.gameState < ShelemLogic.State.Team0Win; moves++)
+            {
+                List<byte> act = logic.players[logic.turn].bot.OnTimerEnd(logic.turn);
+                if (logic.gameState == ShelemLogic.State.Bidding)
+                    engine.HandleData(new ShelemAction { actorId = act[0], topBidSelected = act[1] }, ObjectForSend.TodoEnum.Shelem_Client_Bidding);
+                else if (logic.gameState == ShelemLogic.State.RemoveExtraCards)
+                    engine.HandleData(new ShelemAction { actorId = act[0], extraCards = new List<byte>() }, ObjectForSend.TodoEnum.Shelem_Client_RemoveExtraCards);
+                else
+                    engine.HandleData(new ShelemAction { actorId = act[0], cardId = act[1], hokme = act.Count == 3 ? act[2] : null }, ObjectForSend.TodoEnum.Shelem_Client_PlayCardRequest);
+            }
+            var rounds = sent.Where(m => m.todo == ObjectForSend.TodoEnum.Shelem_Server_ResetGameAndStartBidding).ToList();
+            (ShelemAction last, ObjectForSend.TodoEnum end) = sent.Last();
+            Assert.Equal(ObjectForSend.TodoEnum.Shelem_Server_FinishGame, end);
+            Assert.Single(sent, m => m.todo == ObjectForSend.TodoEnum.Shelem_Server_FinishGame);
+            // Each round's end sends the score rows so far and the next deal; the last one ends the game.
+            for (int r = 0; r < rounds.Count; r++)
+            {
+                Assert.Equal(r + 1, rounds[r].action.reoundScores.Count);
+                Assert.Equal(ShelemLogic.State.Bidding, (ShelemLogic.State)rounds[r].action.gameState);
+                Assert.All(rounds[r].action.playersCards, hand => Assert.Equal(12, hand.Count));
+            }
+            List<ShelemRoundScoreData> rows = last.reoundScores;
+            Assert.Equal(rounds.Count + 1, rows.Count);
+            for (int r = 0; r < rows.Count; r++)
+            {
+                ShelemRoundScoreData row = rows[r];
+                int past0 = r == 0 ? 0 : rows[r - 1].team0TotalScore, past1 = r == 0 ? 0 : rows[r - 1].team1TotalScore;
+                Assert.Equal((past0, past1), (row.team0PastTotalScore, row.team1PastTotalScore));
+                int kingDelta = row.crownIconTeam == 0 ? row.team0TotalScore - past0 : row.team1TotalScore - past1;
+                int otherDelta = row.crownIconTeam == 0 ? row.team1TotalScore - past1 : row.team0TotalScore - past0;
+                // The round's 200 points (13 tricks at 5, the fives, tens, aces and jokers) go to the two teams, unless the king's
+                // team fell short (minus the bid, or twice it without a trick) or a team took every trick (400).
+                Assert.True(kingDelta == 400 || otherDelta == 400 || kingDelta == -row.selectedBid || kingDelta == -2 * row.selectedBid
+                    || kingDelta >= row.selectedBid && kingDelta + otherDelta == 200, $"round {r}: {kingDelta} {otherDelta} bid {row.selectedBid}");
+            }
+            ShelemRoundScoreData final = rows.Last();
+            var won = (ShelemLogic.State)last.gameState;
+            Assert.Equal(won, logic.gameState);
+            Assert.True(won == ShelemLogic.State.Team0Win ? final.team0TotalScore >= 400 : final.team1TotalScore >= 400 && final.team0TotalScore < 400);
+            Assert.True(rows.Take(rows.Count - 1).All(row => row.team0TotalScore < 400 && row.team1TotalScore < 400));
+            Assert.Equal((final.team0TotalScore, final.team1TotalScore), (last.team0TotalScore, last.team1TotalScore));
         }
     }
 }
