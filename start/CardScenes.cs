@@ -156,6 +156,11 @@ namespace ProgramStart
             manager.removeExtraCards.doneButton.onClick.AddListener(manager.removeExtraCards.SendExtraToServer);
             manager.setHokme = Part<ShelemUISetHokme>(manager, "SetHokme", true);
             manager.table = Part<ShelemUITable>(manager, "Table", true);
+            // The round score panel's row prefab; the finish panel lies in the scene, its board hidden until the game ends.
+            manager.scorePanel = Part<ShelemScorePanel>(manager, "ScorePanel", false);
+            typeof(ShelemScorePanel).GetField("cell", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(manager.scorePanel, Prefab("ScoreCell", typeof(ShelemUIScoreDataCell)));
+            manager.finishGamePanel = Part<ShelemUIFinishGame>(manager, "FinishGame", true);
+            manager.finishGamePanel.panel.SetActive(false);
             Fill(manager.setHokme, 4, "hokmesSprites");
             manager.setTurnPanel = Part<ShelemUISetTurn>(manager, "SetTurn", true);
             for (int i = 0; i < 4; i++)
@@ -164,6 +169,8 @@ namespace ProgramStart
                 player.sortingCardsSystem = Part<ShelemSortingCardsSystem>(player, "Hand", true);
                 player.sortingCardsSystem.myPlayer = player;
                 player.glow = Part<ShelemUIPlayerGlow>(player, "Glow", true);
+                // The seat's turn timer lies in its own frame, which a turn shows and hides.
+                player.timer.transform.SetParent(Part<RectTransform>(player, "TimerFrame", false), false);
                 manager.players.Add(player);
             }
         }

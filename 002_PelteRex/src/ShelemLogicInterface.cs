@@ -248,6 +248,7 @@ public class ShelemLogicInterface
             LengthTurnMiliSeconds = 30000
         };
         PostToClient(resetRoundAction, turnObject, ObjectForSend.TodoEnum.Shelem_Server_ResetGameAndStartBidding);
+        StartTimer(turnObject.LengthTurnMiliSeconds);
     }
     private void PlayLastCardAndSendFinishGame(ShelemAction playCardAction)
     {

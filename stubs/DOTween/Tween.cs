@@ -204,7 +204,8 @@ namespace DG.Tweening
             float time = Eased(t) * duration;
             foreach (var i in items.ToArray())
             {
-                if (i.tween != null) i.tween.Goto(time - i.at);
+                // At the sequence's end each nested tween is at its own end (time - at may round a hair short of it).
+                if (i.tween != null) i.tween.Goto(t >= 1f && i.tween.loops >= 0 ? Math.Max(time - i.at, i.tween.FullDuration) : time - i.at);
                 else if (!i.fired && time >= i.at) { i.fired = true; i.callback?.Invoke(); }
             }
         }

@@ -10,8 +10,10 @@ namespace Program.Tests.Cards
     // G6: Shelem from the start, against the local engine.
     public sealed class ShelemTests : CardsSession
     {
-        // The engine's seats act only when their turn's timer ends, in real time (ShelemLogicInterface.StartTimer:
-        // Task.Delay of 30 s a bid, 13 s a card), which game time's fixed steps do not shorten: waits are bounded in seconds.
+        // The engine's seats act when their turn's timer ends, in real time (ShelemLogicInterface.StartTimer: Task.Delay of 30 s a
+        // bid, 13 s a card), which game time's fixed steps do not shorten: the first trick's seats are waited for, bounded in
+        // seconds; afterwards each other seat's timer is ended early, the seat sending what the engine's bot sends then
+        // (a pass; its first playable card) once the table has settled.
         static bool Within(int seconds, Func<bool> condition)
         {
             var clock = Stopwatch.StartNew();
@@ -19,68 +21,120 @@ namespace Program.Tests.Cards
             return condition();
         }
 
+        static void Settle(ShelemUIManager shelem)
+        {
+            EngineHost.RunUntil(() => !shelem.isCardMoving, Frames);
+            EngineHost.RunUntil(() => false, 40);
+        }
+
         [Fact]
-        public void G6_shelem_from_the_start_the_bid_won_the_extra_cards_the_trump_declared_and_a_trick_taken()
+        public void G6_shelem_from_the_start_bids_the_kings_extra_cards_trump_tricks_and_rounds_to_400()
         {
             PlayOffline("Shelem");
             ShelemUIManager shelem = null;
             Assert.True(EngineHost.RunUntil(() => (shelem = ShelemUIManager.Instance) != null
                 && shelem.gameState == ShelemLogic.State.Bidding && shelem.players[0].cards.Count == 12, Frames));
             ShelemUIPlayer me = shelem.players[0];
+            ShelemUIRemoveExtraCards extras = shelem.removeExtraCards;
             // The owner's hand is the engine's hand for the owner's chair, card by card.
             Assert.Equal(shelem.network.playersCards[me.id].OrderBy(i => i), me.cards.Select(c => c.id).OrderBy(i => i));
             Assert.Equal(Enumerable.Range(0, 54).Select(i => (byte)i), shelem.cards.Select(c => c.id));
-            // The seats before the owner pass when their timers end (the last left in is king). On the owner's turn the bid
-            // panel opens offering the bid above the top one: the player drags the scroller to its end (200) and raises.
-            Assert.True(Within(100, () => shelem.turn == me.id && me.isTurn && shelem.bidPanel.selectedBid > shelem.bidPanel.bid
-                || shelem.gameState == ShelemLogic.State.RemoveExtraCards));
-            if (shelem.gameState == ShelemLogic.State.Bidding)
+            int rounds = 0, tricks = 0;
+            bool waited = false;
+            for (int step = 0; step < 4000 && !shelem.finishGamePanel.panel.activeSelf; step++)
             {
-                ShelemUIBidScroller scroller = shelem.bidPanel.shelemUIBidScroller;
-                var view = scroller.GetComponentInChildren<UnityEngine.UI.ScrollRect>();
-                scroller.OnBeginDrag(null);
-                view.normalizedPosition = new Vector2(0.99f, view.normalizedPosition.y);
-                scroller.OnEndDrag(null);
-                Assert.True(EngineHost.RunUntil(() => shelem.bidPanel.raiseButton.interactable && shelem.bidPanel.selectedBid == 200, 100));
-                shelem.bidPanel.raiseButton.onClick.Invoke();
+                Settle(shelem);
+                ShelemUIPlayer seat = shelem.players.Find(p => p.id == shelem.turn);
+                bool mine = seat == me && me.isTurn;
+                if (shelem.gameState == ShelemLogic.State.Bidding)
+                {
+                    // On the owner's turn the bid panel offers the bid above the top one: in the first round the player drags the
+                    // scroller to its end (200) first. The raise puts the owner above the others, who pass.
+                    if (mine && shelem.bidPanel.selectedBid > shelem.bidPanel.bid)
+                    {
+                        if (rounds == 0)
+                        {
+                            ShelemUIBidScroller scroller = shelem.bidPanel.shelemUIBidScroller;
+                            var view = scroller.GetComponentInChildren<UnityEngine.UI.ScrollRect>();
+                            scroller.OnBeginDrag(null);
+                            view.normalizedPosition = new Vector2(0.99f, view.normalizedPosition.y);
+                            scroller.OnEndDrag(null);
+                            Assert.True(EngineHost.RunUntil(() => shelem.bidPanel.raiseButton.interactable && shelem.bidPanel.selectedBid == 200, 100));
+                        }
+                        shelem.bidPanel.raiseButton.onClick.Invoke();
+                    }
+                    else if (seat != me && seat.isTurn) shelem.network.PostToServer_BidRequest(seat.id, 0);
+                }
+                else if (shelem.gameState == ShelemLogic.State.RemoveExtraCards && mine && extras.cards.Count == 6 && extras.cards.All(c => c.IsActive))
+                {
+                    // The owner is king: the six extra cards come to the king's panel. The king takes one into the hand, puts a
+                    // card of the hand back, then presses Done; the engine takes those six as the king's trick.
+                    Assert.True(me.isKing);
+                    Assert.Equal(shelem.network.extraCards.OrderBy(i => i), extras.cards.Select(c => c.id).OrderBy(i => i));
+                    ShelemUICard taken = extras.cards[0];
+                    taken.button.onClick.Invoke();
+                    Assert.True(EngineHost.RunUntil(() => me.cards.Contains(taken) && extras.cards.Count == 5 && !shelem.isCardMoving, Frames));
+                    Assert.False(extras.doneButton.interactable);
+                    ShelemUICard back = me.cards.First(c => c != taken && c.IsActive);
+                    back.button.onClick.Invoke();
+                    Assert.True(EngineHost.RunUntil(() => extras.cards.Count == 6 && extras.doneButton.interactable && !shelem.isCardMoving, Frames));
+                    var put = extras.cards.Select(c => c.id).ToList();
+                    extras.doneButton.onClick.Invoke();
+                    Assert.True(EngineHost.RunUntil(() => shelem.gameState == ShelemLogic.State.DeclaringHokm, Frames));
+                    Assert.Equal(put.OrderBy(i => i), shelem.network.extraCards.OrderBy(i => i));
+                    Assert.Contains(back.id, put);
+                    Assert.Equal(12, me.cards.Count);
+                    Assert.Contains(taken, me.cards);
+                }
+                else if (shelem.gameState == ShelemLogic.State.DeclaringHokm && mine && me.cards.Any(c => c.IsActive))
+                {
+                    // The king's first card declares its suit trump.
+                    ShelemUICard first = me.cards.First(c => c.IsActive && c.type != ShelemCard.CardType.Joker);
+                    first.button.onClick.Invoke();
+                    Assert.True(EngineHost.RunUntil(() => shelem.gameState == ShelemLogic.State.PlayingCard && shelem.table.hokme == first.type, Frames));
+                    Assert.Same(shelem.setHokme.hokmesSprites[(int)first.type], shelem.setHokme.icon.sprite);
+                    if (!waited)
+                    {
+                        // The other three seats play when their timers end; the trick goes to its winner, who leads the next.
+                        int before = shelem.network.team0RoundScore + shelem.network.team1RoundScore;
+                        Assert.True(Within(60, () => shelem.table.currentMatch.winnerPlayerId != null && shelem.table.tableCards.Count == 0 && !shelem.isCardMoving));
+                        ShelemMatch trick = shelem.table.currentMatch;
+                        Assert.Equal(first.id, trick.cardsPlayed[0]);
+                        Assert.Equal(trick.winnerPlayerId, (byte)shelem.turn);
+                        Assert.Equal(before + trick.score, shelem.network.team0RoundScore + shelem.network.team1RoundScore);
+                        Assert.All(trick.cardsPlayed, id => Assert.Equal(ShelemCard.Position.InUsedCards, shelem.cards[id].position));
+                        waited = true;
+                    }
+                }
+                else if (shelem.gameState == ShelemLogic.State.PlayingCard && seat.isTurn && shelem.table.tableCards.Count < 4 && seat.cards.Any(c => c.IsActive))
+                {
+                    ShelemUICard card = seat.cards.First(c => c.IsActive);
+                    // Follow suit: holding the led suit, only that suit lights up.
+                    ShelemUICard led = shelem.table.tableCards.FirstOrDefault();
+                    if (led != null && led.type != ShelemCard.CardType.Joker && seat.cards.Any(c => c.type == led.type))
+                        Assert.All(seat.cards, c => Assert.Equal(c.type == led.type || c.type == ShelemCard.CardType.Joker && led.type == shelem.table.hokme, c.IsActive));
+                    if (mine) card.button.onClick.Invoke();
+                    else
+                    {
+                        shelem.network.PostToServer_PlayHokmeDeclaringCard(seat.id, card.id);
+                    }
+                    if (shelem.table.tableCards.Count == 3) tricks++;
+                }
+                if (shelem.scorePanel.cellsParent.childCount > rounds)
+                {
+                    // A round's end: its score row, then the next deal and bidding.
+                    rounds = shelem.scorePanel.cellsParent.childCount;
+                    Assert.True(EngineHost.RunUntil(() => shelem.gameState == ShelemLogic.State.Bidding && me.cards.Count == 12 && !shelem.scorePanel.gameObject.activeSelf, Frames));
+                    Assert.Equal(shelem.network.playersCards[me.id].OrderBy(i => i), me.cards.Select(c => c.id).OrderBy(i => i));
+                }
             }
-            // The owner is king: the six extra cards come to the king's panel.
-            ShelemUIRemoveExtraCards extras = shelem.removeExtraCards;
-            Assert.True(EngineHost.RunUntil(() => shelem.gameState == ShelemLogic.State.RemoveExtraCards && me.isKing && extras.cards.Count == 6
-                && extras.cards.All(c => c.IsActive) && !shelem.isCardMoving, Frames));
-            Assert.Contains(shelem.bidPanel.bid, new[] { 105, 200 });
-            Assert.Equal(shelem.network.extraCards.OrderBy(i => i), extras.cards.Select(c => c.id).OrderBy(i => i));
-            // The king takes an extra card into the hand and puts a card of the hand back, then presses Done.
-            ShelemUICard taken = extras.cards[0];
-            taken.button.onClick.Invoke();
-            Assert.True(EngineHost.RunUntil(() => me.cards.Contains(taken) && extras.cards.Count == 5 && !shelem.isCardMoving, Frames));
-            Assert.False(extras.doneButton.interactable);
-            ShelemUICard back = me.cards.First(c => c != taken && c.IsActive);
-            back.button.onClick.Invoke();
-            Assert.True(EngineHost.RunUntil(() => extras.cards.Count == 6 && extras.doneButton.interactable && !shelem.isCardMoving, Frames));
-            var put = extras.cards.Select(c => c.id).ToList();
-            extras.doneButton.onClick.Invoke();
-            // The engine takes the six put back as the king's trick; the first card is the king's.
-            Assert.True(EngineHost.RunUntil(() => shelem.gameState == ShelemLogic.State.DeclaringHokm && me.isTurn && me.cards.Any(c => c.IsActive)
-                && !shelem.isCardMoving, Frames));
-            Assert.Equal(put.OrderBy(i => i), shelem.network.extraCards.OrderBy(i => i));
-            Assert.Contains(back.id, put);
-            Assert.Equal(12, me.cards.Count);
-            Assert.Contains(taken, me.cards);
-            // The first card declares its suit trump.
-            ShelemUICard first = me.cards.First(c => c.IsActive && c.type != ShelemCard.CardType.Joker);
-            first.button.onClick.Invoke();
-            Assert.True(EngineHost.RunUntil(() => shelem.gameState == ShelemLogic.State.PlayingCard && shelem.table.hokme == first.type, Frames));
-            Assert.Same(shelem.setHokme.hokmesSprites[(int)first.type], shelem.setHokme.icon.sprite);
-            // The other three seats play when their timers end; the trick goes to its winner, who leads the next.
-            int before = shelem.network.team0RoundScore + shelem.network.team1RoundScore;
-            Assert.True(Within(60, () => shelem.table.currentMatch.winnerPlayerId != null && shelem.table.tableCards.Count == 0 && !shelem.isCardMoving));
-            ShelemMatch trick = shelem.table.currentMatch;
-            Assert.Equal(4, trick.cardsPlayed.Count);
-            Assert.Equal(first.id, trick.cardsPlayed[0]);
-            Assert.Equal(trick.winnerPlayerId, (byte)shelem.turn);
-            Assert.Equal(before + trick.score, shelem.network.team0RoundScore + shelem.network.team1RoundScore);
-            Assert.All(trick.cardsPlayed, id => Assert.Equal(ShelemCard.Position.InUsedCards, shelem.cards[id].position));
+            // The game ends when a team has 400: the finish panel names the winners.
+            Assert.True(shelem.finishGamePanel.panel.activeSelf);
+            Assert.True(rounds >= 1, "rounds " + rounds);
+            var won = shelem.gameState;
+            Assert.True(won == ShelemLogic.State.Team0Win ? shelem.network.team0TotalScore >= 400 : won == ShelemLogic.State.Team1Win && shelem.network.team1TotalScore >= 400);
+            byte winner = (byte)(won - ShelemLogic.State.Team0Win);
+            Assert.Equal(shelem.players.Find(p => p.id == winner).present.user.Name, shelem.finishGamePanel.firstWinnerName.text);
         }
 
         // A card of the deck by suit and rank: ids run suit by suit (Hearts, Clubs, Diamonds, Spades), ranks 2 to Ace; 52, 53 the jokers.
