@@ -39,7 +39,7 @@ namespace Program.Tests.Cards
             // The owner's hand is the engine's hand for the owner's chair, card by card.
             Assert.Equal(shelem.network.playersCards[me.id].OrderBy(i => i), me.cards.Select(c => c.id).OrderBy(i => i));
             Assert.Equal(Enumerable.Range(0, 54).Select(i => (byte)i), shelem.cards.Select(c => c.id));
-            int rounds = 0, tricks = 0;
+            int rounds = 0;
             bool waited = false;
             for (int step = 0; step < 4000 && !shelem.finishGamePanel.panel.activeSelf; step++)
             {
@@ -114,16 +114,14 @@ namespace Program.Tests.Cards
                     if (led != null && led.type != ShelemCard.CardType.Joker && seat.cards.Any(c => c.type == led.type))
                         Assert.All(seat.cards, c => Assert.Equal(c.type == led.type || c.type == ShelemCard.CardType.Joker && led.type == shelem.table.hokme, c.IsActive));
                     if (mine) card.button.onClick.Invoke();
-                    else
-                    {
-                        shelem.network.PostToServer_PlayHokmeDeclaringCard(seat.id, card.id);
-                    }
-                    if (shelem.table.tableCards.Count == 3) tricks++;
+                    else shelem.network.PostToServer_PlayHokmeDeclaringCard(seat.id, card.id);
                 }
                 if (shelem.scorePanel.cellsParent.childCount > rounds)
                 {
-                    // A round's end: its score row, then the next deal and bidding.
+                    // A round's end: its score row with the teams' totals, then the next deal and bidding.
                     rounds = shelem.scorePanel.cellsParent.childCount;
+                    var row = shelem.scorePanel.cellsParent.GetChild(rounds - 1).GetComponent<ShelemUIScoreDataCell>();
+                    Assert.Equal((shelem.network.team0TotalScore.ToString(), shelem.network.team1TotalScore.ToString()), (row.team0NewScore.text, row.team1NewScore.text));
                     Assert.True(EngineHost.RunUntil(() => shelem.gameState == ShelemLogic.State.Bidding && me.cards.Count == 12 && !shelem.scorePanel.gameObject.activeSelf, Frames));
                     Assert.Equal(shelem.network.playersCards[me.id].OrderBy(i => i), me.cards.Select(c => c.id).OrderBy(i => i));
                 }
