@@ -40,7 +40,7 @@ namespace Program.Tests.Cards
             Assert.Equal(shelem.network.playersCards[me.id].OrderBy(i => i), me.cards.Select(c => c.id).OrderBy(i => i));
             Assert.Equal(Enumerable.Range(0, 54).Select(i => (byte)i), shelem.cards.Select(c => c.id));
             int rounds = 0;
-            bool waited = false;
+            bool waited = false, dragged = false;
             for (int step = 0; step < 4000 && !shelem.finishGamePanel.panel.activeSelf; step++)
             {
                 Settle(shelem);
@@ -48,12 +48,13 @@ namespace Program.Tests.Cards
                 bool mine = seat == me && me.isTurn;
                 if (shelem.gameState == ShelemLogic.State.Bidding)
                 {
-                    // On the owner's turn the bid panel offers the bid above the top one: in the first round the player drags the
+                    // On the owner's turn the bid panel offers the bid above the top one: the first time, the player drags the
                     // scroller to its end (200) first. The raise puts the owner above the others, who pass.
                     if (mine && shelem.bidPanel.selectedBid > shelem.bidPanel.bid)
                     {
-                        if (rounds == 0)
+                        if (!dragged)
                         {
+                            dragged = true;
                             ShelemUIBidScroller scroller = shelem.bidPanel.shelemUIBidScroller;
                             var view = scroller.GetComponentInChildren<UnityEngine.UI.ScrollRect>();
                             scroller.OnBeginDrag(null);
