@@ -139,6 +139,29 @@ namespace ProgramStart
             for (int j = 0; j < 2; j++) manager.cards.Add(Part<ShelemUICard>(manager, "Joker" + j, true));
             manager.cards[0].id = 52;
             manager.cards[1].id = 53;
+            for (int j = 0; j < 2; j++) { manager.cards[j].type = ShelemCard.CardType.Joker; manager.cards[j].basicRank = j == 0 ? ShelemCard.Rank.BlackJoker : ShelemCard.Rank.RedJoker; }
+            // The bid panel opens at 100; its scroller's cells (100 to 200 by 5) lie on a scroll view whose content is the scroller's.
+            manager.bidPanel = Part<ShelemUIBidManager>(manager, "Bid", true);
+            manager.bidPanel.bid = 100;
+            ShelemUIBidScroller scroller = manager.bidPanel.shelemUIBidScroller = Part<ShelemUIBidScroller>(manager.bidPanel.selectBidPanel, "Scroller", true);
+            scroller.bidManager = manager.bidPanel;
+            var content = (RectTransform)typeof(ShelemUIBidScroller).GetField("content", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(scroller);
+            content.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
+            ((UnityEngine.UI.ScrollRect)typeof(ShelemUIBidScroller).GetField("scrollRect", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(scroller)).content = content;
+            typeof(ShelemUIBidScroller).GetField("cells", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(scroller, Enumerable.Range(0, 21).Select(i => Part<ShelemUIBidCell>(content, "Bid" + i, true)).ToArray());
+            // The king's six places for the extra cards, and the Done button under them; the trump icons by suit; the table.
+            manager.removeExtraCards = Part<ShelemUIRemoveExtraCards>(manager, "RemoveExtraCards", false);
+            Fill(manager.removeExtraCards, 6, "cardsPlaces");
+            manager.removeExtraCards.doneButton.onClick.AddListener(manager.removeExtraCards.SendExtraToServer);
+            manager.setHokme = Part<ShelemUISetHokme>(manager, "SetHokme", true);
+            manager.table = Part<ShelemUITable>(manager, "Table", true);
+            // The round score panel's row prefab; the finish panel lies in the scene, its board hidden until the game ends.
+            manager.scorePanel = Part<ShelemScorePanel>(manager, "ScorePanel", false);
+            typeof(ShelemScorePanel).GetField("cell", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(manager.scorePanel, Prefab("ScoreCell", typeof(ShelemUIScoreDataCell)));
+            manager.finishGamePanel = Part<ShelemUIFinishGame>(manager, "FinishGame", true);
+            manager.finishGamePanel.panel.SetActive(false);
+            Fill(manager.setHokme, 4, "hokmesSprites");
             manager.setTurnPanel = Part<ShelemUISetTurn>(manager, "SetTurn", true);
             for (int i = 0; i < 4; i++)
             {
@@ -146,6 +169,8 @@ namespace ProgramStart
                 player.sortingCardsSystem = Part<ShelemSortingCardsSystem>(player, "Hand", true);
                 player.sortingCardsSystem.myPlayer = player;
                 player.glow = Part<ShelemUIPlayerGlow>(player, "Glow", true);
+                // The seat's turn timer lies in its own frame, which a turn shows and hides.
+                player.timer.transform.SetParent(Part<RectTransform>(player, "TimerFrame", false), false);
                 manager.players.Add(player);
             }
         }
