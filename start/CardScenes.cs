@@ -31,6 +31,7 @@ namespace ProgramStart
                 Fill(player, 7, "dast");
                 manager.PlayerList.Add(player);
             }
+            SeatStickers(made, manager.PlayerList.Select(p => p.MyMessage = Part<StickerMessage>(p, "Sticker", false)));
             table.SelectedCard = null;
             table.CancelDragPlace.anchoredPosition = new Vector2(0, -800);
             table.team_1.AddRange(new[] { manager.PlayerList[0], manager.PlayerList[2] });
@@ -73,6 +74,7 @@ namespace ProgramStart
                 typeof(uno_startturn).GetField("SetTurn" + i + "_player").SetValue(manager.startturn, player);
                 manager.players.Add(player);
             }
+            SeatStickers(made, manager.players.Select(p => p.StickerMessage = Part<StickerMessage>(p, "Sticker", false)));
             manager.factory = Part<uno_factory>(manager, "Cards", true);
             manager.factory.Card = Prefab("Card", typeof(uno_card), typeof(uno_card_draggable));
             Fill(manager.factory, 54, "sprites");
@@ -176,6 +178,10 @@ namespace ProgramStart
         }
 
         // A child object holding the component, active or not, as the scene places it.
+        // Each seat's sticker bubble on its seat: the ones the room's stickers show on, by chair.
+        static void SeatStickers(List<GameObject> made, IEnumerable<StickerMessage> seats) =>
+            made.Select(m => m.GetComponent<Sticker_Manager>()).First(m => m).PlayersStickerMessage.AddRange(seats);
+
         static T Part<T>(Component owner, string name, bool active) where T : Component
         {
             var go = new GameObject(name, typeof(RectTransform));

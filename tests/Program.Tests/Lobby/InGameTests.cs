@@ -97,6 +97,11 @@ namespace Program.Tests.Lobby
             chat.inputfield.text = "salam";
             chat.inputfield.onSubmit.Invoke("salam");
             Assert.True(EngineHost.RunUntil(() => chat.chatscene.content.GetComponentsInChildren<UIKit.Samples.ChatCell>(true).Any(c => c.userId == me), Frames));
+            // The player's sticker shows on the player's own seat.
+            var stickers = Find<Sticker_Manager>();
+            byte chair = SelvoroManager.Instance.gamesManager.ActiveRoom.Presents.First(p => p.UserId == me).ChairNumber.Value;
+            stickers.stickerSystem.stickerButtons[0].onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => stickers.PlayersStickerMessage.Any(m => m.MyPlayerIndex == chair && m.gameObject.activeSelf), Frames));
             menu.openMenuPanelButton.onClick.Invoke();
             menu.exitButton.onClick.Invoke();
             Button leave = null;

@@ -222,7 +222,9 @@ namespace Program.Tests.Ui
             Input.PressKey(KeyCode.BackQuote);
             EngineHost.Step();
             Assert.True((bool)shown.GetValue(console));
-            Assert.Contains(SelvoroLogSystem.Instance.GetLogHistory(), e => e.message.Contains("Get user data from server"));
+            // The console lists the latest lines (the history keeps a bounded number of them).
+            SelvoroLog.Log("U6 console line");
+            Assert.True(EngineHost.RunUntil(() => SelvoroLogSystem.Instance.GetLogHistory().Any(e => e.message.Contains("U6 console line")), Frames));
         }
 
         static string Read(string file)
