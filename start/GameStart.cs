@@ -26,7 +26,7 @@ namespace ProgramStart
             + "PanelGetOtpCode12:OtpPanel PanelPrivacyAndSecurity13:PanelPrivacyAndSecurity PanelVerifyOtp14:VerifyOtpCode "
             + "PanelGuest15:PanelGuest PanelMainMenu20:MainMenuPanel,LotteryListDisplay PanelGameInfo21:PanelGameInfo PanelContact22:ContactPanel "
             + "PopupRateUs23:RateUsPopup PanelTutorial80:TutorialPanel PanelRoom100:RoomPanel PanelRoomConfig102:RoomConfigPanel "
-            + "PanelPresentRoom103:PresentRoomPanel PanelPresentList104:PresentListPanel PanelRunningGame110:RunningGamePanel "
+            + "PanelPresentRoom103:PresentRoomPanel,VoiceStatusIndicator,MyVoiceBridge PanelPresentList104:PresentListPanel PanelRunningGame110:RunningGamePanel "
             + "PanelEnterRunningGame111:PanelEnterRunningGame PanelQuickMatch130:PanelQuickMatch PanelUserProfile200:UserProfilePanel "
             + "PanelUserProfileEdit201:UserProfileEditPanel PanelUserProfilePicChoice203:UserProfilePicChoicePanel,ProfilePicturesListView "
             + "PanelProfileUpdateUsername204:UserProfileUpdateUsernamePanel PanelProfileUpdatePhoneNumber205:UserProfileUpdatePhoneNumberPanel "

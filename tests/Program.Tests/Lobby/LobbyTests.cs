@@ -186,18 +186,18 @@ namespace Program.Tests.Lobby
             ((RoomConfigPanel)Panel(PanelType.PanelRoomConfig102)).confirmButton.onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => Seat(0), Frames));
             EngineHost.Step();
-            // The room's voice widgets: the status dot and the bridge's mute button.
-            var widgets = new GameObject("Voice");
-            var dot = widgets.AddComponent<VoiceStatusIndicator>();
-            var bridge = widgets.AddComponent<MyVoiceBridge>();
+            // The lobby's voice widgets: the status dot and the bridge's mute button.
+            Transform lobby = Panel(PanelType.PanelPresentRoom103).transform;
             Seat(0).isSeatPresentButton.onClick.Invoke();
             MediaStreamController voice = MediaStreamController.Resolve();
             // Seated, the lobby asks for the voice room (520); the server's reply (521) connects the voice client.
             Assert.True(EngineHost.RunUntil(() => voice.CurrentState == MediaStreamController.VoiceState.Connected, Frames));
             Assert.True(voice.CanPublish);
-            Image statusDot = widgets.GetComponentsInChildren<Image>(true).First(i => i.name == "statusDot");
-            Assert.Equal(Color.green, statusDot.color);
-            bridge.ToggleMute();
+            Image statusDot = lobby.GetComponentInChildren<VoiceStatusIndicator>().GetComponentsInChildren<Image>(true).First(i => i.name == "statusDot");
+            Assert.True(EngineHost.RunUntil(() => statusDot.color == Color.green, Frames));
+            Button mute = lobby.GetComponentInChildren<MyVoiceBridge>().GetComponentsInChildren<Button>(true).First(b => b.name == "muteButton");
+            Assert.True(mute.interactable);
+            mute.onClick.Invoke();
             Assert.True(voice.IsUserLocallyMuted);
             // Standing up leaves the voice room (522).
             Seat(0).isSeatPresentButton.onClick.Invoke();
