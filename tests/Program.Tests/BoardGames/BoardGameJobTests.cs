@@ -53,42 +53,6 @@ namespace Program.Tests.BoardGames
             return room;
         }
 
-        // Online as a player: the game card's Online button starts a quick match, which the server fills with bots; the
-        // game's scene then loads with the room the client holds.
-        Room QuickMatch(string game)
-        {
-            Panel<PanelQuickMatch>().WaitTimeToFillFullBot = 1f;
-            Assert.True(EngineHost.RunUntil(() => NetworkConnectionCheck.Instance.IsOnline, Frames));
-            OpenGameCard(game).onlineButton.onClick.Invoke();
-            Assert.True(EngineHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetSceneByName(game).isLoaded, Frames * 2));
-            return SelvoroManager.Instance.gamesManager.ActiveRoom;
-        }
-
-        // Online as a viewer: a game another user runs on the server with bots in the other chairs, from the games tab's
-        // running games, the room's item and Enter; the game's scene then loads with the room the client holds.
-        Room WatchRunning(string game, int seats = 2)
-        {
-            Game online = SelvoroManager.Instance.userData.ServerGames.First(g => g.Name == game && g.GameMode == 32);
-            int other = (int)server.State.NewUser("device-other")["Id"];
-            var running = new GameServer.Room { Id = (int)server.State.NextId(), GameId = online.Id, OwnerId = other, Started = true, StartedAt = DateTime.UtcNow,
-                Info = new System.Text.Json.Nodes.JsonObject { ["MaxPlayerNumber"] = 1 << seats, ["GameRound"] = 1, ["IsPrivate"] = false, ["StarterUserId"] = other, ["StarterChairNum"] = 0 } };
-            foreach (int u in new[] { other, 901, 902, 903 }.Take(seats))
-            {
-                running.Members.Add(u); running.Chairs[u] = running.Members.Count - 1; running.Seated.Add(u); running.Ready.Add(u); running.Entered[u] = DateTime.UtcNow;
-            }
-            lock (server.State.Gate) server.State.Rooms[running.Id] = running;
-            OpenRooms(game).runningGameButton.onClick.Invoke();
-            RoomItem item = null;
-            Assert.True(EngineHost.RunUntil(() => (item = UnityEngine.Object.FindObjectsByType<RoomItem>(FindObjectsSortMode.None)
-                .FirstOrDefault(i => i.gameObject.activeInHierarchy && i.name == "Room: " + running.Id)) != null, Frames));
-            EngineHost.Step();
-            item.roomItemButton.onClick.Invoke();
-            EngineHost.Step();
-            Panel<PanelEnterRunningGame>().runningGameEnterConfirmButton.onClick.Invoke();
-            Assert.True(EngineHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetSceneByName(game).isLoaded, Frames));
-            return SelvoroManager.Instance.gamesManager.ActiveRoom;
-        }
-
         // The player's chair in the room the client holds.
         static byte Chair(Room room) => room.Presents.First(p => p.UserId == SelvoroManager.Instance.userData.user.Id).ChairNumber.Value;
 
@@ -296,22 +260,6 @@ namespace Program.Tests.BoardGames
             Assert.Equal(0, m.players[me].MyCell.Cellindex);
         }
 
-        // The player's way into an online match: the game's tile on the main menu, its info card's Online button, the
-        // quick match the server fills with bots; the game's scene then loads.
-        static void PlayOnline(string game)
-        {
-            MainMenuGameIconButton tile = null;
-            Assert.True(EngineHost.RunUntil(() => (tile = UnityEngine.Object.FindObjectsByType<MainMenuGameIconButton>(FindObjectsSortMode.None)
-                .FirstOrDefault(t => t.gameObject.activeInHierarchy && t.name == game)) != null, Frames));
-            tile.ButtonClick();
-            PanelGameInfo info = Panel<PanelGameInfo>();
-            Assert.True(EngineHost.RunUntil(() => info.gameObject.activeSelf && NetworkConnectionCheck.Instance.IsOnline, Frames));
-            EngineHost.Step();
-            Panel<PanelQuickMatch>().WaitTimeToFillFullBot = 1f;
-            info.onlineButton.onClick.Invoke();
-            Assert.True(EngineHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetSceneByName(game).IsValid(), Frames));
-        }
-
         // Mafia's roles in the server's seat order (the player sits at chair 0).
         Mafia_Player.PlayerRole[] mafiaRoles;
 
@@ -330,7 +278,7 @@ namespace Program.Tests.BoardGames
         {
             Boot(Serve());
             PlayToMainMenu();
-            PlayOnline("Mafia");
+            QuickMatch("Mafia");
             Assert.True(EngineHost.RunUntil(() => ClientSent(4338), Frames));
             EngineHost.FixedStep = 0.1f;
             mafiaRoles = roles;
@@ -514,7 +462,7 @@ namespace Program.Tests.BoardGames
             void Wire(UnityEngine.SceneManagement.Scene scene, UnityEngine.SceneManagement.LoadSceneMode mode) => typeof(MafiaServerManager)
                 .GetField("Client", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(rules, MafiaUIGameManager.head.network);
             UnityEngine.SceneManagement.SceneManager.sceneLoaded += Wire;
-            try { PlayOnline("Mafia"); Assert.True(EngineHost.RunUntil(() => MafiaUIGameManager.head != null, Frames)); }
+            try { QuickMatch("Mafia"); Assert.True(EngineHost.RunUntil(() => MafiaUIGameManager.head != null, Frames)); }
             finally { UnityEngine.SceneManagement.SceneManager.sceneLoaded -= Wire; }
             MafiaUIGameManager m = MafiaUIGameManager.head;
             // The roles come from the device's rules (seat order), the reveal ends, and the first day starts.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Program.Tests.Start;
 using UnityEngine;
@@ -32,39 +31,19 @@ namespace Program.Tests.Cards
             EngineHost.FixedStep = 0.05f;
         }
 
-        // Online as a player: the game card's Online button starts a quick match, which the server fills with bots.
+        // Online as a player through the quick match, or as a viewer of another user's running game (with bots).
         protected void PlayOnline(string game)
         {
             Boot(Serve());
             PlayToMainMenu();
-            UiManager.Instance.Panels.OfType<PanelQuickMatch>().First().WaitTimeToFillFullBot = 1f;
-            Assert.True(EngineHost.RunUntil(() => NetworkConnectionCheck.Instance.IsOnline, Frames));
-            OpenGameCard(game).onlineButton.onClick.Invoke();
+            QuickMatch(game);
         }
 
-        // Online as a viewer: another user's running game (with bots) from the room list's running games, then Enter.
         protected void Watch(string game)
         {
             Boot(Serve());
             PlayToMainMenu();
-            Game online = SelvoroManager.Instance.userData.ServerGames.First(g => g.Name == game && g.GameMode == 32);
-            int other = (int)server.State.NewUser("device-other")["Id"];
-            var room = new GameServer.Room { Id = (int)server.State.NextId(), GameId = online.Id, OwnerId = other, Started = true, StartedAt = DateTime.UtcNow,
-                Info = new JsonObject { ["MaxPlayerNumber"] = 4, ["IsPrivate"] = false, ["IsQuickMatch"] = false, ["RoomLevel"] = 1, ["StarterUserId"] = other, ["StarterChairNum"] = 0 } };
-            foreach (int m in new[] { other, 901, 902, 903 })
-            {
-                room.Members.Add(m); room.Chairs[m] = room.Members.Count - 1; room.Seated.Add(m); room.Ready.Add(m); room.Entered[m] = DateTime.UtcNow;
-            }
-            lock (server.State.Gate) server.State.Rooms[room.Id] = room;
-            OpenRooms(game).runningGameButton.onClick.Invoke();
-            RoomItem item = null;
-            Assert.True(EngineHost.RunUntil(() => (item = UnityEngine.Object.FindObjectsByType<RoomItem>(FindObjectsSortMode.None)
-                .FirstOrDefault(i => i.gameObject.activeInHierarchy && i.name == "Room: " + room.Id)) != null, Frames));
-            EngineHost.Step();
-            item.roomItemButton.onClick.Invoke();
-            var enter = UiManager.Instance.Panels.OfType<PanelEnterRunningGame>().First();
-            EngineHost.Step();
-            enter.runningGameEnterConfirmButton.onClick.Invoke();
+            WatchRunning(game, 4);
         }
 
         protected int Me => SelvoroManager.Instance.userData.user.Id;

@@ -18,27 +18,19 @@ namespace Program.Tests.Lobby
         static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindFirstObjectByType<T>(FindObjectsInactive.Include);
 
         // The player opens a game's card from the grid and plays online (a quick match a bot fills) or offline.
-        static void Play(string game, bool online)
+        void Play(string game, bool online)
         {
-            MainMenuGameIconButton tile = null;
-            Assert.True(EngineHost.RunUntil(() => tile = UnityEngine.Object.FindObjectsByType<MainMenuGameIconButton>(FindObjectsSortMode.None)
-                .FirstOrDefault(t => t.gameObject.activeInHierarchy && t.name == game), Frames));
-            tile.ButtonClick();
-            var info = UiManager.Instance.Panels.OfType<PanelGameInfo>().First();
-            Assert.True(EngineHost.RunUntil(() => info.gameObject.activeSelf && NetworkConnectionCheck.Instance.IsOnline, Frames));
-            EngineHost.Step();
-            UiManager.Instance.Panels.OfType<PanelQuickMatch>().First().WaitTimeToFillFullBot = 1f;
-            (online ? info.onlineButton : info.offlineButton).onClick.Invoke();
-            if (!online)
+            if (online) QuickMatch(game);
+            else
             {
+                OpenGameCard(game).offlineButton.onClick.Invoke();
                 EngineHost.Step();
                 UiManager.Instance.Panels.OfType<RoomConfigPanel>().First(p => p.typePanel == PanelType.PanelRoomConfig102).confirmButton.onClick.Invoke();
+                Assert.True(EngineHost.RunUntil(() => SceneManager.GetSceneByName(game).IsValid(), Frames));
             }
-            Assert.True(EngineHost.RunUntil(() => SceneManager.GetSceneByName(game).IsValid(), Frames));
             EngineHost.Step();
         }
 
-        // Spades: a game whose code has no way out of its own (no victory panel's exit), the in-game menu's is its only one.
         [Theory]
         [InlineData("Backgammon", true)]
         [InlineData("Backgammon", false)]

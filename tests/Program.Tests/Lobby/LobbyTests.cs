@@ -148,6 +148,14 @@ namespace Program.Tests.Lobby
             EngineHost.RunUntil(() => false, 60);
         }
     
+        // The player's own room: the games tab's tile, the room list's create button, the room config's confirm.
+        static void CreateRoom()
+        {
+            OpenRooms("Backgammon").creteRoomButton.onClick.Invoke();
+            EngineHost.Step();
+            ((RoomConfigPanel)Panel(PanelType.PanelRoomConfig102)).confirmButton.onClick.Invoke();
+        }
+
         static PresentItem Seat(int chair) => UnityEngine.Object.FindObjectsByType<PresentItem>(FindObjectsSortMode.None)
             .FirstOrDefault(i => i.gameObject.activeInHierarchy && i.room != null && i.ChairNumber == chair);
 
@@ -156,10 +164,7 @@ namespace Program.Tests.Lobby
         {
             Boot(Serve());
             PlayToMainMenu();
-            OpenRooms("Backgammon");
-            ((RoomPanel)Panel(PanelType.PanelRoom100)).creteRoomButton.onClick.Invoke();
-            EngineHost.Step();
-            ((RoomConfigPanel)Panel(PanelType.PanelRoomConfig102)).confirmButton.onClick.Invoke();
+            CreateRoom();
             Assert.True(EngineHost.RunUntil(() => Seat(0) && Seat(1), Frames));
             EngineHost.Step();
             int me = SelvoroManager.Instance.userData.user.Id;
@@ -180,10 +185,7 @@ namespace Program.Tests.Lobby
         {
             Boot(Serve());
             PlayToMainMenu();
-            OpenRooms("Backgammon");
-            ((RoomPanel)Panel(PanelType.PanelRoom100)).creteRoomButton.onClick.Invoke();
-            EngineHost.Step();
-            ((RoomConfigPanel)Panel(PanelType.PanelRoomConfig102)).confirmButton.onClick.Invoke();
+            CreateRoom();
             Assert.True(EngineHost.RunUntil(() => Seat(0), Frames));
             EngineHost.Step();
             // The lobby's voice widgets: the status dot and the bridge's mute button.

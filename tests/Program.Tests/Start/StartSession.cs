@@ -118,6 +118,42 @@ namespace Program.Tests.Start
             return UiManager.Instance.Panels.OfType<RoomPanel>().First();
         }
 
+        // Online as a player: the game card's Online button starts a quick match, which the server fills with bots; the
+        // game's scene then loads with the room the client holds.
+        protected Room QuickMatch(string game)
+        {
+            UiManager.Instance.Panels.OfType<PanelQuickMatch>().First().WaitTimeToFillFullBot = 1f;
+            Assert.True(EngineHost.RunUntil(() => NetworkConnectionCheck.Instance.IsOnline, Frames));
+            OpenGameCard(game).onlineButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetSceneByName(game).isLoaded, Frames * 2));
+            return SelvoroManager.Instance.gamesManager.ActiveRoom;
+        }
+
+        // Online as a viewer: a game another user runs on the server with bots in the other chairs, from the games tab's
+        // running games, the room's item and Enter; the game's scene then loads with the room the client holds.
+        protected Room WatchRunning(string game, int seats = 2)
+        {
+            Game online = SelvoroManager.Instance.userData.ServerGames.First(g => g.Name == game && g.GameMode == 32);
+            int other = (int)server.State.NewUser("device-other")["Id"];
+            var running = new GameServer.Room { Id = (int)server.State.NextId(), GameId = online.Id, OwnerId = other, Started = true, StartedAt = DateTime.UtcNow,
+                Info = new System.Text.Json.Nodes.JsonObject { ["MaxPlayerNumber"] = 1 << seats, ["GameRound"] = 1, ["IsPrivate"] = false, ["IsQuickMatch"] = false, ["RoomLevel"] = 1, ["StarterUserId"] = other, ["StarterChairNum"] = 0 } };
+            foreach (int u in new[] { other, 901, 902, 903 }.Take(seats))
+            {
+                running.Members.Add(u); running.Chairs[u] = running.Members.Count - 1; running.Seated.Add(u); running.Ready.Add(u); running.Entered[u] = DateTime.UtcNow;
+            }
+            lock (server.State.Gate) server.State.Rooms[running.Id] = running;
+            OpenRooms(game).runningGameButton.onClick.Invoke();
+            RoomItem item = null;
+            Assert.True(EngineHost.RunUntil(() => (item = UnityEngine.Object.FindObjectsByType<RoomItem>(FindObjectsSortMode.None)
+                .FirstOrDefault(i => i.gameObject.activeInHierarchy && i.name == "Room: " + running.Id)) != null, Frames));
+            EngineHost.Step();
+            item.roomItemButton.onClick.Invoke();
+            EngineHost.Step();
+            UiManager.Instance.Panels.OfType<PanelEnterRunningGame>().First().runningGameEnterConfirmButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetSceneByName(game).isLoaded, Frames));
+            return SelvoroManager.Instance.gamesManager.ActiveRoom;
+        }
+
         protected const int Frames = 60 * 30;
     }
 }

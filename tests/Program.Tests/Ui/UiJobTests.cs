@@ -69,11 +69,7 @@ namespace Program.Tests.Ui
         {
             Boot(Serve());
             PlayToMainMenu();
-            MainMenuPanel menu = Menu();
-            menu.menuButton.onClick.Invoke();
-            menu.menuItemExitButton.onClick.Invoke();
-            Button no = null;
-            Assert.True(EngineHost.RunUntil(() => (no = DialogButton("خیر")) != null, Frames));
+            Button no = OpenExitDialog(Menu());
             Assert.Contains("می خواهید خارج شوید؟ [خیر] ", GameStart.Popups());
             no.onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => GameStart.Popups() == "" && !PopupManager.Instance.HasActiveDialog(), Frames));
@@ -83,6 +79,16 @@ namespace Program.Tests.Ui
             Assert.True(EngineHost.RunUntil(() => Logged("Total: "), Frames));
             Assert.True(Logged("Failed: 0"));
             Assert.False(Logged("[FAIL]"));
+        }
+
+        // The main menu's menu, its exit item: the exit dialog's "no" button once the dialog shows.
+        static Button OpenExitDialog(MainMenuPanel menu)
+        {
+            menu.menuButton.onClick.Invoke();
+            menu.menuItemExitButton.onClick.Invoke();
+            Button no = null;
+            Assert.True(EngineHost.RunUntil(() => (no = DialogButton("خیر")) != null, Frames));
+            return no;
         }
 
         static T Child<T>(Component owner, string name) => owner.transform.Find(name).GetComponent<T>();
@@ -182,14 +188,7 @@ namespace Program.Tests.Ui
             var help = Panel<TutorialPanel>();
             foreach (string game in new[] { "Backgammon", "Dooz" })
             {
-                // The game's tile in the main menu's grid tapped: its info card, whose listeners are added a frame later.
-                MainMenuGameIconButton tile = null;
-                Assert.True(EngineHost.RunUntil(() => (tile = UnityEngine.Object.FindObjectsByType<MainMenuGameIconButton>(FindObjectsSortMode.None)
-                    .FirstOrDefault(t => t.gameObject.activeInHierarchy && t.name == game)) != null, Frames));
-                tile.ButtonClick();
-                Assert.True(EngineHost.RunUntil(() => Logged("GameInfo:" + game + ":Start"), Frames));
-                EngineHost.Step();
-                PanelGameInfo info = Panel<PanelGameInfo>();
+                PanelGameInfo info = OpenGameCard(game);
                 info.helpButton.onClick.Invoke();
                 Assert.True(Shows(PanelType.PanelTutorial80) && info.gameObject.activeSelf);
                 int id = (int)server.State.Catalog["game"]["Games"].AsArray().First(g => (string)g["Name"] == game && (int)g["GameMode"] == 32)["Id"];
@@ -260,10 +259,7 @@ namespace Program.Tests.Ui
             Boot(Serve());
             PlayToMainMenu();
             MainMenuPanel menu = Menu();
-            menu.menuButton.onClick.Invoke();
-            menu.menuItemExitButton.onClick.Invoke();
-            Button no = null;
-            Assert.True(EngineHost.RunUntil(() => (no = DialogButton("خیر")) != null, Frames));
+            Button no = OpenExitDialog(menu);
             // The side menu stays open under the dialog; the back key neither closes it nor the dialog.
             Press(KeyCode.Escape);
             Assert.True(menu.mainMenuMenuPanel.activeSelf);
