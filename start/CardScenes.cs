@@ -149,7 +149,12 @@ namespace ProgramStart
             scroller.bidManager = manager.bidPanel;
             var content = (RectTransform)typeof(ShelemUIBidScroller).GetField("content", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(scroller);
             content.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
-            ((UnityEngine.UI.ScrollRect)typeof(ShelemUIBidScroller).GetField("scrollRect", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(scroller)).content = content;
+            // The scroll view (its viewport too) is the scroller's own object, which the drags reach (its begin and end, and the
+            // scroll view's drag).
+            var view = scroller.gameObject.AddComponent<UnityEngine.UI.ScrollRect>();
+            typeof(ShelemUIBidScroller).GetField("scrollRect", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(scroller, view);
+            typeof(ShelemUIBidScroller).GetField("viewport", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(scroller, scroller.transform);
+            view.content = content;
             typeof(ShelemUIBidScroller).GetField("cells", BindingFlags.Instance | BindingFlags.NonPublic)
                 .SetValue(scroller, Enumerable.Range(0, 21).Select(i => Part<ShelemUIBidCell>(content, "Bid" + i, true)).ToArray());
             // The king's six places for the extra cards, and the Done button under them; the trump icons by suit; the table.

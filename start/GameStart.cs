@@ -264,45 +264,6 @@ namespace ProgramStart
             System.Threading.SynchronizationContext.SetSynchronizationContext(caller);
         }
 
-        public static int Main(string[] args)
-        {
-            Configure(args.Length > 0 ? args[0] : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Program"));
-            BuildFirstScene();
-            bool quit = false;
-            Application.quitting += () => quit = true;
-            new System.Threading.Thread(() => { for (string line; (line = Console.ReadLine()) != null;) { string l = line; EngineHost.Post(() => Press(l)); } }) { IsBackground = true }.Start();
-            string shown = "", popups = "";
-            EngineHost.RunUntil(() =>
-            {
-                string now = UiManager.Instance ? string.Join(", ", UiManager.Instance.Panels.Where(p => p.gameObject.activeSelf).Select(p => p.typePanel)) : "";
-                if (now != shown) Debug.Log("[Start] panels shown: " + (shown = now));
-                if ((now = Popups()) != popups) Debug.Log("[Start] popups shown: " + (popups = now));
-                return quit;
-            }, int.MaxValue);
-            return 0;
-        }
-
-        // The player's input from the console: "click <object path>" presses a button or turns a toggle on,
-        // "type <object path> <text>" fills an input field, "quit" quits (e.g. click Canvas/PanelProfileFirstUpdate207/setButton).
-        static void Press(string line)
-        {
-            string[] part = line.Trim().Split(' ', 3);
-            GameObject go = part.Length > 1 ? GameObject.Find(part[1]) : null;
-            if (part[0] == "quit") Application.Quit();
-            else if (!go) Debug.LogWarning("[Start] no active object " + (part.Length > 1 ? part[1] : "(give a path)"));
-            else if (part[0] == "click" && go.GetComponent<UnityEngine.UI.Button>() is { } button) button.onClick.Invoke();
-            else if (part[0] == "click" && go.GetComponent<UnityEngine.UI.Toggle>() is { } toggle) toggle.isOn = true;
-            else if (part[0] == "type" && go.GetComponent<UnityEngine.UI.InputField>() is { } field) field.text = part.Length > 2 ? part[2] : "";
-        }
-
-        /// <summary>The popups on screen (and a running tutorial's dialog): each one's texts, then its buttons as "[label] path"
-        /// (the path `click` takes).</summary>
-        public static string Popups() => string.Join(" | ", UObject.FindObjectsByType<PopupBase>(FindObjectsSortMode.None).Where(p => p.IsVisible).Select(p => p.transform)
-            .Concat(TutorialManager.Instance && TutorialManager.Instance.IsTutorialActive ? new[] { TutorialManager.Instance.transform } : new Transform[0])
-            .Select(p => string.Join(" ", p.GetComponentsInChildren<TMPro.TMP_Text>().Where(t => t.text != "" && !t.GetComponentInParent<UnityEngine.UI.Button>()).Select(t => t.text)
-                .Concat(p.GetComponentsInChildren<UnityEngine.UI.Button>().Select(b => "[" + (b.GetComponentInChildren<TMPro.TMP_Text>()?.text ?? b.name) + "] "
-                    + string.Join("/", b.GetComponentsInParent<Transform>(true).Reverse().Select(t => t.name)))))));
-
         static void RunInitializers(bool afterSceneLoad)
         {
             var methods = game.GetTypes().SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))

@@ -3,7 +3,7 @@
 # ports (8080/9090/8081 on 127.0.0.1), waits until it listens, runs the start (the first scene on the
 # engine stand-in's frame loop) and stops the server when the program ends.
 # Usage: start/run.sh [DATA_FOLDER]   (the player's saved data; default ~/.local/share/Program)
-# The program reads the player's input from the console (click PATH, type PATH TEXT, quit; see GameStart.Press).
+# The program reads the player's input from the console (screen, click PATH, type PATH = TEXT, ...; see the README).
 # ARTIFACTS=DIR builds into DIR instead of the projects' bin/obj.
 set -euo pipefail
 cd "$(dirname "$0")/.."

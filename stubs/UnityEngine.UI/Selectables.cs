@@ -1,8 +1,9 @@
 // Stand-in for UnityEngine.UI's controls: Selectable, ColorBlock, Button, Toggle, ToggleGroup, Slider, Scrollbar,
 // Dropdown, InputField and ScrollRect. They keep their values (Slider.value clamped to its range, Scrollbar.value to 0..1,
 // Dropdown.value to its options) and raise their events as Unity does: setting value/isOn/text invokes
-// onValueChanged when the value changes, the *WithoutNotify setters don't. Button.onClick is invoked by its
-// caller (the host or a test); nothing else clicks.
+// onValueChanged when the value changes, the *WithoutNotify setters don't. The pointer events the host sends (a tap,
+// a drag) reach them as Unity's: a press selects a selectable, a click clicks a Button or turns a Toggle over, a drag
+// moves a ScrollRect's content.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -27,9 +28,15 @@ namespace UnityEngine.UI
         };
     }
 
-    public class Selectable : UIBehaviour
+    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler
     {
         Graphic target;
+
+        public virtual void OnPointerDown(PointerEventData eventData)
+        {
+            if (IsActive() && interactable && EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject);
+        }
+        public virtual void OnPointerUp(PointerEventData eventData) { }
 
         public bool interactable { get; set; } = true;
         public ColorBlock colors { get; set; } = ColorBlock.Default;
@@ -47,14 +54,15 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Button : Selectable
+    public class Button : Selectable, IPointerClickHandler
     {
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
         ButtonClickedEvent clicked = new ButtonClickedEvent();
         public ButtonClickedEvent onClick { get => clicked; set => clicked = value; }
+        public virtual void OnPointerClick(PointerEventData eventData) { if (IsActive() && interactable) clicked.Invoke(); }
     }
 
-    public class Toggle : Selectable
+    public class Toggle : Selectable, IPointerClickHandler
     {
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
         bool on;
@@ -76,6 +84,12 @@ namespace UnityEngine.UI
                 changed.Invoke(on);
             }
         }
+
+        // A click turns it over; in a group (which allows no switch-off) the one toggle on stays on.
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (IsActive() && interactable && !(on && toggles != null && toggles.isActiveAndEnabled && !toggles.AnyOtherOn(this))) isOn = !on;
+        }
     }
 
     public class ToggleGroup : UIBehaviour
@@ -83,6 +97,7 @@ namespace UnityEngine.UI
         readonly List<Toggle> members = new List<Toggle>();
 
         internal void Add(Toggle toggle) { if (!members.Contains(toggle)) members.Add(toggle); }
+        internal bool AnyOtherOn(Toggle toggle) => members.Exists(t => t != toggle && t.isOn);
 
         public void NotifyToggleOn(Toggle toggle)
         {
@@ -213,10 +228,10 @@ namespace UnityEngine.UI
         public virtual void OnDeselect(BaseEventData eventData) => DeactivateInputField();
     }
 
-    public class ScrollRect : UIBehaviour
+    public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
     {
         [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
-        Vector2 position = new Vector2(0f, 1f);
+        Vector2 position = new Vector2(0f, 1f), dragFrom, positionFrom;
         ScrollRectEvent changed = new ScrollRectEvent();
 
         public ScrollRectEvent onValueChanged { get => changed; set => changed = value; }
@@ -241,10 +256,25 @@ namespace UnityEngine.UI
 
         void PlaceContent()
         {
-            RectTransform view = transform as RectTransform;
-            if (content == null || view == null) return;
-            Vector2 hidden = new Vector2(Mathf.Max(0f, content.rect.width - view.rect.width), Mathf.Max(0f, content.rect.height - view.rect.height));
-            content.anchoredPosition = new Vector2(-position.x * hidden.x, (1f - position.y) * hidden.y);
+            if (Hidden() is Vector2 hidden) content.anchoredPosition = new Vector2(-position.x * hidden.x, (1f - position.y) * hidden.y);
         }
+
+        // How far the content reaches past the view (null without either).
+        Vector2? Hidden()
+        {
+            RectTransform view = transform as RectTransform;
+            if (content == null || view == null) return null;
+            return new Vector2(Mathf.Max(0f, content.rect.width - view.rect.width), Mathf.Max(0f, content.rect.height - view.rect.height));
+        }
+
+        // A drag moves the content with the pointer, within its ends.
+        public virtual void OnBeginDrag(PointerEventData eventData) { dragFrom = eventData.position; positionFrom = position; }
+        public virtual void OnDrag(PointerEventData eventData)
+        {
+            if (!(Hidden() is Vector2 hidden)) return;
+            Vector2 moved = eventData.position - dragFrom;
+            normalizedPosition = new Vector2(hidden.x > 0f ? positionFrom.x - moved.x / hidden.x : position.x, hidden.y > 0f ? positionFrom.y - moved.y / hidden.y : position.y);
+        }
+        public virtual void OnEndDrag(PointerEventData eventData) { }
     }
 }

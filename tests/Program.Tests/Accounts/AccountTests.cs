@@ -264,7 +264,7 @@ namespace Program.Tests.Accounts
             UserProfileEditPanel edit = Panel<UserProfileEditPanel>();
             edit.nameInputField.text = "Nima";
             edit.bioInputField.text = "Plays backgammon";
-            edit.genderManToggle.isOn = true;
+            GameStart.Tap(edit.genderManToggle.gameObject);
             foreach (var (dropdown, value) in new[] { ("yearDropdown", 70), ("monthDropdown", 4), ("dayDropdown", 9) })
                 Part<Dropdown>(edit.persianDatePicker, dropdown).value = value;
             edit.editProfileSaveButton.onClick.Invoke();

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ProgramStart;
 using UnityEngine;
 using Xunit;
 
@@ -27,11 +28,8 @@ namespace Program.Tests.Cards
                 var hand = hokm.PlayerList[0].Cards;
                 if (led != null && hand.Any(c => c.mode == led.mode)) Assert.All(hand, c => Assert.Equal(c.mode == led.mode, c.isactive));
                 PassoreCard card = hand.First(c => c.isactive);
-                var drag = card.GetComponent<HokmeCard_Draggable>();
-                drag.OnPointerDown(null);
-                // Held, then let go over the table (the hand's cancel place lies at the screen's bottom).
-                EngineHost.RunUntil(() => drag.isDragging, 20);
-                drag.OnPointerUp(null);
+                // Held, then let go over the table, above the hand (the hand's cancel place lies at the screen's bottom).
+                GameStart.Drag(card.gameObject, new Vector2(0, 300));
                 Assert.True(EngineHost.RunUntil(() => !hand.Contains(card), 200));
                 played++;
             }
@@ -81,10 +79,7 @@ namespace Program.Tests.Cards
             Assert.True(EngineHost.RunUntil(() => mine.Cards.Count == 13 && mine.Cards.Any(c => c.isactive), Frames * 2));
             // A card dragged onto the table goes out with the card play's own code (1308).
             PassoreCard card = mine.Cards.First(c => c.isactive);
-            var drag = card.GetComponent<HokmeCard_Draggable>();
-            drag.OnPointerDown(null);
-            EngineHost.RunUntil(() => drag.isDragging, 20);
-            drag.OnPointerUp(null);
+            GameStart.Drag(card.gameObject, new Vector2(0, 300));
             Assert.True(EngineHost.RunUntil(() => ClientSent(ObjectForSend.TodoEnum.Hokm_ActionFromClient).Count > 0, Frames));
             Assert.Equal(card.listindex, Serializer.Deserialize<HokmActionForSend>(ClientSent(ObjectForSend.TodoEnum.Hokm_ActionFromClient)[0].objectData[0]).Cardindex);
             Assert.Empty(ClientSent(ObjectForSend.TodoEnum.Hokm_ActionFromClientWasWrong));

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using ProgramStart;
 using UnityEngine;
 using Xunit;
 
@@ -55,11 +56,8 @@ namespace Program.Tests.Cards
                         if (!dragged)
                         {
                             dragged = true;
-                            ShelemUIBidScroller scroller = shelem.bidPanel.shelemUIBidScroller;
-                            var view = scroller.GetComponentInChildren<UnityEngine.UI.ScrollRect>();
-                            scroller.OnBeginDrag(null);
-                            view.normalizedPosition = new Vector2(0.99f, view.normalizedPosition.y);
-                            scroller.OnEndDrag(null);
+                            // The drag ends a little short of the last cell, which snaps in (a cell met exactly doesn't snap).
+                            GameStart.Drag(shelem.bidPanel.shelemUIBidScroller.gameObject, new Vector2(-1570, 0));
                             Assert.True(EngineHost.RunUntil(() => shelem.bidPanel.raiseButton.interactable && shelem.bidPanel.selectedBid == 200, 100));
                         }
                         shelem.bidPanel.raiseButton.onClick.Invoke();

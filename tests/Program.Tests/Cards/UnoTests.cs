@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using ProgramStart;
 using UnityEngine;
 using Xunit;
 
@@ -26,10 +27,7 @@ namespace Program.Tests.Cards
                 if (card == null) { uno.table.PlayerTakeCard(uno.turn); drawn++; }
                 else
                 {
-                    var drag = card.GetComponent<uno_card_draggable>();
-                    drag.OnPointerDown(null);
-                    EngineHost.Step();
-                    drag.OnPointerUp(null);
+                    GameStart.Drag(card.gameObject, new Vector2(0, 300));
                     played++;
                 }
                 Assert.True(EngineHost.RunUntil(() => uno.TurnedPlayer != me || me.cards.Count != count || Ended(), 400));
@@ -71,10 +69,7 @@ namespace Program.Tests.Cards
             // On the player's turn a playable card dragged to the table goes to the server (3502).
             uno_card card = null;
             Assert.True(EngineHost.RunUntil(() => (card = me.cards.FirstOrDefault(c => c.active)) != null, Frames));
-            var drag = card.GetComponent<uno_card_draggable>();
-            drag.OnPointerDown(null);
-            EngineHost.Step();
-            drag.OnPointerUp(null);
+            GameStart.Drag(card.gameObject, new Vector2(0, 300));
             Assert.True(EngineHost.RunUntil(() => ClientSent(ObjectForSend.TodoEnum.Uno_ClientPlayCard).Count > 0, Frames));
             Assert.Equal(uno.cards.IndexOf(card), Serializer.Deserialize<UnoAction>(ClientSent(ObjectForSend.TodoEnum.Uno_ClientPlayCard)[0].objectData[0]).CardIndex);
         }

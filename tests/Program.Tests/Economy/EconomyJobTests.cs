@@ -1,3 +1,4 @@
+using ProgramStart;
 using System.Linq;
 using System.Reflection;
 using System.Text.Json.Nodes;
@@ -16,7 +17,7 @@ namespace Program.Tests.Economy
         {
             Boot(Serve());
             PlayToMainMenu();
-            Menu.shopButton.isOn = true;
+            GameStart.Tap(Menu.shopButton.gameObject);
             Assert.True(EngineHost.RunUntil(() => Rows().Length == 2, Frames));
             ItemManager coins = Rows().Single(r => r.BoundShopItem.ProductId == "coin_5000");
             Assert.Equal("Coins 5000", coins.itemAmount.text);

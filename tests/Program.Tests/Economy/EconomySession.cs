@@ -2,6 +2,7 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using PelteRex.Domain.StoreCore;
 using Program.Tests.Start;
+using ProgramStart;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -41,7 +42,7 @@ namespace Program.Tests.Economy
             Menu.dailyRewardButton.onClick.Invoke();
             DailyRewardPanel daily = Menu.dailyRewardPanel.GetComponent<DailyRewardPanel>();
             EngineHost.Step();
-            daily.videoAdsButton.isOn = true;
+            GameStart.Tap(daily.videoAdsButton.gameObject);
             VideoAdsPanel ads = daily.videoAdsPanel.GetComponent<VideoAdsPanel>();
             Assert.True(EngineHost.RunUntil(() => ads.videoAdsElements[4].videoAdsElementObject.activeInHierarchy
                 && AdiveryUnity.Adivery.IsLoaded("YOUR_ADIVERY_REWARDED_PLACEMENT_ID"), Frames));
@@ -51,7 +52,7 @@ namespace Program.Tests.Economy
         // The shop tab, then the coin pack's buy button; paid or not as the test says.
         protected static void BuyCoins(bool paid = true, string toast = "خرید با موفقیت انجام شد !")
         {
-            Menu.shopButton.isOn = true;
+            GameStart.Tap(Menu.shopButton.gameObject);
             Assert.True(EngineHost.RunUntil(() => Rows().Length == 2, Frames));
             FakePurchaseProvider.Paid = paid;
             Rows().Single(r => r.BoundShopItem.ProductId == "coin_5000").buyButton.onClick.Invoke();

@@ -37,7 +37,7 @@ namespace Program.Tests.Lobby
                 Assert.True(EngineHost.RunUntil(() => Logged("GameInfo:" + name + ":Start"), Frames), name);
                 Assert.True(info.gameObject.activeSelf && info.offlineButton.gameObject.activeSelf);
                 Assert.Equal(online, info.onlineButton.gameObject.activeSelf);
-                info.CloseButtonClick();
+                info.closeButton.onClick.Invoke();
                 EngineHost.RunUntil(() => false, 30);
             }
         }

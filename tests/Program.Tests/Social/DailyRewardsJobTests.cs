@@ -1,3 +1,4 @@
+using ProgramStart;
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -32,7 +33,7 @@ namespace Program.Tests.Social
             // The day's coins fly to the counter, which shows the new balance.
             Assert.True(EngineHost.RunUntil(() => Counter(menu).text == "1.1K", Frames));
 
-            rewards.miningCoinButton.isOn = true;
+            GameStart.Tap(rewards.miningCoinButton.gameObject);
             var mining = rewards.miningCoinPanel.GetComponent<CoinMiningView>();
             UnityEngine.UI.Button claim = ButtonOf(mining, "claimButton");
             Assert.True(EngineHost.RunUntil(() => claim.interactable, Frames));
@@ -63,7 +64,7 @@ namespace Program.Tests.Social
             Assert.True(EngineHost.RunUntil(() => Logged("Claim OK: day=1"), Frames));
             Assert.True(dot.activeSelf);
 
-            rewards.luckyWheelButton.isOn = true;
+            GameStart.Tap(rewards.luckyWheelButton.gameObject);
             var wheel = rewards.luckyWheelPanel.GetComponent<LuckySpinnerPanel>();
             EngineHost.Step();
             Assert.Equal("1x", wheel.luckySpinnerValueText.text);
@@ -95,7 +96,7 @@ namespace Program.Tests.Social
             menu.dailyRewardButton.onClick.Invoke();
             EngineHost.Step();
             var rewards = menu.dailyRewardPanel.GetComponent<DailyRewardPanel>();
-            rewards.socialChannelButton.isOn = true;
+            GameStart.Tap(rewards.socialChannelButton.gameObject);
             SocialMediaRewardItemView row = null;
             Assert.True(EngineHost.RunUntil(() => (row = rewards.socialChannelPanel.GetComponentsInChildren<SocialMediaRewardItemView>().FirstOrDefault(v => v.ItemId == 1)) != null, Frames));
             long coins = Coins();

@@ -1,4 +1,5 @@
 using System.Linq;
+using ProgramStart;
 using UnityEngine;
 using Xunit;
 
@@ -17,7 +18,7 @@ namespace Program.Tests.Social
             menu.dailyRewardButton.onClick.Invoke();
             EngineHost.Step();
             var rewards = menu.dailyRewardPanel.GetComponent<DailyRewardPanel>();
-            rewards.inviteFriendButton.isOn = true;
+            GameStart.Tap(rewards.inviteFriendButton.gameObject);
             var referral = rewards.inviteFriendPanel.GetComponent<ReferralController>();
             var claim = ButtonOf(referral, "claimButton");
             Assert.True(EngineHost.RunUntil(() => referral.GetComponentsInChildren<RTLTMPro.RTLTextMeshPro>(true)

@@ -1,3 +1,4 @@
+using ProgramStart;
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -43,9 +44,9 @@ namespace Program.Tests.Social
             Assert.Equal("help", opened["messages"].AsArray().Last()["content"].ToString());
             // Another tab and back: the same chat is read again, none opened, and polled every 15 s (frames of half a second here,
             // with the service's answers between them), which brings the operator's answer.
-            menu.gameButton.isOn = true;
+            GameStart.Tap(menu.gameButton.gameObject);
             Assert.True(EngineHost.RunUntil(() => !menu.supportPanel.activeSelf, Frames));
-            menu.supportButton.isOn = true;
+            GameStart.Tap(menu.supportButton.gameObject);
             Assert.True(EngineHost.RunUntil(() => Logged("userID and chatID Have a value"), Frames));
             EngineHost.RunUntil(() => false, 30);
             Assert.Single(Chats());

@@ -113,8 +113,8 @@ namespace Program.Tests.Ui
             Toggle music = Child<Toggle>(page, "toggleSound"), effects = Child<Toggle>(page, "toggleSoundSFX");
             effects.isOn = true;
             Assert.True(EngineHost.RunUntil(() => !effects.isOn && music.isOn, Frames));
-            music.isOn = false;
-            effects.isOn = true;
+            GameStart.Tap(music.gameObject);
+            GameStart.Tap(effects.gameObject);
             page.BtnSaveSetting.onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => ServerUser("Music", false) && ServerUser("SoundEffect", true), Frames));
             Assert.Equal(0f, SoundManager.Instance.GetMusicVolume());
