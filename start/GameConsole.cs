@@ -56,8 +56,10 @@ namespace ProgramStart
             else if (verb == "click") Tap(go);
             else if (verb == "type" && go.GetComponent<InputField>() is { interactable: true } field)
             {
+                // Typed, then the touch keyboard's Done: the submit, then the edit's end.
                 field.ActivateInputField();
                 field.text = arg;
+                field.onSubmit.Invoke(field.text);
                 field.DeactivateInputField();
             }
             else if (verb == "type" && go.GetComponent<TMPro.TMP_InputField>() is { interactable: true } tmp) tmp.text = arg;
@@ -94,12 +96,13 @@ namespace ProgramStart
 
         static IEnumerable<Transform> Roots() => UObject.FindObjectsByType<Transform>(FindObjectsSortMode.None).Where(t => !t.parent);
 
-        /// <summary>What is on screen: each shown part (a panel or overlay of the canvas, a scene's root object) with its texts,
-        /// then one line a thing a player can act on: its kind (button, toggle, input, dropdown, tap, drag) and its path.</summary>
+        /// <summary>What is on screen: each shown part (a panel or overlay of the canvas, a scene's root object, the tutorial's
+        /// dialog while one runs) with its texts, then one line a thing a player can act on: its kind (button, toggle, input,
+        /// dropdown, tap, drag) and its path.</summary>
         public static string Screen()
         {
             var lines = new List<string>();
-            foreach (Transform part in Roots().SelectMany(r => r.GetComponent<Canvas>() ? r.Cast<Transform>() : new[] { r }).Where(p => p.gameObject.activeInHierarchy))
+            foreach (Transform part in Roots().SelectMany(r => r.GetComponent<Canvas>() ? r.Cast<Transform>() : new[] { r }).Where(p => p.gameObject.activeInHierarchy && !(p.GetComponent<TutorialManager>() is { IsTutorialActive: false })))
             {
                 List<Transform> shown = Shown(part).ToList();
                 string texts = string.Join(" | ", shown.Where(t => !t.GetComponentInParent<Selectable>()).Select(Text).Where(s => s != ""));
