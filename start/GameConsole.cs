@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -66,7 +67,7 @@ namespace ProgramStart
             else if (verb == "pick" && go.GetComponent<Dropdown>() is { interactable: true } list)
                 list.value = list.options.FindIndex(o => o.text == arg) is int i && i >= 0 ? i : int.TryParse(arg, out i) ? i : list.value;
             else if (verb == "drag" && Regex.Match(arg, @"^(-?[\d.]+),\s*(-?[\d.]+)$") is { Success: true } by)
-                Drag(go, new Vector2(float.Parse(by.Groups[1].Value), float.Parse(by.Groups[2].Value)));
+                Drag(go, new Vector2(float.Parse(by.Groups[1].Value, CultureInfo.InvariantCulture), float.Parse(by.Groups[2].Value, CultureInfo.InvariantCulture)));
             else if (verb == "drag" && Find(arg) is { } onto) Drag(go, ScreenPoint(onto) - ScreenPoint(go));
             else Debug.LogWarning("[Start] can't " + line);
         }
