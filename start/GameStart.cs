@@ -289,6 +289,7 @@ namespace ProgramStart
             string[] part = line.Trim().Split(' ', 3);
             GameObject go = part.Length > 1 ? GameObject.Find(part[1]) : null;
             if (part[0] == "quit") Application.Quit();
+            else if (DevCommand(part[0], line)) { }
             else if (!go) Debug.LogWarning("[Start] no active object " + (part.Length > 1 ? part[1] : "(give a path)"));
             else if (part[0] == "click" && go.GetComponent<UnityEngine.UI.Button>() is { } button) button.onClick.Invoke();
             else if (part[0] == "click" && go.GetComponent<UnityEngine.UI.Toggle>() is { } toggle) toggle.isOn = true;

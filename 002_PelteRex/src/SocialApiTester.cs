@@ -127,9 +127,10 @@ public class SocialApiTester : MonoBehaviour
     }
 
     /// <summary>
-    /// Intentionally empty, so none of the test output goes anywhere until this writes to a log.
+    /// The test output, on the log.
     /// </summary>
     private static void LogDebug(string message)
     {
+        SelvoroLog.Log("[SocialApiTester] " + message);
     }
 }

@@ -224,6 +224,9 @@ namespace GameServer
             {
                 var name = r.F("username")?.ToString();
                 if (name != null && S.Users.Values.Any(x => x["Username"]?.ToString() == name && Int(x["Id"]) != r.Me)) return Err(409, 2001, "Username is taken");
+                // A gallery picture is equipped only when owned (free, or bought).
+                if (S.Catalog["profilePictures"].AsArray().FirstOrDefault(p => r.F("profilePictureId") != null && Int(p["id"]) == Int(r.F("profilePictureId"))) is JsonNode wanted
+                    && Int(wanted["price"]) > 0 && !Of(S.Entitlements, r.Me).Any(e => Int(e["targetId"]) == Int(wanted["id"]))) return Err(403, 1403, "Profile picture not owned");
                 ServerState.Merge(U(r.Me), r.B, "username", "name", "birthDate", "gender", "avatar", "description", "profilePictureId", "gameContentId");
                 // An equipped gallery picture becomes the avatar.
                 if (S.Catalog["profilePictures"].AsArray().FirstOrDefault(p => r.F("profilePictureId") != null && Int(p["id"]) == Int(r.F("profilePictureId"))) is JsonNode pic) U(r.Me)["Avatar"] = Clone(pic["path"]);
@@ -243,10 +246,29 @@ namespace GameServer
 
             // ---- game, rooms, leaderboard ----
             Get(app, "/api/v2/game/length/{id}", r => Arr(S.Catalog["game"]["Games"].AsArray().Where(g => Int(g["Id"]) == r.I("id")).SelectMany(g => g["gameLengths"].AsArray())), false);
-            Get(app, "/api/v2/game/leaderboard", r => new JsonObject
+            // The snapshot LeaderboardBundle reads: this month's season, the global scope's season board (by score) and level board
+            // (by level), each with its podium and the caller's neighbours, and the profiles the boards name.
+            Get(app, "/api/v2/game/leaderboard", r =>
             {
-                ["generatedAtUtc"] = Now, ["users"] = new JsonArray(S.Users.Values.Where(u => Int(u["typeUser"]) != 2).OrderByDescending(u => Long(u["UserScore"])).Take(50).Select(u => (JsonNode)new JsonObject { ["userId"] = Clone(u["Id"]), ["username"] = Clone(u["Username"]), ["avatar"] = Clone(u["Avatar"]), ["score"] = Clone(u["UserScore"]) }).ToArray()),
-                ["games"] = new JsonArray()
+                var players = S.Users.Values.Where(u => Int(u["typeUser"]) != 2).ToList();
+                JsonObject Board(string field, string by)
+                {
+                    var ranked = players.OrderByDescending(u => Long(u[by])).ThenBy(u => Int(u["Id"])).ToList();
+                    int me = ranked.FindIndex(u => Int(u["Id"]) == r.Me);
+                    var entries = ranked.Select((u, i) => (JsonNode)new JsonObject { ["userId"] = Clone(u["Id"]), ["position"] = i + 1, [field] = Long(u[by]), ["placeChange"] = null }).ToList();
+                    return new JsonObject { ["status"] = "active", ["participantCount"] = ranked.Count, ["callerPosition"] = me < 0 ? null : me + 1,
+                        ["podium"] = new JsonArray(entries.Take(3).ToArray()), ["nearby"] = new JsonArray(entries.Skip(Math.Max(0, me - 2)).Take(5).Select(e => e.DeepClone()).ToArray()) };
+                }
+                var month = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, 1, 0, 0, 0, DateTimeKind.Utc);
+                return new JsonObject
+                {
+                    ["generatedAtUtc"] = Now,
+                    ["season"] = new JsonObject { ["id"] = month.Year * 100 + month.Month, ["name"] = month.ToString("yyyy-MM"), ["startDate"] = month.ToString("yyyy-MM-dd"),
+                        ["endDateExclusive"] = month.AddMonths(1).ToString("yyyy-MM-dd"), ["startsAtUtc"] = month.ToString("o"), ["endsAtUtc"] = month.AddMonths(1).ToString("o") },
+                    ["global"] = new JsonObject { ["name"] = "Global", ["season"] = Board("score", "UserScore"), ["level"] = Board("level", "UserLevel") },
+                    ["games"] = new JsonArray(),
+                    ["users"] = new JsonArray(players.Select(u => (JsonNode)Base(Int(u["Id"]))).ToArray())
+                };
             });
             Get(app, "/api/v2/rooms/me/current", r => Rooms.Current(S, r.Me));
             Post(app, "/api/v2/rooms/{id}/messages", r =>
