@@ -73,9 +73,10 @@ namespace Program.Tests.Ui
             Assert.Contains("می خواهید خارج شوید؟ [خیر] ", GameStart.Popups());
             no.onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => GameStart.Popups() == "" && !PopupManager.Instance.HasActiveDialog(), Frames));
-            var selfTest = new GameObject("PopupTestManager").AddComponent<PopupTestManager>();
+            // The popup self-test, added and run by the console's developer lines.
+            Assert.True(GameStart.DevCommand("add", "add PopupTestManager"));
             EngineHost.Step();
-            selfTest.RunAllTests();
+            Assert.True(GameStart.DevCommand("menu", "menu PopupTestManager Run All Tests"));
             Assert.True(EngineHost.RunUntil(() => Logged("Total: "), Frames));
             Assert.True(Logged("Failed: 0"));
             Assert.False(Logged("[FAIL]"));
