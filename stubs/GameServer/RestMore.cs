@@ -226,7 +226,7 @@ namespace GameServer
                 if (name != null && S.Users.Values.Any(x => x["Username"]?.ToString() == name && Int(x["Id"]) != r.Me)) return Err(409, 2001, "Username is taken");
                 // A gallery picture is equipped only when owned (free, or bought).
                 if (S.Catalog["profilePictures"].AsArray().FirstOrDefault(p => r.F("profilePictureId") != null && Int(p["id"]) == Int(r.F("profilePictureId"))) is JsonNode wanted
-                    && Int(wanted["price"]) > 0 && !Of(S.Entitlements, r.Me).Any(e => Int(e["targetId"]) == Int(wanted["id"]))) return Err(403, 1403, "Profile picture not owned");
+                    && Int(wanted["price"]) > 0 && !Of(S.Entitlements, r.Me).Any(e => Int(e["targetId"]) == Int(wanted["id"]))) return Err(409, 1403, "Profile picture not owned");
                 ServerState.Merge(U(r.Me), r.B, "username", "name", "birthDate", "gender", "avatar", "description", "profilePictureId", "gameContentId");
                 // An equipped gallery picture becomes the avatar.
                 if (S.Catalog["profilePictures"].AsArray().FirstOrDefault(p => r.F("profilePictureId") != null && Int(p["id"]) == Int(r.F("profilePictureId"))) is JsonNode pic) U(r.Me)["Avatar"] = Clone(pic["path"]);
