@@ -50,6 +50,7 @@ namespace ProgramStart
             string path = (eq < 0 ? rest : line.Substring(space + 1, eq - space - 1)).Trim(), arg = eq < 0 ? "" : line.Substring(eq + 2).Trim();
             GameObject go = Find(path);
             if (verb == "quit") Application.Quit();
+            else if (DevCommand(verb, line)) { }
             else if (verb == "screen") Debug.Log("[Start] on screen:\n" + Screen());
             else if (verb == "key" && Enum.TryParse(rest, true, out KeyCode key)) Input.PressKey(key);
             else if (verb == "focus" && (rest == "out" || rest == "in")) EngineHost.Focus(rest == "in");
