@@ -63,7 +63,9 @@ namespace ProgramStart
             "ChatPageController.myMessagePrefab:UIKit.Samples.ChatCell", "ChatPageController.otherMessagePrefab:UIKit.Samples.ChatCell",
             "ChatPageController.profileImage:ProfileImage", "ChatPageController.scrollToBottomButton:UnityEngine.UI.Button",
             "ConversationUIItem.avatarImage:ProfileImage", "FriendListItemView.avatarImage:ProfileImage", "IncomingRequestsPageManager.requestRowPrefab:FriendListItemView",
-            "PanelPeopel.ChildPanels:FriendPageManager,IncomingRequestsPageManager,FriendPageManager",
+            "PanelPeopel.ChildPanels:PanelListFriends,PanelListRequestFriend,FriendPageManager", "FriendPageManager.requestPanel:IncomingRequestsPageManager",
+            "PanelListFriends.friendPrefab:FriendInfo", "PanelListRequestFriend.friendRequestPrefab:UserInfo", "FriendInfo.profileImage:ProfileImage",
+            "FriendInfo.userStatus:UserStatus", "UserInfo.profileImage:ProfileImage", "UserInfo.userStatus:UserStatus",
             "MainMenuPanel.inboxPanel:InboxViewController", "InboxViewController.inboxItemPrefab:InboxItemUI",
             "DailyRewardPanel.dailyCalenderPanel:DailyCalendarPanelController", "DailyRewardPanel.miningCoinPanel:CoinMiningView",
             "DailyRewardPanel.inviteFriendPanel:ReferralController", "DailyCalendarPanelController.blocks:DailyCalendarDayBlockView*14",
@@ -214,6 +216,11 @@ namespace ProgramStart
             ShapeSendMessage(ui.Panels);
             ShapePeople(ui.Panels.OfType<PanelPeopel>().First());
             ShapeStickers(ui.Panels.OfType<SocialUIManager>().First());
+            // The chat page opens on its conversation list: the message panel is hidden until a conversation opens. A bubble's
+            // action panel is placed in the canvas's space, a child of the canvas active as the scene loads (its Awake hides it then).
+            ChatPageController chatPage = ui.Panels.OfType<SocialUIManager>().First().chatPageController;
+            chatPage.panelMessage.SetActive(false);
+            chatPage.actionPanel.transform.SetParent(canvas.transform, false);
             // The binding panels' privacy text: a panel of its own that only closes.
             foreach (PanelBase bind in ui.Panels.Where(p => p is UserProfileUpdatePhoneNumberPanel || p is UserProfileUpdateEmailPanel))
                 Add((GameObject)bind.GetType().GetField("privacyPanel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(bind), typeof(UserProfilePrivacyPanel));
@@ -498,13 +505,18 @@ namespace ProgramStart
                     panel.GetType().GetField("sendMessageButtons").SetValue(panel, new[] { Child(panel.transform, "sendMessageButton").AddComponent<UnityEngine.UI.Button>() });
         }
 
-        // The people panel's side bar: its three tabs' buttons, each showing its list as the scene's OnClick holds it.
+        // The people panel's side bar: its three tabs' buttons, each showing its list as the scene's OnClick holds it. The
+        // find-friends page's requests button opens its request panel, whose back button returns to the page.
         static void ShapePeople(PanelPeopel people)
         {
             var side = (GameObject)typeof(PanelPeopel).GetField("Side", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(people);
             foreach ((string tab, UnityEngine.Events.UnityAction show) in new (string, UnityEngine.Events.UnityAction)[]
                 { ("BtnFriends", people.ShowPanelListFriends), ("BtnRequests", people.ShowPanelListRequestFriends), ("BtnFindFriends", people.ShowPanelFindFriends) })
                 Child(side.transform, tab).AddComponent<UnityEngine.UI.Button>().onClick.AddListener(show);
+            FriendPageManager page = people.GetComponentInChildren<FriendPageManager>(true);
+            GameObject Part(string field) => (GameObject)typeof(FriendPageManager).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page);
+            Child(Part("mainPanel").transform, "BtnRequestPanel").AddComponent<UnityEngine.UI.Button>().onClick.AddListener(page.OpenRequestPanel);
+            Child(Part("requestPanel").transform, "BtnBack").AddComponent<UnityEngine.UI.Button>().onClick.AddListener(page.OpenMainPanel);
         }
 
         // The chat's sticker button and the sticker sheet's close button: the picker's OpenPanel and ClosePanel, which nothing

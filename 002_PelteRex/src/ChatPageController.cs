@@ -1046,7 +1046,9 @@ public class ChatPageController : MonoBehaviour, IUITableViewDataSource, IUITabl
             msg.ModifiedAt = editedMessage.ModifiedAt;
             messagesList[index] = msg;
 
-            PopupManager.Instance.ShowSuccessToast("پیام با موفقیت ویرایش شد!", 2f);
+            // The success toast is the editor's (the own message edited on another device); another member's edit is only shown.
+            if (msg.SenderId == myId)
+                PopupManager.Instance.ShowSuccessToast("پیام با موفقیت ویرایش شد!", 2f);
 
             tableView.ReloadData();
         }

@@ -22,6 +22,7 @@ namespace Program.Tests.Social
             long id = peer.Call("POST", "/api/v2/conversations/instant", new JsonObject { ["userId"] = Me })["Id"].GetValue<long>();
             long hello = peer.Call("POST", $"/api/v2/conversations/{id}/messages", new JsonObject { ["body"] = "hello", ["typeId"] = 1 })["Id"].GetValue<long>();
             ConversationUIItem row = OpenChats(id);
+            Assert.False(Logged("conversations/0/messages"));
             Assert.Equal("user" + peer.Id, row.nameText.text);
             Assert.True(row.unreadBadgeObj.activeSelf);
             ButtonOf(row, "conversationUIItemButton").onClick.Invoke();
@@ -37,6 +38,7 @@ namespace Program.Tests.Social
             Assert.True(EngineHost.RunUntil(() => Bubbles(chat).SequenceEqual(new[] { "hi", "hello" }), Frames));
             // The player edits the own message through its action panel.
             ButtonOf(chat.tableView.GetLoadedCell<ChatCell>(0), "bubbleButton").onClick.Invoke();
+            Assert.True(chat.actionPanel.gameObject.activeInHierarchy);
             chat.actionPanel.editButton.onClick.Invoke();
             Assert.Equal("hi", chat.inputField.text);
             chat.inputField.text = "hi there";
@@ -55,6 +57,8 @@ namespace Program.Tests.Social
             Assert.True(EngineHost.RunUntil(() => Bubbles(chat).SequenceEqual(new[] { "live", "hi there", "hello" }), Frames));
             peer.Call("PUT", $"/api/v2/conversations/{id}/messages/{live}", new JsonObject { ["newBody"] = "live!" });
             Assert.True(EngineHost.RunUntil(() => Bubbles(chat).SequenceEqual(new[] { "live!", "hi there", "hello" }), Frames));
+            // The peer's edit is shown, not confirmed to the player as the player's own.
+            Assert.False(Toasted("پیام با موفقیت ویرایش شد!"));
             peer.Call("DELETE", $"/api/v2/conversations/{id}/messages/{hello}");
             Assert.True(EngineHost.RunUntil(() => Bubbles(chat).SequenceEqual(new[] { "live!", "hi there" }), Frames));
             // The peer leaves: the chat turns read-only.
