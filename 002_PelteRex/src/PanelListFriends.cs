@@ -52,11 +52,18 @@ public class PanelListFriends : MonoBehaviour
         }
 
     }
-    private void GetfriendsList()
+    private async void GetfriendsList()
     {
         // Bails out when the manager singleton is missing so the panel can open without it.
         if (SelvoroManager.instance == null) return;
-        SelvoroManager.Instance.userData.user.Friends = SelvoroManager.Instance.friendApi.GetFriends(1);
+        // The friends (status 1) as the friend API lists them; a failed call gives null.
+        var page = await SelvoroManager.Instance.friendApi.GetFriendsAsync(size: 100);
+        if (this == null) return;
+        SelvoroManager.Instance.userData.user.Friends = page.IsSuccess ? page.Value.items.ConvertAll(f => new Friend
+        {
+            UserId = SelvoroManager.Instance.userData.user.Id, FriendId = f.user.userId, FriendStatusId = (byte)FriendStatusType.Verify, Mute = f.isMuted,
+            Favorite = f.isFavorite, Username = f.user.username, Name = f.user.name, Avatar = f.user.avatar
+        }) : null;
         if (SelvoroManager.Instance.userData.user.Friends == null) return;
 
         if (SelvoroManager.Instance.userData.user.Friends!=null && SelvoroManager.Instance.userData.user.Friends.Count>0)

@@ -41,10 +41,17 @@ public class PanelListRequestFriend : MonoBehaviour
             Destroy(parent.GetChild(i).gameObject);
         }
     }
-    private void GetRequestList()
+    private async void GetRequestList()
     {
         if (SelvoroManager.instance == null) return;
-        SelvoroManager.Instance.userData.user.RequestFriends = SelvoroManager.Instance.friendApi.GetFriends(4);
+        // The incoming requests (status 4) as the friend API lists them; a failed call gives null.
+        var page = await SelvoroManager.Instance.friendApi.GetIncomingRequestsAsync(size: 100);
+        if (this == null) return;
+        SelvoroManager.Instance.userData.user.RequestFriends = page.IsSuccess ? page.Value.items.ConvertAll(r => new Friend
+        {
+            UserId = SelvoroManager.Instance.userData.user.Id, FriendId = r.user.userId, FriendStatusId = (byte)FriendStatusType.PreVerify,
+            Username = r.user.username, Name = r.user.name, Avatar = r.user.avatar
+        }) : null;
 
         if (SelvoroManager.Instance.userData.user.RequestFriends != null && SelvoroManager.Instance.userData.user.RequestFriends.Count > 0)
         {

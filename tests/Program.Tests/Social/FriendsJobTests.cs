@@ -14,6 +14,10 @@ namespace Program.Tests.Social
         static Button Shown(FriendListItemView row, string button) => row == null ? null
             : row.GetComponentsInChildren<Button>().FirstOrDefault(b => b.name == button && b.interactable);
 
+        // The older lists' row (a FriendInfo or a UserInfo) whose name label shows the username.
+        static T Older<T>(Component tab, string username) where T : Component => tab.GetComponentsInChildren<T>()
+            .FirstOrDefault(r => r.GetComponentsInChildren<Text>(true).Any(t => t.name == "txtUserName" && t.text == username));
+
         static bool Starred(FriendListItemView row) => row != null && row.GetComponentsInChildren<Transform>(true).First(t => t.name == "favoriteFillIcon").gameObject.activeSelf;
 
         [Fact]
@@ -26,11 +30,11 @@ namespace Program.Tests.Social
             PlayToMainMenu();
             other.Call("POST", "/api/v2/friends/requests", new JsonObject { ["targetUserId"] = Me });
             blocker.Call("POST", "/api/v2/friends/blocks", new JsonObject { ["targetUserId"] = Me });
-            // The bottom bar's people button, then the side bar's friends tab.
+            // The bottom bar's people button, then the side bar's find-friends tab.
             GameObject.Find("Canvas/BottomPanel/BtnPeopel").GetComponent<Button>().onClick.Invoke();
             Assert.True(Shows(PanelType.People));
             var people = (PanelPeopel)UiManager.Instance.ActivePanel;
-            ButtonOf(people, "BtnFriends").onClick.Invoke();
+            ButtonOf(people, "BtnFindFriends").onClick.Invoke();
             EngineHost.Step();
             FriendPageManager friends = people.GetComponentsInChildren<FriendPageManager>().Single();
             var search = friends.GetComponentsInChildren<TMPro.TMP_InputField>(true).First(i => i.name == "searchInput");
@@ -47,16 +51,22 @@ namespace Program.Tests.Social
             add.onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => Toasted("ارسال درخواست انجام نشد.") && add.interactable, Frames));
 
-            // Accept the incoming request.
+            // The requests tab lists the incoming request; the find-friends page's request panel accepts it.
             ButtonOf(people, "BtnRequests").onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Older<UserInfo>(people, "user" + other.Id) != null, Frames));
+            ButtonOf(people, "BtnFindFriends").onClick.Invoke();
+            ButtonOf(people, "BtnRequestPanel").onClick.Invoke();
             var requests = people.GetComponentsInChildren<IncomingRequestsPageManager>().Single();
             Button accept = null;
             Assert.True(EngineHost.RunUntil(() => (accept = Shown(Row(requests, "user" + other.Id), "acceptButton")) != null, Frames));
             accept.onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => other.Call("GET", "/api/v2/friends?size=20")["items"].AsArray().Count == 1, Frames));
 
-            // Favourite the new friend; then, once the friend has gone, the favourite fails and is rolled back.
+            // The friends tab lists the new friend. Favourite the friend on the find-friends page; then, once the friend has gone,
+            // the favourite fails and is rolled back.
             ButtonOf(people, "BtnFriends").onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Older<FriendInfo>(people, "user" + other.Id) != null, Frames));
+            ButtonOf(people, "BtnFindFriends").onClick.Invoke();
             FriendListItemView row = null;
             // The search's rows give way to the friends list.
             Assert.True(EngineHost.RunUntil(() => friends.GetComponentsInChildren<FriendListItemView>().Length == 1 && (row = Row(friends, "user" + other.Id)) != null, Frames));
@@ -84,14 +94,15 @@ namespace Program.Tests.Social
             GameObject.Find("Canvas/BottomPanel/BtnPeopel").GetComponent<Button>().onClick.Invoke();
             var people = (PanelPeopel)UiManager.Instance.ActivePanel;
 
-            ButtonOf(people, "BtnRequests").onClick.Invoke();
+            ButtonOf(people, "BtnFindFriends").onClick.Invoke();
+            ButtonOf(people, "BtnRequestPanel").onClick.Invoke();
             var requests = people.GetComponentsInChildren<IncomingRequestsPageManager>().Single();
             Button button = null;
             Assert.True(EngineHost.RunUntil(() => (button = Shown(Row(requests, "user" + asker.Id), "rejectButton")) != null, Frames));
             button.onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => Locked(s => s.FriendRequests.Any(x => x["fromUserId"].GetValue<int>() == asker.Id && x["status"].GetValue<int>() == 2)), Frames));
 
-            ButtonOf(people, "BtnFriends").onClick.Invoke();
+            ButtonOf(people, "BtnBack").onClick.Invoke();
             EngineHost.Step();
             FriendPageManager friends = people.GetComponentsInChildren<FriendPageManager>().Single();
             var search = friends.GetComponentsInChildren<TMPro.TMP_InputField>(true).First(i => i.name == "searchInput");
@@ -105,10 +116,10 @@ namespace Program.Tests.Social
             button.onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => Toasted("درخواست دوستی لغو شد.") && Locked(s => !s.FriendRequests.Any(x => x["fromUserId"].GetValue<int>() == Me)), Frames));
 
-            search.text = "";
+            // The friends tab's row: its avatar opens the friend's mini profile.
             ButtonOf(people, "BtnFriends").onClick.Invoke();
-            FriendListItemView row = null;
-            Assert.True(EngineHost.RunUntil(() => (row = Row(friends, "user" + friend.Id)) != null, Frames));
+            FriendInfo row = null;
+            Assert.True(EngineHost.RunUntil(() => (row = Older<FriendInfo>(people, "user" + friend.Id)) != null, Frames));
             row.GetComponentInChildren<ProfileImage>(true).profileImageButton.onClick.Invoke();
             MiniUserProfilePanel mini = MiniUserProfilePanel.Instance;
             // The profile shows the friendship once loaded: mute offered, unmute not.
