@@ -505,14 +505,16 @@ namespace ProgramStart
                     panel.GetType().GetField("sendMessageButtons").SetValue(panel, new[] { Child(panel.transform, "sendMessageButton").AddComponent<UnityEngine.UI.Button>() });
         }
 
-        // The people panel's side bar: its three tabs' buttons, each showing its list as the scene's OnClick holds it. The
-        // find-friends page's requests button opens its request panel, whose back button returns to the page.
+        // The people panel's side bar: its three tabs' buttons, each showing its tab (named after its class) as the scene's
+        // OnClick holds it. The find-friends page's requests button opens its request panel, whose back button returns to the page.
         static void ShapePeople(PanelPeopel people)
         {
             var side = (GameObject)typeof(PanelPeopel).GetField("Side", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(people);
             foreach ((string tab, UnityEngine.Events.UnityAction show) in new (string, UnityEngine.Events.UnityAction)[]
                 { ("BtnFriends", people.ShowPanelListFriends), ("BtnRequests", people.ShowPanelListRequestFriends), ("BtnFindFriends", people.ShowPanelFindFriends) })
                 Child(side.transform, tab).AddComponent<UnityEngine.UI.Button>().onClick.AddListener(show);
+            foreach (GameObject tab in (List<GameObject>)typeof(PanelPeopel).GetField("ChildPanels", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(people))
+                tab.name = tab.GetComponent<MonoBehaviour>().GetType().Name;
             FriendPageManager page = people.GetComponentInChildren<FriendPageManager>(true);
             GameObject Part(string field) => (GameObject)typeof(FriendPageManager).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page);
             Child(Part("mainPanel").transform, "BtnRequestPanel").AddComponent<UnityEngine.UI.Button>().onClick.AddListener(page.OpenRequestPanel);
