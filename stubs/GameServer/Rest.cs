@@ -29,7 +29,7 @@ namespace GameServer
     static partial class Rest
     {
         static ServerState S;
-        static string Now => DateTime.UtcNow.ToString("o");
+        static string Now => S.UtcNow.ToString("o");
 
         static IResult Json(JsonNode n, int status = 200) => Results.Text(n?.ToJsonString(ServerState.Wire) ?? "null", "application/json", Encoding.UTF8, status);
 
@@ -128,7 +128,7 @@ namespace GameServer
             Get(app, "/api/v2/users/me", r => Me(r.Me));
             Get(app, "/api/v2/notifications/schedule", r => Clone(S.Catalog["notifications"]));
             Get(app, "/api/v2/tools/utc-now", r => new JsonObject { ["UtcNow"] = Now }, false);
-            Get(app, "/api/v2/tools/now", r => new JsonObject { ["UtcNow"] = Now, ["Now"] = DateTime.Now.ToString("o") }, false);
+            Get(app, "/api/v2/tools/now", r => new JsonObject { ["UtcNow"] = Now, ["Now"] = S.UtcNow.ToLocalTime().ToString("o") }, false);
             Get(app, "/api/v2/bots", r => Arr(S.Catalog["bots"].AsArray().Where(b => b["IsEnable"]?.GetValue<bool>() != false)));
             Get(app, "/api/v2/users/{id}/game-levels", r => S.Users.ContainsKey(r.I("id")) ? Clone(Of(S.GameLevels, r.I("id"))) : Err(404, 2004, "User not found"));
             Get(app, "/api/v2/market/config", r => Clone(S.Catalog["market"]));
@@ -168,6 +168,7 @@ namespace GameServer
             var all = S.Tickets.Values.SelectMany(t => t.OfType<JsonObject>()).Where(t => Int(t["lotteryId"]) == id).ToList();
             o["ticketsTotal"] = all.Count;
             o["ticketsUser"] = all.Count(t => Int(t["userId"]) == me);
+            foreach (JsonObject p in o["prizes"]?.AsArray() ?? new JsonArray()) p["isUnlock"] = all.Count >= Int(p["ticketRequired"]);
             return o;
         }
 

@@ -121,12 +121,12 @@ namespace GameServer
         {
             var c = S.Calendar.GetValueOrDefault(me) ?? (S.Calendar[me] = new JsonObject { ["claimed"] = 0, ["lastClaim"] = null });
             int claimed = Int(c["claimed"]);
-            bool today = c["lastClaim"]?.ToString() == DateTime.UtcNow.ToString("yyyy-MM-dd");
+            bool today = c["lastClaim"]?.ToString() == S.UtcNow.ToString("yyyy-MM-dd");
             var days = S.Catalog["calendar"].AsArray();
             int current = claimed % days.Count + (today ? 0 : 1);
             return new JsonObject
             {
-                ["currentDay"] = today ? (claimed - 1) % days.Count + 1 : current, ["canClaimToday"] = !today, ["serverDate"] = DateTime.UtcNow.ToString("yyyy-MM-dd"),
+                ["currentDay"] = today ? (claimed - 1) % days.Count + 1 : current, ["canClaimToday"] = !today, ["serverDate"] = S.UtcNow.ToString("yyyy-MM-dd"),
                 ["days"] = new JsonArray(days.Select(d => (JsonNode)new JsonObject { ["day"] = Clone(d["day"]), ["mainUnitId"] = Clone(d["mainUnitId"]), ["value"] = Clone(d["amount"]), ["status"] = Int(d["day"]) <= claimed % days.Count + (today && claimed % days.Count == 0 ? days.Count : 0) ? "claimed" : Int(d["day"]) == current && !today ? "can_claim" : "can_not_claim" }).ToArray())
             };
         }
@@ -135,7 +135,7 @@ namespace GameServer
         /// start) since they were last counted, up to its MaxValue.</summary>
         static void AddSpins(int me)
         {
-            var now = DateTime.UtcNow;
+            var now = S.UtcNow;
             var sp = S.Catalog["spinner"]["Spinners"].AsArray().FirstOrDefault(x => DateTime.Parse(x["StartDateTime"].ToString()).ToUniversalTime() < now
                 && DateTime.Parse(x["EndDateTime"].ToString()).ToUniversalTime() > now);
             if (sp == null || Int(sp["TimeToAdd"]) <= 0) return;
@@ -155,7 +155,7 @@ namespace GameServer
             const int cap = 500, rate = 60;
             var m = S.Mining.GetValueOrDefault(me) ?? (S.Mining[me] = new JsonObject { ["lastClaimAt"] = Now });
             var since = DateTime.Parse(m["lastClaimAt"].ToString()).ToUniversalTime();
-            long coins = Math.Min(cap, (long)((DateTime.UtcNow - since).TotalHours * rate));
+            long coins = Math.Min(cap, (long)((S.UtcNow - since).TotalHours * rate));
             return new JsonObject
             {
                 ["cap"] = cap, ["rateCoinsPerHour"] = rate, ["effectiveRateCoinsPerHour"] = rate, ["boostExtraRate"] = 0, ["currentCoins"] = coins, ["canClaim"] = coins > 0, ["isFull"] = coins >= cap,
@@ -348,7 +348,7 @@ namespace GameServer
                 S.AddUnit(r.Me, Int(day["mainUnitId"]), Long(day["amount"]));
                 var c = S.Calendar[r.Me];
                 c["claimed"] = Int(c["claimed"]) + 1;
-                c["lastClaim"] = DateTime.UtcNow.ToString("yyyy-MM-dd");
+                c["lastClaim"] = S.UtcNow.ToString("yyyy-MM-dd");
                 var res = Calendar(r.Me);
                 res["claimedReward"] = new JsonObject { ["day"] = Clone(day["day"]), ["mainUnitId"] = Clone(day["mainUnitId"]), ["value"] = Clone(day["amount"]) };
                 return res;
@@ -381,7 +381,7 @@ namespace GameServer
             // ---- lottery ----
             Get(app, "/api/v2/lottery", r => Arr(S.Catalog["lotteries"].AsArray().Select(l => Lottery((JsonObject)l, r.Me))), false);
             // The draws ended (past their end): each prize, in order, to the next of the ranked ticket holders.
-            Get(app, "/api/v2/lottery/history", r => new JsonArray(S.Catalog["lotteries"].AsArray().OfType<JsonObject>().Where(l => l["endDateTime"] != null && DateTime.Parse(l["endDateTime"].ToString()) < DateTime.Now).Select(l =>
+            Get(app, "/api/v2/lottery/history", r => new JsonArray(S.Catalog["lotteries"].AsArray().OfType<JsonObject>().Where(l => l["endDateTime"] != null && DateTime.Parse(l["endDateTime"].ToString()) < S.UtcNow.ToLocalTime()).Select(l =>
             {
                 var o = (JsonObject)Lottery(l, r.Me);
                 var ranked = RankedTickets(Int(l["id"]));

@@ -1,10 +1,13 @@
 // The game server's stand-in: starts the REST, socket and asset servers on 127.0.0.1 and offers the hooks
-// that a test or the console uses (release, token expiry, dropping sockets, sending a message to a user).
+// that a test or the console uses (release, token expiry, dropping sockets, sending a message to a user, a request as a user).
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
 using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
@@ -100,6 +103,22 @@ namespace GameServer
             foreach (var k in new[] { "state", "objectDataType", "objectData" })
                 if (msg[k] == null) msg[k] = new JsonArray();
             return _hub.SendAsync(userId, msg);
+        }
+
+        /// <summary>A request to the stand-in's own REST routes in a new session of the user (none for 0), as that user's client
+        /// makes it, so that what the route stores and pushes comes from that user; the answer's status and body.</summary>
+        public async Task<string> RequestAsync(int userId, string method, string route, string json)
+        {
+            using var request = new HttpRequestMessage(new HttpMethod(method.ToUpperInvariant()), $"http://127.0.0.1:{WebApiPort}{route}");
+            if (userId != 0)
+            {
+                lock (State.Gate) if (!State.Users.ContainsKey(userId)) throw new ArgumentException("no user " + userId);
+                request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", State.Issue(userId).Access);
+            }
+            if (json != null) request.Content = new StringContent(json, Encoding.UTF8, "application/json");
+            using var http = new HttpClient();
+            using var response = await http.SendAsync(request);
+            return (int)response.StatusCode + " " + await response.Content.ReadAsStringAsync();
         }
 
         /// <summary>The one-time code last sent for "phone:&lt;number&gt;" or "email:&lt;address&gt;" (0 when none), as the SMS or e-mail would bring it.</summary>

@@ -50,6 +50,13 @@ namespace GameServer
         public readonly Dictionary<int, Room> Rooms = new Dictionary<int, Room>();
         public JsonObject Release;
         public readonly JsonObject Catalog;
+        /// <summary>What a new user's inbox holds besides the welcome. The program adds the lottery's banner (Seed.Banner); a
+        /// test's server starts without it, since a banner on screen holds the popups' one slot until it is closed.</summary>
+        public readonly List<JsonObject> NewUserInbox = new List<JsonObject>();
+        /// <summary>How far the console's `clock` moved the stand-in's time ahead of this machine's.</summary>
+        public TimeSpan ClockAhead;
+        /// <summary>The stand-in's time, which the rewards, the lotteries and the dates it writes read.</summary>
+        public DateTime UtcNow => DateTime.UtcNow + ClockAhead;
         long _nextId = 1000;
 
         public ServerState()
@@ -70,6 +77,19 @@ namespace GameServer
                 }
             }
             Catalog["game"] = new JsonObject { ["Games"] = games, ["RoomConfigDefaults"] = rooms, ["QuickMatchConfigs"] = quick };
+            // The lotteries run since yesterday, the first for two days and three hours more, the next for a week (local times, as
+            // the client compares them with its clock); bots hold tickets in them.
+            var lotteries = Catalog["lotteries"].AsArray();
+            for (int i = 0; i < lotteries.Count; i++)
+            {
+                lotteries[i]["startDateTime"] = UtcNow.ToLocalTime().AddDays(-1).ToString("s");
+                lotteries[i]["endDateTime"] = UtcNow.ToLocalTime().AddDays(i == 0 ? 2 : 7).AddHours(3).ToString("s");
+            }
+            foreach (var (user, lottery, n) in new[] { (901, 1, 4), (902, 1, 2), (903, 2, 3) })
+            {
+                if (!Tickets.ContainsKey(user)) Tickets[user] = new JsonArray();
+                for (int i = 0; i < n; i++) Tickets[user].Add(new JsonObject { ["lotteryId"] = lottery, ["userId"] = user });
+            }
             var rel = DateTime.UtcNow.AddDays(-1).ToString("o");
             Release = new JsonObject
             {
@@ -97,7 +117,7 @@ namespace GameServer
             lock (Gate)
             {
                 if (id == 0) id = (int)++_nextId;
-                var now = DateTime.UtcNow.ToString("o");
+                var now = UtcNow.ToString("o");
                 var u = new JsonObject
                 {
                     ["Id"] = id, ["Username"] = "user" + id, ["Name"] = "Player " + id, ["Description"] = "",
@@ -122,6 +142,13 @@ namespace GameServer
                     ["id"] = ++_nextId, ["title"] = "Welcome", ["category"] = 1, ["description"] = "Welcome to the game.",
                     ["createdAt"] = now, ["isRead"] = false, ["listItem"] = new JsonArray()
                 });
+                foreach (var message in NewUserInbox)
+                {
+                    var m = (JsonObject)message.DeepClone();
+                    m["id"] = ++_nextId;
+                    m["createdAt"] = now;
+                    Inbox[id].Add(m);
+                }
                 return u;
             }
         }

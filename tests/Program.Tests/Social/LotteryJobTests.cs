@@ -18,21 +18,17 @@ namespace Program.Tests.Social
         {
             Serve();
             var peer = new Peer(server, "peer");
-            // The weekly lottery runs on backgammon for two more days; last week's has ended, its prize won by the peer.
+            // The seed's weekly lottery runs on backgammon for two more days, its bots holding 6 tickets; last week's has ended,
+            // its prize won by the peer.
             Locked(s =>
             {
-                var l = (JsonObject)s.Catalog["lotteries"][0];
-                l["gameIds"] = new JsonArray("7");
-                l["description"] = "Win big";
-                l["startDateTime"] = DateTime.Now.AddDays(-1).ToString("s");
-                l["endDateTime"] = DateTime.Now.AddDays(2).AddHours(3).ToString("s");
-                var ended = (JsonObject)l.DeepClone();
-                ended["id"] = 2;
+                var ended = (JsonObject)s.Catalog["lotteries"][0].DeepClone();
+                ended["id"] = 3;
                 ended["endDateTime"] = DateTime.Now.AddDays(-2).ToString("s");
                 ended["startDateTime"] = DateTime.Now.AddDays(-9).ToString("s");
                 ended["prizes"] = new JsonArray(new JsonObject { ["prize"] = new JsonObject { ["id"] = 1, ["name"] = "Phone" }, ["ticketRequired"] = 1 });
                 s.Catalog["lotteries"].AsArray().Add(ended);
-                s.Tickets[peer.Id] = new JsonArray(new[] { 1, 1, 1, 2 }.Select(id => (JsonNode)new JsonObject { ["lotteryId"] = id, ["userId"] = peer.Id }).ToArray());
+                s.Tickets[peer.Id] = new JsonArray(new[] { 1, 1, 1, 3 }.Select(id => (JsonNode)new JsonObject { ["lotteryId"] = id, ["userId"] = peer.Id }).ToArray());
                 return 0;
             });
             Boot(server);
@@ -43,9 +39,9 @@ namespace Program.Tests.Social
             Field<Button>(banner, "detailButton").onClick.Invoke();
             LotteryEventController lottery = UnityEngine.Object.FindFirstObjectByType<LotteryEventController>();
             Assert.True(lottery != null && lottery.CurrentLotteryId == 1);
-            Assert.Equal("Win big", Field<RTLTMPro.RTLTextMeshPro>(lottery, "descriptionText").text);
+            Assert.Equal("Backgammon's weekly lottery", Field<RTLTMPro.RTLTextMeshPro>(lottery, "descriptionText").text);
             Assert.StartsWith("2 روز", Field<RTLTMPro.RTLTextMeshPro>(lottery, "timerText").text);
-            Assert.True(EngineHost.RunUntil(() => Field<RTLTMPro.RTLTextMeshPro>(lottery, "totalTicketsText").text == "3", Frames));
+            Assert.True(EngineHost.RunUntil(() => Field<RTLTMPro.RTLTextMeshPro>(lottery, "totalTicketsText").text == "9", Frames));
             Assert.Equal("0", Field<RTLTMPro.RTLTextMeshPro>(lottery, "userTicketsText").text);
 
             // The leaderboard tab ranks the peer first; the history tab shows last week's winner.
