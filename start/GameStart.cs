@@ -471,10 +471,21 @@ namespace ProgramStart
             GameObject lottery = Child(canvas, "LotteryEvent");
             lottery.SetActive(false);
             var controller = (LotteryEventController)Add(lottery, typeof(LotteryEventController));
-            // The single-game key's button starts the event's quick match, as the scene's OnClick holds it.
-            ((GameObject)typeof(LotteryEventController).GetField("singleGameConnectKey", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller))
-                .AddComponent<UnityEngine.UI.Button>().onClick.AddListener(controller.OpenGamePanel);
+            // The single-game key's button starts the event's quick match, a multi-game key's opens its game's card, as the
+            // scene's OnClick holds them.
+            foreach ((string key, UnityEngine.Events.UnityAction press) in new (string, UnityEngine.Events.UnityAction)[] { ("singleGameConnectKey", controller.OpenGamePanel),
+                ("snake", controller.OpenSnakeGamePanel), ("mench", controller.OpenMenchGamePanel), ("dooz", controller.OpenDoozGamePanel),
+                ("hokm", controller.OpenHokmGamePanel), ("backgammoon", controller.OpenBackgammoonGamePanel), ("uno", controller.OpenUnoGamePanel) })
+                ((GameObject)typeof(LotteryEventController).GetField(key, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller))
+                    .AddComponent<UnityEngine.UI.Button>().onClick.AddListener(press);
             var tabs = (LotteryPanelTabs)Add(lottery, typeof(LotteryPanelTabs));
+            // Each tab's button and panel are named after the tab (the placeholders were all "button" and "panel").
+            foreach (string name in new[] { "lotteryTab", "leaderboardTab", "historyTab" })
+            {
+                var tab = (LotteryPanelTabs.Tab)typeof(LotteryPanelTabs).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tabs);
+                tab.button.name = name;
+                tab.panel.name = name + "Panel";
+            }
             foreach ((string tab, Type part) in new[] { ("leaderboardTab", typeof(LotteryLeaderboardController)), ("historyTab", typeof(LotteryHistoryManager)) })
                 Add(((LotteryPanelTabs.Tab)typeof(LotteryPanelTabs).GetField(tab, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tabs)).panel, part);
         }
