@@ -77,6 +77,10 @@ namespace ProgramStart
             Press(douve.Panel_Applicant_btn_1, douve.CancelDouve);
             Press(Child(douve.Panel_Answerer.transform, "AcceptButton"), douve.AcceptDouve);
             Press(Child(douve.Panel_Answerer.transform, "RejectButton"), douve.RejectDouve);
+
+            // The developer panel's button sets the next roll from its two fields.
+            backgamon_TestDice test = Of<backgamon_TestDice>();
+            Press(Child(test.transform, "SetDicesButton"), test.SetDicesValues);
         }
 
         static backgamon_line Line(Transform parent, string name, int index, backgamon_manager.Nutmode mode, backgamon_manager.NutState state)

@@ -1,7 +1,7 @@
 // The start's part for the board games' scenes (Dooz, Mensch, Snakes and Ladders): what those scenes hold
 // beyond their root objects and the references GameStart wires, made without art: the seats, cells, pieces
-// and arrows the code indexes, blank sprites in the arrays it reads, the children it shows, and the values
-// the scene sets in the inspector.
+// and arrows the code indexes, blank sprites in the arrays it reads, the children it shows, the values the
+// scene sets in the inspector, and the buttons a tap presses (cells, pieces, dice) with the methods they call.
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -22,26 +22,30 @@ namespace ProgramStart
         }
 
         /// <summary>An animation clip's event (the clips themselves are art the start does not hold): while the
-        /// object's Animator plays (speed above 0), the clip's end calls the method on the object or its parents.</summary>
+        /// object's Animator plays (speed above 0), the clip's end calls the method on the object or its parents
+        /// (of several methods, one after another, one at each end).</summary>
         sealed class ClipEvent : MonoBehaviour
         {
             public string method;
             public float length;
             float played;
+            int next;
 
             void Update()
             {
                 if (GetComponent<Animator>().speed <= 0f) { played = 0f; return; }
                 if ((played += Time.deltaTime) < length) return;
                 played = 0f;
+                string[] methods = method.Split(' ');
+                string name = methods[next++ % methods.Length];
                 for (Transform t = transform; t; t = t.parent)
                     foreach (MonoBehaviour mb in t.GetComponents<MonoBehaviour>())
-                        if (mb.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, System.Type.EmptyTypes, null) is MethodInfo m)
+                        if (mb.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, System.Type.EmptyTypes, null) is MethodInfo m)
                         { m.Invoke(mb, null); return; }
             }
         }
 
-        static void OnClipEnd(Animator animator, string method, float length)
+        internal static void OnClipEnd(Animator animator, string method, float length)
         {
             ClipEvent e = animator.gameObject.AddComponent<ClipEvent>();
             e.method = method;
@@ -75,6 +79,7 @@ namespace ProgramStart
                     nut.DefultCell.trans = (RectTransform)nut.DefultCell.transform;
                     nut.DefultCell.index = 10 * p - 1;
                     nut.transform.SetParent(nut.DefultCell.transform, false);
+                    nut.gameObject.AddComponent<Button>().onClick.AddListener(nut.OnClick);
                     player.Nuts.Add(nut);
                 }
                 m.players.Add(player);
@@ -91,6 +96,7 @@ namespace ProgramStart
                 m.VictoryPanel.fill_PlayersPanel.Add(Make<RectTransform>(m.VictoryPanel.transform, "Place" + p).gameObject);
             }
             m.Dice.Sprites = Sprites(7);
+            m.Dice.gameObject.AddComponent<Button>().onClick.AddListener(m.Dice.ClickeDice);
             m.Dice.gameObject.SetActive(true);
             m.Dice.AnimationObject.SetActive(false);
             OnClipEnd(m.Dice.anim, "StopDiceAnimation", 0.5f);
@@ -131,6 +137,7 @@ namespace ProgramStart
                 cell.RectTrans = (RectTransform)cell.transform;
                 cell.index = (byte)c;
                 cell.Icons = Sprites(2);
+                cell.gameObject.AddComponent<Button>().onClick.AddListener(cell.OnClick);
                 m.cells.Add(cell);
             }
             for (int a = 0; a < 8; a++) m.Win_Arrows.Add((RectTransform)Make<RectTransform>(m.transform, "WinArrow" + a).transform);
@@ -181,6 +188,7 @@ namespace ProgramStart
             OnClipEnd(pawn.DiceAnim, "ShowDiceAndMove", 2f);
             m.Player = pawn.gameObject;
             m.Dice.Icons = Sprites(7);
+            m.Dice.gameObject.AddComponent<Button>().onClick.AddListener(m.Dice.ClickDice);
             m.Dice.Glow.AddComponent<Image>();
             m.Dice.Blocker.SetActive(false);
             m.Dice.gameObject.SetActive(true);

@@ -38,6 +38,9 @@ namespace ProgramStart
             table.team_2.AddRange(new[] { manager.PlayerList[1], manager.PlayerList[3] });
             manager.ChoiceHokmeOpition.transform.SetParent(manager.HokmePanel.transform, false);
             manager.WaitingForHokme.transform.SetParent(manager.HokmePanel.transform, false);
+            // The trump choice: a button a suit, each calling NormalHokm with the suit's number.
+            foreach (PassoreCard.CardMode suit in new[] { PassoreCard.CardMode.Pik, PassoreCard.CardMode.Khesht, PassoreCard.CardMode.Ghishniz, PassoreCard.CardMode.Del })
+                Part<UnityEngine.UI.Button>(manager.ChoiceHokmeOpition.transform, suit.ToString(), true).onClick.AddListener(() => manager.NormalHokm((int)suit));
             manager.creator = Part<PassorCardCreator>(manager, "Cards", true);
             manager.creator.Card = Prefab("Card", typeof(PassoreCard), typeof(HokmeCard_Draggable));
             Fill(manager.creator, 52, "Cardsprite");
@@ -59,6 +62,11 @@ namespace ProgramStart
             manager.table = made.Select(m => m.GetComponent<uno_table>()).First(t => t);
             manager.table.CancelDragPlace.anchoredPosition = new Vector2(0, -800);
             manager.table.ChangeColorPanel.gameObject.SetActive(false);
+            // The deck's button draws for the player's seat (0); the colour board in the colour panel holds a button a colour.
+            Part<UnityEngine.UI.Button>(manager.table, "TakeCard", true).onClick.AddListener(() => manager.table.PlayerTakeCard(0));
+            manager.table.ChangeColorBoard.SetParent(manager.table.ChangeColorPanel, false);
+            foreach (string color in new[] { "R", "Y", "G", "B" })
+                Part<UnityEngine.UI.Button>(manager.table.ChangeColorBoard, color, true).onClick.AddListener(() => manager.table.ChangeTableColor(color));
             manager.startturn = Part<uno_startturn>(manager, "StartTurn", false);
             manager.startturn.StartTurn = manager.startturn.gameObject;
             made.Select(m => m.GetComponent<uno_loading>()).First(l => l).startTurn = manager.startturn.gameObject;
@@ -89,7 +97,7 @@ namespace ProgramStart
             manager.rotation = made.Select(m => m.GetComponent<BedelRotationPlayersCard>()).First(r => r);
             manager.creator = Part<PassoreCardFactor>(manager, "Cards", true);
             Fill(manager.creator, 52, "Cardsprite");
-            manager.CardPrefab = Prefab("Card", typeof(BedelCard));
+            manager.CardPrefab = Clicked(Prefab("Card", typeof(BedelCard)), "OnClick");
             for (int i = 0; i < 4; i++)
             {
                 BedelPlayer player = Part<BedelPlayer>(manager, "Player" + i, true);
@@ -109,6 +117,13 @@ namespace ProgramStart
             manager.commitment = manager.turn_panel.Commitment = table.commitment = Part<SpadesCommitment>(manager, "Commitment", true);
             manager.commitment.table = table;
             manager.commitment.starter = manager.turn_panel;
+            // The starter's spin: its clip's events call setPlayer1..4 in turn while it plays. The bid panel: a button a bid, 0 to 13.
+            BoardGameScenes.OnClipEnd(manager.turn_panel.anim, "setPlayer1 setPlayer2 setPlayer3 setPlayer4", 0.2f);
+            for (int n = 0; n <= 13; n++)
+            {
+                int bid = n;
+                Part<UnityEngine.UI.Button>(manager.commitment.panel.transform, "Bid" + n, true).onClick.AddListener(() => manager.commitment.playerbid(bid));
+            }
             for (int i = 0; i < 4; i++)
             {
                 SpadesPlayers player = Part<SpadesPlayers>(manager, "Player" + i, true);
@@ -124,7 +139,7 @@ namespace ProgramStart
             table.team_1 = new List<SpadesPlayers> { manager.PlayerList[0], manager.PlayerList[2] };
             table.team_2 = new List<SpadesPlayers> { manager.PlayerList[1], manager.PlayerList[3] };
             SpadesCardCreator creator = Part<SpadesCardCreator>(manager, "Cards", true);
-            creator.Card = Prefab("Card", typeof(SpadesCard));
+            creator.Card = Clicked(Prefab("Card", typeof(SpadesCard)), "OnClick");
             Fill(creator, 52, "Cardsprite");
         }
 
@@ -188,6 +203,26 @@ namespace ProgramStart
             go.SetActive(active);
             go.transform.SetParent(owner.transform, false);
             return (T)Add(go, typeof(T));
+        }
+
+        // A prefab's button with its OnClick, the named method of a component on the object or its parents, which each copy
+        // holds: Instantiate copies no listener added at run time, so each copy's PrefabClick binds its own as it wakes.
+        static GameObject Clicked(GameObject prefab, string method)
+        {
+            Add(prefab, typeof(UnityEngine.UI.Button));
+            ((PrefabClick)Add(prefab, typeof(PrefabClick))).method = method;
+            return prefab;
+        }
+
+        sealed class PrefabClick : MonoBehaviour
+        {
+            public string method;
+
+            void Awake() => GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() =>
+            {
+                foreach (MonoBehaviour mb in GetComponentsInParent<MonoBehaviour>())
+                    if (mb.GetType().GetMethod(method, Type.EmptyTypes) is MethodInfo m) { ((Action)Delegate.CreateDelegate(typeof(Action), mb, m))(); return; }
+            });
         }
 
         // A prefab holding the components, its own RectTransform and components joined as the prefab holds them.

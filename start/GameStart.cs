@@ -185,6 +185,8 @@ namespace ProgramStart
             ShapeLottery(canvas.transform);
             var queue = new Queue<Component>(roots.SelectMany(r => r.GetComponentsInChildren<MonoBehaviour>(true)));
             WireAll(queue);
+            // The grid's tile: its button opens the game's info card (ButtonClick), as the prefab's OnClick holds it.
+            Clicked(prefabs.GetComponentInChildren<MainMenuGameIconButton>(true).button.gameObject, "ButtonClick");
             ShapeFirstProfile(ui.Panels.OfType<UserProfileFirstUpdatePanel>().First());
             // The rewards' red dot rechecks when the rewards hub closes: its hub field holds the main menu's hub.
             MainMenuPanel menu = ui.Panels.OfType<MainMenuPanel>().First();
@@ -474,6 +476,12 @@ namespace ProgramStart
             // The single-game key's button starts the event's quick match, as the scene's OnClick holds it.
             ((GameObject)typeof(LotteryEventController).GetField("singleGameConnectKey", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller))
                 .AddComponent<UnityEngine.UI.Button>().onClick.AddListener(controller.OpenGamePanel);
+            // A multi-game event's keys: each game's button opens that game's info card.
+            foreach ((string key, UnityEngine.Events.UnityAction open) in new (string, UnityEngine.Events.UnityAction)[] { ("snake", controller.OpenSnakeGamePanel),
+                ("mench", controller.OpenMenchGamePanel), ("dooz", controller.OpenDoozGamePanel), ("hokm", controller.OpenHokmGamePanel),
+                ("backgammoon", controller.OpenBackgammoonGamePanel), ("uno", controller.OpenUnoGamePanel) })
+                ((GameObject)typeof(LotteryEventController).GetField(key, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller))
+                    .AddComponent<UnityEngine.UI.Button>().onClick.AddListener(open);
             var tabs = (LotteryPanelTabs)Add(lottery, typeof(LotteryPanelTabs));
             foreach ((string tab, Type part) in new[] { ("leaderboardTab", typeof(LotteryLeaderboardController)), ("historyTab", typeof(LotteryHistoryManager)) })
                 Add(((LotteryPanelTabs.Tab)typeof(LotteryPanelTabs).GetField(tab, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tabs)).panel, part);

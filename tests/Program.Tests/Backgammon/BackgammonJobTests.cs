@@ -54,7 +54,7 @@ namespace Program.Tests.Backgammon
                     {
                         next.Dice_0.text = script[rolls % script.Length][0].ToString();
                         next.Dice_1.text = script[rolls++ % script.Length][1].ToString();
-                        next.SetDicesValues();
+                        Press(next.transform.Find("SetDicesButton").gameObject);
                     }
                     // Hits on either side; the player's entries from the bar.
                     int bar = Head.Die_lines.Sum(l => l.nuts.Count), mine = Head.Die_lines[0].nuts.Count;

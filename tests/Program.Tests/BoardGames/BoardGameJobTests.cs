@@ -53,6 +53,9 @@ namespace Program.Tests.BoardGames
             return room;
         }
 
+        // A tap on a cell, a piece or the dice: the Button the scene gives it.
+        static void Press(Component target) => target.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+
         // The player's chair in the room the client holds.
         static byte Chair(Room room) => room.Presents.First(p => p.UserId == SelvoroManager.Instance.userData.user.Id).ChairNumber.Value;
 
@@ -79,7 +82,7 @@ namespace Program.Tests.BoardGames
             TikTokToeManager m = TikTokToeManager.head;
             ServerSends(1101, 1210, new TicTacToeAction { RoomId = room.Id, FinishMatch = 2, Turn = me }, Turn(me));
             Assert.True(EngineHost.RunUntil(() => !m.TurnPanel.gameObject.activeSelf, Frames));
-            m.cells[4].OnClick();
+            Press(m.cells[4]);
             Assert.True(EngineHost.RunUntil(() => ClientSent(1104), Frames));
             // The server confirms the player's move (its mark at 4) and then the other player's (at 0); each chair's cells.
             List<byte> Board(params (int cell, byte mark)[] marks) => Enumerable.Range(0, 9).Select(c => marks.Where(k => k.cell == c).Select(k => k.mark).DefaultIfEmpty((byte)2).First()).ToList();
@@ -139,7 +142,7 @@ namespace Program.Tests.BoardGames
                 var board = m.OfflineLogic.Cells;
                 var free = Enumerable.Range(0, 9).Where(c => board[c] == 2).ToList();
                 int pick = free[random.Next(free.Count)];
-                m.cells[pick].OnClick();
+                Press(m.cells[pick]);
                 moves++;
                 EngineHost.RunUntil(() => Ended() || m.Turn != TikTokToeLogic.mode.O, 30);
             }
@@ -162,8 +165,8 @@ namespace Program.Tests.BoardGames
             // The player rolls when the dice is theirs and moves the first nut it lets move; the bot plays its seat.
             for (int step = 0; step < 20000 && !m.VictoryPanel.finishgame; step++)
             {
-                if (m.Turn == 0 && m.Dice.DiceValue == 0 && !m.Dice.DiceBlocker.activeSelf) m.Dice.ClickeDice();
-                else if (m.Turn == 0 && m.players[0].Nuts.Find(n => n.CanMove) is MenschNut nut) nut.OnClick();
+                if (m.Turn == 0 && m.Dice.DiceValue == 0 && !m.Dice.DiceBlocker.activeSelf) Press(m.Dice);
+                else if (m.Turn == 0 && m.players[0].Nuts.Find(n => n.CanMove) is MenschNut nut) Press(nut);
                 EngineHost.Step();
             }
             Assert.True(m.VictoryPanel.finishgame && m.logic.FinishGame && m.VictoryPanel.gameObject.activeSelf);
@@ -195,12 +198,12 @@ namespace Program.Tests.BoardGames
             var none = new Dictionary<int, int>();
             ServerSends(1701, 1810, new MenschAction { RoomId = room.Id, Turn = me, Dice = 0, NutIndex = -1, Nuts_Data = Nuts(seats, none) }, Turn((byte)me));
             Assert.True(EngineHost.RunUntil(() => m.network.Turn == me && m.Dice.image.sprite == m.Dice.Sprites[0], Frames));
-            m.Dice.ClickeDice();
+            Press(m.Dice);
             Assert.True(EngineHost.RunUntil(() => ClientSent(1702), Frames));
             ServerSends(1703, 1810, new MenschAction { RoomId = room.Id, Turn = me, Dice = 6, NutIndex = -1,
                 Nuts_Data = Nuts(seats, none, Enumerable.Range(4 * me, 4).ToArray()) }, Turn((byte)me));
             Assert.True(EngineHost.RunUntil(() => m.Nuts[4 * me].CanMove && m.Dice.DiceEnded, Frames));
-            m.Nuts[4 * me].OnClick();
+            Press(m.Nuts[4 * me]);
             Assert.True(EngineHost.RunUntil(() => ClientSent(1704), Frames));
             // The server confirms the player's nut entering the board, then the next seat's.
             ServerSends(1706, 1810, new MenschAction { RoomId = room.Id, Turn = other, Dice = 6, NutIndex = 4 * me,
@@ -226,7 +229,7 @@ namespace Program.Tests.BoardGames
             // The player rolls whenever the dice is theirs; the bots roll for their seats.
             for (int step = 0; step < 30000 && !m.Victory_panel.gameObject.activeSelf; step++)
             {
-                if (m.turn == 0 && !m.Dice.Blocker.activeSelf) m.Dice.ClickDice();
+                if (m.turn == 0 && !m.Dice.Blocker.activeSelf) Press(m.Dice);
                 EngineHost.Step();
             }
             Assert.True(m.server.finishGame && m.Victory_panel.gameObject.activeSelf);

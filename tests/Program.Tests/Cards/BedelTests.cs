@@ -15,7 +15,7 @@ namespace Program.Tests.Cards
             Assert.True(EngineHost.RunUntil(() => (bedel = BeDelManager._head) != null && bedel.PlayerList[0].Cards.Count == 13, Frames));
             BedelPlayer me = bedel.PlayerList[0];
             // The pass: three cards to the neighbour.
-            foreach (BedelCard card in me.Cards.Take(3).ToList()) card.OnClick();
+            foreach (BedelCard card in me.Cards.Take(3).ToList()) Press(card);
             bool RoundOver() => bedel.server.Players.Sum(p => p.Score) >= 26;
             int played = 0;
             for (int step = 0; step < 20 && EngineHost.RunUntil(() => RoundOver()
@@ -24,7 +24,7 @@ namespace Program.Tests.Cards
                 BedelCard led = bedel.table.Cards.FirstOrDefault();
                 if (led != null && me.Cards.Any(c => c.mode == led.mode)) Assert.All(me.Cards.Where(c => c.isactive), c => Assert.Equal(led.mode, c.mode));
                 int count = me.Cards.Count;
-                me.Cards.First(c => c.isactive).OnClick();
+                Press(me.Cards.First(c => c.isactive));
                 Assert.Equal(count - 1, me.Cards.Count);
                 played++;
             }

@@ -46,6 +46,10 @@ namespace Program.Tests.Cards
             WatchRunning(game, 4);
         }
 
+        // A tap on a card or a button of the table: the Button the scene gives it (a child named so, where named).
+        protected static void Press(Component target, string child = null) =>
+            (child == null ? target.transform : target.transform.Find(child)).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+
         protected int Me => SelvoroManager.Instance.userData.user.Id;
         protected long RoomId => SelvoroManager.Instance.gamesManager.ActiveRoom.Id;
 

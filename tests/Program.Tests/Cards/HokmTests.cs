@@ -21,7 +21,7 @@ namespace Program.Tests.Cards
                        || hokm.server.UserTurn == 0 && hokm.PlayerList[0].Cards.Any(c => c.isactive) && !hokm.PlayerList[0].isused && hokm.table.Cards.Count < 4, Frames)
                    && !hokm.win_panel.gameObject.activeSelf; step++)
             {
-                if (hokm.ChoiceHokmeOpition.activeInHierarchy) { Assert.False(picked); hokm.NormalHokm(0); picked = true; continue; }
+                if (hokm.ChoiceHokmeOpition.activeInHierarchy) { Assert.False(picked); Press(hokm.ChoiceHokmeOpition.transform, "Pik"); picked = true; continue; }
                 // Follow suit: with the led suit in hand, only that suit may be played.
                 PassoreCard led = hokm.table.Cards.FirstOrDefault();
                 var hand = hokm.PlayerList[0].Cards;
@@ -73,7 +73,7 @@ namespace Program.Tests.Cards
             ServerSends(ObjectForSend.TodoEnum.Hokm_StartGameFromServer, InGame, new HokmActionForSend { RoomId = RoomId, King = chair,
                 ListCards = Enumerable.Range(0, 20).ToList(), RoundTeam1 = 0, RoundTeam2 = 0, DastTeam1 = 0, DastTeam2 = 0 }, Turn(chair));
             Assert.True(EngineHost.RunUntil(() => hokm.ChoiceHokmeOpition.activeInHierarchy, Frames));
-            hokm.NormalHokm(0);
+            Press(hokm.ChoiceHokmeOpition.transform, "Pik");
             Assert.True(EngineHost.RunUntil(() => ClientSent(ObjectForSend.TodoEnum.Hokm_ChooseHokmFromClient).Count > 0, Frames));
             ServerSends(ObjectForSend.TodoEnum.Hokm_ConfirmHokmFromServer, InGame, new HokmActionForSend { RoomId = RoomId, Mode = 0,
                 ListCards = Enumerable.Range(0, 52).ToList() }, Turn(chair));

@@ -14,17 +14,12 @@ namespace Program.Tests.Cards
             EngineHost.FixedStep = 0.1f;
             SpadesManager spades = null;
             Assert.True(EngineHost.RunUntil(() => (spades = SpadesManager._head) != null && spades.PassoreCards.Count == 52, Frames));
-            // The starter's spin: its animation clip calls setPlayer1..4 in turn until the arrow stops.
+            // The starter's spin: its clip's events call setPlayer1..4 in turn until the arrow stops and the hands are dealt.
             SpadesStarterPlayer spin = spades.turn_panel;
-            for (int k = 0; k < 60 && spin.gameObject.activeSelf; k++)
-            {
-                typeof(SpadesStarterPlayer).GetMethod("setPlayer" + (k % 4 + 1)).Invoke(spin, null);
-                EngineHost.RunUntil(() => !spin.gameObject.activeSelf, 3);
-            }
             Assert.True(EngineHost.RunUntil(() => !spin.gameObject.activeSelf, Frames));
             Assert.All(spades.PlayerList, p => Assert.Equal(13, p.Cards.Count));
             // The bids, seat after seat from the starter's, on the bid panel.
-            for (int bid = 0; bid < 4 && spades.commitment.panel.activeSelf; bid++) spades.commitment.playerbid(3);
+            for (int bid = 0; bid < 4 && spades.commitment.panel.activeSelf; bid++) Press(spades.commitment.panel.transform, "Bid3");
             Assert.False(spades.commitment.panel.activeSelf);
             Assert.All(spades.PlayerList, p => Assert.Equal(3, p.TargetDast));
             SpadesPlayers me = spades.PlayerList[0];
@@ -44,7 +39,7 @@ namespace Program.Tests.Cards
             {
                 SpadesCard.CardMode led = spades.table.TableMode;
                 if (me.Cards.Any(c => c.mode == led)) Assert.All(me.Cards.Where(c => c.isactive), c => Assert.Equal(led, c.mode));
-                me.Cards.First(c => c.isactive).OnClick();
+                Press(me.Cards.First(c => c.isactive));
                 played++;
             }
             Assert.True(RoundOver());

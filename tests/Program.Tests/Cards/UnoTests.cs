@@ -20,10 +20,10 @@ namespace Program.Tests.Cards
             for (int step = 0; step < 200 && EngineHost.RunUntil(() => Ended() || uno.table.ChangeColorPanel.gameObject.activeInHierarchy
                        || uno.turn == me.index && uno.TurnedPlayer == me && me.cards.Count > 0, Frames) && !Ended(); step++)
             {
-                if (uno.table.ChangeColorPanel.gameObject.activeInHierarchy) { uno.table.ChangeTableColor("R"); EngineHost.Step(); continue; }
+                if (uno.table.ChangeColorPanel.gameObject.activeInHierarchy) { Press(uno.table.ChangeColorBoard, "R"); EngineHost.Step(); continue; }
                 int count = me.cards.Count;
                 uno_card card = me.cards.FirstOrDefault(c => c.active);
-                if (card == null) { uno.table.PlayerTakeCard(uno.turn); drawn++; }
+                if (card == null) { Press(uno.table, "TakeCard"); drawn++; }
                 else
                 {
                     var drag = card.GetComponent<uno_card_draggable>();

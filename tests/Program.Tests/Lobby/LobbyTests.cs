@@ -33,11 +33,11 @@ namespace Program.Tests.Lobby
             var info = Panel<PanelGameInfo>();
             foreach (var (name, online) in new[] { ("Dooz", false), ("Backgammon", true) })
             {
-                Tile(name).ButtonClick();
+                Tile(name).button.onClick.Invoke();
                 Assert.True(EngineHost.RunUntil(() => Logged("GameInfo:" + name + ":Start"), Frames), name);
                 Assert.True(info.gameObject.activeSelf && info.offlineButton.gameObject.activeSelf);
                 Assert.Equal(online, info.onlineButton.gameObject.activeSelf);
-                info.CloseButtonClick();
+                info.closeButton.onClick.Invoke();
                 EngineHost.RunUntil(() => false, 30);
             }
         }

@@ -94,13 +94,13 @@ namespace Program.Tests.Start
             Assert.True(AtMainMenu());
         }
 
-        // The player taps a game's icon in the main menu's grid (MainMenuGameIconButton.ButtonClick): its info card opens.
+        // The player taps a game's icon in the main menu's grid (its button: MainMenuGameIconButton.ButtonClick): its info card opens.
         protected PanelGameInfo OpenGameCard(string game)
         {
             MainMenuGameIconButton tile = null;
             Assert.True(EngineHost.RunUntil(() => (tile = UnityEngine.Object.FindObjectsByType<MainMenuGameIconButton>(FindObjectsSortMode.None)
                 .FirstOrDefault(t => t.gameObject.activeInHierarchy && t.name == game)) != null, Frames));
-            tile.ButtonClick();
+            tile.button.onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => Logged("GameInfo:" + game + ":Start"), Frames));
             EngineHost.Step();
             return UiManager.Instance.Panels.OfType<PanelGameInfo>().First();
