@@ -1,7 +1,7 @@
 // The start's part for the board games' scenes (Dooz, Mensch, Snakes and Ladders): what those scenes hold
 // beyond their root objects and the references GameStart wires, made without art: the seats, cells, pieces
 // and arrows the code indexes, blank sprites in the arrays it reads, the children it shows, the values the
-// scene sets in the inspector, and the buttons a tap presses (cells, pieces, dice) with the methods they call.
+// scene sets in the inspector, and the buttons a tap presses (cells, pieces, dice, the result's exit) with the methods they call.
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -97,6 +97,7 @@ namespace ProgramStart
             }
             m.Dice.Sprites = Sprites(7);
             m.Dice.gameObject.AddComponent<Button>().onClick.AddListener(m.Dice.ClickeDice);
+            Make<Button>(m.VictoryPanel.transform, "ExitButton").onClick.AddListener(m.VictoryPanel.Back_To_Selvoro);
             m.Dice.gameObject.SetActive(true);
             m.Dice.AnimationObject.SetActive(false);
             OnClipEnd(m.Dice.anim, "StopDiceAnimation", 0.5f);
@@ -112,6 +113,9 @@ namespace ProgramStart
             m.network.gameObject.SetActive(true);
             m.TableBlocker.SetActive(false);
             m.VectoryPanel.SetActive(false);
+            // The result's exit, shown when the match ends.
+            m.vectory.ExitBTN.AddComponent<Button>().onClick.AddListener(m.vectory.BackToSelvoro);
+            m.vectory.ExitBTN.SetActive(false);
             loading.TurnPanel = m.TurnPanel.gameObject;
             for (int p = 0; p < 2; p++)
             {
@@ -189,6 +193,7 @@ namespace ProgramStart
             m.Player = pawn.gameObject;
             m.Dice.Icons = Sprites(7);
             m.Dice.gameObject.AddComponent<Button>().onClick.AddListener(m.Dice.ClickDice);
+            Make<Button>(m.Victory_panel.transform, "ExitButton").onClick.AddListener(m.Victory_panel.BackToSelvoro);
             m.Dice.Glow.AddComponent<Image>();
             m.Dice.Blocker.SetActive(false);
             m.Dice.gameObject.SetActive(true);

@@ -52,6 +52,7 @@ namespace ProgramStart
             manager.win_panel = Part<HokmeVectoryPanel>(manager, "Victory", false);
             Fill(manager.win_panel, 4, "PlayerName", "profiles");
             table.VectoryPanel = manager.win_panel.gameObject;
+            Part<UnityEngine.UI.Button>(manager.win_panel, "ExitButton", true).onClick.AddListener(manager.win_panel.BackToSelvoro);
             manager.turn_panel = Part<HokmeTurnPanel>(manager, "TurnPanel", false);
             made.Select(m => m.GetComponent<HokmeLoading>()).First(l => l).TurnPanel = manager.turn_panel.gameObject;
         }
@@ -88,6 +89,7 @@ namespace ProgramStart
             Fill(manager.factory, 54, "sprites");
             manager.victory = manager.table.victory = Part<uno_victory>(manager, "Victory", false);
             Fill(manager.victory, 8, "playersPanels");
+            Part<UnityEngine.UI.Button>(manager.victory, "ExitButton", true).onClick.AddListener(manager.victory.BackToSelvoro);
         }
 
         static void ShapeBedel(List<GameObject> made)

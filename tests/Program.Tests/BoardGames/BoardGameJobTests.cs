@@ -149,6 +149,9 @@ namespace Program.Tests.BoardGames
             Assert.True(Ended());
             Assert.True(EngineHost.RunUntil(() => m.VectoryPanel.activeSelf && m.vectory.ExitBTN.activeSelf, Frames));
             Assert.Equal(m.OfflineLogic.FinishGame == 0 ? "شما بردید" : "شما باختید", m.vectory.StateText.text);
+            // The result's exit leaves the game for the main menu.
+            Press(m.vectory.ExitBTN.transform);
+            Assert.True(EngineHost.RunUntil(AtMainMenu, Frames));
         }
 
         [Fact]
