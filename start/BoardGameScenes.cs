@@ -113,7 +113,9 @@ namespace ProgramStart
             m.network.gameObject.SetActive(true);
             m.TableBlocker.SetActive(false);
             m.VectoryPanel.SetActive(false);
-            // The result's exit, shown when the match ends.
+            // The result panel holds the result and its exit, which shows when the match ends.
+            m.vectory.transform.SetParent(m.VectoryPanel.transform, false);
+            m.vectory.gameObject.SetActive(true);
             m.vectory.ExitBTN.AddComponent<Button>().onClick.AddListener(m.vectory.BackToSelvoro);
             m.vectory.ExitBTN.SetActive(false);
             loading.TurnPanel = m.TurnPanel.gameObject;
