@@ -187,6 +187,8 @@ namespace ProgramStart
             ShapeLottery(canvas.transform);
             var queue = new Queue<Component>(roots.SelectMany(r => r.GetComponentsInChildren<MonoBehaviour>(true)));
             WireAll(queue);
+            // The grid's tile: its button opens the game's info card (ButtonClick), as the prefab's OnClick holds it.
+            Clicked(prefabs.GetComponentInChildren<MainMenuGameIconButton>(true).button.gameObject, "ButtonClick");
             ShapeFirstProfile(ui.Panels.OfType<UserProfileFirstUpdatePanel>().First());
             // The rewards' red dot rechecks when the rewards hub closes: its hub field holds the main menu's hub.
             MainMenuPanel menu = ui.Panels.OfType<MainMenuPanel>().First();
