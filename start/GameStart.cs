@@ -75,7 +75,7 @@ namespace ProgramStart
             "LotteryListDisplay.dotPrefab:UnityEngine.UI.Image",
             "DailyRewardPanel.luckyWheelPanel:LuckySpinnerPanel", "MainMenuPanel.dailyRewardButton:DailyRewardsAttentionIndicator",
             "DailyRewardPanel.socialChannelPanel:SocialMediaRewardController,SocialMediaRewardListView", "SocialMediaRewardListView.itemPrefab:SocialMediaRewardItemView",
-            "ChatScene.myMessagePrefab:UIKit.Samples.ChatCell", "ChatScene.otherMessagePrefab:UIKit.Samples.ChatCell",
+            "GamesChatManager.chatscene:UIKit.Samples.ChatScene", "ChatScene.myMessagePrefab:UIKit.Samples.ChatCell", "ChatScene.otherMessagePrefab:UIKit.Samples.ChatCell",
             "Sticker_Manager.PlayersStickerMessage:StickerMessage*2",
             "MainMenuPanel.supportPanel:GoftinoManager", "ReportBugPanel.reportBugCategoryButton:ReportBugCategoryButton",
             "ReportBugPanel.reportBugCategoryDescriptionButton:ReportBugCategoryDescriptionButton", "UiManager.postCommentPanel:PostCommentPanel",
@@ -201,8 +201,10 @@ namespace ProgramStart
             foreach (PanelSettingApplication hub in ui.Panels.OfType<PanelSettingApplication>()) hub.BtnAskQuestion.onClick.AddListener(hub.ShowPanelHelp);
             // The feedback form is a prefab: the rate-us prompt's "no" puts a copy on screen.
             ui.postCommentPanel.transform.SetParent(prefabs.transform, false);
-            // The bug report (kept across the games' scenes) stays hidden until asked.
-            roots.Select(r => r.GetComponent<ReportBugPanel>()).First(m => m).ReportPanelBug.SetActive(false);
+            // The bug report (kept across the games' scenes) stays hidden until asked, its pages and buttons within it.
+            ReportBugPanel bug = roots.Select(r => r.GetComponent<ReportBugPanel>()).First(m => m);
+            foreach (Transform part in bug.transform.Cast<Transform>().Where(t => t.gameObject != bug.ReportPanelBug).ToList()) part.SetParent(bug.ReportPanelBug.transform, false);
+            bug.ReportPanelBug.SetActive(false);
             // The support tab's send button calls the support chat's send with no text of its own, as the scene's OnClick holds it.
             GoftinoManager support = ui.Panels.OfType<MainMenuPanel>().First().supportPanel.GetComponent<GoftinoManager>();
             support.send_btn.onClick.AddListener(() => support.SendMessageToGoftino());
@@ -250,6 +252,19 @@ namespace ProgramStart
             // The sticker panel's button template holds its icon.
             foreach (StickerSystem stickers in made.Select(r => r.GetComponent<StickerSystem>()).Where(s => s))
                 if (stickers.stickerButton.transform.childCount == 0) Child(stickers.stickerButton.transform, "Icon").AddComponent<UnityEngine.UI.Image>();
+            // The room chat's bubbles are chat cells holding their ChatInAllGames (its avatar the cell's) with a report button that
+            // opens the report menu for that message (ReportMessage); the menu's report button sends it, as the scene's OnClick holds them.
+            foreach (UIKit.Samples.ChatScene chat in made.SelectMany(r => r.GetComponentsInChildren<UIKit.Samples.ChatScene>(true)))
+                foreach (UIKit.Samples.ChatCell cell in new[] { chat.myMessagePrefab, chat.otherMessagePrefab })
+                {
+                    var bubble = cell.gameObject.AddComponent<ChatInAllGames>();
+                    (bubble.cell, bubble.profile) = (cell, cell.profileImage);
+                    GameObject report = Child(cell.transform, "reportButton");
+                    report.AddComponent<UnityEngine.UI.Button>();
+                    report.AddComponent<PrefabClick>().method = nameof(ChatInAllGames.ReportMessage);
+                }
+            foreach (GamesChatReport report in made.Select(r => r.GetComponent<GamesChatReport>()).Where(r => r))
+                Child(report.Parent.transform, "reportButton").AddComponent<UnityEngine.UI.Button>().onClick.AddListener(report.ReportSelectedMessage);
             BoardGameScenes.Shape(name, made);
             foreach (GameObject root in made) root.SetActive(true);
         }

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using GameServer;
 using Program.Tests.Start;
+using ProgramStart;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -135,9 +136,9 @@ namespace Program.Tests.Lobby
             UIKit.Samples.ChatCell cell = null;
             Assert.True(EngineHost.RunUntil(() => cell = chat.chatscene.content.GetComponentsInChildren<UIKit.Samples.ChatCell>(true).FirstOrDefault(), Frames));
             Assert.Equal(-room.Id, cell.ConversationId);
-            // The report menu (ChatInAllGames.ReportMessage opens it) reports that message of that conversation.
-            GamesChatReport.instance.ShowPanel(cell, Vector3.zero);
-            GamesChatReport.instance.ReportSelectedMessage();
+            // The bubble's report button opens the report menu, whose report button reports that message of that conversation.
+            GameStart.Tap(cell.transform.Find("reportButton").gameObject);
+            GameStart.Tap(GamesChatReport.instance.Parent.transform.Find("reportButton").gameObject);
             Assert.True(EngineHost.RunUntil(() => { lock (server.State.Gate) return server.State.Reports.Any(r => (long)r["messageId"] == cell.messageID && (long)r["conversationId"] == -room.Id); }, Frames));
             // The bot's sticker (GamesSticker) shows on its seat.
             var stickers = Find<Sticker_Manager>();
