@@ -259,9 +259,7 @@ namespace ProgramStart
                 {
                     var bubble = cell.gameObject.AddComponent<ChatInAllGames>();
                     (bubble.cell, bubble.profile) = (cell, cell.profileImage);
-                    GameObject report = Child(cell.transform, "reportButton");
-                    report.AddComponent<UnityEngine.UI.Button>();
-                    report.AddComponent<PrefabClick>().method = nameof(ChatInAllGames.ReportMessage);
+                    Clicked(Child(cell.transform, "reportButton"), nameof(ChatInAllGames.ReportMessage));
                 }
             foreach (GamesChatReport report in made.Select(r => r.GetComponent<GamesChatReport>()).Where(r => r))
                 Child(report.Parent.transform, "reportButton").AddComponent<UnityEngine.UI.Button>().onClick.AddListener(report.ReportSelectedMessage);
