@@ -94,7 +94,7 @@ namespace Program.Tests.Economy
             rooms.quickmatchButton.onClick.Invoke();
             ChestItem chest = rooms.chestChoicePanel.chestItems.Single();
             Assert.Equal(("Wooden", price.ToString()), (chest.chestNameText.text, chest.winCoinEnterText.text));
-            Assert.Matches(@"^\d+ - \d+$", chest.winCoinLabelText.text);
+            Assert.Equal($"{price * 2} - {price * 8 / 5}", chest.winCoinLabelText.text); // 180% of the price, tiers -20 and +20, largest first
             chest.chestItemButton.onClick.Invoke();
             Assert.Equal(!taken, rooms.chestChoicePanel.gameObject.activeSelf);
             Assert.Equal(taken, EngineHost.RunUntil(() => Shows(PanelType.PanelQuickMatch130), taken ? Frames : 30));
