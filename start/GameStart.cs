@@ -194,8 +194,14 @@ namespace ProgramStart
             MainMenuPanel menu = ui.Panels.OfType<MainMenuPanel>().First();
             typeof(DailyRewardsAttentionIndicator).GetField("dailyRewardsPanel", BindingFlags.Instance | BindingFlags.NonPublic)
                 .SetValue(menu.dailyRewardButton.GetComponent<DailyRewardsAttentionIndicator>(), menu.dailyRewardPanel);
-            // The rate-us panel's two prompts stay hidden until it asks.
-            foreach (RateUsPopup rate in ui.Panels.OfType<RateUsPopup>()) { rate.askFeelingPopup.SetActive(false); rate.moveToMarketPopup.SetActive(false); }
+            // The rate-us panel's two prompts, each holding its buttons, stay hidden until it asks.
+            foreach (RateUsPopup rate in ui.Panels.OfType<RateUsPopup>())
+            {
+                foreach (UnityEngine.UI.Button b in new[] { rate.askFeelingYesButton, rate.askFeelingNoButton, rate.askFeelingBackgroundButton }) b.transform.SetParent(rate.askFeelingPopup.transform, false);
+                foreach (UnityEngine.UI.Button b in new[] { rate.moveToMarketYesButton, rate.moveToMarketLaterButton, rate.moveToMarketNoButton, rate.moveToMarketBackgroundButton }) b.transform.SetParent(rate.moveToMarketPopup.transform, false);
+                rate.askFeelingPopup.SetActive(false);
+                rate.moveToMarketPopup.SetActive(false);
+            }
             // The settings hub opens the help panel (its ShowPanelHelp, which no code calls) from its one button without a listener,
             // ask-question, as the scene's OnClick holds it.
             foreach (PanelSettingApplication hub in ui.Panels.OfType<PanelSettingApplication>()) hub.BtnAskQuestion.onClick.AddListener(hub.ShowPanelHelp);
@@ -208,9 +214,9 @@ namespace ProgramStart
             // The support tab's send button calls the support chat's send with no text of its own, as the scene's OnClick holds it.
             GoftinoManager support = ui.Panels.OfType<MainMenuPanel>().First().supportPanel.GetComponent<GoftinoManager>();
             support.send_btn.onClick.AddListener(() => support.SendMessageToGoftino());
-            // The result popup's four views stay hidden until a result comes.
+            // The result popup's four views and its close button stay hidden until a result comes.
             GameResultPopup result = roots.Select(r => r.GetComponent<GameResultPopup>()).First(m => m);
-            foreach (GameObject view in new[] { result.gameResultWinPopup, result.gameResultLosePopup, result.gameResultLotteryWinPopup, result.gameResultLotteryLosePopup }) view.SetActive(false);
+            foreach (GameObject view in new[] { result.gameResultWinPopup, result.gameResultLosePopup, result.gameResultLotteryWinPopup, result.gameResultLotteryLosePopup, result.closeButton.gameObject }) view.SetActive(false);
             ShapeDialog(roots.Select(r => r.GetComponent<PopupManager>()).First(m => m).context.DialogPrefab);
             // The tutorials ship as CSV files (Tutorials/<id>.csv), listed in the tutorial manager's config.
             var tutorials = (TutorialConfig)typeof(TutorialManager).GetField("config", BindingFlags.Instance | BindingFlags.NonPublic)
