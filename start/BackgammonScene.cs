@@ -78,9 +78,10 @@ namespace ProgramStart
             Press(Child(douve.Panel_Answerer.transform, "AcceptButton"), douve.AcceptDouve);
             Press(Child(douve.Panel_Answerer.transform, "RejectButton"), douve.RejectDouve);
 
-            // The developer panel's button sets the next roll from its two fields.
+            // The developer panel's buttons: the next roll from its two fields, the computer's level.
             backgamon_TestDice test = Of<backgamon_TestDice>();
             Press(Child(test.transform, "SetDicesButton"), test.SetDicesValues);
+            Press(test.buttonBotDifficulty.gameObject, test.SetBotDifficulty);
         }
 
         static backgamon_line Line(Transform parent, string name, int index, backgamon_manager.Nutmode mode, backgamon_manager.NutState state)
@@ -90,7 +91,8 @@ namespace ProgramStart
             line.line_Mode = mode;
             line.state = state;
             for (int i = 0; i < 16; i++) line.Nuts_Place.Add((RectTransform)Child(line.transform, "Place" + i).transform);
-            Press(line.Click_Button, line.RequestToClick);
+            // Its tap target shows only when the code makes the point playable.
+            Press(line.Click_Button, line.RequestToClick).gameObject.SetActive(false);
             return line;
         }
 

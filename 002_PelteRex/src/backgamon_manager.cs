@@ -115,7 +115,7 @@ public class backgamon_manager : MonoBehaviour
             {
                 StartCoroutine(WildBgClientWeights.LoadFromPackage());
             }
-            server = new BackgamonLogic(MaximomRound);
+            server = new BackgamonLogic(MaximomRound, false, true);
             // In offline play BackgamonLogic stands in for the network, so the network component
             // is removed. Code that touches network must not run offline.
             Destroy(network);

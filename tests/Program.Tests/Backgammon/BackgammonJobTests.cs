@@ -18,10 +18,10 @@ namespace Program.Tests.Backgammon
         // The player's way from the main menu to the table: the tile, the offline button, the room config's confirm.
         void OpenOffline()
         {
-            OpenGameCard("Backgammon").offlineButton.onClick.Invoke();
+            GameStart.Tap(OpenGameCard("Backgammon").offlineButton.gameObject);
             Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelRoomConfig102), Frames));
             EngineHost.Step();
-            UObject.FindFirstObjectByType<RoomConfigPanel>().confirmButton.onClick.Invoke();
+            GameStart.Tap(UObject.FindFirstObjectByType<RoomConfigPanel>().confirmButton.gameObject);
         }
 
         static string Board() => string.Join("|", Head.lines.Concat(Head.Die_lines).Concat(Head.Win_lines).Select(l => string.Join(",", l.nuts.Select(n => n.Index))));
@@ -29,7 +29,7 @@ namespace Program.Tests.Backgammon
         static bool Still() => !Head.Nut_Movementing && !Head.DiceManager.DicesAnimation.Any(a => a.gameObject.activeSelf);
         // A point the player may click: its checker button is shown and it holds one of the player's (white) checkers.
         static backgamon_line Clickable() => Head.lines.Concat(Head.Die_lines).FirstOrDefault(l => l.Click_Button.activeSelf && l.nuts.Count > 0 && l.nuts.Last().Mode == backgamon_manager.Nutmode.white);
-        static void Press(GameObject go) => go.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        static void Press(GameObject go) => GameStart.Tap(go);
 
         [Fact]
         public void G1_offline_match_against_the_computer()
@@ -70,6 +70,12 @@ namespace Program.Tests.Backgammon
                     Assert.True(Until(() => Victory() || Still() && Head.turn == 0 && Head.server.turn == 0 && Head.DiceManager.DiceButton.interactable && !Head.panel_Block.activeSelf, Frames * 4), "roll " + turns);
                     if (Victory()) break;
                     if (turns > 0 && Board() != before) botMoved = true;
+                    // The developer panel's level button, on the player's first turn: the computer goes from Normal to Hard.
+                    if (turns == 0)
+                    {
+                        Press(next.buttonBotDifficulty.gameObject);
+                        Assert.Equal(BackgamonLogicBot.Difficulty.Hard, Head.server.players[1]._AiBot._difficulty);
+                    }
                     Press(Head.DiceManager.DiceButton.gameObject);
                     turns++;
                     while (true)
@@ -102,6 +108,10 @@ namespace Program.Tests.Backgammon
                 Assert.InRange(Head.server.players[winner].Score, 1, 3);
                 Assert.Equal(Head.server.players[winner].Score.ToString(), Head.panel_victory.Winner_Score.text);
                 Assert.Equal(winner == 0 ? "شما بردید" : "شما باختید", Head.panel_victory.StateText.text);
+                // The in-game menu's exit, then the dialog's exit, goes back to the main menu.
+                Press(UObject.FindFirstObjectByType<MenuInGamePanel>().exitButton.gameObject);
+                Press(GameStart.Find("PopupManager/DialogContainer/DialogPopup(Clone)/button1Object/button1"));
+                Assert.True(EngineHost.RunUntil(AtMainMenu, Frames));
             }
             finally { EngineHost.FixedStep = 0; }
         }
