@@ -53,6 +53,10 @@ namespace ProgramStart
             Fill(manager.win_panel, 4, "PlayerName", "profiles");
             table.VectoryPanel = manager.win_panel.gameObject;
             Part<UnityEngine.UI.Button>(manager.win_panel, "ExitButton", true).onClick.AddListener(manager.win_panel.BackToSelvoro);
+            // The table's history button (the result panel hides it as it wakes) opens the menu's trick history, hidden until then.
+            manager.menu.HistoryPanel.SetActive(false);
+            manager.win_panel.History_Btn_InGame.transform.SetParent(manager.transform, false);
+            manager.win_panel.History_Btn_InGame.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(() => manager.menu.HistoryPanelActivity(true));
             manager.turn_panel = Part<HokmeTurnPanel>(manager, "TurnPanel", false);
             made.Select(m => m.GetComponent<HokmeLoading>()).First(l => l).TurnPanel = manager.turn_panel.gameObject;
         }

@@ -91,10 +91,10 @@ public class HokmeVectoryPanel : MonoBehaviour
         }
         else if (HokmeManager._head.Game_Mode == HokmeManager.GameMode.Offline)
         {
+            AnalyticsManager.LogEvent(SelvoroManager.Instance.gamesManager.ActiveGame.Name + ":Game:Offline:Quit");
             SelvoroManager.Instance.SceneManage.UnloadLastScene();
 
 
-            AnalyticsManager.LogEvent(SelvoroManager.Instance.gamesManager.ActiveGame.Name + ":Game:Offline:Quit");
         }
 
     }

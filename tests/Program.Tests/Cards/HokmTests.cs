@@ -16,13 +16,21 @@ namespace Program.Tests.Cards
             PlayOffline("Hokm");
             HokmeManager hokm = null;
             Assert.True(EngineHost.RunUntil(() => (hokm = HokmeManager._head) != null, Frames));
-            bool picked = false;
+            bool picked = false, history = false;
             int played = 0;
             for (int step = 0; step < 40 && EngineHost.RunUntil(() => hokm.win_panel.gameObject.activeSelf || hokm.ChoiceHokmeOpition.activeInHierarchy
                        || hokm.server.UserTurn == 0 && hokm.PlayerList[0].Cards.Any(c => c.isactive) && !hokm.PlayerList[0].isused && hokm.table.Cards.Count < 4, Frames)
                    && !hokm.win_panel.gameObject.activeSelf; step++)
             {
-                if (hokm.ChoiceHokmeOpition.activeInHierarchy) { Assert.False(picked); Press(hokm.ChoiceHokmeOpition.transform, "Pik"); picked = true; continue; }
+                if (hokm.ChoiceHokmeOpition.activeInHierarchy) { Assert.False(picked); GameStart.Tap(hokm.ChoiceHokmeOpition.transform.Find("Pik").gameObject); picked = true; continue; }
+                // The trick history, from the table's history button, holds one row per trick so far.
+                if (!history && hokm.server.Histories.Count > 0)
+                {
+                    GameStart.Tap(hokm.win_panel.History_Btn_InGame);
+                    Assert.True(hokm.menu.HistoryPanel.activeSelf);
+                    Assert.Equal(hokm.server.Histories.Count, hokm.menu.historymatches.Count(m => m.IsActive));
+                    history = true;
+                }
                 // Follow suit: with the led suit in hand, only that suit may be played.
                 PassoreCard led = hokm.table.Cards.FirstOrDefault();
                 var hand = hokm.PlayerList[0].Cards;
@@ -35,10 +43,11 @@ namespace Program.Tests.Cards
             }
             Assert.True(hokm.win_panel.gameObject.activeSelf);
             Assert.True(played >= 7, "played " + played);
-            // The trick history (the menu's history button) fills one row per trick of the last round.
-            hokm.menu.HistoryPanelActivity(true);
-            Assert.Equal(hokm.server.Histories.Count, hokm.menu.historymatches.Count(m => m.IsActive));
-            Assert.True(hokm.server.Histories.Count > 0);
+            Assert.True(history);
+            // A team reached the room's rounds (one); the result panel's exit goes back to the main menu.
+            Assert.True(hokm.server.table.team_1_round >= 1 || hokm.server.table.team_2_round >= 1);
+            GameStart.Tap(hokm.win_panel.transform.Find("ExitButton").gameObject);
+            Assert.True(EngineHost.RunUntil(AtMainMenu, Frames));
         }
 
         static TurnObject Turn(int chair) => new TurnObject { chairNumber = (byte)chair, StartTurnDateTime = DateTime.UtcNow, LengthTurnMiliSeconds = 30000 };
@@ -71,7 +80,7 @@ namespace Program.Tests.Cards
             ServerSends(ObjectForSend.TodoEnum.Hokm_StartGameFromServer, InGame, new HokmActionForSend { RoomId = RoomId, King = chair,
                 ListCards = Enumerable.Range(0, 20).ToList(), RoundTeam1 = 0, RoundTeam2 = 0, DastTeam1 = 0, DastTeam2 = 0 }, Turn(chair));
             Assert.True(EngineHost.RunUntil(() => hokm.ChoiceHokmeOpition.activeInHierarchy, Frames));
-            Press(hokm.ChoiceHokmeOpition.transform, "Pik");
+            GameStart.Tap(hokm.ChoiceHokmeOpition.transform.Find("Pik").gameObject);
             Assert.True(EngineHost.RunUntil(() => ClientSent(ObjectForSend.TodoEnum.Hokm_ChooseHokmFromClient).Count > 0, Frames));
             ServerSends(ObjectForSend.TodoEnum.Hokm_ConfirmHokmFromServer, InGame, new HokmActionForSend { RoomId = RoomId, Mode = 0,
                 ListCards = Enumerable.Range(0, 52).ToList() }, Turn(chair));
