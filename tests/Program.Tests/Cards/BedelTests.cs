@@ -8,19 +8,21 @@ namespace Program.Tests.Cards
     public sealed class BedelTests : CardsSession
     {
         [Fact]
-        public void G10_bedel_offline_a_round_with_the_pass_and_follow_suit()
+        public void G10_bedel_offline_rounds_with_the_pass_and_follow_suit_to_the_result_and_back_to_the_menu()
         {
             PlayOffline("Bedel");
             BeDelManager bedel = null;
             Assert.True(EngineHost.RunUntil(() => (bedel = BeDelManager._head) != null && bedel.PlayerList[0].Cards.Count == 13, Frames));
             BedelPlayer me = bedel.PlayerList[0];
-            // The pass: three cards to the neighbour.
-            foreach (BedelCard card in me.Cards.Take(3).ToList()) Press(card);
-            bool RoundOver() => bedel.server.Players.Sum(p => p.Score) >= 26;
-            int played = 0;
-            for (int step = 0; step < 20 && EngineHost.RunUntil(() => RoundOver()
-                       || me.Isgived && bedel.server.Turn == 0 && me.Cards.Any(c => c.isactive) && bedel.table.Cards.Count < 4, Frames) && !RoundOver(); step++)
+            GameObject result = bedel.table.VectoryPanel;
+            Assert.False(result.activeSelf);
+            // Each round: the pass (three cards to the neighbour, three rounds in four), then the player's cards on its turns,
+            // following suit, until a player has 100 points and the result shows.
+            int played = 0, passes = 0;
+            for (int step = 0; step < 1000 && EngineHost.RunUntil(() => result.activeSelf || !me.Isgived && me.Cards.Count == 13
+                       || me.Isgived && bedel.server.Turn == 0 && me.Cards.Any(c => c.isactive) && bedel.table.Cards.Count < 4, Frames) && !result.activeSelf; step++)
             {
+                if (!me.Isgived) { foreach (BedelCard card in me.Cards.Take(3).ToList()) Press(card); passes++; continue; }
                 BedelCard led = bedel.table.Cards.FirstOrDefault();
                 if (led != null && me.Cards.Any(c => c.mode == led.mode)) Assert.All(me.Cards.Where(c => c.isactive), c => Assert.Equal(led.mode, c.mode));
                 int count = me.Cards.Count;
@@ -28,9 +30,17 @@ namespace Program.Tests.Cards
                 Assert.Equal(count - 1, me.Cards.Count);
                 played++;
             }
-            Assert.True(RoundOver());
-            Assert.Equal(26, bedel.server.Players.Sum(p => p.Score));
-            Assert.True(played >= 10, "played " + played);
+            Assert.True(result.activeSelf);
+            Assert.Contains(bedel.server.Players, p => p.Score >= 100);
+            // The result panel shows each player's score.
+            Assert.Equal(bedel.server.Players.Select(p => p.Score.ToString()), result.GetComponentsInChildren<UnityEngine.UI.Text>().Select(t => t.text));
+            Assert.True(passes >= 1 && played >= 13, $"passes {passes}, played {played}");
+            // The result's exit is the in-game menu's: its dialog's exit leaves the game for the main menu.
+            Press(result.transform, "ExitButton");
+            UnityEngine.UI.Button leave = null;
+            Assert.True(EngineHost.RunUntil(() => leave = DialogButton("خروج"), Frames));
+            Press(leave);
+            Assert.True(EngineHost.RunUntil(AtMainMenu, Frames));
         }
     }
 }

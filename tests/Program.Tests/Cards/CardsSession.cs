@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Program.Tests.Start;
+using ProgramStart;
 using UnityEngine;
 using Xunit;
 
@@ -24,10 +25,10 @@ namespace Program.Tests.Cards
         {
             Boot(Serve());
             PlayToMainMenu();
-            OpenGameCard(game).offlineButton.onClick.Invoke();
+            GameStart.Tap(OpenGameCard(game).offlineButton.gameObject);
             Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelRoomConfig102), Frames));
             EngineHost.Step();
-            ((RoomConfigPanel)UiManager.Instance.ActivePanel).confirmButton.onClick.Invoke();
+            GameStart.Tap(((RoomConfigPanel)UiManager.Instance.ActivePanel).confirmButton.gameObject);
             EngineHost.FixedStep = 0.05f;
         }
 
@@ -46,9 +47,9 @@ namespace Program.Tests.Cards
             WatchRunning(game, 4);
         }
 
-        // A tap on a card or a button of the table: the Button the scene gives it (a child named so, where named).
+        // A tap on a card or a button of the table (a child named so, where named), as the console's click sends it.
         protected static void Press(Component target, string child = null) =>
-            (child == null ? target.transform : target.transform.Find(child)).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            GameStart.Tap((child == null ? target.transform : target.transform.Find(child)).gameObject);
 
         protected int Me => SelvoroManager.Instance.userData.user.Id;
         protected long RoomId => SelvoroManager.Instance.gamesManager.ActiveRoom.Id;

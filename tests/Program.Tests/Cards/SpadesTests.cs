@@ -8,7 +8,7 @@ namespace Program.Tests.Cards
     public sealed class SpadesTests : CardsSession
     {
         [Fact]
-        public void G9_spades_offline_bids_tricks_and_a_round_scored()
+        public void G9_spades_offline_bids_tricks_and_rounds_to_the_result_and_back_to_the_menu()
         {
             PlayOffline("Spades");
             EngineHost.FixedStep = 0.1f;
@@ -18,34 +18,36 @@ namespace Program.Tests.Cards
             SpadesStarterPlayer spin = spades.turn_panel;
             Assert.True(EngineHost.RunUntil(() => !spin.gameObject.activeSelf, Frames));
             Assert.All(spades.PlayerList, p => Assert.Equal(13, p.Cards.Count));
-            // The bids, seat after seat from the starter's, on the bid panel.
-            for (int bid = 0; bid < 4 && spades.commitment.panel.activeSelf; bid++) Press(spades.commitment.panel.transform, "Bid3");
-            Assert.False(spades.commitment.panel.activeSelf);
-            Assert.All(spades.PlayerList, p => Assert.Equal(3, p.TargetDast));
             SpadesPlayers me = spades.PlayerList[0];
-            int played = 0;
-            // Tricks are counted as they lie complete on the table; the round is scored once, after the 13th.
-            int tricksSeen = 0, scoredAfter = -1;
-            bool full = false;
-            bool RoundOver()
+            GameObject result = spades.table.VectoryPanel;
+            Assert.False(result.activeSelf);
+            // Each round: the bids, seat after seat from the starter's, on the bid panel; then the player's cards on its turns
+            // (the bots play on their timers), 13 tricks, and the teams' scores, until a team has 200 and the result shows.
+            int played = 0, bids = 0, rounds = 0;
+            string scores = "";
+            for (int step = 0; step < 1000 && EngineHost.RunUntil(() => result.activeSelf || spades.commitment.panel.activeSelf
+                       || me.Glow.enabled && !me.isused && me.Cards.Any(c => c.isactive), Frames * 10) && !result.activeSelf; step++)
             {
-                if (spades.table.Cards.Count == 4 && !full) tricksSeen++;
-                full = spades.table.Cards.Count == 4;
-                if (scoredAfter < 0 && spades.table.team1txt.text != "") scoredAfter = tricksSeen;
-                return scoredAfter >= 0;
-            }
-            for (int step = 0; step < 20 && EngineHost.RunUntil(() => RoundOver() || me.Glow.enabled && !me.isused && me.Cards.Any(c => c.isactive), Frames)
-                   && !RoundOver(); step++)
-            {
+                if (spades.table.team1txt.text + spades.table.team2txt.text != scores) { scores = spades.table.team1txt.text + spades.table.team2txt.text; rounds++; }
+                if (spades.commitment.panel.activeSelf) { Press(spades.commitment.panel.transform, "Bid3"); bids++; continue; }
                 SpadesCard.CardMode led = spades.table.TableMode;
                 if (me.Cards.Any(c => c.mode == led)) Assert.All(me.Cards.Where(c => c.isactive), c => Assert.Equal(led, c.mode));
+                int count = me.Cards.Count;
                 Press(me.Cards.First(c => c.isactive));
+                Assert.Equal(count - 1, me.Cards.Count);
                 played++;
             }
-            Assert.True(RoundOver());
-            Assert.Equal(13, scoredAfter);
-            Assert.Equal(52, spades.UselessCard.Count);
-            Assert.True(played >= 10, "played " + played);
+            Assert.True(result.activeSelf);
+            Assert.True(spades.table.team_1_score >= 200 || spades.table.team_2_score >= 200);
+            Assert.Equal(spades.table.team_1_score.ToString(), spades.table.team1txt.text);
+            Assert.Equal(spades.table.team_2_score.ToString(), spades.table.team2txt.text);
+            Assert.True(rounds >= 2 && bids >= 4 * rounds && played >= 5 * rounds, $"rounds {rounds}, bids {bids}, played {played}");
+            // The result's exit is the in-game menu's: its dialog's exit leaves the game for the main menu.
+            Press(result.transform, "ExitButton");
+            UnityEngine.UI.Button leave = null;
+            Assert.True(EngineHost.RunUntil(() => leave = DialogButton("خروج"), Frames));
+            Press(leave);
+            Assert.True(EngineHost.RunUntil(AtMainMenu, Frames));
         }
     }
 }

@@ -100,7 +100,7 @@ namespace Program.Tests.Start
             MainMenuGameIconButton tile = null;
             Assert.True(EngineHost.RunUntil(() => (tile = UnityEngine.Object.FindObjectsByType<MainMenuGameIconButton>(FindObjectsSortMode.None)
                 .FirstOrDefault(t => t.gameObject.activeInHierarchy && t.name == game)) != null, Frames));
-            tile.button.onClick.Invoke();
+            GameStart.Tap(tile.button.gameObject);
             Assert.True(EngineHost.RunUntil(() => Logged("GameInfo:" + game + ":Start"), Frames));
             EngineHost.Step();
             return UiManager.Instance.Panels.OfType<PanelGameInfo>().First();
