@@ -112,17 +112,10 @@ namespace ProgramStart
                 Fill(player, 13, "HandPoints", "dast");
                 manager.PlayerList.Add(player);
             }
-            // The result panel holds the players' scores and its exit (the in-game menu's), hidden until the game ends.
+            // The result panel holds the players' scores, hidden until the game ends.
             foreach (UnityEngine.UI.Text score in new[] { manager.table.VictoryPlayer1Score, manager.table.VictoryPlayer2Score, manager.table.VictoryPlayer3Score, manager.table.VictoryPlayer4Score })
                 score.transform.SetParent(manager.table.VectoryPanel.transform, false);
-            ResultExit(made, manager.table.VectoryPanel);
-        }
-
-        // A result panel without a class of its own: hidden until the game ends, its exit button the in-game menu's exit.
-        static void ResultExit(List<GameObject> made, GameObject panel)
-        {
-            panel.SetActive(false);
-            Part<UnityEngine.UI.Button>(panel.transform, "ExitButton", true).onClick.AddListener(made.Select(m => m.GetComponent<MenuInGamePanel>()).First(m => m).ExitButtonClick);
+            manager.table.VectoryPanel.SetActive(false);
         }
 
         static void ShapeSpades(List<GameObject> made)
@@ -158,7 +151,7 @@ namespace ProgramStart
             SpadesCardCreator creator = Part<SpadesCardCreator>(manager, "Cards", true);
             creator.Card = Clicked(Prefab("Card", typeof(SpadesCard)), "OnClick");
             Fill(creator, 52, "Cardsprite");
-            ResultExit(made, table.VectoryPanel);
+            table.VectoryPanel.SetActive(false); // the result, hidden until the game ends
         }
 
         static void ShapeShelem(List<GameObject> made)

@@ -35,8 +35,8 @@ namespace Program.Tests.Cards
             // The result panel shows each player's score.
             Assert.Equal(bedel.server.Players.Select(p => p.Score.ToString()), result.GetComponentsInChildren<UnityEngine.UI.Text>().Select(t => t.text));
             Assert.True(passes >= 1 && played >= 13, $"passes {passes}, played {played}");
-            // The result's exit is the in-game menu's: its dialog's exit leaves the game for the main menu.
-            Press(result.transform, "ExitButton");
+            // The game has no exit of its own: the in-game menu's, then its dialog's exit, leaves it for the main menu.
+            Press(Object.FindFirstObjectByType<MenuInGamePanel>().exitButton);
             UnityEngine.UI.Button leave = null;
             Assert.True(EngineHost.RunUntil(() => leave = DialogButton("خروج"), Frames));
             Press(leave);

@@ -42,8 +42,8 @@ namespace Program.Tests.Cards
             Assert.Equal(spades.table.team_1_score.ToString(), spades.table.team1txt.text);
             Assert.Equal(spades.table.team_2_score.ToString(), spades.table.team2txt.text);
             Assert.True(rounds >= 2 && bids >= 4 * rounds && played >= 5 * rounds, $"rounds {rounds}, bids {bids}, played {played}");
-            // The result's exit is the in-game menu's: its dialog's exit leaves the game for the main menu.
-            Press(result.transform, "ExitButton");
+            // The game has no exit of its own: the in-game menu's, then its dialog's exit, leaves it for the main menu.
+            Press(Object.FindFirstObjectByType<MenuInGamePanel>().exitButton);
             UnityEngine.UI.Button leave = null;
             Assert.True(EngineHost.RunUntil(() => leave = DialogButton("خروج"), Frames));
             Press(leave);
