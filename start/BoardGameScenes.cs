@@ -88,6 +88,8 @@ namespace ProgramStart
                     profiles[p].Add(Make<ProfileImage>(m.transform, "Profile" + p + k));
                     names[p].Add(Make<RTLTMPro.RTLTextMeshPro>(m.transform, "UserName" + p + k));
                 }
+                // The seat's name is its first name text (the result's ranking reads it).
+                player.Name = names[p][0];
                 m.PlayersUI_InGamePanel.Add(Make<RectTransform>(m.transform, "InGamePlayer" + p).gameObject);
                 m.TurnPanel.Glows.Add(Make<Image>(m.TurnPanel.transform, "Glow" + p));
                 m.TurnPanel.PlayersUI.Add(Make<RectTransform>(m.TurnPanel.transform, "TurnPlayer" + p).gameObject);

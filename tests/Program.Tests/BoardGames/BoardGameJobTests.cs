@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Program.Tests.Start;
+using ProgramStart;
 using UnityEngine;
 using Xunit;
 
@@ -181,6 +182,10 @@ namespace Program.Tests.BoardGames
             }
             Assert.Equal(m.logic.Winner_Chairnumber, m.logic.players[0].index);
             Assert.All(m.players[m.logic.Winner_Chairnumber].Nuts, n => Assert.True(n.Win));
+            // The ranking names the winner first; its exit leaves the game for the main menu.
+            Assert.Equal(m.players[m.logic.Winner_Chairnumber].MyPresent.user.Name, m.VictoryPanel.UserNames[0].text);
+            GameStart.Tap(m.VictoryPanel.transform.Find("ExitButton").gameObject);
+            Assert.True(EngineHost.RunUntil(AtMainMenu, Frames));
         }
 
         // The nuts of the seats as the server reports them (four a seat): at their start, but those named on the path
