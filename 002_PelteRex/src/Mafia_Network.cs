@@ -191,8 +191,8 @@ public class Mafia_Network : MonoBehaviour
                             playersRole.AddRange(action.playersRole);
                             playersTeam.Clear();
                             playersTeam.AddRange(action.playersTeam);
-                            MafiaUIGameManager.head.panelLoading.GetIsPlayerFirstDataReceived(true);
                             MafiaUIGameManager.head.SetplayersRole(playersRole, playersTeam);
+                            MafiaUIGameManager.head.panelLoading.GetIsPlayerFirstDataReceived(true);
                             MafiaUIGameManager.head.timerManager.StartTimer(turnObject.LengthTurnMiliSeconds, turnObject.StartTurnDateTime, null, MafiaUIGameManager.head.panelSetplayersRole.timerTextCount, PostToServer_GetPlayersReadyForStartGame);
 
                             break;
