@@ -224,6 +224,9 @@ namespace ProgramStart
                 Get<Button>(seat.mafiaUIGetPlayerEffect, "Done").onClick.AddListener(seat.mafiaUIGetPlayerEffect.SendTarget);
                 Get<Button>(seat.mafiaUIGetPlayerEffect, "Cancel").onClick.AddListener(seat.mafiaUIGetPlayerEffect.CancelTarget);
                 seat.ProfileShotEffect = Make<MafiaUIKillByShotEffect>(seat.transform, "Shot");
+                // The seat's tap at night picks it for the player's night act; the speaker accepts a challenger on its seat.
+                seat.mafiaUIGetPlayerEffect.gameObject.AddComponent<Button>().onClick.AddListener(seat.mafiaUIGetPlayerEffect.ClickProfile);
+                seat.Owner_challengeRequestImage.onClick.AddListener(seat.AcceptChallenge);
                 m.players.Add(seat);
             }
             foreach (Mafia_Player.PlayerRole role in System.Enum.GetValues(typeof(Mafia_Player.PlayerRole)).Cast<Mafia_Player.PlayerRole>().Distinct())
@@ -249,7 +252,33 @@ namespace ProgramStart
             m.panelVictory.childBoard = row.gameObject;
             // The narrator's seat numbers, one clip per seat.
             Set(m.narrator, "numbers", Enumerable.Range(1, 10).Select(n => AudioClip.Create("number" + n, 4410, 1, 44100, false)).ToList());
-            m.panelMafiaUIPlayerInputPanelManager.ChallengeButton.onClick.AddListener(m.panelMafiaUIPlayerInputPanelManager.ChallengeRequest);
+            // The player's input panel, the notification and the dialog board are parts of the game panel (nothing shows them);
+            // the input panel's own panels are hidden until the player's state shows one, each within the one that shows it.
+            MafiaUIPlayerInputPanelManager input = m.panelMafiaUIPlayerInputPanelManager;
+            foreach (Component part in new Component[] { input, m.panelNotification, m.panelDialogManager })
+            {
+                part.transform.SetParent(m.panelGame, false);
+                part.gameObject.SetActive(true);
+            }
+            foreach (GameObject panel in new[] { input.Panel_YourTurnOptions, input.Panel_OthersTurnOptions, input.Panel_NoneAction_Parent, input.Panel_Night.gameObject })
+                panel.SetActive(false);
+            input.Panel_YourTurnOptions_DayTalkingMode.transform.SetParent(input.Panel_YourTurnOptions.transform, false);
+            input.Panel_OthersTurnOptions_DayTalkingMode.transform.SetParent(input.Panel_OthersTurnOptions.transform, false);
+            input.Panel_OthersTurnOptions_VoteMode.transform.SetParent(input.Panel_OthersTurnOptions.transform, false);
+            input.ChallengeButton.transform.SetParent(input.Panel_OthersTurnOptions_DayTalkingMode.transform, false);
+            input.MicrophoneButtonInNightPanel.transform.SetParent(input.Panel_Night, false);
+            // The buttons: the role card turns over; the talk prompt accepts or rejects; the speaker's microphone and end of turn,
+            // the others' challenge, the vote (the inquiry's too), the mafia's microphone at night; the result's exit.
+            Get<Button>(m.panelSetplayersRole, "tabCardButton").onClick.AddListener(Get<MafiaUIOwnerCard>(m.panelSetplayersRole, "OwnerCard").TabCard);
+            MafiaUIReadyToTalkPanel ready = m.panelTargetResult.readyToTalkPanel;
+            Make<Button>(ready.Panel.transform, "AcceptButton").onClick.AddListener(ready.ClickAccept);
+            Make<Button>(ready.Panel.transform, "RejectButton").onClick.AddListener(ready.ClickReject);
+            Make<Button>(input.Panel_YourTurnOptions_DayTalkingMode.transform, "MicrophoneButton").onClick.AddListener(input.ChangeMicrophoneMode);
+            Make<Button>(input.Panel_YourTurnOptions_DayTalkingMode.transform, "SkipButton").onClick.AddListener(input.SkipTurn);
+            input.ChallengeButton.onClick.AddListener(input.ChallengeRequest);
+            Make<Button>(input.Panel_OthersTurnOptions_VoteMode.transform, "VoteButton").onClick.AddListener(input.SendVoteRequest);
+            input.MicrophoneButtonInNightPanel.AddComponent<Button>().onClick.AddListener(input.ChangeMicrophoneMode);
+            m.panelVictory.exitButton.gameObject.AddComponent<Button>().onClick.AddListener(m.panelVictory.Exit);
             m.network.gameObject.SetActive(true);
             m.timerManager.gameObject.SetActive(true);
         }

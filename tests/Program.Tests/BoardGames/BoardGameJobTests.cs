@@ -327,33 +327,33 @@ namespace Program.Tests.BoardGames
             // for a challenge, the speaker accepts it; the ready-to-talk prompt comes and the player accepts to speak.
             MafiaServer(4301, new MafiaAction { Turn = 1, NextTurn = 0, DayCount = 1, GameState = 0,
                 PlayersSnapshot = Seats(none, 1, s => { s.State = Mafia_Player.PlayerGameState.Speaking; s.IsCurrentTurn = true; }) }, 7000);
-            Assert.True(EngineHost.RunUntil(() => m.network.Turn == 1 && input.ChallengeButton.interactable, Frames));
-            input.ChallengeButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => m.network.Turn == 1 && input.ChallengeButton.gameObject.activeInHierarchy && input.ChallengeButton.interactable, Frames));
+            GameStart.Tap(input.ChallengeButton.gameObject);
             Assert.True(EngineHost.RunUntil(() => ClientSent(4310), Frames));
             MafiaServer(4311, new MafiaAction { DayCount = 1, PlayersSnapshot = Seats(none, 0, s => s.IsRequestForChallenge = true) });
             Assert.True(EngineHost.RunUntil(() => m.ownerPlayer.IsRequestForChallenge && m.ownerPlayer.Other_challengeRequest.activeSelf, Frames));
             MafiaServer(4309, new MafiaAction { Turn = 1, DayCount = 1, PlayersSnapshot = Seats(none, 0, s => { s.IsRequestForChallenge = true; s.IsChallengeAccepted = true; }) });
             Assert.True(EngineHost.RunUntil(() => input.Image_ChallengeState.gameObject.activeSelf && input.Text_ChallengeState.text == "قبول شد", Frames));
             MafiaUIReadyToTalkPanel ready = m.panelTargetResult.readyToTalkPanel;
-            Assert.True(EngineHost.RunUntil(() => ready.Panel.activeSelf, Frames));
-            ready.ClickAccept();
+            Assert.True(EngineHost.RunUntil(() => ready.Panel.activeInHierarchy, Frames));
+            GameStart.Tap(ready.Panel.transform.Find("AcceptButton").gameObject);
             Assert.True(EngineHost.RunUntil(() => ClientSent(4304), Frames));
 
             // The player's turn: the microphone is open; the player mutes it (the server echoes it), then ends the turn.
             MafiaServer(4301, new MafiaAction { Turn = 0, NextTurn = 2, DayCount = 1, GameState = 0,
                 PlayersSnapshot = Seats(none, 0, s => { s.State = Mafia_Player.PlayerGameState.Speaking; s.IsCurrentTurn = true; }) });
             Assert.True(EngineHost.RunUntil(() => !voice.IsUserLocallyMuted && input.Panel_YourTurnOptions.activeSelf, Frames));
-            input.ChangeMicrophoneMode();
+            GameStart.Tap(input.Panel_YourTurnOptions_DayTalkingMode.transform.Find("MicrophoneButton").gameObject);
             Assert.True(EngineHost.RunUntil(() => SentCount(4304) == 2, Frames));
             MafiaServer(4305, new MafiaAction { DayCount = 1, PlayersSnapshot = Seats(none, 0, s => { s.State = Mafia_Player.PlayerGameState.Mute; s.IsCurrentTurn = true; }) });
             Assert.True(EngineHost.RunUntil(() => voice.IsUserLocallyMuted && !m.ownerPlayer.IsMicrophoneActive, Frames));
-            input.SkipTurn();
+            GameStart.Tap(input.Panel_YourTurnOptions_DayTalkingMode.transform.Find("SkipButton").gameObject);
             Assert.True(EngineHost.RunUntil(() => ClientSent(4302), Frames));
 
             // The vote: seat 10 is on the vote and the player votes; the server counts it.
             MafiaServer(4315, new MafiaAction { Turn = 9, DayCount = 1, GameState = 1, PlayersSnapshot = Seats(none, 9, s => s.State = Mafia_Player.PlayerGameState.GettingVote) });
-            Assert.True(EngineHost.RunUntil(() => m.gameState == MafiaLogic.GameState.Vote && input.Panel_OthersTurnOptions_VoteMode.activeSelf, Frames));
-            input.SendVoteRequest();
+            Assert.True(EngineHost.RunUntil(() => m.gameState == MafiaLogic.GameState.Vote && input.Panel_OthersTurnOptions_VoteMode.activeInHierarchy, Frames));
+            GameStart.Tap(input.Panel_OthersTurnOptions_VoteMode.transform.Find("VoteButton").gameObject);
             Assert.True(EngineHost.RunUntil(() => ClientSent(4316), Frames));
             var voted = Seats(none, 9, s => { s.State = Mafia_Player.PlayerGameState.GettingVote; s.VoteCount = 6; });
             voted[0].IsPlayerVoted = true;
@@ -364,8 +364,8 @@ namespace Program.Tests.BoardGames
             MafiaServer(4319, new MafiaAction { Turn = 9, DayCount = 1, GameState = 2, PlayersSnapshot = Seats(none, 9, s => { s.State = Mafia_Player.PlayerGameState.Accused; s.IsPlayerAccused = true; }) });
             Assert.True(EngineHost.RunUntil(() => m.gameState == MafiaLogic.GameState.Vindication && m.players[9].ProfileIconPanel.activeSelf, Frames));
             MafiaServer(4315, new MafiaAction { Turn = 9, DayCount = 1, GameState = 3, PlayersSnapshot = Seats(none, 9, s => { s.State = Mafia_Player.PlayerGameState.GettingVote; s.IsPlayerAccused = true; }) });
-            Assert.True(EngineHost.RunUntil(() => m.gameState == MafiaLogic.GameState.FinalVote && input.Panel_OthersTurnOptions_VoteMode.activeSelf, Frames));
-            input.SendVoteRequest();
+            Assert.True(EngineHost.RunUntil(() => m.gameState == MafiaLogic.GameState.FinalVote && input.Panel_OthersTurnOptions_VoteMode.activeInHierarchy, Frames));
+            GameStart.Tap(input.Panel_OthersTurnOptions_VoteMode.transform.Find("VoteButton").gameObject);
             Assert.True(EngineHost.RunUntil(() => SentCount(4316) == 2, Frames));
             MafiaServer(4321, new MafiaAction { Turn = 9, DayCount = 1, GameState = 4, PlayersSnapshot = Seats(none, 9, s => { s.State = Mafia_Player.PlayerGameState.Speaking; s.IsPlayerAccused = true; }) });
             Assert.True(EngineHost.RunUntil(() => m.gameState == MafiaLogic.GameState.Execution && input.Panel_NoneAction_Parent.activeSelf, Frames));
@@ -377,11 +377,11 @@ namespace Program.Tests.BoardGames
             Assert.True(EngineHost.RunUntil(() => m.nightPanel.activeSelf && input.Panel_Night.gameObject.activeSelf, Frames));
             Assert.Equal(Mafia_Player.PlayerHealthState.Dead, m.players[9].state);
             MafiaUIGetPlayerEffect seat8 = m.players[7].mafiaUIGetPlayerEffect;
-            seat8.ClickProfile();
+            GameStart.Tap(seat8.gameObject);
             Assert.Equal(MafiaUIGetPlayerEffect.GetPlayerEffectModes.SelectedWithDone, seat8.Mode);
             var done = seat8.transform.Find("Done").GetComponent<UnityEngine.UI.Button>();
             Assert.True(done.gameObject.activeSelf);
-            done.onClick.Invoke();
+            GameStart.Tap(done.gameObject);
             Assert.True(EngineHost.RunUntil(() => ClientSent(4324), Frames));
             MafiaServer(4325, new MafiaAction { DayCount = 1, ActResult = new NightActionResult { Effect = NightEffect.Investigated, ActorRole = Mafia_Player.PlayerRole.Detective,
                 actorIndex = 0, IsActDone = true, ActResult = true, TargetsIndex = new List<byte> { 7 } } });
@@ -404,8 +404,8 @@ namespace Program.Tests.BoardGames
             Assert.True(EngineHost.RunUntil(() => m.players[4].state == Mafia_Player.PlayerHealthState.Dead && !m.nightPanel.activeSelf, Frames));
             Assert.Equal(8, m.players.Count(p => p.state == Mafia_Player.PlayerHealthState.Alive));
             Transform results = m.panelTargetResult.transform;
-            Assert.True(EngineHost.RunUntil(() => results.Find("inquiryGetVoteBoard").gameObject.activeSelf && input.Panel_OthersTurnOptions_VoteMode.activeSelf, Frames));
-            input.SendVoteRequest();
+            Assert.True(EngineHost.RunUntil(() => results.Find("inquiryGetVoteBoard").gameObject.activeSelf && input.Panel_OthersTurnOptions_VoteMode.activeInHierarchy, Frames));
+            GameStart.Tap(input.Panel_OthersTurnOptions_VoteMode.transform.Find("VoteButton").gameObject);
             Assert.True(EngineHost.RunUntil(() => ClientSent(4334), Frames));
             MafiaServer(4335, new MafiaAction { DayCount = 2, GameState = 6, PlayersSnapshot = Seats(shot), inquiryResult = new MafiaInquiryResult { VottersCount = 6 } });
             Assert.True(EngineHost.RunUntil(() => results.Find("inquiryVotersCount").GetComponent<RTLTMPro.RTLTextMeshPro>().text == "X6", Frames));
@@ -444,7 +444,7 @@ namespace Program.Tests.BoardGames
             // The player shoots seat 5 (a mafia's shot is sent at once); the server's result marks its target for the team
             // and takes the negotiator's act for the night. The doctor's heal on the same seat is not the team's to see.
             MafiaUIGetPlayerEffect seat5 = m.players[4].mafiaUIGetPlayerEffect;
-            seat5.ClickProfile();
+            GameStart.Tap(seat5.gameObject);
             Assert.True(EngineHost.RunUntil(() => ClientSent(4324), Frames));
             MafiaServer(4325, new MafiaAction { DayCount = 1, ActResult = new NightActionResult { Effect = NightEffect.Killed, ActorRole = Mafia_Player.PlayerRole.Mafia,
                 actorIndex = 0, IsActDone = true, ActResult = true, MafiaNightAct = MafiaLogic.MafiaNightAct.Shoot, TargetsIndex = new List<byte> { 4 } } });
@@ -456,7 +456,7 @@ namespace Program.Tests.BoardGames
             EngineHost.RunUntil(() => false, 30);
             Assert.True(seat5.IsSelected && cancel.gameObject.activeSelf);
             // The player takes the shot back; the server's answer clears the mark.
-            cancel.onClick.Invoke();
+            GameStart.Tap(cancel.gameObject);
             Assert.True(EngineHost.RunUntil(() => ClientSent(4326), Frames));
             MafiaServer(4327, new MafiaAction { DayCount = 1, ActResult = new NightActionResult { Effect = NightEffect.Killed, ActorRole = Mafia_Player.PlayerRole.Mafia,
                 actorIndex = 0, IsActDone = true } });
