@@ -11,6 +11,8 @@ public class SelvoroPanelInGamesNetwork : MonoBehaviour
         4015,
         (int)ObjectForSend.TodoEnum.AddMessage,
         (int)ObjectForSend.TodoEnum.GamesSticker,
+        (int)ObjectForSend.TodoEnum.PeresentExitRoom,
+        (int)ObjectForSend.TodoEnum.ExitViewerPresent,
     };
 
     public GamesChatManager gameschatmanager;

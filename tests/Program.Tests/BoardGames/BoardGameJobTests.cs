@@ -424,6 +424,10 @@ namespace Program.Tests.BoardGames
             Assert.Equal(3, m.panelVictory.mafiaBoard.childCount);
             Assert.Equal(7, m.panelVictory.citizenBoard.childCount);
             Assert.True(EngineHost.RunUntil(() => Logged("GameReward:Start"), Frames));
+            // The result's exit leaves the room (the server's answer takes the game away) for the main menu.
+            GameStart.Tap(m.panelVictory.exitButton.gameObject);
+            Assert.True(EngineHost.RunUntil(() => !UnityEngine.SceneManagement.SceneManager.GetSceneByName("Mafia").IsValid()
+                && UiManager.Instance.Panels.First(p => p.typePanel == PanelType.PanelMainMenu20).gameObject.activeInHierarchy, Frames));
         }
 
         [Fact]
