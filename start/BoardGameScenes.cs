@@ -267,9 +267,14 @@ namespace ProgramStart
             input.Panel_OthersTurnOptions_VoteMode.transform.SetParent(input.Panel_OthersTurnOptions.transform, false);
             input.ChallengeButton.transform.SetParent(input.Panel_OthersTurnOptions_DayTalkingMode.transform, false);
             input.MicrophoneButtonInNightPanel.transform.SetParent(input.Panel_Night, false);
+            input.actBtn.transform.SetParent(input.Panel_Night, false);
+            // The role card is part of the role panel; it names the role on the input panel too.
+            MafiaUIOwnerCard ownerCard = Get<MafiaUIOwnerCard>(m.panelSetplayersRole, "OwnerCard");
+            ownerCard.gameObject.SetActive(true);
+            Set(ownerCard, "RoleName", input.Text_RoleName);
             // The buttons: the role card turns over; the talk prompt accepts or rejects; the speaker's microphone and end of turn,
             // the others' challenge, the vote (the inquiry's too), the mafia's microphone at night; the result's exit.
-            Get<Button>(m.panelSetplayersRole, "tabCardButton").onClick.AddListener(Get<MafiaUIOwnerCard>(m.panelSetplayersRole, "OwnerCard").TabCard);
+            Get<Button>(m.panelSetplayersRole, "tabCardButton").onClick.AddListener(ownerCard.TabCard);
             MafiaUIReadyToTalkPanel ready = m.panelTargetResult.readyToTalkPanel;
             Make<Button>(ready.Panel.transform, "AcceptButton").onClick.AddListener(ready.ClickAccept);
             Make<Button>(ready.Panel.transform, "RejectButton").onClick.AddListener(ready.ClickReject);
