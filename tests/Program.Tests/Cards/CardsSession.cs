@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Program.Tests.Start;
+using ProgramStart;
 using UnityEngine;
 using Xunit;
 
@@ -24,10 +25,10 @@ namespace Program.Tests.Cards
         {
             Boot(Serve());
             PlayToMainMenu();
-            OpenGameCard(game).offlineButton.onClick.Invoke();
+            GameStart.Tap(OpenGameCard(game).offlineButton.gameObject);
             Assert.True(EngineHost.RunUntil(() => Shows(PanelType.PanelRoomConfig102), Frames));
             EngineHost.Step();
-            ((RoomConfigPanel)UiManager.Instance.ActivePanel).confirmButton.onClick.Invoke();
+            GameStart.Tap(((RoomConfigPanel)UiManager.Instance.ActivePanel).confirmButton.gameObject);
             EngineHost.FixedStep = 0.05f;
         }
 

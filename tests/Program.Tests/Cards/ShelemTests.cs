@@ -60,7 +60,7 @@ namespace Program.Tests.Cards
                             GameStart.Drag(shelem.bidPanel.shelemUIBidScroller.gameObject, new Vector2(-1570, 0));
                             Assert.True(EngineHost.RunUntil(() => shelem.bidPanel.raiseButton.interactable && shelem.bidPanel.selectedBid == 200, 100));
                         }
-                        shelem.bidPanel.raiseButton.onClick.Invoke();
+                        GameStart.Tap(shelem.bidPanel.raiseButton.gameObject);
                     }
                     else if (seat != me && seat.isTurn) shelem.network.PostToServer_BidRequest(seat.id, 0);
                 }
@@ -71,14 +71,14 @@ namespace Program.Tests.Cards
                     Assert.True(me.isKing);
                     Assert.Equal(shelem.network.extraCards.OrderBy(i => i), extras.cards.Select(c => c.id).OrderBy(i => i));
                     ShelemUICard taken = extras.cards[0];
-                    taken.button.onClick.Invoke();
+                    GameStart.Tap(taken.button.gameObject);
                     Assert.True(EngineHost.RunUntil(() => me.cards.Contains(taken) && extras.cards.Count == 5 && !shelem.isCardMoving, Frames));
                     Assert.False(extras.doneButton.interactable);
                     ShelemUICard back = me.cards.First(c => c != taken && c.IsActive);
-                    back.button.onClick.Invoke();
+                    GameStart.Tap(back.button.gameObject);
                     Assert.True(EngineHost.RunUntil(() => extras.cards.Count == 6 && extras.doneButton.interactable && !shelem.isCardMoving, Frames));
                     var put = extras.cards.Select(c => c.id).ToList();
-                    extras.doneButton.onClick.Invoke();
+                    GameStart.Tap(extras.doneButton.gameObject);
                     Assert.True(EngineHost.RunUntil(() => shelem.gameState == ShelemLogic.State.DeclaringHokm, Frames));
                     Assert.Equal(put.OrderBy(i => i), shelem.network.extraCards.OrderBy(i => i));
                     Assert.Contains(back.id, put);
@@ -89,7 +89,7 @@ namespace Program.Tests.Cards
                 {
                     // The king's first card declares its suit trump.
                     ShelemUICard first = me.cards.First(c => c.IsActive && c.type != ShelemCard.CardType.Joker);
-                    first.button.onClick.Invoke();
+                    GameStart.Tap(first.button.gameObject);
                     Assert.True(EngineHost.RunUntil(() => shelem.gameState == ShelemLogic.State.PlayingCard && shelem.table.hokme == first.type, Frames));
                     Assert.Same(shelem.setHokme.hokmesSprites[(int)first.type], shelem.setHokme.icon.sprite);
                     if (!waited)
@@ -112,7 +112,7 @@ namespace Program.Tests.Cards
                     ShelemUICard led = shelem.table.tableCards.FirstOrDefault();
                     if (led != null && led.type != ShelemCard.CardType.Joker && seat.cards.Any(c => c.type == led.type))
                         Assert.All(seat.cards, c => Assert.Equal(c.type == led.type || c.type == ShelemCard.CardType.Joker && led.type == shelem.table.hokme, c.IsActive));
-                    if (mine) card.button.onClick.Invoke();
+                    if (mine) GameStart.Tap(card.button.gameObject);
                     else shelem.network.PostToServer_PlayHokmeDeclaringCard(seat.id, card.id);
                 }
                 if (shelem.scorePanel.cellsParent.childCount > rounds)
@@ -132,6 +132,12 @@ namespace Program.Tests.Cards
             Assert.True(won == ShelemLogic.State.Team0Win ? shelem.network.team0TotalScore >= 400 : won == ShelemLogic.State.Team1Win && shelem.network.team1TotalScore >= 400);
             byte winner = (byte)(won - ShelemLogic.State.Team0Win);
             Assert.Equal(shelem.players.Find(p => p.id == winner).present.user.Name, shelem.finishGamePanel.firstWinnerName.text);
+            // The in-game menu's exit, confirmed, leaves the game for the main menu.
+            GameStart.Tap(UnityEngine.Object.FindFirstObjectByType<MenuInGamePanel>().exitButton.gameObject);
+            UnityEngine.UI.Button leave = null;
+            Assert.True(EngineHost.RunUntil(() => leave = DialogButton("خروج"), Frames));
+            GameStart.Tap(leave.gameObject);
+            Assert.True(EngineHost.RunUntil(AtMainMenu, Frames));
         }
 
         // A card of the deck by suit and rank: ids run suit by suit (Hearts, Clubs, Diamonds, Spades), ranks 2 to Ace; 52, 53 the jokers.

@@ -21,10 +21,10 @@ namespace Program.Tests.Cards
             for (int step = 0; step < 200 && EngineHost.RunUntil(() => Ended() || uno.table.ChangeColorPanel.gameObject.activeInHierarchy
                        || uno.turn == me.index && uno.TurnedPlayer == me && me.cards.Count > 0, Frames) && !Ended(); step++)
             {
-                if (uno.table.ChangeColorPanel.gameObject.activeInHierarchy) { Press(uno.table.ChangeColorBoard, "R"); EngineHost.Step(); continue; }
+                if (uno.table.ChangeColorPanel.gameObject.activeInHierarchy) { GameStart.Tap(uno.table.ChangeColorBoard.Find("R").gameObject); EngineHost.Step(); continue; }
                 int count = me.cards.Count;
                 uno_card card = me.cards.FirstOrDefault(c => c.active);
-                if (card == null) { Press(uno.table, "TakeCard"); drawn++; }
+                if (card == null) { GameStart.Tap(uno.table.transform.Find("TakeCard").gameObject); drawn++; }
                 else
                 {
                     GameStart.Drag(card.gameObject, new Vector2(0, 300));
@@ -34,6 +34,10 @@ namespace Program.Tests.Cards
             }
             Assert.True(Ended());
             Assert.True(played > 0, $"played {played}, drew {drawn}");
+            // The result panel's exit leaves the game for the main menu.
+            Assert.True(EngineHost.RunUntil(() => uno.victory.gameObject.activeInHierarchy, Frames));
+            GameStart.Tap(uno.victory.transform.Find("ExitButton").gameObject);
+            Assert.True(EngineHost.RunUntil(AtMainMenu, Frames));
         }
 
         [Theory]
