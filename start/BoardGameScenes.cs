@@ -37,12 +37,18 @@ namespace ProgramStart
                 if ((played += Time.deltaTime) < length) return;
                 played = 0f;
                 string[] methods = method.Split(' ');
-                string name = methods[next++ % methods.Length];
-                for (Transform t = transform; t; t = t.parent)
-                    foreach (MonoBehaviour mb in t.GetComponents<MonoBehaviour>())
-                        if (mb.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, System.Type.EmptyTypes, null) is MethodInfo m)
-                        { m.Invoke(mb, null); return; }
+                CallUp(this, methods[next++ % methods.Length]);
             }
+        }
+
+        /// <summary>Calls the parameterless method of that name on the first of the object's components, or its parents',
+        /// that has one (as a scene's event calls a method by its name), its exceptions unwrapped.</summary>
+        internal static void CallUp(Component from, string method)
+        {
+            for (Transform t = from.transform; t; t = t.parent)
+                foreach (MonoBehaviour mb in t.GetComponents<MonoBehaviour>())
+                    if (mb.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, System.Type.EmptyTypes, null) is MethodInfo m)
+                    { m.Invoke(mb, BindingFlags.DoNotWrapExceptions, null, null, null); return; }
         }
 
         internal static void OnClipEnd(Animator animator, string method, float length)
@@ -306,10 +312,10 @@ namespace ProgramStart
 
         static Sprite[] Sprites(int n) => Enumerable.Range(0, n).Select(_ => Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero)).ToArray();
 
-        static T Get<T>(object target, string field)
+        internal static T Get<T>(object target, string field)
             => (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
 
-        static void Set(object target, string field, object value)
+        internal static void Set(object target, string field, object value)
             => target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
     }
 }

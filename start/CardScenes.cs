@@ -178,8 +178,8 @@ namespace ProgramStart
             // The scroll view (its viewport too) is the scroller's own object, which the drags reach (its begin and end, and the
             // scroll view's drag).
             var view = scroller.gameObject.AddComponent<UnityEngine.UI.ScrollRect>();
-            typeof(ShelemUIBidScroller).GetField("scrollRect", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(scroller, view);
-            typeof(ShelemUIBidScroller).GetField("viewport", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(scroller, scroller.transform);
+            BoardGameScenes.Set(scroller, "scrollRect", view);
+            BoardGameScenes.Set(scroller, "viewport", scroller.transform);
             view.content = content;
             typeof(ShelemUIBidScroller).GetField("cells", BindingFlags.Instance | BindingFlags.NonPublic)
                 .SetValue(scroller, Enumerable.Range(0, 21).Select(i => Part<ShelemUIBidCell>(content, "Bid" + i, true)).ToArray());
@@ -234,11 +234,7 @@ namespace ProgramStart
         {
             public string method;
 
-            void Awake() => GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() =>
-            {
-                foreach (MonoBehaviour mb in GetComponentsInParent<MonoBehaviour>())
-                    if (mb.GetType().GetMethod(method, Type.EmptyTypes) is MethodInfo m) { ((Action)Delegate.CreateDelegate(typeof(Action), mb, m))(); return; }
-            });
+            void Awake() => GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => BoardGameScenes.CallUp(this, method));
         }
 
         // A prefab holding the components, its own RectTransform and components joined as the prefab holds them.

@@ -182,14 +182,17 @@ namespace ProgramStart
         static GameObject Handler<T>(GameObject go)
         {
             for (Transform t = go.transform; t; t = t.parent)
-                if (t.GetComponents<T>().Any(h => h is Behaviour { isActiveAndEnabled: true } || !(h is Behaviour))) return t.gameObject;
+                if (t.GetComponents<T>().Any(h => Live(h))) return t.gameObject;
             return null;
         }
 
         static void Send<T>(GameObject go, Action<T> send)
         {
-            if (go) foreach (T h in go.GetComponents<T>()) if (!(h is Behaviour b) || b.isActiveAndEnabled) send(h);
+            if (go) foreach (T h in go.GetComponents<T>()) if (Live(h)) send(h);
         }
+
+        // A handler that takes events: an active, enabled component (or one that is no Behaviour).
+        static bool Live(object handler) => !(handler is Behaviour b) || b.isActiveAndEnabled;
 
         /// <summary>The popups on screen (and a running tutorial's dialog): each one's texts, then its buttons as "[label] path"
         /// (the path `click` takes).</summary>

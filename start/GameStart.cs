@@ -465,13 +465,12 @@ namespace ProgramStart
             foreach ((string key, UnityEngine.Events.UnityAction press) in new (string, UnityEngine.Events.UnityAction)[] { ("singleGameConnectKey", controller.OpenGamePanel),
                 ("snake", controller.OpenSnakeGamePanel), ("mench", controller.OpenMenchGamePanel), ("dooz", controller.OpenDoozGamePanel),
                 ("hokm", controller.OpenHokmGamePanel), ("backgammoon", controller.OpenBackgammoonGamePanel), ("uno", controller.OpenUnoGamePanel) })
-                ((GameObject)typeof(LotteryEventController).GetField(key, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller))
-                    .AddComponent<UnityEngine.UI.Button>().onClick.AddListener(press);
+                BoardGameScenes.Get<GameObject>(controller, key).AddComponent<UnityEngine.UI.Button>().onClick.AddListener(press);
             var tabs = (LotteryPanelTabs)Add(lottery, typeof(LotteryPanelTabs));
             // Each tab's button and panel are named after the tab (the placeholders were all "button" and "panel").
             foreach (string name in new[] { "lotteryTab", "leaderboardTab", "historyTab" })
             {
-                var tab = (LotteryPanelTabs.Tab)typeof(LotteryPanelTabs).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tabs);
+                var tab = BoardGameScenes.Get<LotteryPanelTabs.Tab>(tabs, name);
                 tab.button.name = name;
                 tab.panel.name = name + "Panel";
             }
@@ -506,12 +505,11 @@ namespace ProgramStart
             foreach ((string tab, UnityEngine.Events.UnityAction show) in new (string, UnityEngine.Events.UnityAction)[]
                 { ("BtnFriends", people.ShowPanelListFriends), ("BtnRequests", people.ShowPanelListRequestFriends), ("BtnFindFriends", people.ShowPanelFindFriends) })
                 Child(side.transform, tab).AddComponent<UnityEngine.UI.Button>().onClick.AddListener(show);
-            foreach (GameObject tab in (List<GameObject>)typeof(PanelPeopel).GetField("ChildPanels", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(people))
+            foreach (GameObject tab in BoardGameScenes.Get<List<GameObject>>(people, "ChildPanels"))
                 tab.name = tab.GetComponent<MonoBehaviour>().GetType().Name;
             FriendPageManager page = people.GetComponentInChildren<FriendPageManager>(true);
-            GameObject Part(string field) => (GameObject)typeof(FriendPageManager).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page);
-            Child(Part("mainPanel").transform, "BtnRequestPanel").AddComponent<UnityEngine.UI.Button>().onClick.AddListener(page.OpenRequestPanel);
-            Child(Part("requestPanel").transform, "BtnBack").AddComponent<UnityEngine.UI.Button>().onClick.AddListener(page.OpenMainPanel);
+            Child(BoardGameScenes.Get<GameObject>(page, "mainPanel").transform, "BtnRequestPanel").AddComponent<UnityEngine.UI.Button>().onClick.AddListener(page.OpenRequestPanel);
+            Child(BoardGameScenes.Get<GameObject>(page, "requestPanel").transform, "BtnBack").AddComponent<UnityEngine.UI.Button>().onClick.AddListener(page.OpenMainPanel);
         }
 
         // The chat's sticker button and the sticker sheet's close button: the picker's OpenPanel and ClosePanel, which nothing
