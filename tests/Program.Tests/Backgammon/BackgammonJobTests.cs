@@ -109,9 +109,7 @@ namespace Program.Tests.Backgammon
                 Assert.Equal(Head.server.players[winner].Score.ToString(), Head.panel_victory.Winner_Score.text);
                 Assert.Equal(winner == 0 ? "شما بردید" : "شما باختید", Head.panel_victory.StateText.text);
                 // The in-game menu's exit, then the dialog's exit, goes back to the main menu.
-                Press(UObject.FindFirstObjectByType<MenuInGamePanel>().exitButton.gameObject);
-                Press(GameStart.Find("PopupManager/DialogContainer/DialogPopup(Clone)/button1Object/button1"));
-                Assert.True(EngineHost.RunUntil(AtMainMenu, Frames));
+                LeaveByMenuExit();
             }
             finally { EngineHost.FixedStep = 0; }
         }

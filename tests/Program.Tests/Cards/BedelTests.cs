@@ -36,11 +36,7 @@ namespace Program.Tests.Cards
             Assert.Equal(bedel.server.Players.Select(p => p.Score.ToString()), result.GetComponentsInChildren<UnityEngine.UI.Text>().Select(t => t.text));
             Assert.True(passes >= 1 && played >= 13, $"passes {passes}, played {played}");
             // The game has no exit of its own: the in-game menu's, then its dialog's exit, leaves it for the main menu.
-            Press(Object.FindFirstObjectByType<MenuInGamePanel>().exitButton);
-            UnityEngine.UI.Button leave = null;
-            Assert.True(EngineHost.RunUntil(() => leave = DialogButton("خروج"), Frames));
-            Press(leave);
-            Assert.True(EngineHost.RunUntil(AtMainMenu, Frames));
+            LeaveByMenuExit();
         }
     }
 }

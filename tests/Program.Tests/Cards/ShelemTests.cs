@@ -133,11 +133,7 @@ namespace Program.Tests.Cards
             byte winner = (byte)(won - ShelemLogic.State.Team0Win);
             Assert.Equal(shelem.players.Find(p => p.id == winner).present.user.Name, shelem.finishGamePanel.firstWinnerName.text);
             // The in-game menu's exit, confirmed, leaves the game for the main menu.
-            GameStart.Tap(UnityEngine.Object.FindFirstObjectByType<MenuInGamePanel>().exitButton.gameObject);
-            UnityEngine.UI.Button leave = null;
-            Assert.True(EngineHost.RunUntil(() => leave = DialogButton("خروج"), Frames));
-            GameStart.Tap(leave.gameObject);
-            Assert.True(EngineHost.RunUntil(AtMainMenu, Frames));
+            LeaveByMenuExit();
         }
 
         // A card of the deck by suit and rank: ids run suit by suit (Hearts, Clubs, Diamonds, Spades), ranks 2 to Ace; 52, 53 the jokers.

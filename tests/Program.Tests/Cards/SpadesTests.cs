@@ -43,11 +43,7 @@ namespace Program.Tests.Cards
             Assert.Equal(spades.table.team_2_score.ToString(), spades.table.team2txt.text);
             Assert.True(rounds >= 2 && bids >= 4 * rounds && played >= 5 * rounds, $"rounds {rounds}, bids {bids}, played {played}");
             // The game has no exit of its own: the in-game menu's, then its dialog's exit, leaves it for the main menu.
-            Press(Object.FindFirstObjectByType<MenuInGamePanel>().exitButton);
-            UnityEngine.UI.Button leave = null;
-            Assert.True(EngineHost.RunUntil(() => leave = DialogButton("خروج"), Frames));
-            Press(leave);
-            Assert.True(EngineHost.RunUntil(AtMainMenu, Frames));
+            LeaveByMenuExit();
         }
     }
 }

@@ -65,6 +65,16 @@ namespace Program.Tests.Start
             return dialog?.GetComponentsInChildren<Button>().FirstOrDefault(b => b.GetComponentInChildren<RTLTextMeshPro>()?.text == label);
         }
 
+        // The in-game menu's exit, then its dialog's exit: the taps that leave a game for the main menu.
+        protected static void LeaveByMenuExit()
+        {
+            GameStart.Tap(UnityEngine.Object.FindFirstObjectByType<MenuInGamePanel>().exitButton.gameObject);
+            Button leave = null;
+            Assert.True(EngineHost.RunUntil(() => leave = DialogButton("خروج"), Frames));
+            GameStart.Tap(leave.gameObject);
+            Assert.True(EngineHost.RunUntil(AtMainMenu, Frames));
+        }
+
         // The bottom bar's chat button (the player's way to the conversation list), then the conversation's row once shown.
         protected static ConversationUIItem OpenChats(long conversation)
         {
