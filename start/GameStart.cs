@@ -172,9 +172,16 @@ namespace ProgramStart
             ui.Panels = panels.ToArray();
             ui.FirstShowingPanel = PanelType.PanelFirstLoading10;
             ShapeMainMenu(ui.Panels.OfType<MainMenuPanel>().First());
-            // The room config's difficulty list holds the grades the scene lists (offline reads it while hidden).
+            // The room config's items each hold their parts (the fields named after the item: its dropdown, toggle, slider, button,
+            // texts), so an item hidden hides them; the difficulty list holds the grades the scene lists (offline reads it while hidden).
+            FieldInfo[] configFields = typeof(RoomConfigPanel).GetFields();
             foreach (RoomConfigPanel config in ui.Panels.OfType<RoomConfigPanel>())
+            {
+                foreach (FieldInfo item in configFields.Where(f => f.FieldType == typeof(GameObject) && f.Name.EndsWith("Item")))
+                    foreach (FieldInfo part in configFields.Where(f => f.Name.StartsWith(item.Name) && typeof(Component).IsAssignableFrom(f.FieldType)))
+                        ((Component)part.GetValue(config)).transform.SetParent(((GameObject)item.GetValue(config)).transform, false);
                 config.difficultyGradeItemDropdown.options.AddRange(new[] { "1", "2", "3" }.Select(g => new UnityEngine.UI.Dropdown.OptionData(g)));
+            }
             roots.Select(r => r.GetComponent<SelvoroManager>()).First(m => m).SceneManage.UIRootObject = canvas;
             // The first scene is the social one the game comes back to (SceneManage.UnloadLastScene shows the menu then).
             UnityEngine.SceneManagement.SceneManager.NameFirstScene(roots.Select(r => r.GetComponent<SelvoroManager>()).First(m => m).SceneManage.SocialNetworkSceneName);

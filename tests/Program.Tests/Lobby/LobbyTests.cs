@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text.Json.Nodes;
 using Program.Tests.Start;
+using ProgramStart;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -72,17 +73,21 @@ namespace Program.Tests.Lobby
             int me = SelvoroManager.Instance.userData.user.Id;
             if (online)
             {
-                OpenRooms("Backgammon");
-                ((RoomPanel)Panel(PanelType.PanelRoom100)).creteRoomButton.onClick.Invoke();
+                GameStart.Tap(OpenRooms("Backgammon").creteRoomButton.gameObject);
+                // The config shows the items the game's room takes, each with its dropdown (the time in seconds); an item hidden
+                // hides its dropdown.
+                Assert.Equal(new[] { "30" }, config.timeItemDropdown.options.Select(o => o.text));
+                Assert.True(config.timeItemDropdown.gameObject.activeInHierarchy);
+                Assert.False(config.maxPlayerNumberItemDropdown.gameObject.activeInHierarchy);
             }
             else
             {
                 SelvoroManager.Instance.BotList = null;
-                OpenGameCard("Backgammon").offlineButton.onClick.Invoke();
+                GameStart.Tap(OpenGameCard("Backgammon").offlineButton.gameObject);
             }
             Assert.True(config.gameObject.activeSelf);
             EngineHost.Step();
-            config.confirmButton.onClick.Invoke();
+            GameStart.Tap(config.confirmButton.gameObject);
             if (online)
             {
                 // The server made the room with the player in it, and the room list sent the player into its lobby.
