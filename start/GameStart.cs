@@ -80,6 +80,9 @@ namespace ProgramStart
             "MainMenuPanel.supportPanel:GoftinoManager", "ReportBugPanel.reportBugCategoryButton:ReportBugCategoryButton",
             "ReportBugPanel.reportBugCategoryDescriptionButton:ReportBugCategoryDescriptionButton", "UiManager.postCommentPanel:PostCommentPanel",
             "StickerController.packPrefab:StickerGridSlot,UnityEngine.UI.Image", "StickerController.stickerPrefab:StickerGridSlot,UnityEngine.UI.Image",
+            // Each panel that opens a chest chooser or a chest view holds its own, shown over it.
+            "RoomPanel.chestChoicePanel:ChestChoicePanel", "RoomConfigPanel.chestChoicePanel:ChestChoicePanel",
+            "PanelQuickMatch.chestShowPanel:ChestShowPanel", "PresentRoomPanel.chestShowPanel:ChestShowPanel",
         };
 
         // The game's static fields that hold for one launch only (Class.field).

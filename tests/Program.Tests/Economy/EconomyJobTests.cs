@@ -91,13 +91,37 @@ namespace Program.Tests.Economy
             PlayToMainMenu();
             // The games tab's tile opens the room list, whose quick match offers the chests (the info card's takes the first).
             RoomPanel rooms = OpenRooms("Backgammon");
-            rooms.quickmatchButton.onClick.Invoke();
+            GameStart.Tap(rooms.quickmatchButton.gameObject);
             ChestItem chest = rooms.chestChoicePanel.chestItems.Single();
             Assert.Equal(("Wooden", price.ToString()), (chest.chestNameText.text, chest.winCoinEnterText.text));
             Assert.Equal($"{price * 2} - {price * 8 / 5}", chest.winCoinLabelText.text); // 180% of the price, tiers -20 and +20, largest first
-            chest.chestItemButton.onClick.Invoke();
+            GameStart.Tap(chest.chestItemButton.gameObject);
             Assert.Equal(!taken, rooms.chestChoicePanel.gameObject.activeSelf);
             Assert.Equal(taken, EngineHost.RunUntil(() => Shows(PanelType.PanelQuickMatch130), taken ? Frames : 30));
+            if (!taken) return;
+            // The quick-match lobby's chest button shows the room's chest over the lobby.
+            PanelQuickMatch lobby = UiManager.Instance.Panels.OfType<PanelQuickMatch>().First();
+            Assert.True(EngineHost.RunUntil(() => lobby.chestImage.enabled, Frames));
+            GameStart.Tap(lobby.chestButton.gameObject);
+            Assert.True(lobby.chestShowPanel.chestItems.Single().winCoinLabelText.gameObject.activeInHierarchy);
+            Assert.Equal("200 - 160", lobby.chestShowPanel.chestItems.Single().winCoinLabelText.text);
+        }
+
+        // E5: the room config's chest item, a room created from the room list: its button shows the chooser over the config,
+        // which the pick of a chest the wallet pays for closes.
+        [Fact]
+        public void E5_the_room_configs_chest_item_shows_the_chooser_and_takes_the_pick()
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            GameStart.Tap(OpenRooms("Backgammon").creteRoomButton.gameObject);
+            RoomConfigPanel config = UiManager.Instance.Panels.OfType<RoomConfigPanel>().First(p => p.gameObject.activeSelf);
+            EngineHost.Step();
+            GameStart.Tap(config.enterChestItemButton.gameObject);
+            ChestItem chest = config.chestChoicePanel.chestItems.Single();
+            Assert.True(chest.chestItemButton.gameObject.activeInHierarchy);
+            GameStart.Tap(chest.chestItemButton.gameObject);
+            Assert.False(config.chestChoicePanel.gameObject.activeInHierarchy);
         }
 
         // E6: the game's analytics events go to GameAnalytics and, in the batcher's next batch, to the analytics
