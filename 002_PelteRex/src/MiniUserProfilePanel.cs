@@ -522,10 +522,14 @@ public class MiniUserProfilePanel : PanelBase
     {
     }
 
-    void FullProfileButtonClick()
+    async void FullProfileButtonClick()
     {
         HidePanel();
-        SelvoroManager.Instance.uiManager.user = user;
+        // The viewer shows the whole user (a row hands on only its id and avatar) and reads a friend's record
+        // (mute, favourite) from uiManager.friend; none for a player not a friend.
+        SelvoroManager.Instance.uiManager.user = await SelvoroManager.Instance.userApi.GetUserById(user.Id) ?? user;
+        Friend friend = await Friend.GetDataAsync(user.Id);
+        SelvoroManager.Instance.uiManager.friend = friend?.FriendStatusId == (byte)FriendStatusType.Verify ? friend : null;
         SelvoroManager.Instance.uiManager.typeShowProfile = TypeShowProfile.ViewProfile_Friend;
         SelvoroManager.Instance.uiManager.ShowPanel(PanelType.PanelViewProfile);
     }

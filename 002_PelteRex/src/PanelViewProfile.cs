@@ -71,6 +71,7 @@ public class PanelViewProfile : PanelBase
     /// </summary>
     private void InitFriend()
     {
+        SetUserData(uiManager.user);
         // With no friend record, mute and favorite are hidden and the request panel offers a new
         // friend request to uiManager.user.
         if (uiManager.friend == null)
@@ -83,7 +84,7 @@ public class PanelViewProfile : PanelBase
             sideMenuProfileFriend.BtnReport.gameObject.SetActive(true);
             sideMenuProfileFriend.BtnRemove.gameObject.SetActive(true);
 
-            panelRequestToFriend.friend.FriendId = uiManager.user.Id;
+            panelRequestToFriend.friend = new Friend { FriendId = uiManager.user.Id, FriendStatusId = (byte)FriendStatusEnum.NoRequest };
             panelRequestToFriend.gameObject.SetActive(true);
             panelRequestToFriend.buttonText.text = "Send Request";
             panelRequestToFriend.btnRequest.gameObject.SetActive(true);
@@ -93,6 +94,9 @@ public class PanelViewProfile : PanelBase
         }
 
         panelRequestToFriend.friend = uiManager.friend;
+        panelRequestToFriend.gameObject.SetActive(false);
+        muteImage.gameObject.SetActive(true);
+        favoriteImage.gameObject.SetActive(true);
 
         // Index 1 of each sprite pair is shown when the flag is true and index 0 when it is false.
         muteImage.sprite = (uiManager.friend != null) ? uiManager.friend.Mute.Value ? mute[1] : mute[0] : mute[0];

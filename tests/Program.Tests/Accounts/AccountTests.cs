@@ -345,13 +345,6 @@ namespace Program.Tests.Accounts
             Assert.False(Blocked(Me.Id, otherId));
             mini.sendMessageButtons[0].onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => !mini.miniProfileCanvas.activeSelf, Frames));
-            // Its full profile shows that player in the profile viewer, which offers a friend request.
-            mini.usernameText.text = "";
-            Press(OpenChats(chat).avatarImage.GetComponent<ProfileImage>().profileImageButton);
-            Assert.True(EngineHost.RunUntil(() => mini.miniProfileCanvas.activeSelf && mini.usernameText.text == other["Username"].ToString(), Frames));
-            mini.fullProfileButton.onClick.Invoke();
-            Assert.True(Shows(PanelType.PanelViewProfile));
-            Assert.Equal(otherId, UiManager.Instance.user.Id);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Text.Json.Nodes;
+using ProgramStart;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -77,6 +78,42 @@ namespace Program.Tests.Social
             Shown(row, "favoriteButton").onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => Toasted("عملیات انجام نشد.") && Shown(row, "favoriteButton") != null, Frames));
             Assert.True(Starred(row));
+        }
+
+        // A searched player's mini profile opens the full profile: a stranger's offers the request; once the request the player
+        // received is accepted there, a friend's shows its mute, and no request.
+        [Fact]
+        public void C3_the_mini_profile_opens_a_strangers_and_then_a_friends_full_profile()
+        {
+            Boot(Serve());
+            var other = new Peer(server, "other");
+            PlayToMainMenu();
+            MiniUserProfilePanel mini = null;
+            void Mini()
+            {
+                GameStart.Tap(GameStart.Find("Canvas/BottomPanel/BtnPeopel"));
+                GameStart.Tap(GameStart.Find("Canvas/People/Side/BtnFindFriends"));
+                EngineHost.Step();
+                GameStart.Find("Canvas/People/FriendPageManager/searchInput").GetComponent<TMPro.TMP_InputField>().text = "user" + other.Id;
+                FriendListItemView row = null;
+                Assert.True(EngineHost.RunUntil(() => (row = Row(GameStart.Find("Canvas/People").transform, "user" + other.Id)) != null, Frames));
+                GameStart.Tap(row.GetComponentInChildren<ProfileImage>().profileImageButton.gameObject);
+                Assert.True(EngineHost.RunUntil(() => (mini = MiniUserProfilePanel.Instance) && mini.miniProfileCanvas.activeSelf && mini.usernameText.text == "user" + other.Id, Frames));
+            }
+            // The full profile on screen with the player's name, showing the one part and not the other.
+            bool Full(string shown, string hidden) => Shows(PanelType.PanelViewProfile) && GameStart.Find("Canvas/PanelViewProfile/txtUserName")?.GetComponent<Text>().text == "user" + other.Id
+                && GameStart.Find("Canvas/PanelViewProfile/" + shown) != null && GameStart.Find("Canvas/PanelViewProfile/" + hidden) == null;
+            Mini();
+            GameStart.Tap(mini.fullProfileButton.gameObject);
+            Assert.True(EngineHost.RunUntil(() => Full("panelRequestToFriend/btnRequest", "muteImage"), Frames));
+
+            other.Call("POST", "/api/v2/friends/requests", new JsonObject { ["targetUserId"] = Me });
+            GameStart.Tap(GameStart.Find("Canvas/PanelViewProfile/BtnGoBack"));
+            Mini();
+            GameStart.Tap(mini.acceptRequestButton.gameObject);
+            Assert.True(EngineHost.RunUntil(() => mini.areFriends.activeSelf, Frames));
+            GameStart.Tap(mini.fullProfileButton.gameObject);
+            Assert.True(EngineHost.RunUntil(() => Full("muteImage", "panelRequestToFriend"), Frames));
         }
 
         // Cancel a sent request, reject a received one; mute and report a friend from the mini profile its avatar opens.
