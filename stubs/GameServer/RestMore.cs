@@ -312,7 +312,7 @@ namespace GameServer
                 var picture = S.Catalog["profilePictures"].AsArray().FirstOrDefault(p => Int(p["price"]) > 0 && 100 + Int(p["id"]) == id);
                 if (picture != null) item = new JsonObject { ["id"] = id, ["mainUnitId"] = Clone(picture["mainUnitId"]), ["basePrice"] = Clone(picture["price"]) };
                 if (item == null) return Err(404, 3004, "Content item not found");
-                if (!S.AddUnit(r.Me, Int(item["mainUnitId"]), -Long(item["basePrice"]))) return Err(400, 3007, "Not enough balance");
+                if (!S.AddUnit(r.Me, Int(item["mainUnitId"]), -Long(item["basePrice"]))) return Err(400, 1814, "Not enough balance");
                 if (picture != null) Of(S.Entitlements, r.Me).Add(new JsonObject { ["id"] = S.NextId(), ["rewardType"] = 2, ["targetId"] = Clone(picture["id"]), ["shopScope"] = 2, ["ownedDateTime"] = Now, ["state"] = 1 });
                 foreach (var rw in S.Catalog["market"]["rewards"].AsArray().Where(x => Int(x["shopScope"]) == 2 && Int(x["shopItemId"]) == id))
                     Of(S.Entitlements, r.Me).Add(new JsonObject { ["id"] = S.NextId(), ["rewardType"] = Clone(rw["rewardType"]), ["targetId"] = Clone(rw["targetId"]), ["shopScope"] = 2, ["ownedDateTime"] = Now, ["state"] = 1 });

@@ -1,4 +1,5 @@
 using System.Linq;
+using ProgramStart;
 using UnityEngine;
 using Xunit;
 
@@ -46,6 +47,19 @@ namespace Program.Tests.Social
             ButtonOf(second, "selectButton").onClick.Invoke();
             ButtonOf(gallery, "confirmButton").onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => Locked(s => s.Users[Me]["Avatar"]?.ToString()) == "avatars/2.png", Frames));
+
+            // With its gems spent, another priced picture is refused for the balance, and the player is told so.
+            Assert.True(EngineHost.RunUntil(() => !gallery.gameObject.activeInHierarchy, Frames));
+            GameStart.Tap(edit.editProfileImageButton.gameObject);
+            ProfilePicturesItemView sixth = null;
+            Assert.True(EngineHost.RunUntil(() => !pictures.IsBusy && (sixth = gallery.GetComponentsInChildren<ProfilePicturesItemView>().FirstOrDefault(v => v.ItemId == 6)) != null, Frames));
+            GameStart.Tap(ButtonOf(sixth, "selectButton").gameObject);
+            GameStart.Tap(ButtonOf(gallery, "confirmButton").gameObject);
+            UnityEngine.UI.Button yes = null;
+            // Its price is asked once the dialog has come up.
+            Assert.True(EngineHost.RunUntil(() => (yes = DialogButton("بله")) != null && !yes.GetComponentInParent<DialogPopup>().IsAnimating, Frames));
+            GameStart.Tap(yes.gameObject);
+            Assert.True(EngineHost.RunUntil(() => Toasted("موجودی کافی نیست."), Frames));
         }
     }
 }
