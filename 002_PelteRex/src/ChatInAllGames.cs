@@ -51,7 +51,8 @@ public class ChatInAllGames : MonoBehaviour
         // A userId of 0 skips the avatar lookup.
         if(userid != 0)
         {
-            User u = SelvoroManager.Instance.gamesManager.ActiveRoom.Presents.Find(p => p.user.Id == userid).user;
+            // A watcher who came in after the start is in no seated player's room: the default picture then.
+            User u = SelvoroManager.Instance.gamesManager.ActiveRoom.Presents.Find(p => p.user.Id == userid)?.user;
                 
                 profile.SetImageByUser(u);
         }

@@ -140,6 +140,14 @@ namespace Program.Tests.Lobby
             GameStart.Tap(cell.transform.Find("reportButton").gameObject);
             GameStart.Tap(GamesChatReport.instance.Parent.transform.Find("reportButton").gameObject);
             Assert.True(EngineHost.RunUntil(() => { lock (server.State.Gate) return server.State.Reports.Any(r => (long)r["messageId"] == cell.messageID && (long)r["conversationId"] == -room.Id); }, Frames));
+            // A watcher comes in after the start (the player's room holds no present of it) and its line reaches the player's chat.
+            int watcher;
+            lock (server.State.Gate) { watcher = (int)server.State.NewUser("watcher")["Id"]; server.State.Rooms[(int)room.Id].Viewers.Add(watcher); }
+            string line = Newtonsoft.Json.JsonConvert.SerializeObject(new Message { Id = 1, SenderId = watcher, SenderName = "user" + watcher, ConversationId = -room.Id, RoomId = room.Id, Body = "salam", SentAt = DateTime.UtcNow });
+            server.SendAsync(me, Newtonsoft.Json.JsonConvert.SerializeObject(new { todo = 100101, state = new int[0], objectDataType = new[] { "Message" }, objectData = new[] { line } })).Wait();
+            Assert.True(EngineHost.RunUntil(() => chat.chatscene.content.GetComponentsInChildren<UIKit.Samples.ChatCell>(true).Any(c => c.userId == watcher && c.nameText.text == "user" + watcher), Frames));
+            EngineHost.RunUntil(() => false, 10);
+            Assert.False(Logged("NullReferenceException"));
             // The bot's sticker (GamesSticker) shows on its seat.
             var stickers = Find<Sticker_Manager>();
             byte chair = room.Presents.First(p => p.UserId == 901).ChairNumber.Value;
