@@ -118,6 +118,14 @@ namespace ProgramStart
                 asset.name = name;
                 assets[type] = asset;
             }
+            // The string tables ship as JSON (Localization/<table>.json: each locale's code, then its keys and texts).
+            foreach (string file in Directory.GetFiles(Path.Combine(shipped, "Localization"), "*.json"))
+                foreach (var locale in Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, string>>>(File.ReadAllText(file)))
+                {
+                    var table = new UnityEngine.Localization.Tables.StringTable(Path.GetFileNameWithoutExtension(file), new UnityEngine.Localization.LocaleIdentifier(locale.Key));
+                    foreach (var entry in locale.Value) table.AddEntry(entry.Key, entry.Value);
+                    UnityEngine.Localization.Settings.LocalizationSettings.StringDatabase.AddTable(table);
+                }
             // No art ships: each sound and track the database lists gets a blank one-second clip named after its type.
             foreach (SoundItem item in Asset<SoundDatabase>()?.Sounds ?? new List<SoundItem>()) item.clip ??= AudioClip.Create(item.type.ToString(), 44100, 1, 44100, false);
             foreach (MusicItem item in Asset<SoundDatabase>()?.Music ?? new List<MusicItem>()) item.clip ??= AudioClip.Create(item.type.ToString(), 44100, 1, 44100, false);

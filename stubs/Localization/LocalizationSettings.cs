@@ -54,7 +54,12 @@ namespace UnityEngine.Localization.Settings
 
         public SmartFormatter SmartFormatter { get; } = new SmartFormatter();
 
-        public void AddTable(StringTable table) => tables.Add(table);
+        // A table loaded again (a new start in the same process) takes the place of the one of its name and locale.
+        public void AddTable(StringTable table)
+        {
+            tables.RemoveAll(t => t.TableCollectionName == table.TableCollectionName && t.LocaleIdentifier.Code == table.LocaleIdentifier.Code);
+            tables.Add(table);
+        }
 
         public AsyncOperationHandle<string> GetLocalizedStringAsync(string tableReference, string tableEntryReference)
         {
