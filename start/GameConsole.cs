@@ -53,6 +53,9 @@ namespace ProgramStart
             else if (DevCommand(verb, line)) { }
             else if (verb == "screen") Debug.Log("[Start] on screen:\n" + Screen());
             else if (verb == "key" && Enum.TryParse(rest, true, out KeyCode key)) Input.PressKey(key);
+            // A control of the GUI an OnGUI pass laid out (see Screen): a click presses it, typing fills its field.
+            else if (!go && verb == "click" && GuiControl(path) is { } pressed) GUI.Press(pressed);
+            else if (!go && verb == "type" && GuiControl(path) is { Kind: "field" } typedInto) GUI.Type(typedInto, arg);
             else if (verb == "focus" && (rest == "out" || rest == "in")) EngineHost.Focus(rest == "in");
             else if (!go) Debug.LogWarning("[Start] no active object " + (path == "" ? "(give a path)" : path) + " for " + verb);
             else if (verb == "click") Tap(go);
@@ -107,13 +110,23 @@ namespace ProgramStart
             foreach (Transform part in Roots().SelectMany(r => r.GetComponent<Canvas>() ? r.Cast<Transform>() : new[] { r }).Where(p => p.gameObject.activeInHierarchy && !(p.GetComponent<TutorialManager>() is { IsTutorialActive: false })))
             {
                 List<Transform> shown = Shown(part).ToList();
-                string texts = string.Join(" | ", shown.Where(t => !t.GetComponentInParent<Selectable>()).Select(Text).Where(s => s != ""));
-                List<string> acts = shown.Select(t => (t, kind: Kind(t.gameObject))).Where(a => a.kind != null).Select(a => "  " + a.kind + " " + PathOf(a.t)).ToList();
+                // The GUI the part's behaviours laid out (OnGUI): its labels among the texts, its other controls to act on.
+                List<GUIControl> gui = GUI.Laid.Where(c => c.Owner && shown.Contains(c.Owner.transform)).ToList();
+                string texts = string.Join(" | ", shown.Where(t => !t.GetComponentInParent<Selectable>()).Select(Text)
+                    .Concat(gui.Where(c => c.Kind == "label").Select(c => c.Text.Replace('\n', ' ').Trim())).Where(s => s != ""));
+                List<string> acts = shown.Select(t => (t, kind: Kind(t.gameObject))).Where(a => a.kind != null).Select(a => "  " + a.kind + " " + PathOf(a.t))
+                    .Concat(gui.Where(c => c.Kind != "label").Select(c => "  " + (c.Kind == "field" ? "input \"" + c.Text + "\"" : c.Kind == "toggle" ? "toggle " + (c.On ? "on" : "off") : "button") + " " + GuiPath(c))).ToList();
                 if (texts != "" || acts.Count > 0) lines.Add(PathOf(part) + ": " + texts);
                 lines.AddRange(acts);
             }
             return string.Join("\n", lines);
         }
+
+        /// <summary>The button, toggle or field at the path of the GUI an OnGUI pass laid out: its behaviour's path, then its
+        /// text (a field: "TextField").</summary>
+        public static GUIControl GuiControl(string path) => GUI.Laid.FirstOrDefault(c => c.Owner && c.Kind != "label" && GuiPath(c) == path);
+
+        static string GuiPath(GUIControl c) => PathOf(c.Owner.transform) + "/" + (c.Kind == "field" ? "TextField" : c.Text);
 
         // The part's active objects, a hidden popup's left out.
         static IEnumerable<Transform> Shown(Transform t) => !t.gameObject.activeInHierarchy || t.GetComponent<PopupBase>() is { IsVisible: false }

@@ -1,6 +1,6 @@
 // The engine stand-in's frame loop (the part of Unity that runs a player): one thread, a
 // SynchronizationContext so that every await comes back to it, and per frame: Time, posted continuations,
-// Start, Update, coroutines, LateUpdate, end-of-frame coroutines, then the objects destroyed this frame.
+// Start, Update, coroutines, LateUpdate, OnGUI, end-of-frame coroutines, then the objects destroyed this frame.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -100,6 +100,8 @@ namespace UnityEngine
             AfterUpdate?.Invoke();
             foreach (MonoBehaviour mb in LiveBehaviours())
                 if (Lifecycle.Started.Contains(mb) && mb.isActiveAndEnabled) Lifecycle.Call(mb, "LateUpdate");
+            // OnGUI after LateUpdate, as Unity's GUI passes run: on the active behaviours that have one (GUI.Pass keeps what they lay out).
+            GUI.Pass(LiveBehaviours().Where(mb => Lifecycle.Started.Contains(mb) && Lifecycle.Has(mb, "OnGUI")).ToList(), mb => Lifecycle.Call(mb, "OnGUI"));
             foreach (MonoBehaviour mb in Running()) foreach (Coroutine c in mb.coroutines.ToArray()) c.Tick(true);
             EndOfFrame?.Invoke();
             Object[] doomed;

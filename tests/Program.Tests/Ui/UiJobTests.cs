@@ -229,6 +229,15 @@ namespace Program.Tests.Ui
             // The console lists the latest lines (the history keeps a bounded number of them).
             SelvoroLog.Log("U6 console line");
             Assert.True(EngineHost.RunUntil(() => SelvoroLogSystem.Instance.GetLogHistory().Any(e => e.message.Contains("U6 console line")), Frames));
+            // On screen it is a part of its own: typed into, its filter keeps the matching line alone; its Close hides it.
+            GUI.Type(GameStart.GuiControl("SelvoroInGameConsole/TextField"), "u6 console");
+            EngineHost.Step();
+            string part = GameStart.Screen().Split('\n').First(l => l.StartsWith("SelvoroInGameConsole: "));
+            Assert.Contains("U6 console line", part);
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(part, @"\| \[\d\d:\d\d"));
+            GUI.Press(GameStart.GuiControl("SelvoroInGameConsole/Close"));
+            EngineHost.Step();
+            Assert.DoesNotContain("SelvoroInGameConsole", GameStart.Screen());
         }
 
         static string Read(string file)
