@@ -126,6 +126,8 @@ namespace Program.Tests.Ui
         {
             Boot(Serve());
             PlayToMainMenu();
+            // The games tab's tiles take their labels from the shipped string table, in the chosen language.
+            Assert.True(EngineHost.RunUntil(() => GameStart.Screen().Contains("\"Dooz تعداد بازی 0 تعداد برد 0 0\""), Frames));
             OpenSettings(Menu()).BtnTimeAndLanguageSetting.onClick.Invoke();
             Assert.True(Shows(PanelType.Panel_LanguageSetting));
             Dropdown languages = Child<Dropdown>(Panel<PanelLanguageSetting>(), "dropdownLanguage");
@@ -136,6 +138,8 @@ namespace Program.Tests.Ui
             // The page shows itself again on a choice; back still leads to the hub, not to the page.
             Panel<PanelLanguageSetting>().BtnGoBack.onClick.Invoke();
             Assert.True(Shows(PanelType.Panel_Setting));
+            GameStart.Tap(Panel<PanelSettingApplication>().BtnGoBack.gameObject);
+            Assert.True(EngineHost.RunUntil(() => GameStart.Screen().Contains("\"Dooz Played 0 Won 0 0\""), Frames));
             GameStart.Unload();
             Boot(server);
             Assert.Equal("en", LocalizationSettings.SelectedLocale.Identifier.Code);
@@ -225,6 +229,15 @@ namespace Program.Tests.Ui
             // The console lists the latest lines (the history keeps a bounded number of them).
             SelvoroLog.Log("U6 console line");
             Assert.True(EngineHost.RunUntil(() => SelvoroLogSystem.Instance.GetLogHistory().Any(e => e.message.Contains("U6 console line")), Frames));
+            // On screen it is a part of its own: typed into, its filter keeps the matching line alone; its Close hides it.
+            GUI.Type(GameStart.GuiControl("SelvoroInGameConsole/TextField"), "u6 console");
+            EngineHost.Step();
+            string part = GameStart.Screen().Split('\n').First(l => l.StartsWith("SelvoroInGameConsole: "));
+            Assert.Contains("U6 console line", part);
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(part, @"\| \[\d\d:\d\d"));
+            GUI.Press(GameStart.GuiControl("SelvoroInGameConsole/Close"));
+            EngineHost.Step();
+            Assert.DoesNotContain("SelvoroInGameConsole", GameStart.Screen());
         }
 
         static string Read(string file)
