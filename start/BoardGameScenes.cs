@@ -58,6 +58,34 @@ namespace ProgramStart
             e.length = length;
         }
 
+        /// <summary>An animator's controller (the controllers are art the start does not hold): its integer parameter takes it
+        /// to the state of that number (states[n], "" none), whose clip lasts a second at the pace of its float parameter (the
+        /// state's speed); at the clip's end a state goes on to the one next names after it. Rebind (no state) starts it over.</summary>
+        internal sealed class Controller : MonoBehaviour
+        {
+            internal string parameter, pace;
+            internal string[] states;
+            internal Dictionary<string, string> next;
+            string state;
+            int entered;
+            float played;
+
+            void Update()
+            {
+                Animator animator = GetComponent<Animator>();
+                if (state != null && !animator.GetCurrentAnimatorStateInfo(0).IsName(state)) (state, entered) = (null, 0);
+                int n = animator.GetInteger(parameter);
+                if (n != entered && n < states.Length && states[n] != "") Enter(animator, states[entered = n]);
+                else if (state != null && (played += Time.deltaTime * animator.GetFloat(pace)) >= 1f && next.TryGetValue(state, out string then)) Enter(animator, then);
+            }
+
+            void Enter(Animator animator, string name)
+            {
+                animator.Play(state = name);
+                played = 0f;
+            }
+        }
+
         // The board: 40 ring cells then each seat's 4 home-run cells (BoardPanel's children, indexed in order);
         // a seat's path starts at ring cell 10*seat, passes the ring but the other seats' start cells, and ends in
         // its home run (41 cells, as MenschLogic.FillPlayers_Nuts_Path); each nut waits on a start cell of its own,

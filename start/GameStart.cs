@@ -216,6 +216,7 @@ namespace ProgramStart
             support.send_btn.onClick.AddListener(() => support.SendMessageToGoftino());
             // The result popup's four views and its close button stay hidden until a result comes.
             GameResultPopup result = roots.Select(r => r.GetComponent<GameResultPopup>()).First(m => m);
+            ShapeResultPopup(result);
             foreach (GameObject view in new[] { result.gameResultWinPopup, result.gameResultLosePopup, result.gameResultLotteryWinPopup, result.gameResultLotteryLosePopup, result.closeButton.gameObject }) view.SetActive(false);
             ShapeDialog(roots.Select(r => r.GetComponent<PopupManager>()).First(m => m).context.DialogPrefab);
             // The tutorials ship as CSV files (Tutorials/<id>.csv), listed in the tutorial manager's config.
@@ -486,6 +487,27 @@ namespace ProgramStart
                 Transform button = dialog.transform.Find("button" + i);
                 button.SetParent(dialog.transform.Find("button" + i + "Object"), false);
                 dialog.transform.Find("button" + i + "Text").SetParent(button, false);
+            }
+        }
+
+        // Each result view holds its texts and its animator, whose controller goes through the states the popup's code names
+        // by its "state" parameter (1 the fade-in, 2 its speed-up, 3 the fade-out; the fade-in and its speed-up end in the idle
+        // state), at its "speed" parameter's pace; the states are named as the popup's code names them (the lose view's as the
+        // win view's, the lottery lose view's as the lottery win view's).
+        static void ShapeResultPopup(GameResultPopup popup)
+        {
+            foreach ((string view, string states) in new[] { ("Win", "Win"), ("Lose", "Win"), ("LotteryWin", "LotteryWin"), ("LotteryLose", "LotteryWin") })
+            {
+                var root = BoardGameScenes.Get<GameObject>(popup, "gameResult" + view + "Popup");
+                foreach (FieldInfo f in typeof(GameResultPopup).GetFields().Where(f => f.Name.StartsWith(char.ToLower(view[0]) + view.Substring(1) + "Popup") && f.FieldType == typeof(UnityEngine.UI.Text)))
+                    ((Component)f.GetValue(popup)).transform.SetParent(root.transform, false);
+                var animator = BoardGameScenes.Get<Animator>(popup, "gameResult" + view + "PopupAnaimator");
+                animator.transform.SetParent(root.transform, false);
+                string state = "GameResult" + states + "PopupAnimation";
+                var controller = animator.gameObject.AddComponent<BoardGameScenes.Controller>();
+                (controller.parameter, controller.pace) = ("state", "speed");
+                controller.states = new[] { "", state + "FadeIn", state + "FastForward", state + "FadeOut" };
+                controller.next = new Dictionary<string, string> { [state + "FadeIn"] = state + "Idle", [state + "FastForward"] = state + "Idle" };
             }
         }
 

@@ -322,7 +322,8 @@ namespace UnityEngine
         public bool IsName(string name) => !string.IsNullOrEmpty(stateName) && stateName == name;
     }
 
-    // No controller or clip is loaded: the animator keeps its parameters and the state that Play enters.
+    // No controller or clip is loaded: the animator keeps its parameters (a host's stand-in controller reads them) and the
+    // state that Play enters.
     public class Animator : Behaviour
     {
         readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
@@ -333,6 +334,8 @@ namespace UnityEngine
         public void SetFloat(string name, float value) => parameters[name] = value;
         public void SetBool(string name, bool value) => parameters[name] = value;
         public void SetTrigger(string name) => parameters[name] = true;
+        public int GetInteger(string name) => parameters.TryGetValue(name, out object v) && v is int i ? i : 0;
+        public float GetFloat(string name) => parameters.TryGetValue(name, out object v) && v is float f ? f : 0f;
         public void Play(string stateName) => state = stateName;
         // Rebinding goes back to the entry state; with no controller that is no named state.
         public void Rebind() { parameters.Clear(); state = null; }

@@ -51,11 +51,14 @@ namespace Program.Tests.Lobby
             Assert.True(EngineHost.RunUntil(() => result.gameResultWinPopup.activeSelf, Frames));
             Assert.Equal("120", result.winPopupCoinText.text);
             Assert.Equal("_", result.winPopupGemText.text);
-            // Its fade-in clip ends in the idle state (no clips here); then the close button flies the coins and hides it.
-            result.gameResultWinPopupAnaimator.Play("GameResultWinPopupAnimationIdle");
-            result.closeButton.onClick.Invoke();
+            // Once its fade-in has played, a tap on its close button flies the coins to the wallet's counter and hides it: the
+            // counter ends at the wallet the main menu shows.
+            Assert.True(EngineHost.RunUntil(() => result.gameResultWinPopupAnaimator.GetCurrentAnimatorStateInfo(0).IsName("GameResultWinPopupAnimationIdle"), Frames));
+            GameStart.Tap(result.closeButton.gameObject);
             Assert.True(EngineHost.RunUntil(() => !result.gameResultWinPopup.activeSelf, Frames));
             Assert.True(Logged("GameReward:End"));
+            Text wallet = UiManager.Instance.Panels.OfType<MainMenuPanel>().First().coinLabelText, counter = wallet.transform.Find("currencyText").GetComponent<Text>();
+            Assert.True(EngineHost.RunUntil(() => counter.text == wallet.text, Frames));
             // The in-game menu's exit asks first; leaving goes back to the main menu (online, the server's room is left).
             var menu = Find<MenuInGamePanel>();
             menu.openMenuPanelButton.onClick.Invoke();
