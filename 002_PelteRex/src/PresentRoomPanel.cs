@@ -132,24 +132,6 @@ public class PresentRoomPanel : PanelBase
             }
         }
 
-        if (!string.IsNullOrEmpty(SelvoroManager.Instance.gamesManager.ActiveGame.Icon))
-        {
-            var iconPath = $"{Application.persistentDataPath}\\\\{SelvoroManager.Instance.gamesManager.ActiveGame.Icon}";
-            if (SelvoroManager.Instance.fileManagerController.fileManager.CheckForExistFile(iconPath))
-            {
-                SelvoroManager.Instance.fileManagerController.fileManager.GetRawImageFromFile(gameRawImageIcon, iconPath);
-            }
-            else
-            {
-                var data = await SelvoroManager.Instance.appApi.DownloadImageAsync(SelvoroManager.Instance.gamesManager.ActiveGame.Icon);
-                if (data != null)
-                {
-                    gameRawImageIcon.texture = Utility.ByteToTexture(data);
-                    SelvoroManager.Instance.fileManagerController.fileManager.SaveByte(iconPath, data);
-                }
-            }
-        }
-
         chestShowPanel.gameObject.SetActive(false);
 
         gameStart = false;
@@ -180,6 +162,26 @@ public class PresentRoomPanel : PanelBase
         }
         GetRooms();
         BeginCurrentRoomWatch();
+
+        // The icon is fetched last: the room request, the watch and the flags the panel's OnDisable reads are set before the
+        // download is awaited, as the panel may be hidden (and the active game cleared) while it is.
+        if (!string.IsNullOrEmpty(SelvoroManager.Instance.gamesManager.ActiveGame.Icon))
+        {
+            var iconPath = $"{Application.persistentDataPath}\\\\{SelvoroManager.Instance.gamesManager.ActiveGame.Icon}";
+            if (SelvoroManager.Instance.fileManagerController.fileManager.CheckForExistFile(iconPath))
+            {
+                SelvoroManager.Instance.fileManagerController.fileManager.GetRawImageFromFile(gameRawImageIcon, iconPath);
+            }
+            else
+            {
+                var data = await SelvoroManager.Instance.appApi.DownloadImageAsync(SelvoroManager.Instance.gamesManager.ActiveGame.Icon);
+                if (data != null)
+                {
+                    gameRawImageIcon.texture = Utility.ByteToTexture(data);
+                    SelvoroManager.Instance.fileManagerController.fileManager.SaveByte(iconPath, data);
+                }
+            }
+        }
     }
 
     private void GetRooms()

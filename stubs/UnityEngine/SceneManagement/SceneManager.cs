@@ -144,10 +144,15 @@ namespace UnityEngine.SceneManagement
 
         public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
         public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
+        // The scene leaves the loaded scenes at the call (sceneCount, GetSceneAt, isLoaded), so what the caller does next sees
+        // the scenes that stay; its objects are destroyed, and sceneUnloaded raised, at the next frame.
         public static AsyncOperation UnloadSceneAsync(Scene scene)
         {
             var op = new SceneOperation();
-            EngineHost.Post(() => { SceneInfo s = Info(scene.handle); if (s != null && s.Loaded) Unload(s); op.Finish(); });
+            SceneInfo s = Info(scene.handle);
+            bool unload = s != null && s.Loaded;
+            if (unload) s.Loaded = false;
+            EngineHost.Post(() => { if (unload) Unload(s); op.Finish(); });
             return op;
         }
     }

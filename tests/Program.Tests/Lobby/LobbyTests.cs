@@ -178,6 +178,15 @@ namespace Program.Tests.Lobby
             Room room = SelvoroManager.Instance.gamesManager.ActiveRoom;
             Assert.Same(room, SelvoroManager.Instance.gamesManager.ActiveGame.room);
             Assert.Equal(new[] { me, 901 }, room.Presents.OrderBy(p => p.ChairNumber).Select(p => p.UserId));
+            // Once the game's screen is up, leaving it by its menu's exit comes back to the main menu, the lobby waking and
+            // closing on the way: the voice the seat joined is left (522), and the lobby's waking throws nothing.
+            MediaStreamController voice = MediaStreamController.Resolve();
+            Assert.True(EngineHost.RunUntil(() => voice.CurrentState == MediaStreamController.VoiceState.Connected && !UiManager.Instance.gameObject.activeSelf, Frames));
+            LeaveByMenuExit();
+            Assert.True(EngineHost.RunUntil(() => voice.CurrentState == MediaStreamController.VoiceState.Disconnected, Frames));
+            Assert.Contains(server.Received(me), m => m.Contains("\"todo\":522"));
+            EngineHost.RunUntil(() => false, 60);
+            Assert.False(Logged("NullReferenceException"));
         }
     
         [Fact]
