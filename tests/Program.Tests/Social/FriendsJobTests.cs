@@ -110,6 +110,7 @@ namespace Program.Tests.Social
             other.Call("POST", "/api/v2/friends/requests", new JsonObject { ["targetUserId"] = Me });
             GameStart.Tap(GameStart.Find("Canvas/PanelViewProfile/BtnGoBack"));
             Mini();
+            Assert.True(EngineHost.RunUntil(() => mini.acceptFriendRequest.activeSelf, Frames));
             GameStart.Tap(mini.acceptRequestButton.gameObject);
             Assert.True(EngineHost.RunUntil(() => mini.areFriends.activeSelf, Frames));
             GameStart.Tap(mini.fullProfileButton.gameObject);
