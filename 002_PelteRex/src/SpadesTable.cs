@@ -49,7 +49,6 @@ public class SpadesTable : MonoBehaviour
         TableMode = SpadesCard.CardMode.none;
         SpadesManager._head.SetTurnOnTable();
         CheckToWinRound();
-        CheckToWinGame();
     }
     public void addScore(SpadesCard best)
     {
@@ -66,8 +65,8 @@ public class SpadesTable : MonoBehaviour
     }
 
     /// <summary>
-    /// Counts down the tricks left; when it reaches zero, round scores are added and a new round is
-    /// dealt.
+    /// Counts down the tricks left; when it reaches zero, round scores are added and, unless a team
+    /// has reached 200 (the end of the game), a new round is dealt.
     /// </summary>
     public void CheckToWinRound()
     {
@@ -81,6 +80,7 @@ public class SpadesTable : MonoBehaviour
             team_2_score += Scores.SetTeamScore(team_2[1]);
             team1txt.text = team_1_score.ToString();
             team2txt.text = team_2_score.ToString();
+            CheckToWinGame();
             if (!winGame)
             {
                 SpadesManager._head.Botsactivity(false);
@@ -103,10 +103,12 @@ public class SpadesTable : MonoBehaviour
         // The game ends at 200 points for either team.
         if (team_1_score >= 200)
         {
+            winGame = true;
             VectoryPanel.SetActive(true);
         }
         else if (team_2_score >= 200)
         {
+            winGame = true;
             VectoryPanel.SetActive(true);
         }
     }

@@ -38,6 +38,8 @@ namespace Program.Tests.Cards
                 played++;
             }
             Assert.True(result.activeSelf);
+            // The game ends at its result: no next round is dealt and bid under it.
+            Assert.False(EngineHost.RunUntil(() => spades.commitment.panel.activeSelf || spades.PlayerList.Any(p => p.Cards.Count > 0), 300));
             Assert.True(spades.table.team_1_score >= 200 || spades.table.team_2_score >= 200);
             Assert.Equal(spades.table.team_1_score.ToString(), spades.table.team1txt.text);
             Assert.Equal(spades.table.team_2_score.ToString(), spades.table.team2txt.text);
