@@ -32,7 +32,6 @@ namespace ProgramStart
                 manager.PlayerList.Add(player);
             }
             SeatStickers(made, manager.PlayerList.Select(p => p.MyMessage = Part<StickerMessage>(p, "Sticker", false)));
-            table.SelectedCard = null;
             table.CancelDragPlace.anchoredPosition = new Vector2(0, -800);
             table.team_1.AddRange(new[] { manager.PlayerList[0], manager.PlayerList[2] });
             table.team_2.AddRange(new[] { manager.PlayerList[1], manager.PlayerList[3] });

@@ -43,6 +43,8 @@ public class HokmeTurnPanel : MonoBehaviour
             case HokmeManager.GameMode.Online:
                 {
                     rotate = SelvoroManager.Instance.gamesManager.ActiveRoom.StarterChairNum.Value;
+                    // The starter's chair is the first king, even when the deal (network.King) comes after the spin.
+                    Player_Index = rotate;
 
                     SelvoroLog.Log("HOKME King = " + rotatetime);
                 }

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Component, Behaviour and MonoBehaviour: a component lives on a GameObject;
 // a MonoBehaviour gets its Awake/OnEnable/Start/Update/LateUpdate/OnDisable/OnDestroy called by the
-// frame loop, and runs coroutines and Invoke timers. A MonoBehaviour made with `new` is a plain object.
+// frame loop, and runs coroutines and Invoke timers. A MonoBehaviour made with `new` is a plain object
+// whose methods and fields work, and which equals null (`==`, `bool`), as in Unity.
 using System;
 using System.Collections;
 using System.Collections.Generic;

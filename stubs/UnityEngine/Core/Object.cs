@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.Object: identity, names, the "destroyed equals null" rule, Destroy at the end of
+// Stand-in for UnityEngine.Object: identity, names, the "destroyed equals null" rule (a component made with `new`, on
+// no GameObject, equals null too: Unity has no object behind it), Destroy at the end of
 // the frame, Instantiate (a deep copy of a GameObject with its children and components' fields) and the
 // Find* searches over the live objects.
 using System;
@@ -23,9 +24,9 @@ namespace UnityEngine
         public int GetInstanceID() => instanceId;
         public override string ToString() => name + " (" + GetType().FullName + ")";
         public override int GetHashCode() => instanceId;
-        public override bool Equals(object other) => other is Object o ? this == o : other == null && destroyed;
+        public override bool Equals(object other) => other is Object o ? this == o : other == null && IsNull(this);
 
-        static bool IsNull(Object o) => ReferenceEquals(o, null) || o.destroyed;
+        static bool IsNull(Object o) => ReferenceEquals(o, null) || o.destroyed || o is Component c && c.go == null;
         public static bool operator ==(Object a, Object b) => IsNull(a) ? IsNull(b) : !IsNull(b) && ReferenceEquals(a, b);
         public static bool operator !=(Object a, Object b) => !(a == b);
         public static implicit operator bool(Object o) => !IsNull(o);

@@ -74,11 +74,12 @@ namespace Program.Tests.Cards
                 Assert.Equal(PassoreCard.CardMode.Khesht, hokm.HokmeMode);
                 return;
             }
-            // The player is ready (1340); the server deals the king (the player) five cards (1301), the player picks the trump (1302).
-            Assert.True(EngineHost.RunUntil(() => ClientSent(ObjectForSend.TodoEnum.Hokm_ReadyFromClient).Count > 0, Frames * 4));
+            // The player is ready (1340) and the starter's spin ends; the server deals the king (the player, the room's starter)
+            // five cards (1301), the player picks the trump (1302).
+            Assert.True(EngineHost.RunUntil(() => ClientSent(ObjectForSend.TodoEnum.Hokm_ReadyFromClient).Count > 0 && !hokm.turn_panel.gameObject.activeSelf, Frames * 4));
             int chair = hokm.Client_Index;
             ServerSends(ObjectForSend.TodoEnum.Hokm_StartGameFromServer, InGame, new HokmActionForSend { RoomId = RoomId, King = chair,
-                ListCards = Enumerable.Range(0, 20).ToList(), RoundTeam1 = 0, RoundTeam2 = 0, DastTeam1 = 0, DastTeam2 = 0 }, Turn(chair));
+                ListCards = Enumerable.Range(0, 52).Where(c => c % 13 < 5).ToList(), RoundTeam1 = 0, RoundTeam2 = 0, DastTeam1 = 0, DastTeam2 = 0 }, Turn(chair));
             Assert.True(EngineHost.RunUntil(() => hokm.ChoiceHokmeOpition.activeInHierarchy, Frames));
             GameStart.Tap(hokm.ChoiceHokmeOpition.transform.Find("Pik").gameObject);
             Assert.True(EngineHost.RunUntil(() => ClientSent(ObjectForSend.TodoEnum.Hokm_ChooseHokmFromClient).Count > 0, Frames));
@@ -92,6 +93,26 @@ namespace Program.Tests.Cards
             Assert.True(EngineHost.RunUntil(() => ClientSent(ObjectForSend.TodoEnum.Hokm_ActionFromClient).Count > 0, Frames));
             Assert.Equal(card.listindex, Serializer.Deserialize<HokmActionForSend>(ClientSent(ObjectForSend.TodoEnum.Hokm_ActionFromClient)[0].objectData[0]).Cardindex);
             Assert.Empty(ClientSent(ObjectForSend.TodoEnum.Hokm_ActionFromClientWasWrong));
+            // The server confirms each card of the trick (1305): the player's own lands at its seat's place, then the next
+            // chairs' first cards (chair c holds 13c..13c+12, chair 3 the trumps); the last card comes with the game's end
+            // (1306): chair 3 takes the trick and its team the round, and the result panel shows.
+            var table = new List<int>();
+            for (int k = 0; k < 4; k++)
+            {
+                int c = (chair + k) % 4, played = k == 0 ? card.listindex : 13 * c;
+                table.Add(played);
+                var action = new HokmActionForSend { RoomId = RoomId, Mode = 0, Winner = k == 3 ? 3 : -1, Cardindex = played, tableCards = table.ToList(),
+                    RoundTeam1 = 0, RoundTeam2 = k == 3 ? 1 : 0, DastTeam1 = 0, DastTeam2 = k == 3 ? 1 : 0 };
+                List<int>[] hands = { action.Player_0_Cardindex, action.Player_1_Cardindex, action.Player_2_Cardindex, action.Player_3_Cardindex };
+                for (int h = 0; h < 4; h++) hands[h].AddRange(Enumerable.Range(13 * h, 13).Except(table));
+                if (k < 3) ServerSends(ObjectForSend.TodoEnum.Hokm_ActionConfirmFromServer, InGame, action, Turn((c + 1) % 4));
+                else ServerSends(ObjectForSend.TodoEnum.Hokm_EndGameFromServer, InGame, action, Turn(3), Enumerable.Range(0, 4).Select(r => new GameResult {
+                    RoomId = RoomId, ChairNumber = (byte)r, Score = r % 2 * 50, GameState = r % 2 == 1 ? GameResult.State.Win : GameResult.State.Lose }).ToList());
+                Assert.True(EngineHost.RunUntil(() => hokm.table.Cards.Count == k + 1 || k == 3, Frames));
+                if (k == 0) Assert.True(EngineHost.RunUntil(() => card.transform.parent == mine.TablePlace && !mine.Cards.Contains(card), Frames));
+            }
+            Assert.True(EngineHost.RunUntil(() => hokm.table.Cards.Count == 0 && hokm.win_panel.gameObject.activeSelf, Frames));
+            Assert.Equal("1", (chair % 2 == 0 ? hokm.table.team2txt : hokm.table.team1txt).text);
         }
     }
 }
