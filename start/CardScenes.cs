@@ -159,7 +159,7 @@ namespace ProgramStart
             manager.network = made.Select(m => m.GetComponent<ShelemNetwork>()).First(n => n);
             manager.loadingPanel = made.Select(m => m.GetComponent<ShelemUILoading>()).First(l => l);
             ShelemCardCreator creator = Part<ShelemCardCreator>(manager, "Cards", true);
-            typeof(ShelemUILoading).GetField("shelemCardCreator", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(manager.loadingPanel, creator);
+            BoardGameScenes.Set(manager.loadingPanel, "shelemCardCreator", creator);
             creator.card = Prefab("Card", typeof(ShelemUICard));
             Fill(creator, 52, "cardsSprites");
             // The two jokers lie in the scene's card list (ids 52 and 53) before the creator adds the 52 others.
@@ -172,7 +172,7 @@ namespace ProgramStart
             manager.bidPanel.bid = 100;
             ShelemUIBidScroller scroller = manager.bidPanel.shelemUIBidScroller = Part<ShelemUIBidScroller>(manager.bidPanel.selectBidPanel, "Scroller", true);
             scroller.bidManager = manager.bidPanel;
-            var content = (RectTransform)typeof(ShelemUIBidScroller).GetField("content", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(scroller);
+            var content = BoardGameScenes.Get<RectTransform>(scroller, "content");
             content.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
             // The scroll view (its viewport too) is the scroller's own object, which the drags reach (its begin and end, and the
             // scroll view's drag).
@@ -180,8 +180,7 @@ namespace ProgramStart
             BoardGameScenes.Set(scroller, "scrollRect", view);
             BoardGameScenes.Set(scroller, "viewport", scroller.transform);
             view.content = content;
-            typeof(ShelemUIBidScroller).GetField("cells", BindingFlags.Instance | BindingFlags.NonPublic)
-                .SetValue(scroller, Enumerable.Range(0, 21).Select(i => Part<ShelemUIBidCell>(content, "Bid" + i, true)).ToArray());
+            BoardGameScenes.Set(scroller, "cells", Enumerable.Range(0, 21).Select(i => Part<ShelemUIBidCell>(content, "Bid" + i, true)).ToArray());
             // The king's six places for the extra cards, and the Done button under them; the trump icons by suit; the table.
             manager.removeExtraCards = Part<ShelemUIRemoveExtraCards>(manager, "RemoveExtraCards", false);
             Fill(manager.removeExtraCards, 6, "cardsPlaces");
@@ -190,7 +189,7 @@ namespace ProgramStart
             manager.table = Part<ShelemUITable>(manager, "Table", true);
             // The round score panel's row prefab; the finish panel lies in the scene, its board hidden until the game ends.
             manager.scorePanel = Part<ShelemScorePanel>(manager, "ScorePanel", false);
-            typeof(ShelemScorePanel).GetField("cell", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(manager.scorePanel, Prefab("ScoreCell", typeof(ShelemUIScoreDataCell)));
+            BoardGameScenes.Set(manager.scorePanel, "cell", Prefab("ScoreCell", typeof(ShelemUIScoreDataCell)));
             manager.finishGamePanel = Part<ShelemUIFinishGame>(manager, "FinishGame", true);
             manager.finishGamePanel.panel.SetActive(false);
             Fill(manager.setHokme, 4, "hokmesSprites");

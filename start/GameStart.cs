@@ -185,12 +185,10 @@ namespace ProgramStart
             ShapeMainMenu(ui.Panels.OfType<MainMenuPanel>().First());
             // The room config's items each hold their parts (the fields named after the item: its dropdown, toggle, slider, button,
             // texts), so an item hidden hides them; the difficulty list holds the grades the scene lists (offline reads it while hidden).
-            FieldInfo[] configFields = typeof(RoomConfigPanel).GetFields();
             foreach (RoomConfigPanel config in ui.Panels.OfType<RoomConfigPanel>())
             {
-                foreach (FieldInfo item in configFields.Where(f => f.FieldType == typeof(GameObject) && f.Name.EndsWith("Item")))
-                    foreach (FieldInfo part in configFields.Where(f => f.Name.StartsWith(item.Name) && typeof(Component).IsAssignableFrom(f.FieldType)))
-                        ((Component)part.GetValue(config)).transform.SetParent(((GameObject)item.GetValue(config)).transform, false);
+                foreach (FieldInfo item in typeof(RoomConfigPanel).GetFields().Where(f => f.FieldType == typeof(GameObject) && f.Name.EndsWith("Item")))
+                    Nest(config, item.Name, (GameObject)item.GetValue(config));
                 config.difficultyGradeItemDropdown.options.AddRange(new[] { "1", "2", "3" }.Select(g => new UnityEngine.UI.Dropdown.OptionData(g)));
             }
             roots.Select(r => r.GetComponent<SelvoroManager>()).First(m => m).SceneManage.UIRootObject = canvas;
@@ -210,8 +208,7 @@ namespace ProgramStart
             ShapeFirstProfile(ui.Panels.OfType<UserProfileFirstUpdatePanel>().First());
             // The rewards' red dot rechecks when the rewards hub closes: its hub field holds the main menu's hub.
             MainMenuPanel menu = ui.Panels.OfType<MainMenuPanel>().First();
-            typeof(DailyRewardsAttentionIndicator).GetField("dailyRewardsPanel", BindingFlags.Instance | BindingFlags.NonPublic)
-                .SetValue(menu.dailyRewardButton.GetComponent<DailyRewardsAttentionIndicator>(), menu.dailyRewardPanel);
+            BoardGameScenes.Set(menu.dailyRewardButton.GetComponent<DailyRewardsAttentionIndicator>(), "dailyRewardsPanel", menu.dailyRewardPanel);
             // The rate-us panel's two prompts, each holding its buttons, stay hidden until it asks.
             foreach (RateUsPopup rate in ui.Panels.OfType<RateUsPopup>())
             {
@@ -238,8 +235,7 @@ namespace ProgramStart
             foreach (GameObject view in new[] { result.gameResultWinPopup, result.gameResultLosePopup, result.gameResultLotteryWinPopup, result.gameResultLotteryLosePopup, result.closeButton.gameObject }) view.SetActive(false);
             ShapeDialog(roots.Select(r => r.GetComponent<PopupManager>()).First(m => m).context.DialogPrefab);
             // The tutorials ship as CSV files (Tutorials/<id>.csv), listed in the tutorial manager's config.
-            var tutorials = (TutorialConfig)typeof(TutorialManager).GetField("config", BindingFlags.Instance | BindingFlags.NonPublic)
-                .GetValue(roots.Select(r => r.GetComponent<TutorialManager>()).First(m => m));
+            var tutorials = BoardGameScenes.Get<TutorialConfig>(roots.Select(r => r.GetComponent<TutorialManager>()).First(m => m), "config");
             foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Tutorials"), "*.csv"))
                 tutorials.tutorialFiles.Add(new TutorialConfig.TutorialFile { tutorialID = Path.GetFileNameWithoutExtension(file), csvFile = new TextAsset(File.ReadAllText(file)) });
             ShapeSendMessage(ui.Panels);
@@ -252,7 +248,7 @@ namespace ProgramStart
             chatPage.actionPanel.transform.SetParent(canvas.transform, false);
             // The binding panels' privacy text: a panel of its own that only closes.
             foreach (PanelBase bind in ui.Panels.Where(p => p is UserProfileUpdatePhoneNumberPanel || p is UserProfileUpdateEmailPanel))
-                Add((GameObject)bind.GetType().GetField("privacyPanel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(bind), typeof(UserProfilePrivacyPanel));
+                Add(BoardGameScenes.Get<GameObject>(bind, "privacyPanel"), typeof(UserProfilePrivacyPanel));
             foreach (GameObject root in roots) root.SetActive(true);
             RunInitializers(true);
             UnityEngine.SceneManagement.SceneManager.SceneBuilder = BuildScene;
@@ -494,7 +490,7 @@ namespace ProgramStart
                 tab.panel.name = name + "Panel";
             }
             foreach ((string tab, Type part) in new[] { ("leaderboardTab", typeof(LotteryLeaderboardController)), ("historyTab", typeof(LotteryHistoryManager)) })
-                Add(((LotteryPanelTabs.Tab)typeof(LotteryPanelTabs).GetField(tab, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tabs)).panel, part);
+                Add(BoardGameScenes.Get<LotteryPanelTabs.Tab>(tabs, tab).panel, part);
         }
 
         // What the dialog prefab holds without art: each of its three buttons inside the object it shows, its label inside it.
@@ -517,8 +513,7 @@ namespace ProgramStart
             foreach ((string view, string states) in new[] { ("Win", "Win"), ("Lose", "Win"), ("LotteryWin", "LotteryWin"), ("LotteryLose", "LotteryWin") })
             {
                 var root = BoardGameScenes.Get<GameObject>(popup, "gameResult" + view + "Popup");
-                foreach (FieldInfo f in typeof(GameResultPopup).GetFields().Where(f => f.Name.StartsWith(char.ToLower(view[0]) + view.Substring(1) + "Popup") && f.FieldType == typeof(UnityEngine.UI.Text)))
-                    ((Component)f.GetValue(popup)).transform.SetParent(root.transform, false);
+                Nest(popup, char.ToLower(view[0]) + view.Substring(1) + "Popup", root);
                 var animator = BoardGameScenes.Get<Animator>(popup, "gameResult" + view + "PopupAnaimator");
                 animator.transform.SetParent(root.transform, false);
                 string state = "GameResult" + states + "PopupAnimation";
@@ -527,6 +522,13 @@ namespace ProgramStart
                 controller.states = new[] { "", state + "FadeIn", state + "FastForward", state + "FadeOut" };
                 controller.next = new Dictionary<string, string> { [state + "FadeIn"] = state + "Idle", [state + "FastForward"] = state + "Idle" };
             }
+        }
+
+        // The owner's components whose (public) fields are named after a part (start with its name) sit inside that part's object.
+        static void Nest(object owner, string part, GameObject into)
+        {
+            foreach (FieldInfo f in owner.GetType().GetFields().Where(f => f.Name.StartsWith(part) && typeof(Component).IsAssignableFrom(f.FieldType)))
+                ((Component)f.GetValue(owner)).transform.SetParent(into.transform, false);
         }
 
         // The profiles' send-message button, which their scene lists.
@@ -541,7 +543,7 @@ namespace ProgramStart
         // OnClick holds it. The find-friends page's requests button opens its request panel, whose back button returns to the page.
         static void ShapePeople(PanelPeopel people)
         {
-            var side = (GameObject)typeof(PanelPeopel).GetField("Side", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(people);
+            var side = BoardGameScenes.Get<GameObject>(people, "Side");
             foreach ((string tab, UnityEngine.Events.UnityAction show) in new (string, UnityEngine.Events.UnityAction)[]
                 { ("BtnFriends", people.ShowPanelListFriends), ("BtnRequests", people.ShowPanelListRequestFriends), ("BtnFindFriends", people.ShowPanelFindFriends) })
                 Child(side.transform, tab).AddComponent<UnityEngine.UI.Button>().onClick.AddListener(show);
@@ -557,7 +559,7 @@ namespace ProgramStart
         static void ShapeStickers(SocialUIManager chats)
         {
             StickerController picker = chats.GetComponentInChildren<StickerController>(true);
-            var sheet = (GameObject)typeof(StickerController).GetField("stickerPanel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(picker);
+            var sheet = BoardGameScenes.Get<GameObject>(picker, "stickerPanel");
             Child(chats.chatPageController.panelMessage.transform, "stickerButton").AddComponent<UnityEngine.UI.Button>().onClick.AddListener(picker.OpenPanel);
             Child(sheet.transform, "closeButton").AddComponent<UnityEngine.UI.Button>().onClick.AddListener(picker.ClosePanel);
         }
