@@ -35,7 +35,9 @@ namespace ProgramStart
             table.CancelDragPlace.anchoredPosition = new Vector2(0, -800);
             table.team_1.AddRange(new[] { manager.PlayerList[0], manager.PlayerList[2] });
             table.team_2.AddRange(new[] { manager.PlayerList[1], manager.PlayerList[3] });
+            // The trump choice is hidden until the king's deal shows it.
             manager.ChoiceHokmeOpition.transform.SetParent(manager.HokmePanel.transform, false);
+            manager.ChoiceHokmeOpition.SetActive(false);
             manager.WaitingForHokme.transform.SetParent(manager.HokmePanel.transform, false);
             // The trump choice: a button a suit, each calling NormalHokm with the suit's number.
             foreach (PassoreCard.CardMode suit in new[] { PassoreCard.CardMode.Pik, PassoreCard.CardMode.Khesht, PassoreCard.CardMode.Ghishniz, PassoreCard.CardMode.Del })

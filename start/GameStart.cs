@@ -70,7 +70,7 @@ namespace ProgramStart
             "DailyRewardPanel.dailyCalenderPanel:DailyCalendarPanelController", "DailyRewardPanel.miningCoinPanel:CoinMiningView",
             "DailyRewardPanel.inviteFriendPanel:ReferralController", "DailyCalendarPanelController.blocks:DailyCalendarDayBlockView*14",
             "MainMenuPanel.shopPanel:SimpleShopManager", "SimpleShopManager.shopItemPrefab:ItemManager",
-            "MainMenuPanel.coinLabelText:CurrencyTargetUI",
+            "MainMenuPanel.coinLabelText:CurrencyTargetUI", "MainMenuPanel.diamondLabelText:CurrencyTargetUI", "MainMenuPanel.ticketLabelText:CurrencyTargetUI",
             "MainMenuPanel.dailyRewardPanel:DailyRewardPanel", "DailyRewardPanel.videoAdsPanel:VideoAdsPanel",
             "LotteryListDisplay.dotPrefab:UnityEngine.UI.Image",
             "DailyRewardPanel.luckyWheelPanel:LuckySpinnerPanel", "MainMenuPanel.dailyRewardButton:DailyRewardsAttentionIndicator",
@@ -209,6 +209,13 @@ namespace ProgramStart
             // The rewards' red dot rechecks when the rewards hub closes: its hub field holds the main menu's hub.
             MainMenuPanel menu = ui.Panels.OfType<MainMenuPanel>().First();
             BoardGameScenes.Set(menu.dailyRewardButton.GetComponent<DailyRewardsAttentionIndicator>(), "dailyRewardsPanel", menu.dailyRewardPanel);
+            // The wallet's coin, gem and ticket labels each hold their counter (the label itself), where that currency's flights land.
+            foreach (CurrencyAnimationItem item in BoardGameScenes.Get<List<CurrencyAnimationItem>>(roots.Select(r => r.GetComponent<CurrencyAnimationManager>()).First(m => m), "currencyItems"))
+            {
+                UnityEngine.UI.Text label = new[] { menu.coinLabelText, menu.diamondLabelText, menu.ticketLabelText }[(int)item.currencyType];
+                (item.targetUI, item.targetUIController) = (label.rectTransform, label.GetComponent<CurrencyTargetUI>());
+                BoardGameScenes.Set(item.targetUIController, "currencyText", label);
+            }
             // The rate-us panel's two prompts, each holding its buttons, stay hidden until it asks.
             foreach (RateUsPopup rate in ui.Panels.OfType<RateUsPopup>())
             {
@@ -239,6 +246,9 @@ namespace ProgramStart
             foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Tutorials"), "*.csv"))
                 tutorials.tutorialFiles.Add(new TutorialConfig.TutorialFile { tutorialID = Path.GetFileNameWithoutExtension(file), csvFile = new TextAsset(File.ReadAllText(file)) });
             ShapeSendMessage(ui.Panels);
+            // The mini profile's parts sit inside the object its show and close show and hide.
+            foreach (MiniUserProfilePanel mini in ui.Panels.OfType<MiniUserProfilePanel>())
+                foreach (Transform part in mini.transform.Cast<Transform>().Where(t => t.gameObject != mini.miniProfileCanvas).ToList()) part.SetParent(mini.miniProfileCanvas.transform, false);
             ShapePeople(ui.Panels.OfType<PanelPeopel>().First());
             ShapeStickers(ui.Panels.OfType<SocialUIManager>().First());
             // The chat page opens on its conversation list: the message panel is hidden until a conversation opens. A bubble's
@@ -246,9 +256,12 @@ namespace ProgramStart
             ChatPageController chatPage = ui.Panels.OfType<SocialUIManager>().First().chatPageController;
             chatPage.panelMessage.SetActive(false);
             chatPage.actionPanel.transform.SetParent(canvas.transform, false);
-            // The binding panels' privacy text: a panel of its own that only closes.
+            // The binding panels' privacy text: a panel of its own that only closes, hidden until its button shows it.
             foreach (PanelBase bind in ui.Panels.Where(p => p is UserProfileUpdatePhoneNumberPanel || p is UserProfileUpdateEmailPanel))
+            {
                 Add(BoardGameScenes.Get<GameObject>(bind, "privacyPanel"), typeof(UserProfilePrivacyPanel));
+                BoardGameScenes.Get<GameObject>(bind, "privacyPanel").SetActive(false);
+            }
             foreach (GameObject root in roots) root.SetActive(true);
             RunInitializers(true);
             UnityEngine.SceneManagement.SceneManager.SceneBuilder = BuildScene;

@@ -282,6 +282,7 @@ namespace Program.Tests.Accounts
                 Press(Part<Button>(edit, open));
                 PanelBase bind = UiManager.Instance.ActivePanel;
                 GameObject privacy = Part<Transform>(bind, "privacyPanel").gameObject;
+                Assert.False(privacy.activeSelf);
                 Press(Part<Button>(bind, "privacyTextButton"));
                 Assert.True(privacy.activeSelf);
                 Press(privacy.GetComponent<UserProfilePrivacyPanel>().closeButton);

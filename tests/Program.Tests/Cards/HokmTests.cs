@@ -78,6 +78,8 @@ namespace Program.Tests.Cards
             // five cards (1301), the player picks the trump (1302).
             Assert.True(EngineHost.RunUntil(() => ClientSent(ObjectForSend.TodoEnum.Hokm_ReadyFromClient).Count > 0 && !hokm.turn_panel.gameObject.activeSelf, Frames * 4));
             int chair = hokm.Client_Index;
+            // The trump's choice waits for the deal.
+            Assert.False(hokm.ChoiceHokmeOpition.activeInHierarchy);
             ServerSends(ObjectForSend.TodoEnum.Hokm_StartGameFromServer, InGame, new HokmActionForSend { RoomId = RoomId, King = chair,
                 ListCards = Enumerable.Range(0, 52).Where(c => c % 13 < 5).ToList(), RoundTeam1 = 0, RoundTeam2 = 0, DastTeam1 = 0, DastTeam2 = 0 }, Turn(chair));
             Assert.True(EngineHost.RunUntil(() => hokm.ChoiceHokmeOpition.activeInHierarchy, Frames));

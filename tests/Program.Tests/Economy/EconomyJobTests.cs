@@ -70,7 +70,7 @@ namespace Program.Tests.Economy
         {
             Boot(Serve());
             PlayToMainMenu();
-            Text counter = Menu.coinLabelText.GetComponent<CurrencyTargetUI>().transform.Find("currencyText").GetComponent<Text>();
+            Text counter = Menu.coinLabelText;
             var shown = new System.Collections.Generic.List<string>();
             BuyCoins();
             Assert.True(EngineHost.RunUntil(() => { if (shown.LastOrDefault() != counter.text) shown.Add(counter.text); return counter.text == "6.0K"; }, Frames));

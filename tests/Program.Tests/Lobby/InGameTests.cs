@@ -46,19 +46,22 @@ namespace Program.Tests.Lobby
             Assert.False(UiManager.Instance.gameObject.activeInHierarchy);
             // The game's network hands on the server's result; the result popup shows the player's prizes.
             SelvoroManager.Instance.userData.SetGameResult(new List<GameResult> { new GameResult { UserId = 901, GameState = GameResult.State.Lose },
-                new GameResult { UserId = me, GameState = GameResult.State.Win, prizeGameResults = new List<PrizeGameResult> { new PrizeGameResult { MainUnitId = 1, Amount = 120 } } } });
+                new GameResult { UserId = me, GameState = GameResult.State.Win, prizeGameResults = new List<PrizeGameResult> { new PrizeGameResult { MainUnitId = 1, Amount = 120 }, new PrizeGameResult { MainUnitId = 2, Amount = 5 } } } });
             var result = Find<GameResultPopup>();
             Assert.True(EngineHost.RunUntil(() => result.gameResultWinPopup.activeSelf, Frames));
             Assert.Equal("120", result.winPopupCoinText.text);
-            Assert.Equal("_", result.winPopupGemText.text);
-            // Once its fade-in has played, a tap on its close button flies the coins to the wallet's counter and hides it: the
-            // counter ends at the wallet the main menu shows.
+            Assert.Equal("5", result.winPopupGemText.text);
+            // Once its fade-in has played, a tap on its close button flies the coins and the gems each to its wallet label and hides
+            // it: each label counts up from the wallet less the prize to the wallet.
             Assert.True(EngineHost.RunUntil(() => result.gameResultWinPopupAnaimator.GetCurrentAnimatorStateInfo(0).IsName("GameResultWinPopupAnimationIdle"), Frames));
+            MainMenuPanel main = UiManager.Instance.Panels.OfType<MainMenuPanel>().First();
+            long Wallet(int unit) => SelvoroManager.Instance.userData.userMainUnit.First(u => u.IdMainUnit == unit).Amount ?? 0;
+            var shown = new HashSet<string>();
             GameStart.Tap(result.closeButton.gameObject);
             Assert.True(EngineHost.RunUntil(() => !result.gameResultWinPopup.activeSelf, Frames));
             Assert.True(Logged("GameReward:End"));
-            Text wallet = UiManager.Instance.Panels.OfType<MainMenuPanel>().First().coinLabelText, counter = wallet.transform.Find("currencyText").GetComponent<Text>();
-            Assert.True(EngineHost.RunUntil(() => counter.text == wallet.text, Frames));
+            Assert.True(EngineHost.RunUntil(() => shown.Add(main.coinLabelText.text + "|" + main.diamondLabelText.text) | true && shown.Any(s => s.StartsWith(Wallet(1) - 120 + "|"))
+                && shown.Any(s => s.EndsWith("|" + (Wallet(2) - 5))) && main.diamondLabelText.text == Wallet(2).ToString(), Frames));
             // The in-game menu's exit asks first; leaving goes back to the main menu (online, the server's room is left).
             var menu = Find<MenuInGamePanel>();
             menu.openMenuPanelButton.onClick.Invoke();

@@ -31,7 +31,7 @@ namespace Program.Tests.Social
             Assert.True(EngineHost.RunUntil(() => Coins() == before + 100, Frames));
             Assert.True(EngineHost.RunUntil(() => Logged("Claim OK: day=1"), Frames));
             // The day's coins fly to the counter, which shows the new balance.
-            Assert.True(EngineHost.RunUntil(() => Counter(menu).text == "1.1K", Frames));
+            Assert.True(EngineHost.RunUntil(() => menu.coinLabelText.text == "1.1K", Frames));
 
             GameStart.Tap(rewards.miningCoinButton.gameObject);
             var mining = rewards.miningCoinPanel.GetComponent<CoinMiningView>();
@@ -82,8 +82,6 @@ namespace Program.Tests.Social
             Assert.True(EngineHost.RunUntil(() => !menu.dailyRewardPanel.activeSelf, Frames));
         }
 
-        static UnityEngine.UI.Text Counter(MainMenuPanel menu) => menu.coinLabelText.GetComponent<CurrencyTargetUI>().transform.Find("currencyText").GetComponent<UnityEngine.UI.Text>();
-
         static long Unit(JsonArray wallet, int unit) => wallet.First(w => w["IdMainUnit"].GetValue<int>() == unit)["Amount"].GetValue<long>();
 
         // Following a channel opens its link; back in the game, the reward is claimed once and paid.
@@ -128,9 +126,9 @@ namespace Program.Tests.Social
             Assert.False(Logged("[DailyCalendarPanel] Claim failed."));
             Assert.Equal(before, Coins());
             // No coins fly to the counter for the refused claim: it still shows the balance.
-            string shown = Counter(menu).text;
+            string shown = menu.coinLabelText.text;
             EngineHost.RunUntil(() => false, 4 * 60);
-            Assert.Equal(shown, Counter(menu).text);
+            Assert.Equal(shown, menu.coinLabelText.text);
         }
     }
 }

@@ -104,6 +104,10 @@ namespace Program.Tests.Social
             bool Full(string shown, string hidden) => Shows(PanelType.PanelViewProfile) && GameStart.Find("Canvas/PanelViewProfile/txtUserName")?.GetComponent<Text>().text == "user" + other.Id
                 && GameStart.Find("Canvas/PanelViewProfile/" + shown) != null && GameStart.Find("Canvas/PanelViewProfile/" + hidden) == null;
             Mini();
+            // Its close hides what it shows.
+            GameStart.Tap(mini.closeButton.gameObject);
+            Assert.False(mini.usernameText.gameObject.activeInHierarchy || mini.closeButton.gameObject.activeInHierarchy);
+            Mini();
             GameStart.Tap(mini.fullProfileButton.gameObject);
             Assert.True(EngineHost.RunUntil(() => Full("panelRequestToFriend/btnRequest", "muteImage"), Frames));
 
