@@ -62,7 +62,7 @@ namespace ProgramStart
             "RoomItem.SeatPlayerItemPrefab:SeatPlayerItem", "PanelGameChoice.gamePrefab:UnityEngine.UI.Button,GameInfoPrefab",
             "ChatPageController.myMessagePrefab:UIKit.Samples.ChatCell", "ChatPageController.otherMessagePrefab:UIKit.Samples.ChatCell",
             "ChatPageController.profileImage:ProfileImage", "ChatPageController.scrollToBottomButton:UnityEngine.UI.Button",
-            "ConversationUIItem.avatarImage:ProfileImage", "FriendListItemView.avatarImage:ProfileImage", "IncomingRequestsPageManager.requestRowPrefab:FriendListItemView",
+            "ConversationUIItem.avatarImage:ProfileImage", "MiniUserProfilePanel.userProfileImage:ProfileImage", "FriendListItemView.avatarImage:ProfileImage", "IncomingRequestsPageManager.requestRowPrefab:FriendListItemView",
             "PanelPeopel.ChildPanels:PanelListFriends,PanelListRequestFriend,FriendPageManager", "FriendPageManager.requestPanel:IncomingRequestsPageManager",
             "PanelListFriends.friendPrefab:FriendInfo", "PanelListRequestFriend.friendRequestPrefab:UserInfo", "FriendInfo.profileImage:ProfileImage",
             "FriendInfo.userStatus:UserStatus", "UserInfo.profileImage:ProfileImage", "UserInfo.userStatus:UserStatus",

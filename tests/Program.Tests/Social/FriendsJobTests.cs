@@ -104,9 +104,10 @@ namespace Program.Tests.Social
             bool Full(string shown, string hidden) => Shows(PanelType.PanelViewProfile) && GameStart.Find("Canvas/PanelViewProfile/txtUserName")?.GetComponent<Text>().text == "user" + other.Id
                 && GameStart.Find("Canvas/PanelViewProfile/" + shown) != null && GameStart.Find("Canvas/PanelViewProfile/" + hidden) == null;
             Mini();
-            // Its close hides what it shows.
+            // It shows the player's picture; its close hides what it shows.
+            Assert.True(mini.userProfileImage.gameObject.activeInHierarchy);
             GameStart.Tap(mini.closeButton.gameObject);
-            Assert.False(mini.usernameText.gameObject.activeInHierarchy || mini.closeButton.gameObject.activeInHierarchy);
+            Assert.False(mini.usernameText.gameObject.activeInHierarchy || mini.closeButton.gameObject.activeInHierarchy || mini.userProfileImage.gameObject.activeInHierarchy);
             Mini();
             GameStart.Tap(mini.fullProfileButton.gameObject);
             Assert.True(EngineHost.RunUntil(() => Full("panelRequestToFriend/btnRequest", "muteImage"), Frames));
