@@ -231,7 +231,7 @@ namespace ProgramStart
             ui.postCommentPanel.transform.SetParent(prefabs.transform, false);
             // The bug report (kept across the games' scenes) stays hidden until asked, its pages and buttons within it.
             ReportBugPanel bug = roots.Select(r => r.GetComponent<ReportBugPanel>()).First(m => m);
-            foreach (Transform part in bug.transform.Cast<Transform>().Where(t => t.gameObject != bug.ReportPanelBug).ToList()) part.SetParent(bug.ReportPanelBug.transform, false);
+            Inside(bug, bug.ReportPanelBug);
             bug.ReportPanelBug.SetActive(false);
             // The support tab's send button calls the support chat's send with no text of its own, as the scene's OnClick holds it.
             GoftinoManager support = ui.Panels.OfType<MainMenuPanel>().First().supportPanel.GetComponent<GoftinoManager>();
@@ -247,8 +247,7 @@ namespace ProgramStart
                 tutorials.tutorialFiles.Add(new TutorialConfig.TutorialFile { tutorialID = Path.GetFileNameWithoutExtension(file), csvFile = new TextAsset(File.ReadAllText(file)) });
             ShapeSendMessage(ui.Panels);
             // The mini profile's parts sit inside the object its show and close show and hide.
-            foreach (MiniUserProfilePanel mini in ui.Panels.OfType<MiniUserProfilePanel>())
-                foreach (Transform part in mini.transform.Cast<Transform>().Where(t => t.gameObject != mini.miniProfileCanvas).ToList()) part.SetParent(mini.miniProfileCanvas.transform, false);
+            foreach (MiniUserProfilePanel mini in ui.Panels.OfType<MiniUserProfilePanel>()) Inside(mini, mini.miniProfileCanvas);
             ShapePeople(ui.Panels.OfType<PanelPeopel>().First());
             ShapeStickers(ui.Panels.OfType<SocialUIManager>().First());
             // The chat page opens on its conversation list: the message panel is hidden until a conversation opens. A bubble's
@@ -258,10 +257,7 @@ namespace ProgramStart
             chatPage.actionPanel.transform.SetParent(canvas.transform, false);
             // The binding panels' privacy text: a panel of its own that only closes, hidden until its button shows it.
             foreach (PanelBase bind in ui.Panels.Where(p => p is UserProfileUpdatePhoneNumberPanel || p is UserProfileUpdateEmailPanel))
-            {
-                Add(BoardGameScenes.Get<GameObject>(bind, "privacyPanel"), typeof(UserProfilePrivacyPanel));
-                BoardGameScenes.Get<GameObject>(bind, "privacyPanel").SetActive(false);
-            }
+                Add(BoardGameScenes.Get<GameObject>(bind, "privacyPanel"), typeof(UserProfilePrivacyPanel)).gameObject.SetActive(false);
             foreach (GameObject root in roots) root.SetActive(true);
             RunInitializers(true);
             UnityEngine.SceneManagement.SceneManager.SceneBuilder = BuildScene;
@@ -542,6 +538,12 @@ namespace ProgramStart
         {
             foreach (FieldInfo f in owner.GetType().GetFields().Where(f => f.Name.StartsWith(part) && typeof(Component).IsAssignableFrom(f.FieldType)))
                 ((Component)f.GetValue(owner)).transform.SetParent(into.transform, false);
+        }
+
+        // The owner's other parts (its children) sit inside the object it shows and hides.
+        static void Inside(Component owner, GameObject into)
+        {
+            foreach (Transform part in owner.transform.Cast<Transform>().Where(t => t.gameObject != into).ToList()) part.SetParent(into.transform, false);
         }
 
         // The profiles' send-message button, which their scene lists.

@@ -56,12 +56,16 @@ namespace Program.Tests.Lobby
             Assert.True(EngineHost.RunUntil(() => result.gameResultWinPopupAnaimator.GetCurrentAnimatorStateInfo(0).IsName("GameResultWinPopupAnimationIdle"), Frames));
             MainMenuPanel main = UiManager.Instance.Panels.OfType<MainMenuPanel>().First();
             long Wallet(int unit) => SelvoroManager.Instance.userData.userMainUnit.First(u => u.IdMainUnit == unit).Amount ?? 0;
-            var shown = new HashSet<string>();
+            HashSet<string> coins = new HashSet<string>(), gems = new HashSet<string>();
             GameStart.Tap(result.closeButton.gameObject);
             Assert.True(EngineHost.RunUntil(() => !result.gameResultWinPopup.activeSelf, Frames));
             Assert.True(Logged("GameReward:End"));
-            Assert.True(EngineHost.RunUntil(() => shown.Add(main.coinLabelText.text + "|" + main.diamondLabelText.text) | true && shown.Any(s => s.StartsWith(Wallet(1) - 120 + "|"))
-                && shown.Any(s => s.EndsWith("|" + (Wallet(2) - 5))) && main.diamondLabelText.text == Wallet(2).ToString(), Frames));
+            Assert.True(EngineHost.RunUntil(() =>
+            {
+                coins.Add(main.coinLabelText.text);
+                gems.Add(main.diamondLabelText.text);
+                return coins.Contains((Wallet(1) - 120).ToString()) && gems.Contains((Wallet(2) - 5).ToString()) && main.diamondLabelText.text == Wallet(2).ToString();
+            }, Frames));
             // The in-game menu's exit asks first; leaving goes back to the main menu (online, the server's room is left).
             var menu = Find<MenuInGamePanel>();
             menu.openMenuPanelButton.onClick.Invoke();
