@@ -159,7 +159,7 @@ namespace ProgramStart
             foreach (Type t in new[] { typeof(AnalyticsManager), typeof(AdiveryManager), typeof(SelvoroManager), typeof(SoundManager), typeof(PopupSoundManager),
                 typeof(PopupManager), typeof(SocketBootstrap), typeof(NetworkConnectionCheck), typeof(InboxRedDotManager), typeof(InboxBannerAutoShower), typeof(GoftinoNetwork),
                 typeof(TutorialManager), typeof(FriendController), typeof(SelvoroInGameConsole), typeof(ReportBugPanel),
-                typeof(MediaStreamController), typeof(GameResultPopup) })
+                typeof(MediaStreamController) })
                 Root(t.Name, t);
             Root("CurrencyAnimationManager", typeof(RectTransform), typeof(CurrencyIconPool), typeof(CurrencyAnimationManager));
             GameObject canvas = Root("Canvas", typeof(RectTransform), typeof(Canvas), typeof(UiManager));
@@ -201,6 +201,8 @@ namespace ProgramStart
             referral.SetActive(false);
             Add(referral, typeof(ReferralController));
             ShapeLottery(canvas.transform);
+            // The game's result is the social screen's: it shows over the menu once a game hands its result on and the player is back.
+            var result = (GameResultPopup)Add(Child(canvas.transform, nameof(GameResultPopup)), typeof(GameResultPopup));
             var queue = new Queue<Component>(roots.SelectMany(r => r.GetComponentsInChildren<MonoBehaviour>(true)));
             WireAll(queue);
             // The grid's tile: its button opens the game's info card (ButtonClick), as the prefab's OnClick holds it.
@@ -237,7 +239,6 @@ namespace ProgramStart
             GoftinoManager support = ui.Panels.OfType<MainMenuPanel>().First().supportPanel.GetComponent<GoftinoManager>();
             support.send_btn.onClick.AddListener(() => support.SendMessageToGoftino());
             // The result popup's four views and its close button stay hidden until a result comes.
-            GameResultPopup result = roots.Select(r => r.GetComponent<GameResultPopup>()).First(m => m);
             ShapeResultPopup(result);
             foreach (GameObject view in new[] { result.gameResultWinPopup, result.gameResultLosePopup, result.gameResultLotteryWinPopup, result.gameResultLotteryLosePopup, result.closeButton.gameObject }) view.SetActive(false);
             ShapeDialog(roots.Select(r => r.GetComponent<PopupManager>()).First(m => m).context.DialogPrefab);

@@ -327,6 +327,9 @@ using DG.Tweening;
                     }
                     if (luckySpinnerElementIndex > -1)
                     {
+                        // The drawn prize is held as the server holds it, so a refresh of the wallet while the wheel turns leaves it so.
+                        LuckySpinnerDetail templuckySpinnerDetail = SelvoroManager.Instance.userData.luckySpinnerDetail.Where(x => x.Id == resultUserLuckySpinner.LuckySpinnerDetailsId).FirstOrDefault();
+                        SelvoroManager.Instance.userData.userMainUnit.Where(x => x.IdMainUnit == templuckySpinnerDetail.MainUnitId).FirstOrDefault().Amount = SelvoroManager.Instance.userData.userMainUnit.Where(x => x.IdMainUnit == templuckySpinnerDetail.MainUnitId).FirstOrDefault().Amount + templuckySpinnerDetail.Value;
                         float animationTime = UnityEngine.Random.Range(animationTimeMin, animationTimeMax);
                         int roundCountAnimatioan = UnityEngine.Random.Range(roundCountAnimatioanMin, roundCountAnimatioanMax);
                         float ItemAngel = UnityEngine.Random.Range(luckySpinnerElement[luckySpinnerElementIndex].minAngel, luckySpinnerElement[luckySpinnerElementIndex].maxAngel);
@@ -389,11 +392,10 @@ using DG.Tweening;
         private void CollectPrizeOnCompleteSpinRound(UserLuckySpinner resultUserLuckySpinner, int luckySpinnerElementIndex)
         {
             LuckySpinnerDetail templuckySpinnerDetail = SelvoroManager.Instance.userData.luckySpinnerDetail.Where(x => x.Id == resultUserLuckySpinner.LuckySpinnerDetailsId).FirstOrDefault();
-            // The amount is read before the prize is added, so the currency animation can count up
-            // from the old value.
-            long beforeAmount = SelvoroManager.Instance.userData.userMainUnit.Where(x => x.IdMainUnit == templuckySpinnerDetail.MainUnitId).FirstOrDefault().Amount ?? default;
+            // The wallet holds the prize from the server's answer on, so the currency animation counts
+            // up from the amount before it.
+            long beforeAmount = SelvoroManager.Instance.userData.userMainUnit.Where(x => x.IdMainUnit == templuckySpinnerDetail.MainUnitId).FirstOrDefault().Amount - templuckySpinnerDetail.Value ?? default;
           
-            SelvoroManager.Instance.userData.userMainUnit.Where(x => x.IdMainUnit == templuckySpinnerDetail.MainUnitId).FirstOrDefault().Amount = SelvoroManager.Instance.userData.userMainUnit.Where(x => x.IdMainUnit == templuckySpinnerDetail.MainUnitId).FirstOrDefault().Amount + templuckySpinnerDetail.Value;
             SelvoroLog.Log($"{(CurrencyType)(templuckySpinnerDetail.MainUnitId ?? default)}   " +
                 $"{luckySpinnerElement[luckySpinnerElementIndex].itemImage.gameObject}   " +
                 $"{(int)Math.Clamp(templuckySpinnerDetail.Value ?? default, 0, 20)}   " +

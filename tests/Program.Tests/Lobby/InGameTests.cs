@@ -44,11 +44,23 @@ namespace Program.Tests.Lobby
             int me = SelvoroManager.Instance.userData.user.Id;
             // While the game runs, offline too, the lobby's UI (its canvas with the bottom bar) is hidden.
             Assert.False(UiManager.Instance.gameObject.activeInHierarchy);
-            // The game's network hands on the server's result; the result popup shows the player's prizes.
+            // The game's network hands on the server's result; the result popup, the social screen's, waits for the player's return.
             SelvoroManager.Instance.userData.SetGameResult(new List<GameResult> { new GameResult { UserId = 901, GameState = GameResult.State.Lose },
                 new GameResult { UserId = me, GameState = GameResult.State.Win, prizeGameResults = new List<PrizeGameResult> { new PrizeGameResult { MainUnitId = 1, Amount = 120 }, new PrizeGameResult { MainUnitId = 2, Amount = 5 } } } });
             var result = Find<GameResultPopup>();
-            Assert.True(EngineHost.RunUntil(() => result.gameResultWinPopup.activeSelf, Frames));
+            Assert.False(EngineHost.RunUntil(() => result.gameResultWinPopup.activeSelf, 60));
+            // The in-game menu's exit asks first; leaving goes back to the main menu (online, the server's room is left).
+            var menu = Find<MenuInGamePanel>();
+            menu.openMenuPanelButton.onClick.Invoke();
+            Assert.True(menu.menuInGamePanel.activeSelf);
+            menu.exitButton.onClick.Invoke();
+            Button leave = null;
+            Assert.True(EngineHost.RunUntil(() => leave = DialogButton("خروج"), Frames));
+            leave.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => !SceneManager.GetSceneByName(game).IsValid() && UiManager.Instance.gameObject.activeSelf
+                && UiManager.Instance.Panels.First(p => p.typePanel == PanelType.PanelMainMenu20).gameObject.activeSelf, Frames));
+            // Back on the menu the popup shows the player's prizes.
+            Assert.True(EngineHost.RunUntil(() => result.gameResultWinPopup.activeInHierarchy, Frames));
             Assert.Equal("120", result.winPopupCoinText.text);
             Assert.Equal("5", result.winPopupGemText.text);
             // Once its fade-in has played, a tap on its close button flies the coins and the gems each to its wallet label and hides
@@ -66,16 +78,6 @@ namespace Program.Tests.Lobby
                 gems.Add(main.diamondLabelText.text);
                 return coins.Contains((Wallet(1) - 120).ToString()) && gems.Contains((Wallet(2) - 5).ToString()) && main.diamondLabelText.text == Wallet(2).ToString();
             }, Frames));
-            // The in-game menu's exit asks first; leaving goes back to the main menu (online, the server's room is left).
-            var menu = Find<MenuInGamePanel>();
-            menu.openMenuPanelButton.onClick.Invoke();
-            Assert.True(menu.menuInGamePanel.activeSelf);
-            menu.exitButton.onClick.Invoke();
-            Button leave = null;
-            Assert.True(EngineHost.RunUntil(() => leave = DialogButton("خروج"), Frames));
-            leave.onClick.Invoke();
-            Assert.True(EngineHost.RunUntil(() => !SceneManager.GetSceneByName(game).IsValid() && UiManager.Instance.gameObject.activeSelf
-                && UiManager.Instance.Panels.First(p => p.typePanel == PanelType.PanelMainMenu20).gameObject.activeSelf, Frames));
             if (online) Assert.True(EngineHost.RunUntil(() => { lock (server.State.Gate) return !server.State.Rooms.Values.Any(r => r.Members.Contains(me)); }, Frames));
         }
 

@@ -76,6 +76,10 @@ namespace Program.Tests.Social
             var won = Locked(s => s.Catalog["spinner"]["Details"].AsArray().Single(d => Unit(s.Wallets[Me], (int)d["MainUnitId"]) == Unit(before, (int)d["MainUnitId"]) + (long)d["Value"]));
             Assert.True(EngineHost.RunUntil(() => Locked(s => Unit(s.Wallets[Me], (int)won["MainUnitId"]))
                 == SelvoroManager.Instance.userData.userMainUnit.First(u => u.IdMainUnit == (int)won["MainUnitId"]).Amount, Frames));
+            // Its label counts up to the amount held once the prize has landed (and not on to the prize again).
+            long held = Locked(s => Unit(s.Wallets[Me], (int)won["MainUnitId"]));
+            EngineHost.RunUntil(() => false, 300);
+            Assert.Equal(held >= 1000 ? $"{held / 1000f:F1}K" : held.ToString(), ((int)won["MainUnitId"] == 1 ? menu.coinLabelText : menu.diamondLabelText).text);
             Assert.True(EngineHost.RunUntil(() => !dot.activeSelf, Frames));
 
             rewards.luckyWheelPanelCloseButton.onClick.Invoke();
