@@ -85,6 +85,52 @@ namespace ProgramStart
             "PanelQuickMatch.chestShowPanel:ChestShowPanel", "PresentRoomPanel.chestShowPanel:ChestShowPanel",
         };
 
+        // The objects the code shows and hides as one (a group), each holding its parts: "Class.group:part,part" (or
+        // "Class.field.group:..." for a group of a class the component's field holds).
+        static readonly string[] GroupTable =
+        {
+            "MiniUserProfilePanel.menuPanel:backMenuButton,reportUserButton,unfriendUserButton,blockUserButton,unblockUserButton,MuteUserButton,UnMuteUserButton",
+            "MiniUserProfilePanel.userEditProfile:userEditProfileButton", "MiniUserProfilePanel.acceptFriendRequest:acceptRequestButton,igonreRequestButton",
+            "MiniUserProfilePanel.sendFriendRequest:sendRequestButton", "MiniUserProfilePanel.deleteFriendRequest:deleteRequestButton",
+            "UserProfilePanel.userEditProfile:userEditProfileButton", "UserProfilePanel.acceptFriendRequest:acceptRequestButton,igonreRequestButton",
+            "UserProfilePanel.sendFriendRequest:sendRequestButton", "UserProfilePanel.deleteFriendRequest:deleteRequestButton",
+            "UserProfilePanel.userProfileMenuPanel:menuBackgroundCloseButton,menuItemEditProfileButton,menuItemSettingButton,menuItemReportButton,menuItemRemoveButton,"
+                + "menuItemBlockButton,menuItemUnBlockButton,menuItemMuteButton,menuItemUnmuteButton,menuItemFavoriteButton,menuItemUnfavoriteButton",
+            "FriendPageManager.emptyListObject:emptyListText", "FriendPageManager.summaryRequestCountObject:summaryRequestCountText",
+            "FriendListItemView.friendRequestPart:acceptButton,rejectButton", "FriendListItemView.favoriteGroup:favoriteButton,favoriteFillIcon",
+            "InboxViewController.emptyStatePanel:emptyStateText", "InboxContentItemUI.textRoot:bodyText", "InboxContentItemUI.linkRoot:linkText,linkButton",
+            "InboxContentItemUI.imageRoot:bannerIconImage,bannerButton", "ChatPageController.replyPreviewRoot:replyPreviewText,cancelReplyButton",
+            "ChatPageController.scrollToBottomButton:unreadCountText", "ChatCell.replyRoot:replyNameText,replyText,replyButton",
+            "MainMenuPanel.mainMenuMenuPanel:menuBackgroundCloseButton,menuItemProfileButton,menuItemProfileButton_InProfileImage,menuItemInboxButton,menuItemStoreButton,"
+                + "menuItemContactButton,menuItemSupportButton,menuItemShareButton,menuItemFriendsButton,menuItemSettingButton,menuItemMusicOffButton,menuItemMusicOnButton,"
+                + "menuItemSoundOffButton,menuItemSoundOnButton,menuItemReportBugButton,menuItemExitButton,selvoroVersionText",
+            "PresentRoomPanel.presentRoomMenuPanel:menuBackgroundCloseButton,menuItemStoreButton,menuItemSupportButton,menuItemPresentListButton,menuItemFillFullBotButton,menuItemRoomConfigButton",
+            "MenuInGamePanel.menuInGamePanel:closeMenuPanelButton,reportBugButton,supportButton,settingButton,musicOffButton,musicOnButton,soundOffButton,soundOnButton,exitButton,selvoroVersionText",
+            "DailyRewardPanel.luckyWheelPanel:luckyWheelPanelCloseButton", "DailyRewardPanel.socialChannelPanel:socialChannelPanelCloseButton",
+            "DailyRewardPanel.videoAdsPanel:videoAdsPanelCloseButton", "DailyRewardPanel.inviteFriendPanel:inviteFriendPanelCloseButton",
+            "DailyRewardPanel.dailyCalenderPanel:dailyCalenderCloseButton", "DailyRewardPanel.miningCoinPanel:miningCoinCloseButton",
+            "ReportBugPanel.centerPanel01:reportBugCategoryButton,reportBugCategoryButtonParent",
+            "ReportBugPanel.centerPanel02:centerPanel02CategoryDescriptionPreviousButton,reportBugCategoryDescriptionButton,reportBugCategoryDescriptionButtonParent",
+            "ReportBugPanel.centerPanel03:descriptionInputField,contactInputField,centerPanel03DescriptionPreviousButton,centerPanel03DescriptionSendButton",
+            "ReportBugPanel.reportBugSuccessPopUpPanel:reportBugSuccessPopUpPanelDoneButton,reportBugSuccessPopUpPanelSupportButton,reportBugSuccessPopUpPanelCloseButton",
+            "ReportBugPanel.reportBugFailPopUpPanel:reportBugFailPopUpPanelRetryButton,reportBugFailPopUpPanelSupportButton,reportBugFailPopUpPanelCloseButton",
+            "PostCommentPanel.postCommentSuccessPopUpPanel:postCommentSuccessPopUpPanelDoneButton,postCommentSuccessPopUpPanelSupportButton,postCommentSuccessPopUpPanelCloseButton",
+            "PostCommentPanel.postCommentFailPopUpPanel:postCommentFailPopUpPanelRetryButton,postCommentFailPopUpPanelSupportButton,postCommentFailPopUpPanelCloseButton",
+            "LoadingPopup.cancelButtonObject:cancelButton", "StickerSystem.stickerInGamePanel:closeButton", "TutorialPanel.tutorialTypeChoicePanel:textTutorialButton,videoTutorialButton",
+            "TutorialManager.view.dialogBox:characterNameText,dialogText,nextButton",
+            "PanelQuickMatch.startWithBotObject:startWithBotButton", "PanelQuickMatch.timerObject:timerCircleAnimator,timerText",
+            "PanelQuickMatch.roomLengthTurnTime:roomLengthTurnTimeText", "PanelQuickMatch.roomGameRound:roomGameRoundText",
+            "PresentRoomPanel.roomLengthTurnTime:roomLengthTurnTimeText", "PresentRoomPanel.roomGameRound:roomGameRoundText",
+            "RoomItem.roomLengthTurnTime:roomLengthTurnTimeText", "RoomItem.roomGameRound:roomGameRoundText", "RoomItem.roomLevel:roomLevelText",
+            "PanelGameInfo.lottorySection:showLottoryPanelButton,playLottoryButton", "PanelGameInfo.userGuiderPanel:userGuiderPanelCloseButton",
+            "MafiaUITargetResultPanel.inquiryGetVoteBoard:inquiryVotersCount,inquirybodyText", "MafiaUITargetResultPanel.inquiryResultBoard:mafiaDeadCountText,citizanDeadCountText",
+            "ShelemUIPlayer.bidObject:bidText", "backgamon_player.Douve:DouveText",
+            "ShelemUIFinishGame.panel:board,animator,firstWinnerProfile,secondWinnerProfile,firstLoserProfile,secondLoserProfile,firstWinnerName,secondWinnerName,firstLoserName,secondLoserName",
+        };
+
+        // A part of its owner (an avatar, a row's counter, a date picker) is its own, made inside it; another class's reference is the scene's one.
+        const string OwnParts = "ProfileImage UserGem UserCoin UserStar UserAge PersianDatePicker";
+
         // The game's static fields that hold for one launch only (Class.field).
         const string LaunchGuards = "SelvoroAttributionAutoInstall.attempted PanelFirstLoadingLoadGameData.attributionSyncedUserId";
 
@@ -211,6 +257,11 @@ namespace ProgramStart
             // The rewards' red dot rechecks when the rewards hub closes: its hub field holds the main menu's hub.
             MainMenuPanel menu = ui.Panels.OfType<MainMenuPanel>().First();
             BoardGameScenes.Set(menu.dailyRewardButton.GetComponent<DailyRewardsAttentionIndicator>(), "dailyRewardsPanel", menu.dailyRewardPanel);
+            // The rewards hub's tab toggles are one group, as the main menu's tabs are.
+            DailyRewardPanel rewards = menu.dailyRewardPanel.GetComponent<DailyRewardPanel>();
+            var rewardTabs = rewards.gameObject.AddComponent<UnityEngine.UI.ToggleGroup>();
+            foreach (UnityEngine.UI.Toggle tab in new[] { rewards.luckyWheelButton, rewards.videoAdsButton, rewards.socialChannelButton, rewards.inviteFriendButton, rewards.dailyCalenderButton, rewards.miningCoinButton })
+                tab.group = rewardTabs;
             // The wallet's coin, gem and ticket labels each hold their counter (the label itself), where that currency's flights land.
             foreach (CurrencyAnimationItem item in BoardGameScenes.Get<List<CurrencyAnimationItem>>(roots.Select(r => r.GetComponent<CurrencyAnimationManager>()).First(m => m), "currencyItems"))
             {
@@ -259,6 +310,7 @@ namespace ProgramStart
             // The binding panels' privacy text: a panel of its own that only closes, hidden until its button shows it.
             foreach (PanelBase bind in ui.Panels.Where(p => p is UserProfileUpdatePhoneNumberPanel || p is UserProfileUpdateEmailPanel))
                 Add(BoardGameScenes.Get<GameObject>(bind, "privacyPanel"), typeof(UserProfilePrivacyPanel)).gameObject.SetActive(false);
+            Group(roots);
             foreach (GameObject root in roots) root.SetActive(true);
             RunInitializers(true);
             UnityEngine.SceneManagement.SceneManager.SceneBuilder = BuildScene;
@@ -295,6 +347,7 @@ namespace ProgramStart
             foreach (GamesChatReport report in made.Select(r => r.GetComponent<GamesChatReport>()).Where(r => r))
                 Child(report.Parent.transform, "reportButton").AddComponent<UnityEngine.UI.Button>().onClick.AddListener(report.ReportSelectedMessage);
             BoardGameScenes.Shape(name, made);
+            Group(made);
             foreach (GameObject root in made) root.SetActive(true);
         }
 
@@ -547,6 +600,20 @@ namespace ProgramStart
             foreach (Transform part in owner.transform.Cast<Transform>().Where(t => t.gameObject != into).ToList()) part.SetParent(into.transform, false);
         }
 
+        // Each group (GroupTable) holds its parts, in the scene's objects and the prefabs.
+        static void Group(IEnumerable<GameObject> made)
+        {
+            foreach (Component c in made.Append(prefabs).SelectMany(r => r.GetComponentsInChildren<MonoBehaviour>(true)))
+                foreach (string[] e in GroupTable.Select(e => e.Split(':')).Where(e => e[0].StartsWith(c.GetType().Name + ".")))
+                {
+                    string[] path = e[0].Split('.');
+                    object owner = path.Skip(1).SkipLast(1).Aggregate((object)c, BoardGameScenes.Get<object>);
+                    foreach (string part in e[1].Split(',')) Part(owner, part).SetParent(Part(owner, path.Last()), false);
+                }
+        }
+
+        static Transform Part(object owner, string field) => BoardGameScenes.Get<object>(owner, field) is GameObject go ? go.transform : BoardGameScenes.Get<Component>(owner, field).transform;
+
         // The profiles' send-message button, which their scene lists.
         static void ShapeSendMessage(PanelBase[] panels)
         {
@@ -591,15 +658,16 @@ namespace ProgramStart
 
         static Component Reference(Type type, string field, Component owner, Queue<Component> queue)
         {
-            Component found = roots.SelectMany(r => r.GetComponentsInChildren<Component>(true)).FirstOrDefault(type.IsInstanceOfType);
+            bool own = OwnParts.Split(' ').Contains(type.Name);
+            Component found = own ? null : roots.SelectMany(r => r.GetComponentsInChildren<Component>(true)).FirstOrDefault(type.IsInstanceOfType);
             if (found) return found;
             bool prefab = field.ToLowerInvariant().Contains("prefab");
             var go = new GameObject(prefab ? type.Name : field, typeof(RectTransform));
             go.SetActive(false);
             go.transform.SetParent(prefab ? prefabs.transform : owner.transform, false);
             Component made = Add(go, type);
-            // Part of a panel or a prefab it is active; one that a manager shows is inactive until the code shows it.
-            go.SetActive(prefab || owner.GetComponentInParent<PanelBase>(true) || owner.transform.root == prefabs.transform);
+            // Part of its owner, a panel or a prefab it is active; one that a manager shows is inactive until the code shows it.
+            go.SetActive(prefab || own || owner.GetComponentInParent<PanelBase>(true) || owner.transform.root == prefabs.transform);
             foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>()) queue.Enqueue(mb);
             return made;
         }

@@ -99,7 +99,8 @@ namespace Program.Tests.BoardGames
                 new List<GameResult> { new GameResult { RoomId = room.Id, UserId = SelvoroManager.Instance.userData.user.Id, StandingPriority = 1 } });
             Assert.True(EngineHost.RunUntil(() => m.VectoryPanel.activeSelf, Frames));
             Assert.Equal("شما بردید", m.vectory.StateText.text);
-            // The first scene's result popup takes the player's result.
+            // The first scene's result popup takes the player's result once the result's exit is back on the menu.
+            GameStart.Tap(m.vectory.ExitBTN);
             Assert.True(EngineHost.RunUntil(() => Logged("GameReward:Start"), Frames));
         }
 
@@ -408,14 +409,14 @@ namespace Program.Tests.BoardGames
             GameStart.Tap(input.Panel_OthersTurnOptions_VoteMode.transform.Find("VoteButton").gameObject);
             Assert.True(EngineHost.RunUntil(() => ClientSent(4334), Frames));
             MafiaServer(4335, new MafiaAction { DayCount = 2, GameState = 6, PlayersSnapshot = Seats(shot), inquiryResult = new MafiaInquiryResult { VottersCount = 6 } });
-            Assert.True(EngineHost.RunUntil(() => results.Find("inquiryVotersCount").GetComponent<RTLTMPro.RTLTextMeshPro>().text == "X6", Frames));
+            Assert.True(EngineHost.RunUntil(() => results.Find("inquiryGetVoteBoard/inquiryVotersCount").GetComponent<RTLTMPro.RTLTextMeshPro>().text == "X6", Frames));
             MafiaServer(4337, new MafiaAction { DayCount = 2, GameState = 6, PlayersSnapshot = Seats(shot),
                 inquiryResult = new MafiaInquiryResult { IsCurrect = true, VottersCount = 6, MafiaDeadsCount = 1, CitizenDeadsCount = 1 } });
             Assert.True(EngineHost.RunUntil(() => results.Find("inquiryResultBoard").gameObject.activeSelf, Frames));
-            Assert.Equal("1", results.Find("mafiaDeadCountText").GetComponent<RTLTMPro.RTLTextMeshPro>().text);
+            Assert.Equal("1", results.Find("inquiryResultBoard/mafiaDeadCountText").GetComponent<RTLTMPro.RTLTextMeshPro>().text);
 
             // The end (the rest of the day's vote and the next night are left out): the town has taken the last of the
-            // mafia and wins; the boards show every seat, the first scene's result popup takes the player's result.
+            // mafia and wins; the boards show every seat.
             var over = new[] { 4, 7, 8, 9 };
             MafiaServer(4329, new MafiaAction { DayCount = 3, FinishGame = 0, PlayersSnapshot = Seats(over) }, 10000,
                 new List<GameResult> { new GameResult { RoomId = SelvoroManager.Instance.gamesManager.ActiveRoom.Id, UserId = SelvoroManager.Instance.userData.user.Id, GameState = GameResult.State.Win } });
@@ -423,11 +424,12 @@ namespace Program.Tests.BoardGames
             Assert.Equal(MafiaLogic.GameState.FinishGame, m.gameState);
             Assert.Equal(3, m.panelVictory.mafiaBoard.childCount);
             Assert.Equal(7, m.panelVictory.citizenBoard.childCount);
-            Assert.True(EngineHost.RunUntil(() => Logged("GameReward:Start"), Frames));
-            // The result's exit leaves the room (the server's answer takes the game away) for the main menu.
+            // The result's exit leaves the room (the server's answer takes the game away) for the main menu, where the result popup
+            // takes the player's result.
             GameStart.Tap(m.panelVictory.exitButton.gameObject);
             Assert.True(EngineHost.RunUntil(() => !UnityEngine.SceneManagement.SceneManager.GetSceneByName("Mafia").IsValid()
                 && UiManager.Instance.Panels.First(p => p.typePanel == PanelType.PanelMainMenu20).gameObject.activeInHierarchy, Frames));
+            Assert.True(EngineHost.RunUntil(() => Logged("GameReward:Start"), Frames));
         }
 
         [Fact]

@@ -64,6 +64,8 @@ namespace Program.Tests.Social
             Assert.True(EngineHost.RunUntil(() => Logged("Claim OK: day=1"), Frames));
             Assert.True(dot.activeSelf);
 
+            // The day's coins land before the wheel's tab opens.
+            EngineHost.RunUntil(() => false, 300);
             GameStart.Tap(rewards.luckyWheelButton.gameObject);
             var wheel = rewards.luckyWheelPanel.GetComponent<LuckySpinnerPanel>();
             EngineHost.Step();

@@ -104,6 +104,12 @@ namespace Program.Tests.Social
             bool Full(string shown, string hidden) => Shows(PanelType.PanelViewProfile) && GameStart.Find("Canvas/PanelViewProfile/txtUserName")?.GetComponent<Text>().text == "user" + other.Id
                 && GameStart.Find("Canvas/PanelViewProfile/" + shown) != null && GameStart.Find("Canvas/PanelViewProfile/" + hidden) == null;
             Mini();
+            // A stranger's lists the send-request button alone of its state's groups, and its menu's items once its menu button opens it.
+            Button[] hidden = { mini.acceptRequestButton, mini.igonreRequestButton, mini.deleteRequestButton, mini.userEditProfileButton, mini.reportUserButton, mini.blockUserButton };
+            Assert.True(EngineHost.RunUntil(() => mini.sendRequestButton.gameObject.activeInHierarchy, Frames));
+            Assert.DoesNotContain(hidden, b => b.gameObject.activeInHierarchy);
+            GameStart.Tap(mini.menuButton.gameObject);
+            Assert.True(mini.reportUserButton.gameObject.activeInHierarchy && mini.blockUserButton.gameObject.activeInHierarchy);
             // It shows the player's picture; its close hides what it shows.
             Assert.True(mini.userProfileImage.gameObject.activeInHierarchy);
             GameStart.Tap(mini.closeButton.gameObject);
@@ -111,9 +117,15 @@ namespace Program.Tests.Social
             Mini();
             GameStart.Tap(mini.fullProfileButton.gameObject);
             Assert.True(EngineHost.RunUntil(() => Full("panelRequestToFriend/btnRequest", "muteImage"), Frames));
+            // The full profile's picture is its own; the main menu's is too, the player's, whose tap opens no profile.
+            Assert.NotNull(GameStart.Find("Canvas/PanelViewProfile/profileImage/profileImageButton"));
 
             other.Call("POST", "/api/v2/friends/requests", new JsonObject { ["targetUserId"] = Me });
             GameStart.Tap(GameStart.Find("Canvas/PanelViewProfile/BtnGoBack"));
+            GameStart.Tap(GameStart.Find("Canvas/BottomPanel/BtnGames"));
+            Assert.True(EngineHost.RunUntil(() => GameStart.Find("Canvas/PanelMainMenu20/profileImage/profileImageButton") != null, Frames));
+            GameStart.Tap(GameStart.Find("Canvas/PanelMainMenu20/profileImage/profileImageButton"));
+            Assert.False(EngineHost.RunUntil(() => mini.miniProfileCanvas.activeSelf, 30));
             Mini();
             Assert.True(EngineHost.RunUntil(() => mini.acceptFriendRequest.activeSelf, Frames));
             GameStart.Tap(mini.acceptRequestButton.gameObject);

@@ -65,10 +65,12 @@ namespace Program.Tests.Start
             return dialog?.GetComponentsInChildren<Button>().FirstOrDefault(b => b.GetComponentInChildren<RTLTextMeshPro>()?.text == label);
         }
 
-        // The in-game menu's exit, then its dialog's exit: the taps that leave a game for the main menu.
+        // The in-game menu's button, its exit, then its dialog's exit: the taps that leave a game for the main menu.
         protected static void LeaveByMenuExit()
         {
-            GameStart.Tap(UnityEngine.Object.FindFirstObjectByType<MenuInGamePanel>().exitButton.gameObject);
+            var menu = UnityEngine.Object.FindFirstObjectByType<MenuInGamePanel>();
+            GameStart.Tap(menu.openMenuPanelButton.gameObject);
+            GameStart.Tap(menu.exitButton.gameObject);
             Button leave = null;
             Assert.True(EngineHost.RunUntil(() => leave = DialogButton("خروج"), Frames));
             GameStart.Tap(leave.gameObject);

@@ -161,14 +161,14 @@ namespace Program.Tests.Ui
             Boot(server);
             PlayToMainMenu();
             Transform tutorial = TutorialManager.Instance.transform;
-            RTLTMPro.RTLTextMeshPro text = Child<RTLTMPro.RTLTextMeshPro>(tutorial, "dialogText");
-            Button next = Child<Button>(tutorial, "nextButton");
+            RTLTMPro.RTLTextMeshPro text = Child<RTLTMPro.RTLTextMeshPro>(tutorial, "dialogBox/dialogText");
+            Button next = Child<Button>(tutorial, "dialogBox/nextButton");
             string[] steps = File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "Tutorials", "welcome.csv")).Skip(1).ToArray();
             foreach (string step in steps)
             {
                 // The step types itself out; the first tap shows it whole, the second goes on.
                 Assert.True(EngineHost.RunUntil(() => text.text == step && next.gameObject.activeInHierarchy, Frames));
-                Assert.Contains(step + " [nextButton] TutorialManager/nextButton", GameStart.Popups());
+                Assert.Contains(step + " [nextButton] TutorialManager/dialogBox/nextButton", GameStart.Popups());
                 for (int tap = 0; tap < 2; tap++)
                 {
                     Assert.Equal(step, text.text);
