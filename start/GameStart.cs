@@ -116,6 +116,8 @@ namespace ProgramStart
             "ReportBugPanel.reportBugFailPopUpPanel:reportBugFailPopUpPanelRetryButton,reportBugFailPopUpPanelSupportButton,reportBugFailPopUpPanelCloseButton",
             "PostCommentPanel.postCommentSuccessPopUpPanel:postCommentSuccessPopUpPanelDoneButton,postCommentSuccessPopUpPanelSupportButton,postCommentSuccessPopUpPanelCloseButton",
             "PostCommentPanel.postCommentFailPopUpPanel:postCommentFailPopUpPanelRetryButton,postCommentFailPopUpPanelSupportButton,postCommentFailPopUpPanelCloseButton",
+            "RateUsPopup.askFeelingPopup:askFeelingYesButton,askFeelingNoButton,askFeelingBackgroundButton",
+            "RateUsPopup.moveToMarketPopup:moveToMarketYesButton,moveToMarketLaterButton,moveToMarketNoButton,moveToMarketBackgroundButton",
             "LoadingPopup.cancelButtonObject:cancelButton", "StickerSystem.stickerInGamePanel:closeButton", "TutorialPanel.tutorialTypeChoicePanel:textTutorialButton,videoTutorialButton",
             "TutorialManager.view.dialogBox:characterNameText,dialogText,nextButton",
             "PanelQuickMatch.startWithBotObject:startWithBotButton", "PanelQuickMatch.timerObject:timerCircleAnimator,timerText",
@@ -269,11 +271,9 @@ namespace ProgramStart
                 (item.targetUI, item.targetUIController) = (label.rectTransform, label.GetComponent<CurrencyTargetUI>());
                 BoardGameScenes.Set(item.targetUIController, "currencyText", label);
             }
-            // The rate-us panel's two prompts, each holding its buttons, stay hidden until it asks.
+            // The rate-us panel's two prompts (each holding its buttons: GroupTable) stay hidden until it asks.
             foreach (RateUsPopup rate in ui.Panels.OfType<RateUsPopup>())
             {
-                foreach (UnityEngine.UI.Button b in new[] { rate.askFeelingYesButton, rate.askFeelingNoButton, rate.askFeelingBackgroundButton }) b.transform.SetParent(rate.askFeelingPopup.transform, false);
-                foreach (UnityEngine.UI.Button b in new[] { rate.moveToMarketYesButton, rate.moveToMarketLaterButton, rate.moveToMarketNoButton, rate.moveToMarketBackgroundButton }) b.transform.SetParent(rate.moveToMarketPopup.transform, false);
                 rate.askFeelingPopup.SetActive(false);
                 rate.moveToMarketPopup.SetActive(false);
             }
@@ -603,16 +603,16 @@ namespace ProgramStart
         // Each group (GroupTable) holds its parts, in the scene's objects and the prefabs.
         static void Group(IEnumerable<GameObject> made)
         {
-            foreach (Component c in made.Append(prefabs).SelectMany(r => r.GetComponentsInChildren<MonoBehaviour>(true)))
-                foreach (string[] e in GroupTable.Select(e => e.Split(':')).Where(e => e[0].StartsWith(c.GetType().Name + ".")))
-                {
-                    string[] path = e[0].Split('.');
-                    object owner = path.Skip(1).SkipLast(1).Aggregate((object)c, BoardGameScenes.Get<object>);
+            List<MonoBehaviour> components = made.Append(prefabs).SelectMany(r => r.GetComponentsInChildren<MonoBehaviour>(true)).ToList();
+            foreach (string[] e in GroupTable.Select(e => e.Split(':')))
+            {
+                string[] path = e[0].Split('.');
+                foreach (object owner in components.Where(c => c.GetType().Name == path[0]).Select(c => path.Skip(1).SkipLast(1).Aggregate((object)c, BoardGameScenes.Get<object>)))
                     foreach (string part in e[1].Split(',')) Part(owner, part).SetParent(Part(owner, path.Last()), false);
-                }
+            }
         }
 
-        static Transform Part(object owner, string field) => BoardGameScenes.Get<object>(owner, field) is GameObject go ? go.transform : BoardGameScenes.Get<Component>(owner, field).transform;
+        static Transform Part(object owner, string field) => BoardGameScenes.Get<object>(owner, field) switch { GameObject go => go.transform, var part => ((Component)part).transform };
 
         // The profiles' send-message button, which their scene lists.
         static void ShapeSendMessage(PanelBase[] panels)
