@@ -60,7 +60,7 @@ namespace ProgramStart
             Press(dice.Button_Done, dice.Click_Done);
 
             // What the scene shows only when the code shows it.
-            foreach (GameObject hidden in new[] { dice.Button_Undo, dice.Button_Done, dice.panelCantMove, dice.ShowPanelDiceClick, m.Panel_game })
+            foreach (GameObject hidden in new[] { dice.Button_Undo, dice.Button_Done, dice.panelCantMove, dice.ShowPanelDiceClick, m.Panel_game, Of<backgamon_Douve>().Panel_Applicant, Of<backgamon_Douve>().Panel_Answerer })
                 hidden.SetActive(false);
 
             GameObject holder = Child(factor.transform, "[Prefab]");

@@ -97,8 +97,9 @@ namespace ProgramStart
             "UserProfilePanel.userProfileMenuPanel:menuBackgroundCloseButton,menuItemEditProfileButton,menuItemSettingButton,menuItemReportButton,menuItemRemoveButton,"
                 + "menuItemBlockButton,menuItemUnBlockButton,menuItemMuteButton,menuItemUnmuteButton,menuItemFavoriteButton,menuItemUnfavoriteButton",
             "FriendPageManager.emptyListObject:emptyListText", "FriendPageManager.summaryRequestCountObject:summaryRequestCountText",
+            "FriendPageManager.mainPanel:friendsContentParent,searchInput,emptyListObject,summaryRequestCountObject",
             "FriendListItemView.friendRequestPart:acceptButton,rejectButton", "FriendListItemView.favoriteGroup:favoriteButton,favoriteFillIcon",
-            "InboxViewController.emptyStatePanel:emptyStateText", "InboxContentItemUI.textRoot:bodyText", "InboxContentItemUI.linkRoot:linkText,linkButton",
+            "InboxViewController.emptyStatePanel:emptyStateText", "InboxViewController.inboxListPanel:listContainer", "InboxContentItemUI.textRoot:bodyText", "InboxContentItemUI.linkRoot:linkText,linkButton",
             "InboxContentItemUI.imageRoot:bannerIconImage,bannerButton", "ChatPageController.replyPreviewRoot:replyPreviewText,cancelReplyButton",
             "ChatPageController.scrollToBottomButton:unreadCountText", "ChatCell.replyRoot:replyNameText,replyText,replyButton",
             "MainMenuPanel.mainMenuMenuPanel:menuBackgroundCloseButton,menuItemProfileButton,menuItemProfileButton_InProfileImage,menuItemInboxButton,menuItemStoreButton,"
@@ -125,8 +126,9 @@ namespace ProgramStart
             "PresentRoomPanel.roomLengthTurnTime:roomLengthTurnTimeText", "PresentRoomPanel.roomGameRound:roomGameRoundText",
             "RoomItem.roomLengthTurnTime:roomLengthTurnTimeText", "RoomItem.roomGameRound:roomGameRoundText", "RoomItem.roomLevel:roomLevelText",
             "PanelGameInfo.lottorySection:showLottoryPanelButton,playLottoryButton", "PanelGameInfo.userGuiderPanel:userGuiderPanelCloseButton",
-            "MafiaUITargetResultPanel.inquiryGetVoteBoard:inquiryVotersCount,inquirybodyText", "MafiaUITargetResultPanel.inquiryResultBoard:mafiaDeadCountText,citizanDeadCountText",
+            "MafiaUITargetResultPanel.popularBoard:bodyText,icon,iconRectTransform", "MafiaUITargetResultPanel.inquiryGetVoteBoard:inquiryVotersCount,inquirybodyText", "MafiaUITargetResultPanel.inquiryResultBoard:mafiaDeadCountText,citizanDeadCountText",
             "ShelemUIPlayer.bidObject:bidText", "backgamon_player.Douve:DouveText",
+            "backgamon_Douve.Panel_Applicant:Panel_Applicant_btn_0,Panel_Applicant_btn_1,Coefficient_text_Applicant", "backgamon_Douve.Panel_Answerer:Coefficient_text_Answerer",
             "ShelemUIFinishGame.panel:board,animator,firstWinnerProfile,secondWinnerProfile,firstLoserProfile,secondLoserProfile,firstWinnerName,secondWinnerName,firstLoserName,secondLoserName",
         };
 

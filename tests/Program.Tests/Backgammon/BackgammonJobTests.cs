@@ -267,6 +267,9 @@ namespace Program.Tests.Backgammon
             logic.Douve.Coefficient = 2;
             ServerSends(ObjectForSend.TodoEnum.Backgammon_GetAcceptDouveRequest, new BackGamonAction { DouveTurn = 1 }.With(State()));
             Assert.True(EngineHost.RunUntil(() => Head.panel_douve.Coefficient == 2 && Head.players[1].Douve.activeSelf, Frames));
+            // The offer's dialogs have closed with their buttons and texts.
+            backgamon_Douve d = Head.panel_douve;
+            Assert.DoesNotContain(new[] { d.Panel_Applicant_btn_0, d.Panel_Applicant_btn_1, d.Coefficient_text_Applicant.gameObject, d.Coefficient_text_Answerer.gameObject }, o => o.activeInHierarchy);
             // They offer it back; I reject it.
             ServerSends(ObjectForSend.TodoEnum.Backgammon_GetDouveRequest, new BackGamonAction { DouveTurn = 1 }.With(State()));
             Assert.True(EngineHost.RunUntil(() => Head.panel_douve.Panel_Answerer.activeSelf, Frames));

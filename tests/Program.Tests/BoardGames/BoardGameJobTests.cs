@@ -386,7 +386,7 @@ namespace Program.Tests.BoardGames
             Assert.True(EngineHost.RunUntil(() => ClientSent(4324), Frames));
             MafiaServer(4325, new MafiaAction { DayCount = 1, ActResult = new NightActionResult { Effect = NightEffect.Investigated, ActorRole = Mafia_Player.PlayerRole.Detective,
                 actorIndex = 0, IsActDone = true, ActResult = true, TargetsIndex = new List<byte> { 7 } } });
-            var report = m.panelTargetResult.transform.Find("bodyText").GetComponent<RTLTMPro.RTLTextMeshPro>();
+            var report = m.panelTargetResult.transform.Find("popularBoard/bodyText").GetComponent<RTLTMPro.RTLTextMeshPro>();
             Assert.True(EngineHost.RunUntil(() => report.text == "شخص مورد نظر از اعضای مافیا است", Frames));
             MafiaServer(4325, new MafiaAction { DayCount = 1, ActResult = new NightActionResult { Effect = NightEffect.Killed, ActorRole = Mafia_Player.PlayerRole.Mafia,
                 actorIndex = 7, IsActDone = true, ActResult = true, MafiaNightAct = MafiaLogic.MafiaNightAct.Shoot, TargetsIndex = new List<byte> { 4 } } });
@@ -406,6 +406,8 @@ namespace Program.Tests.BoardGames
             Assert.Equal(8, m.players.Count(p => p.state == Mafia_Player.PlayerHealthState.Alive));
             Transform results = m.panelTargetResult.transform;
             Assert.True(EngineHost.RunUntil(() => results.Find("inquiryGetVoteBoard").gameObject.activeSelf && input.Panel_OthersTurnOptions_VoteMode.activeInHierarchy, Frames));
+            // The inquiry's board shows no night report: the report's text is the popular board's, hidden with it.
+            Assert.False(report.gameObject.activeInHierarchy);
             GameStart.Tap(input.Panel_OthersTurnOptions_VoteMode.transform.Find("VoteButton").gameObject);
             Assert.True(EngineHost.RunUntil(() => ClientSent(4334), Frames));
             MafiaServer(4335, new MafiaAction { DayCount = 2, GameState = 6, PlayersSnapshot = Seats(shot), inquiryResult = new MafiaInquiryResult { VottersCount = 6 } });
@@ -442,7 +444,7 @@ namespace Program.Tests.BoardGames
             Assert.Equal(9, m.network.MafiaGunman);
             // The night after the godfather's execution: the gun passes to the player, and the team's seats show their roles.
             MafiaServer(4323, new MafiaAction { DayCount = 1, GameState = 5, GunmanMafia = 0, PlayersSnapshot = Seats(new[] { 9 }, 9, s => s.State = Mafia_Player.PlayerGameState.Killed) });
-            var report = m.panelTargetResult.transform.Find("bodyText").GetComponent<RTLTMPro.RTLTextMeshPro>();
+            var report = m.panelTargetResult.transform.Find("popularBoard/bodyText").GetComponent<RTLTMPro.RTLTextMeshPro>();
             Assert.True(EngineHost.RunUntil(() => m.nightPanel.activeSelf && m.network.MafiaGunman == 0, Frames));
             Assert.Equal("اکنون تنفگ به دست بازیکن 1 داده شد!", report.text);
             Assert.True(m.players[8].RoleBoard.gameObject.activeSelf);

@@ -60,6 +60,8 @@ namespace Program.Tests.Social
             var requests = people.GetComponentsInChildren<IncomingRequestsPageManager>().Single();
             Button accept = null;
             Assert.True(EngineHost.RunUntil(() => (accept = Shown(Row(requests, "user" + other.Id), "acceptButton")) != null, Frames));
+            // The request panel lists its own rows alone: the main page's rows and search are hidden with the main page.
+            Assert.DoesNotContain(GameStart.Screen().Split('\n'), l => l.Contains("/friendsContentParent/") || l.EndsWith("/searchInput"));
             accept.onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => other.Call("GET", "/api/v2/friends?size=20")["items"].AsArray().Count == 1, Frames));
 
@@ -94,7 +96,7 @@ namespace Program.Tests.Social
                 GameStart.Tap(GameStart.Find("Canvas/BottomPanel/BtnPeopel"));
                 GameStart.Tap(GameStart.Find("Canvas/People/Side/BtnFindFriends"));
                 EngineHost.Step();
-                GameStart.Find("Canvas/People/FriendPageManager/searchInput").GetComponent<TMPro.TMP_InputField>().text = "user" + other.Id;
+                GameStart.Find("Canvas/People/FriendPageManager/mainPanel/searchInput").GetComponent<TMPro.TMP_InputField>().text = "user" + other.Id;
                 FriendListItemView row = null;
                 Assert.True(EngineHost.RunUntil(() => (row = Row(GameStart.Find("Canvas/People").transform, "user" + other.Id)) != null, Frames));
                 GameStart.Tap(row.GetComponentInChildren<ProfileImage>().profileImageButton.gameObject);

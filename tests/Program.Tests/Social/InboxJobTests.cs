@@ -26,6 +26,8 @@ namespace Program.Tests.Social
             InboxDetailPanel detail = menu.inboxPanel.GetComponentInChildren<InboxDetailPanel>(true);
             Assert.True(EngineHost.RunUntil(() => detail.GetComponentsInChildren<RTLTMPro.RTLTextMeshPro>().Any(t => t.text == "Good luck")
                 && detail.GetComponentsInChildren<RTLTMPro.RTLTextMeshPro>().Any(t => t.text == "Welcome") && !dot.activeSelf, Frames));
+            // The list fades out under the detail, its rows with it.
+            Assert.True(EngineHost.RunUntil(() => !row.gameObject.activeInHierarchy, Frames));
             Assert.True(Locked(s => s.Inbox[Me][0]["isRead"].GetValue<bool>()));
         }
 
