@@ -60,7 +60,8 @@ namespace ProgramStart
             Press(dice.Button_Done, dice.Click_Done);
 
             // What the scene shows only when the code shows it.
-            foreach (GameObject hidden in new[] { dice.Button_Undo, dice.Button_Done, dice.panelCantMove, dice.ShowPanelDiceClick, m.Panel_game, Of<backgamon_Douve>().Panel_Applicant, Of<backgamon_Douve>().Panel_Answerer })
+            backgamon_Douve douve = Of<backgamon_Douve>();
+            foreach (GameObject hidden in new[] { dice.Button_Undo, dice.Button_Done, dice.panelCantMove, dice.ShowPanelDiceClick, m.Panel_game, douve.Panel_Applicant, douve.Panel_Answerer })
                 hidden.SetActive(false);
 
             GameObject holder = Child(factor.transform, "[Prefab]");
@@ -71,7 +72,6 @@ namespace ProgramStart
             factor.Nut_Icon = new[] { Blank(), Blank() };
 
             // The doubling panel's buttons; its answer panel's two are children it has no field for.
-            backgamon_Douve douve = Of<backgamon_Douve>();
             Press(douve.Douve_btn, douve.ClickDouve);
             Press(douve.Panel_Applicant_btn_0, douve.SendDouve);
             Press(douve.Panel_Applicant_btn_1, douve.CancelDouve);
