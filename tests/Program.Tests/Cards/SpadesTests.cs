@@ -10,6 +10,9 @@ namespace Program.Tests.Cards
         [Fact]
         public void G9_spades_offline_bids_tricks_and_rounds_to_the_result_and_back_to_the_menu()
         {
+            // The bots' cards and the deals are random: a game of bids of 3 can wander around zero for more rounds than the loop
+            // plays (seen: 58 rounds at -7 | -53). A fixed seed deals the same game each run, to 219 | 197 in 11 rounds.
+            UnityEngine.Random.InitState(2);
             PlayOffline("Spades");
             EngineHost.FixedStep = 0.1f;
             SpadesManager spades = null;
