@@ -129,6 +129,8 @@ namespace ProgramStart
             "MafiaUITargetResultPanel.popularBoard:bodyText,icon,iconRectTransform", "MafiaUITargetResultPanel.inquiryGetVoteBoard:inquiryVotersCount,inquirybodyText", "MafiaUITargetResultPanel.inquiryResultBoard:mafiaDeadCountText,citizanDeadCountText",
             "ShelemUIPlayer.bidObject:bidText", "backgamon_player.Douve:DouveText",
             "backgamon_Douve.Panel_Applicant:Panel_Applicant_btn_0,Panel_Applicant_btn_1,Coefficient_text_Applicant", "backgamon_Douve.Panel_Answerer:Coefficient_text_Answerer",
+            "backgamon_Douve.Douve_btn:Coefficient_btn_text",
+            "PresentItem.seatEmptyBackImage:isSeatPresentButton,addBotButton", "PresentItem.seatBackImage:isSeatPresentFalseButton,removeBotButton",
             "ShelemUIFinishGame.panel:board,animator,firstWinnerProfile,secondWinnerProfile,firstLoserProfile,secondLoserProfile,firstWinnerName,secondWinnerName,firstLoserName,secondLoserName",
         };
 

@@ -240,6 +240,8 @@ namespace Program.Tests.Backgammon
                 ServerMoves(asked.SelectedLineForClick.Value, asked.SelectedDiceIndex.Value);
             }
             Assert.True(EngineHost.RunUntil(() => Still() && Head.DiceManager.Button_Done.activeSelf, Frames));
+            // The dice's confirm hid the doubling button, and its stake text with it.
+            Assert.False(Head.panel_douve.Coefficient_btn_text.gameObject.activeInHierarchy);
             Press(Head.DiceManager.Button_Done);
             ClientSent(ObjectForSend.TodoEnum.Backgammon_DoneFromClient, ref dones);
             Assert.True(logic.dice_manager.ClickDone(0));

@@ -164,6 +164,8 @@ namespace Program.Tests.Lobby
         static PresentItem Seat(int chair) => UnityEngine.Object.FindObjectsByType<PresentItem>(FindObjectsSortMode.None)
             .FirstOrDefault(i => i.gameObject.activeInHierarchy && i.room != null && i.ChairNumber == chair);
 
+        static bool[] Shown(params Button[] buttons) => buttons.Select(b => b.gameObject.activeInHierarchy).ToArray();
+
         [Fact]
         public void N6_the_room_lobby_seats_the_player_and_a_bot_and_starts_when_all_are_ready()
         {
@@ -172,11 +174,15 @@ namespace Program.Tests.Lobby
             CreateRoom();
             Assert.True(EngineHost.RunUntil(() => Seat(0) && Seat(1), Frames));
             EngineHost.Step();
+            // An empty chair's face: take seat and, for the room's admin, add bot; no leave seat or remove bot.
+            Assert.All(new[] { Seat(0), Seat(1) }, s => Assert.Equal(new[] { true, true, false, false }, Shown(s.isSeatPresentButton, s.addBotButton, s.isSeatPresentFalseButton, s.removeBotButton)));
             int me = SelvoroManager.Instance.userData.user.Id;
             Seat(0).isSeatPresentButton.onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => Seat(0).present?.UserId == me && Seat(0).present.IsSeat == true, Frames));
             Seat(1).addBotButton.onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => Seat(1).present?.UserId == 901, Frames));
+            // The player's own chair: leave seat and ready, no take seat or add bot; the bot's chair: remove bot.
+            Assert.Equal(new[] { true, true, false, false, true }, Shown(Seat(0).isSeatPresentFalseButton, Seat(0).isReadyButton, Seat(0).isSeatPresentButton, Seat(0).addBotButton, Seat(1).removeBotButton));
             Seat(0).isReadyButton.onClick.Invoke();
             // Every chair is taken by a ready player: the server starts the room and the lobby loads the game's scene.
             Assert.True(EngineHost.RunUntil(GameSceneLoaded, Frames));
@@ -215,8 +221,8 @@ namespace Program.Tests.Lobby
             Assert.True(mute.interactable);
             mute.onClick.Invoke();
             Assert.True(voice.IsUserLocallyMuted);
-            // Standing up leaves the voice room (522).
-            Seat(0).isSeatPresentButton.onClick.Invoke();
+            // Standing up by the leave-seat button leaves the voice room (522).
+            Seat(0).isSeatPresentFalseButton.onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => voice.CurrentState == MediaStreamController.VoiceState.Disconnected, Frames));
             Assert.Contains(server.Received(SelvoroManager.Instance.userData.user.Id), m => m.Contains("\"todo\":522"));
             Assert.Equal(Color.gray, statusDot.color);
