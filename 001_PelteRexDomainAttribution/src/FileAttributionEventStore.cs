@@ -138,9 +138,12 @@ namespace PelteRex.Domain.Attribution
                 }
 
                 cached.records.Add(record.Snapshot());
-                // The key is added only after the record, and it is not rolled back if the persist
-                // below fails, so a failed save can leave a key that blocks a retry with the same
-                // idempotency key.
+                // The key is added only after the record, and both are rolled back if the persist
+                // below fails, so a failed save does not block a retry with the same idempotency
+                // key.
+                List<IdempotencyEntry> keysBefore = cached.idempotencyKeys != null
+                    ? new List<IdempotencyEntry>(cached.idempotencyKeys)
+                    : null;
                 AddIdempotencyKeyUnsafe(record.trackingEvent.idempotencyKey, now);
 
                 try
@@ -152,6 +155,7 @@ namespace PelteRex.Domain.Attribution
                     // The record just added is always the last one, so removing the final index
                     // undoes the in-memory add and keeps the cache matching the file.
                     cached.records.RemoveAt(cached.records.Count - 1);
+                    cached.idempotencyKeys = keysBefore;
                     logger.Log(AttributionLogLevel.Warning,
                         "Outbox write rejected: capacity limit reached (" + exception.GetType().Name + ").");
                     return EventStoreSaveResult.CapacityExceeded;
@@ -159,6 +163,7 @@ namespace PelteRex.Domain.Attribution
                 catch
                 {
                     cached.records.RemoveAt(cached.records.Count - 1);
+                    cached.idempotencyKeys = keysBefore;
                     throw;
                 }
 
