@@ -131,31 +131,28 @@ namespace PelteRex.Domain.Attribution
 
         public static Task SetUserId(string userId, CancellationToken cancellationToken = default(CancellationToken))
         {
-            SelvoroAttributionManager current = CurrentOrNull();
-            if (current != null) return current.SetUserId(userId, cancellationToken);
+            SelvoroAttributionManager current;
             // Whitespace-only ids are stored as null, so a blank id given before setup is never
             // replayed; other ids are trimmed.
-            lock (gate) earlyUserId = string.IsNullOrWhiteSpace(userId) ? null : userId.Trim();
-            return Task.CompletedTask;
+            lock (gate) { current = manager; if (current == null) earlyUserId = string.IsNullOrWhiteSpace(userId) ? null : userId.Trim(); }
+            return current != null ? current.SetUserId(userId, cancellationToken) : Task.CompletedTask;
         }
 
         public static Task ClearUserId(CancellationToken cancellationToken = default(CancellationToken))
         {
-            SelvoroAttributionManager current = CurrentOrNull();
-            if (current != null) return current.ClearUserId(cancellationToken);
-            lock (gate) earlyUserId = null;
-            return Task.CompletedTask;
+            SelvoroAttributionManager current;
+            lock (gate) { current = manager; if (current == null) earlyUserId = null; }
+            return current != null ? current.ClearUserId(cancellationToken) : Task.CompletedTask;
         }
 
         public static Task SetConsent(ConsentSettings settings, CancellationToken cancellationToken = default(CancellationToken))
         {
             if (settings == null) throw new ArgumentNullException("settings");
-            SelvoroAttributionManager current = CurrentOrNull();
-            if (current != null) return current.SetConsent(settings, cancellationToken);
+            SelvoroAttributionManager current;
             // Stores a snapshot so later changes to the caller's settings object cannot change
             // what setup applies.
-            lock (gate) earlyConsent = settings.Snapshot();
-            return Task.CompletedTask;
+            lock (gate) { current = manager; if (current == null) earlyConsent = settings.Snapshot(); }
+            return current != null ? current.SetConsent(settings, cancellationToken) : Task.CompletedTask;
         }
 
         public static Task FlushAsync(CancellationToken cancellationToken = default(CancellationToken))
