@@ -50,7 +50,8 @@ public class AudioSourcePool
         }
         else if (createdCount < maxSize)
         {
-            src = Create();
+            Create();
+            src = available.Dequeue();
         }
         else
         {
