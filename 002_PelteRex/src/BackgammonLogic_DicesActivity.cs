@@ -124,6 +124,11 @@ public class BackgammonLogic_DicesActivity
                 canMove = mine.Count > 0;
             }
 
+            // The line logic has the final say, so a die that activates no occupied line stays
+            // blocked and the pass check can see it.
+            _context.ActiveLines(dice);
+            canMove = canMove && _context.AnyOccupiedBoardLineActive();
+
             _context.SetDiceCanMove(index, canMove);
         }
 
