@@ -339,10 +339,10 @@ public class BackgamonLogic
         }
         else
         {
-            // SetTurn is called to reset dice and player states, but it would pass the turn to the
-            // loser, so turn is set back to the winner afterwards.
+            // SetTurn is called to reset dice and player states; it passes the turn on, so turn is
+            // set to the loser first and SetTurn hands it to the winner.
+            turn = 1 - winner;
             this.SetTurn();
-            turn = winner;
         }
     }
     /// <summary>
