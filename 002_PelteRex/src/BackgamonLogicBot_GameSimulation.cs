@@ -124,11 +124,12 @@ public class BackgamonLogicBot_GameSimulation
         logicClone.dice_manager.ClickUndo();
     }
     /// <summary>
-    /// Selected_Nut.Count is read again on every pass while ClickUndo runs.
+    /// Selected_Nut.Count is read once before the loop, because ClickUndo shrinks it.
     /// </summary>
     public void CloneUndoAllMoves()
     {
-        for (int i = 0; i < logicClone.dice_manager.Selected_Nut.Count; i++)
+        int moveCount = logicClone.dice_manager.Selected_Nut.Count;
+        for (int i = 0; i < moveCount; i++)
         {
             logicClone.dice_manager.ClickUndo();
         }
