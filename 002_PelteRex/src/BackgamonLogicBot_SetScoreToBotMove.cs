@@ -398,8 +398,8 @@ public class BackgamonLogicBot_SetScoreToBotMove
             return 0;
         }
 
-        // The multiplier is not reset for each nut, so a nut outside every band keeps the last
-        // value set.
+        // The multiplier is reset for each nut, so a nut outside every band uses the starting
+        // value.
         float totalDistance = 0.0f;
         float distanceMultiplier = -1;
         if (_player.mode == Nutmode.black)
@@ -407,6 +407,7 @@ public class BackgamonLogicBot_SetScoreToBotMove
             foreach (var nut in _player.nuts)
             {
                 float distance = nut.MyLine.index;
+                distanceMultiplier = -1;
                 // The second test overrides the first for lines 18 to 20. For black, lines 21 to
                 // 23 give -3, lines 18 to 20 give -2, and lines 12 to 17 give -1.
                 if (nut.MyLine.index > 17)
@@ -429,6 +430,7 @@ public class BackgamonLogicBot_SetScoreToBotMove
             foreach (var nut in _player.nuts)
             {
                 float distance = 23 - nut.MyLine.index;
+                distanceMultiplier = -1;
                 // For white, lines 0 to 2 give -3, lines 3 to 5 give -2, and lines 6 to 10 give
                 // -1. Example: a nut on line 4 adds (23 - 4) × -2 = -38.
                 if (nut.MyLine.index < 6)
