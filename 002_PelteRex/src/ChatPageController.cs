@@ -120,6 +120,7 @@ public class ChatPageController : MonoBehaviour, IUITableViewDataSource, IUITabl
     private int selectedMessageIndex = -1;
     private int unreadMessagesCount = 0;
     private bool isUserAtBottom = true;
+    private int lastSendFrame = -1;
 
     public static ChatPageController ActiveInstance { get; private set; }
     public static long LastOpenedConversationId { get; private set; }
@@ -255,8 +256,8 @@ public class ChatPageController : MonoBehaviour, IUITableViewDataSource, IUITabl
     }
     /// <summary>
     /// Enter in a focused field sends the message. OnInputFieldEndEdit covers the same key in case
-    /// focus is already lost this frame. Both paths can fire for one key press, but a second send
-    /// sees an empty field after the first clears it.
+    /// focus is already lost this frame. Both paths can fire for one key press, but OnClickSend
+    /// runs only once per frame.
     /// </summary>
     void Update()
     {
@@ -299,6 +300,8 @@ public class ChatPageController : MonoBehaviour, IUITableViewDataSource, IUITabl
         if (peerLeft) return;
         string text = inputField.text.Trim();
         if (string.IsNullOrEmpty(text)) return;
+        if (lastSendFrame == Time.frameCount) return;
+        lastSendFrame = Time.frameCount;
 
         SocialFeaturesApi api = new SocialFeaturesApi(SelvoroManager.instance);
 
@@ -552,6 +555,11 @@ public class ChatPageController : MonoBehaviour, IUITableViewDataSource, IUITabl
             // list of the conversation now on screen.
             if (CurrentConversationId != requestedId) return;
             if (!result.IsSuccess && HandleConversationError(result, requestedId)) return;
+            if (!result.IsSuccess)
+            {
+                SelvoroLog.Error("Load Messages Failed");
+                return;
+            }
 
             MessageListResponse response = result.Value;
 
