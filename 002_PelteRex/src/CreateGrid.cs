@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// OnEnable also runs in the editor, so each enable adds another full set of guide lines; nothing
-/// here removes lines made earlier.
+/// OnEnable also runs in the editor, so each enable reuses guide lines made earlier under the same
+/// name instead of adding another full set.
 /// </summary>
 [ExecuteInEditMode]
 public class CreateGrid : MonoBehaviour
@@ -30,7 +30,8 @@ public class CreateGrid : MonoBehaviour
             for (int i = (widthCount/2)*-1; i < (widthCount/2);i++)
             {
 
-                var createItem = Instantiate(widthObj, this.gameObject.transform);
+                var existing = transform.Find("LineWidth_" + i.ToString());
+                var createItem = existing != null ? existing.gameObject : Instantiate(widthObj, this.gameObject.transform);
 
                 createItem.transform.localPosition = new Vector3(i*cellSize, 0,0);
                 createItem.name = "LineWidth_" + i.ToString();
@@ -43,7 +44,8 @@ public class CreateGrid : MonoBehaviour
             for (int i = (heightCount / 2) * -1; i < (heightCount / 2); i++)
             {
 
-                var createItem = Instantiate(heightObj, this.gameObject.transform);
+                var existing = transform.Find("LineHeight_" + i.ToString());
+                var createItem = existing != null ? existing.gameObject : Instantiate(heightObj, this.gameObject.transform);
 
                 createItem.transform.localPosition = new Vector3(0, i * cellSize, 0);
                 createItem.name="LineHeight_"+ i.ToString();
