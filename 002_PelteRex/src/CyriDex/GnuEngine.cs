@@ -120,7 +120,7 @@ namespace CyriDex
             if (_cache.TryGetValue(key, out cached))
                 return (float[])cached.Clone();
 
-            float[] result = plies <= 0 ? Static(board) : LookAhead(board, plies);
+            float[] result = plies <= 0 || Classify(board) == PosClass.Over ? Static(board) : LookAhead(board, plies);
             _cache[key] = (float[])result.Clone();
             return result;
         }
