@@ -65,7 +65,7 @@ public class DailyCalendarManager : MonoBehaviour
             }
             else
             {
-                string errorMsg = result.Value != null ? $"کد خطا: {result.Error} - پیام: {result.Error}" : "پاسخ سرور خالی (Null) بود.";
+                string errorMsg = result.Error != null ? $"کد خطا: {result.Error} - پیام: {result.Error}" : "پاسخ سرور خالی (Null) بود.";
                 SelvoroLog.Error($"[DailyCalendarManager] خطا در دریافت اطلاعات: {errorMsg}");
             }
         }
@@ -106,7 +106,7 @@ public class DailyCalendarManager : MonoBehaviour
                 }
                 else
                 {
-                    string errorMsg = result.Value != null
+                    string errorMsg = result.Error != null
                         ? $"کد خطا: {result.Error} - پیام: {result.Error}"
                         : "پاسخ سرور خالی بود.";
 
