@@ -585,18 +585,17 @@ namespace DefaultNamespace
             {
                 return 2800 + lastTwoDigits;
             }
-            // Archtect, Solo, Backgammon, Draughts10x10, ParchisEspanol and Mahmodi return their
-            // base alone, so every suffix maps to the same code; Solo with suffix 2 still gives
-            // 3000.
+            // Archtect, Solo, Backgammon, Draughts10x10, ParchisEspanol and Mahmodi add the
+            // suffix to their base like the others; Solo with suffix 2 gives 3002.
             case (int)eGame.Archtect:
-                return 3000;
+                return 3000 + lastTwoDigits;
             case (int)eGame.Solo:
-                return 3000;
+                return 3000 + lastTwoDigits;
             case (int)eGame.Backgammon:
-                return 3200;
+                return 3200 + lastTwoDigits;
 
             case (int)eGame.Draughts10x10:
-                return 3200;
+                return 3200 + lastTwoDigits;
 
             case (int)eGame.GhostChess:
                 return 3400 + lastTwoDigits;
@@ -611,10 +610,10 @@ namespace DefaultNamespace
                 return 3600 + lastTwoDigits;
 
             case (int)eGame.ParchisEspanol:
-                return 3800;
+                return 3800 + lastTwoDigits;
 
             case (int)eGame.Mahmodi:
-                return 3800;
+                return 3800 + lastTwoDigits;
 
             case (int)eGame.Rami141:
                 return 4000 + lastTwoDigits;
