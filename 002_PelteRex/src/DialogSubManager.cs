@@ -92,9 +92,14 @@ public class DialogSubManager
             // Multiple mode shows every queued dialog at once, in priority order.
             while (requestQueue.Count > 0)
             {
+                int countBefore = requestQueue.Count;
                 var next = requestQueue[0];
                 requestQueue.RemoveAt(0);
                 CreateAndShow(next);
+                if (requestQueue.Count >= countBefore)
+                {
+                    break;
+                }
             }
         }
         else
@@ -140,6 +145,11 @@ public class DialogSubManager
             if (currentDialog == null && activeDialogs.Count == 0)
             {
                 exclusion.Release(this);
+            }
+            else
+            {
+                // Keep the request at the front of the queue until a shown dialog closes
+                requestQueue.Insert(0, request);
             }
 
             return;
@@ -219,9 +229,14 @@ public class DialogSubManager
                     // Pump ALL at once
                     while (requestQueue.Count > 0)
                     {
+                        int countBefore = requestQueue.Count;
                         var next = requestQueue[0];
                         requestQueue.RemoveAt(0);
                         CreateAndShow(next);
+                        if (requestQueue.Count >= countBefore)
+                        {
+                            break;
+                        }
                     }
                 }
                 else
