@@ -28,7 +28,7 @@ public class DisabledButtonClick : MonoBehaviour
         }
 
         // The catcher is a transparent full-size Image child that takes raycasts over its parent
-        // area even when the button is non-interactable.
+        // area only while the button is non-interactable, so enabled clicks reach the button.
         CreateClickCatcher();
 
         // Every disabled click also shows a two-second toast through PopupManager, which must
@@ -76,6 +76,13 @@ public class DisabledButtonClick : MonoBehaviour
         }
     }
 
+    private bool IsControlDisabled()
+    {
+        if (_button != null) return !_button.interactable;
+        if (_toggle != null) return !_toggle.interactable;
+        return true;
+    }
+
     private void LogDisabledMessage()
     {
         PopupManager.Instance.ShowToast(disabledMessage, 2f);
@@ -89,13 +96,18 @@ public class DisabledButtonClick : MonoBehaviour
         }
     }
 
-    private class ClickCatcherListener : MonoBehaviour, UnityEngine.EventSystems.IPointerClickHandler
+    private class ClickCatcherListener : MonoBehaviour, UnityEngine.EventSystems.IPointerClickHandler, ICanvasRaycastFilter
     {
         private DisabledButtonClick _handler;
 
         public void Init(DisabledButtonClick handler)
         {
             _handler = handler;
+        }
+
+        public bool IsRaycastLocationValid(Vector2 screenPoint, Camera eventCamera)
+        {
+            return _handler == null || _handler.IsControlDisabled();
         }
 
         public void OnPointerClick(UnityEngine.EventSystems.PointerEventData eventData)

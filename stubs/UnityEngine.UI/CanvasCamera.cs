@@ -1,4 +1,4 @@
-// Stand-in for the UI side of UnityEngine: Canvas, CanvasGroup, Camera (real projection math for a perspective or
+// Stand-in for the UI side of UnityEngine: Canvas, CanvasGroup, ICanvasRaycastFilter, Camera (real projection math for a perspective or
 // orthographic camera filling the Screen), RectTransformUtility (screen points to rect space and back) and the
 // text enums. Nothing is rendered.
 using System;
@@ -34,6 +34,8 @@ namespace UnityEngine
         public bool interactable { get; set; } = true;
         public bool blocksRaycasts { get; set; } = true;
     }
+
+    public interface ICanvasRaycastFilter { bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera); }
 
     public sealed class Camera : Behaviour
     {
