@@ -30,6 +30,7 @@ public class FriendPageManager : MonoBehaviour, IHardwareBackHandler
     [SerializeField] private RTLTextMeshPro emptyListText;
 
     private CancellationTokenSource _searchCts;
+    private CancellationTokenSource _runningSearchCts;
     private bool _isLoading = false;
     private readonly List<GameObject> _spawnedFriendItems = new List<GameObject>();
 
@@ -108,6 +109,7 @@ public class FriendPageManager : MonoBehaviour, IHardwareBackHandler
         }
 
         _searchCts = new CancellationTokenSource();
+        var cts = _searchCts;
         var token = _searchCts.Token;
 
         try
@@ -118,12 +120,14 @@ public class FriendPageManager : MonoBehaviour, IHardwareBackHandler
             if (!token.IsCancellationRequested)
             {
                 loadingPopup.Show();
+                _runningSearchCts = cts;
                 try
                 {
                     await friendController.SearchAsync(text, true);
                 }
                 finally
                 {
+                    if (_runningSearchCts == cts) _runningSearchCts = null;
                     loadingPopup.Hide();
                 }
             }
@@ -150,6 +154,9 @@ public class FriendPageManager : MonoBehaviour, IHardwareBackHandler
 
     private void SetupSearchResultsUI(List<UserSearchResultDto> results)
     {
+        // Results belong only to the search started for the current text.
+        if (_runningSearchCts == null || _runningSearchCts != _searchCts) return;
+
         ClearFriendItems();
 
         // Null and empty are treated alike and show the "not found" message.
