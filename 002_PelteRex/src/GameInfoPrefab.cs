@@ -86,8 +86,8 @@ public class GameInfoPrefab : MonoBehaviour
         var localString = LocalizationSettings.StringDatabase.GetLocalizedStringAsync("StingTabel", gameInfo.Name + "GameName");
         // The name is taken from the string table only when the lookup has already finished.
         if (localString.IsDone) TxtGameName.text = localString.Result;
-        // This runs unconditionally, so the raw game name always replaces the localized text.
-        TxtGameName.text = gameInfo.Name;
+        // Otherwise the raw game name is shown.
+        else TxtGameName.text = gameInfo.Name;
         if (!string.IsNullOrEmpty(gameInfo.Icon))
         {
             string path = Application.persistentDataPath + "\\\\" + gameInfo.Icon;

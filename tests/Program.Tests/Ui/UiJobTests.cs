@@ -127,7 +127,7 @@ namespace Program.Tests.Ui
             Boot(Serve());
             PlayToMainMenu();
             // The games tab's tiles take their labels from the shipped string table, in the chosen language.
-            Assert.True(EngineHost.RunUntil(() => GameStart.Screen().Contains("\"Dooz تعداد بازی 0 تعداد برد 0 0\""), Frames));
+            Assert.True(EngineHost.RunUntil(() => GameStart.Screen().Contains("\"دوز تعداد بازی 0 تعداد برد 0 0\""), Frames));
             OpenSettings(Menu()).BtnTimeAndLanguageSetting.onClick.Invoke();
             Assert.True(Shows(PanelType.Panel_LanguageSetting));
             Dropdown languages = Child<Dropdown>(Panel<PanelLanguageSetting>(), "dropdownLanguage");
@@ -139,7 +139,7 @@ namespace Program.Tests.Ui
             Panel<PanelLanguageSetting>().BtnGoBack.onClick.Invoke();
             Assert.True(Shows(PanelType.Panel_Setting));
             GameStart.Tap(Panel<PanelSettingApplication>().BtnGoBack.gameObject);
-            Assert.True(EngineHost.RunUntil(() => GameStart.Screen().Contains("\"Dooz Played 0 Won 0 0\""), Frames));
+            Assert.True(EngineHost.RunUntil(() => GameStart.Screen().Contains("\"Tic-Tac-Toe Played 0 Won 0 0\""), Frames));
             GameStart.Unload();
             Boot(server);
             Assert.Equal("en", LocalizationSettings.SelectedLocale.Identifier.Code);
