@@ -248,7 +248,7 @@ public class GamesChatManager : MonoBehaviour
         {
             PlaySong(Sound_Send);
 
-            Room room = SelvoroManager.Instance.gamesManager.ActiveGame.room;
+            Room room = ResolveActiveRoom();
             Message message = new Message
             {
                 SenderId = ClientUser.Id,
