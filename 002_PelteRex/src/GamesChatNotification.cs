@@ -27,7 +27,7 @@ public class GamesChatNotification : MonoBehaviour
                 // overshoot ease.
                 newNotif.rectTransform.localScale = Vector3.zero;
                 newNotif.rectTransform.DOScale(Vector3.one, 1).SetEase(DG.Tweening.Ease.OutBack);
-                newNotif.userName.text = SelvoroManager.Instance.gamesManager.ActiveRoom.Presents.Find(p => p.user.Id == message.SenderId).user.Name;
+                newNotif.userName.text = SelvoroManager.Instance.gamesManager.ActiveRoom.Presents.Find(p => p.user.Id == message.SenderId)?.user.Name ?? "";
                 string userName = "";
                 // The sender name is cut to 4 characters to keep the line short.
                 if (newNotif.userName.text.Length > 4)
