@@ -116,6 +116,7 @@ public class GoftinoManager : MonoBehaviour
            if (isSuccess)
            {
                GetAllMessages();
+               StartCoroutine(UpdateMessages(15f));
            }
        }));
     }
