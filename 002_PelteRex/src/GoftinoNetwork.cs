@@ -76,6 +76,7 @@ public class GoftinoNetwork : MonoBehaviour
                 // Parsing runs only on a transport-level success, so a body of the wrong shape
                 // surfaces here and not in the else branch.
                 messageResponse = Serializer.Deserialize<GetMessageResponse>(request.downloadHandler.text);
+                success = messageResponse != null && messageResponse.data != null;
 
                 // The local copy of the sent message is stamped with the device's local time and
                 // sender "user" with id "0".
@@ -85,7 +86,8 @@ public class GoftinoNetwork : MonoBehaviour
                 gmessage.date = timedata.ToString();
                 gmessage.content = message;
                 gmessage.sender = new Sender() { from = "user", id = "0" };
-                gmessage.message_id = messageResponse.data.message_id;
+                if (success)
+                    gmessage.message_id = messageResponse.data.message_id;
                 gmessage.is_seen = false;
             }
             else
@@ -131,7 +133,10 @@ public class GoftinoNetwork : MonoBehaviour
             success = true;
             returnmessage = ("Message Sent: " + request.downloadHandler.text);
             serverResponse = Serializer.Deserialize<Server_create_chat_Response>(request.downloadHandler.text);
+            success = serverResponse != null && serverResponse.data != null;
 
+            if (success)
+            {
             // The ids are saved to disk before the in-memory fields are set from the same object,
             // so both always hold the same pair.
             SelvoroManager.Instance.userData.localData.goftinodata = new LocalData.GoftinoData()
@@ -144,6 +149,7 @@ public class GoftinoNetwork : MonoBehaviour
 
             userId = SelvoroManager.Instance.userData.localData.goftinodata.userId;
             chatId = SelvoroManager.Instance.userData.localData.goftinodata.chatId;
+            }
           
         }
         else
