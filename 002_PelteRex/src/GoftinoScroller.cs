@@ -73,10 +73,12 @@ public class GoftinoScroller : MonoBehaviour
     #region CheckMethods
     private void SetMessageToTop()
     {
-        if(Messages.Count > 0)
+        if(Messages.Count > 0 && Messages.First().gameObject.activeSelf)
         {
-            // Always takes the first element of Messages and moves it under TempContent, hidden.
+            // Takes the first element of Messages, moves it under TempContent, hidden, and rotates it to the end of the list.
             GoftinoMessage lastMessage = Messages.First();
+            Messages.RemoveAt(0);
+            Messages.Add(lastMessage);
             lastMessage.gameObject.name = "Selected";
             lastMessage.gameObject.SetActive(false);
             lastMessage.trans.SetParent(TempContent);
@@ -87,11 +89,17 @@ public class GoftinoScroller : MonoBehaviour
 
     private void SetMessageToDown()
     {
-        // No empty check here, so First() throws when Messages is empty. OnScrollChanged guards
+        // No empty check here, so Last() throws when Messages is empty. OnScrollChanged guards
         // against this; the context menu does not.
-        GoftinoMessage targetMessageDown = Messages.First();
+        GoftinoMessage targetMessageDown = Messages.Last();
+        // Only a message hidden by SetMessageToTop comes back; a shown one keeps its place.
+        if (targetMessageDown.gameObject.activeSelf)
+            return;
+        Messages.RemoveAt(Messages.Count - 1);
+        Messages.Insert(0, targetMessageDown);
         targetMessageDown.gameObject.SetActive(true);
         targetMessageDown.trans.SetParent(content);
+        targetMessageDown.trans.SetAsFirstSibling();
 
         SelvoroLog.Log("RecycleMessagesDown");
     }
