@@ -11,10 +11,12 @@ public class HighlightEffect : MonoBehaviour
 {
     private Outline outline;
     private Tween colorTween;
+    private Color originalColor;
 
     private void Awake()
     {
         outline = GetComponent<Outline>();
+        if (outline != null) originalColor = outline.effectColor;
     }
 
     private void OnEnable()
@@ -34,5 +36,6 @@ public class HighlightEffect : MonoBehaviour
     private void OnDisable()
     {
         colorTween?.Kill();
+        if (outline != null) outline.effectColor = originalColor;
     }
 }
