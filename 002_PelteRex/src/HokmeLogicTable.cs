@@ -25,7 +25,8 @@ public class HokmeLogicTable
     /// <summary>
     /// Plays the card at server.Cards[listindex]. Returns the winning player's index when this card
     /// completes the trick, -1 when the trick goes on, and 403 when the card is inactive, it is not
-    /// its owner's turn, or that owner already played this trick.
+    /// its owner's turn, that owner already played this trick, or the card is no longer in its
+    /// owner's hand.
     /// </summary>
     public int PutCardOnTable(int listindex)
     {
@@ -33,7 +34,7 @@ public class HokmeLogicTable
 
         bool cheack = checkrepitiveMove(card);
 
-        if (card.IsActive && server.UserTurn == card.MyPlayer && cheack)
+        if (card.IsActive && server.UserTurn == card.MyPlayer && cheack && server.Users[card.MyPlayer].Cards.Contains(card))
         {
             // نخ دهی به هیستوری مچ - برای ثبت حرکت های بازی
             _SetCardsIndexToHistoryMatch(card);
