@@ -108,11 +108,13 @@ public class HokmeReconnectManager : MonoBehaviour
         }
     }
 
-    // This second pass runs after every hand is rebuilt. It does not check players or their Cards
-    // for null the way the first pass does.
+    // This second pass runs after every hand is rebuilt. It skips null players and null Cards
+    // the same way the first pass does.
     for (int i = 0; i < HokmeManager._head.network.Players.Count; i++)
     {
         HokmePlayer player = HokmeManager._head.network.Players[i];
+        if (player == null || player.Cards == null)
+            continue;
         for (int j = 0; j < player.Cards.Count; j++)
         {
             if (player.Cards[j] == null)
@@ -190,8 +192,8 @@ public class HokmeReconnectManager : MonoBehaviour
         if (tableCardsIndex == null)
             return;
 
-        // The loop stops one short of Count, so the final entry of the list is never placed here.
-        for (int i = 0; i < tableCardsIndex.Count - 1; i++)
+        // The loop covers every entry of the list, including the final one.
+        for (int i = 0; i < tableCardsIndex.Count; i++)
             {
                 if (tableCardsIndex[i] != HokmeManager._head.network.Cardindex)
                 {
