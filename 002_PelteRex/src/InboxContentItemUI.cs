@@ -26,6 +26,7 @@ public class InboxContentItemUI : MonoBehaviour
     [SerializeField] private Button bannerButton;
 
     private string _currentLink;
+    private int _setupVersion;
 
     public void Setup(InboxContentDto data)
     {
@@ -80,6 +81,7 @@ public class InboxContentItemUI : MonoBehaviour
         }
 
         _currentLink = null;
+        _setupVersion++;
     }
 
     /// <summary>
@@ -180,10 +182,11 @@ public class InboxContentItemUI : MonoBehaviour
         if (targetImage == null || string.IsNullOrEmpty(imageUrl))
             return;
 
+        int version = _setupVersion;
         Sprite sprite = await InboxImageCache.LoadSpriteAsync(imageUrl);
         // The target is re-checked after the await because the UI object can be destroyed while
         // the download is pending.
-        if (sprite != null && targetImage != null)
+        if (sprite != null && targetImage != null && version == _setupVersion)
         {
             targetImage.sprite = sprite;
         }
