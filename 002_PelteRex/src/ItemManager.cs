@@ -191,11 +191,14 @@ public class ItemManager : MonoBehaviour
                                ?? discountText.GetComponentInChildren<RTLTextMeshPro>(true);
         if (label == null) return;
 
-        // With only a label image or a special offer without Discount, the text keeps whatever it
-        // showed before.
+        // With only a label image or a special offer without Discount, the text is cleared.
         if (shopItem.Discount.HasValue && shopItem.Discount.Value > 0)
         {
             label.text = shopItem.Discount.Value + "%";
+        }
+        else
+        {
+            label.text = string.Empty;
         }
     }
 
