@@ -40,7 +40,7 @@ public class LogicUnoTable
             return false;
         }
         LogicUnoCard card = head.cards[cardindex];
-       bool status = card.active;
+       bool status = card.active && !(IsPlayerMove && ChangeColorPanel);
         if (status)
         {
             if ((IsPlayerMove && card.myPlayer != null && head.turn == card.myPlayer.index) || (!IsPlayerMove)) // check is player turn or not
@@ -84,13 +84,16 @@ public class LogicUnoTable
         return status;
     }
     /// <summary>
-    /// Moves every played card except the top one back into the draw pile. tableCards itself is not
-    /// cleared.
+    /// Moves every played card except the top one back into the draw pile. Only the top card stays
+    /// in tableCards.
     /// </summary>
     public void BorZadan()
     {
+        LogicUnoCard top = tableCards.Last();
         tableStorageCards.AddRange(tableCards);
-        tableStorageCards.Remove(tableCards.Last());
+        tableStorageCards.Remove(top);
+        tableCards.Clear();
+        tableCards.Add(top);
     }
     /// <summary>
     /// Draws the pending count, or 1 if none, at most once per turn. For example, a pending 6 with
