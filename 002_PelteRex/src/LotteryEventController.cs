@@ -69,6 +69,7 @@ public class LotteryEventController : MonoBehaviour, IHardwareBackHandler
     private Coroutine timerCoroutine;
     private readonly List<LotteryPrizeItemView> spawnedItems = new List<LotteryPrizeItemView>();
     private Sequence introSequence;
+    private readonly Dictionary<RectTransform, Vector2> introBasePositions = new Dictionary<RectTransform, Vector2>();
     public PanelGameIcons PanelGame;
     public int? gameIdForGamePanel;
 
@@ -487,7 +488,7 @@ public class LotteryEventController : MonoBehaviour, IHardwareBackHandler
         // زمان فعلی باید بین startDateTime و endDateTime باشد
         var now = DateTime.Now;
         var activeLotteries = lotteries.Where(x =>
-            IsEventActive(x, now))
+            GetEventState(x) == LotteryEventState.Active)
             .OrderBy(x => x.startDateTime ?? DateTime.MaxValue)
             .ToList();
 
@@ -907,9 +908,14 @@ public class LotteryEventController : MonoBehaviour, IHardwareBackHandler
     {
         if (section != null)
         {
-            // Subtracts relative to the current position; killing the intro mid-way and replaying
-            // would start from an already shifted position.
-            section.anchoredPosition -= new Vector2(0f, sectionMoveOffset);
+            // Offsets from the position recorded on the first reset, so a killed intro does not
+            // shift the starting point of the next one.
+            if (!introBasePositions.TryGetValue(section, out var basePosition))
+            {
+                basePosition = section.anchoredPosition;
+                introBasePositions[section] = basePosition;
+            }
+            section.anchoredPosition = basePosition - new Vector2(0f, sectionMoveOffset);
             section.localScale = Vector3.one * 0.98f;
         }
 
@@ -925,7 +931,12 @@ public class LotteryEventController : MonoBehaviour, IHardwareBackHandler
             return;
 
         float direction = isLeft ? -1f : 1f;
-        element.anchoredPosition += new Vector2(direction * sideMoveOffset, -20f);
+        if (!introBasePositions.TryGetValue(element, out var basePosition))
+        {
+            basePosition = element.anchoredPosition;
+            introBasePositions[element] = basePosition;
+        }
+        element.anchoredPosition = basePosition + new Vector2(direction * sideMoveOffset, -20f);
         element.localScale = Vector3.one * bannerPopScale;
 
         // A CanvasGroup is added on demand so fading works on banner parts that lack one.
