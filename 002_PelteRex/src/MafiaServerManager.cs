@@ -17,7 +17,7 @@ public class MafiaServerManager : MonoBehaviour
     MafiaLogicInterface LogicInterface;
     /// <summary>
     /// Holds only the latest timer. Each new phase overwrites it, and only an early end of a talk
-    /// turn stops it.
+    /// turn or a ready packet stops it.
     /// </summary>
     Coroutine TimerCoroutine;
     private void Awake()
@@ -80,10 +80,12 @@ public class MafiaServerManager : MonoBehaviour
                     AcceptChallenge((byte)action.Turn, (byte)action.SelectedChallengePlayerIndex);
                     break;
                 }
-            // Every client ReadyToStart starts the current phase again, along with a new timer, so
-            // duplicate ready packets stack timers.
+            // Every client ReadyToStart starts the current phase again, along with a new timer; the
+            // running timer is stopped first so duplicate ready packets do not stack timers.
             case TodoEnum.Mafia_Client_ReadyToStart:
                 {
+                    if (TimerCoroutine != null)
+                        StopCoroutine(TimerCoroutine);
                     DecidedWhatToDo();
                     break;
                 }
