@@ -718,7 +718,8 @@ public class MafiaUIGameManager : MonoBehaviour
                 MafiaUIPlayer negotiator = players.Find(
                     p => p.roleData.role == Mafia_Player.PlayerRole.Negotiator);
 
-                negotiator.CanActAtNight = false;
+                if (negotiator != null)
+                    negotiator.CanActAtNight = false;
 
                 panelMafiaUIPlayerInputPanelManager.ActUIActivity();
             }
