@@ -416,7 +416,7 @@ public class MafiaUIPlayer : MonoBehaviour
                 ShowProfileIcon(profileIcon_Speak, false);
 
                 //بازیکنی دیگر هر کاربر خوب
-                if (this.IsOwner == true && roleData.role != Mafia_Player.PlayerRole.Good || roleData.role != Mafia_Player.PlayerRole.Armored)
+                if (this.IsOwner == true && roleData.role != Mafia_Player.PlayerRole.Good && roleData.role != Mafia_Player.PlayerRole.Armored)
                 {
                     return;
                 }
