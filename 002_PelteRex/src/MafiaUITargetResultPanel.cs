@@ -99,9 +99,9 @@ public class MafiaUITargetResultPanel : MonoBehaviour
     }
 
     /// <summary>
-    /// Keeps the icon's aspect ratio. The width is derived from the current rect, and the height is
-    /// then forced to maxIconSize, so the result is only exact when the rect height is already 200.
-    /// For a 100×50 rect: ratio 2, width 100, size 100×200.
+    /// Keeps the icon's aspect ratio. The ratio is taken from the current rect, the height is set
+    /// to maxIconSize and the width is scaled to match.
+    /// For a 100×50 rect: ratio 2, width 400, size 400×200.
     /// </summary>
     private void SetIconSize()
     {
@@ -111,7 +111,7 @@ public class MafiaUITargetResultPanel : MonoBehaviour
         float ratio = imgWidth / imgHeight;
 
 
-        float newWidth = iconRectTransform.rect.height * ratio;
+        float newWidth = maxIconSize * ratio;
 
 
         iconRectTransform.sizeDelta = new Vector2(newWidth, maxIconSize);
@@ -175,7 +175,7 @@ public class MafiaUITargetResultPanel : MonoBehaviour
 
 
         if (body != null)
-            bodyText.text = body;
+            inquirybodyText.text = body;
 
 
         if (icon != null)
