@@ -146,7 +146,7 @@ public class Mafia_Network : MonoBehaviour
             {
                 // action and turnObject are fields shared with the action_ methods and the
                 // coroutines. Every accepted packet overwrites them, so a narrator callback that
-                // runs later reads the latest packet, not necessarily the one that scheduled it.
+                // runs later first puts back the packet that scheduled it.
                 action = null;
                 turnObject = null;
 
@@ -154,6 +154,9 @@ public class Mafia_Network : MonoBehaviour
                 {
                     return;
                 }
+
+                var packetAction = action;
+                var packetTurnObject = turnObject;
 
                 // The room id comes from ActiveRoom first, then ActiveGame.room. Without either,
                 // the message cannot be matched to a room and is skipped.
@@ -236,7 +239,8 @@ public class Mafia_Network : MonoBehaviour
                             if (action.inquiryResult != null && action.inquiryResult.IsCurrect)
                                 MafiaUIGameManager.head.panelTargetResult.ShowInquiryResultPanel("نتیجه استعلام",
                                 action.inquiryResult.MafiaDeadsCount, action.inquiryResult.CitizenDeadsCount, 9);
-                            MafiaUIGameManager.head.narrator.InquiryReport(action.inquiryResult.MafiaDeadsCount,
+                            if (action.inquiryResult != null)
+                                MafiaUIGameManager.head.narrator.InquiryReport(action.inquiryResult.MafiaDeadsCount,
                                 action.inquiryResult.CitizenDeadsCount);
 
                             if (action.inquiryResult != null)
@@ -278,6 +282,8 @@ public class Mafia_Network : MonoBehaviour
                             ShowLastNightEvents(action.IsNegotiated, action.DeadPlayersAtNight, dayCount,
                                 action.showInquiryAccess, () =>
                                 {
+                                    action = packetAction;
+                                    turnObject = packetTurnObject;
                                     MafiaUIGameManager.head.panelSetplayersRole.EndFirstShowRole();
                                     if (action.Turn != null)
                                         MafiaUIGameManager.head.panelDialogManager.Fillboardlogs(action.Turn,
@@ -287,6 +293,8 @@ public class Mafia_Network : MonoBehaviour
 
                                     MafiaUIGameManager.head.narrator.TalkNarrator(gameState, () =>
                                     {
+                                        action = packetAction;
+                                        turnObject = packetTurnObject;
                                         action_Mafia_Server_DailyTalking();
                                     });
                                 });
@@ -383,6 +391,8 @@ public class Mafia_Network : MonoBehaviour
                             // voting state.
                             MafiaUIGameManager.head.narrator.TalkNarrator(gameState, () =>
                             {
+                                action = packetAction;
+                                turnObject = packetTurnObject;
                                 action_Mafia_Server_SetTurnToVotting();
                             });
                             break;
@@ -418,7 +428,11 @@ public class Mafia_Network : MonoBehaviour
                             snapshots.AddRange(action.PlayersSnapshot);
 
                             MafiaUIGameManager.head.narrator.TalkNarrator(gameState, () =>
-                                action_Mafia_Server_TalkAccussedPlayer());
+                            {
+                                action = packetAction;
+                                turnObject = packetTurnObject;
+                                action_Mafia_Server_TalkAccussedPlayer();
+                            });
                             break;
 
                         case ObjectForSend.TodoEnum.Mafia_Server_TalkDeadPlayer:
@@ -432,7 +446,12 @@ public class Mafia_Network : MonoBehaviour
                             snapshots.Clear();
                             snapshots.AddRange(action.PlayersSnapshot);
 
-                            MafiaUIGameManager.head.narrator.TalkNarrator(gameState, () => action_Mafia_Server_TalkDeadPlayer());
+                            MafiaUIGameManager.head.narrator.TalkNarrator(gameState, () =>
+                            {
+                                action = packetAction;
+                                turnObject = packetTurnObject;
+                                action_Mafia_Server_TalkDeadPlayer();
+                            });
                             break;
 
                         case ObjectForSend.TodoEnum.Mafia_Server_StartNight:
@@ -453,7 +472,11 @@ public class Mafia_Network : MonoBehaviour
 
                             {
                                 MafiaUIGameManager.head.narrator.OnAromreManExecuted(() =>
-                                    action_Mafia_Server_StartNight());
+                                {
+                                    action = packetAction;
+                                    turnObject = packetTurnObject;
+                                    action_Mafia_Server_StartNight();
+                                });
 
                                 MafiaUIGameManager.head.panelTargetResult.ShowPopularPanel("بازیکن زره پوش است", "بازیکن مورد نظر زره پوش بود و از بازی خارج نشد",
                                 MafiaUIGameManager.head.players
@@ -468,10 +491,18 @@ public class Mafia_Network : MonoBehaviour
                             var dead = IsAnyoneDead();
                             if (dead == -1)
                                 MafiaUIGameManager.head.narrator.TalkNarrator(gameState, () =>
-                                    action_Mafia_Server_StartNight());
+                                {
+                                    action = packetAction;
+                                    turnObject = packetTurnObject;
+                                    action_Mafia_Server_StartNight();
+                                });
                             else
                                 MafiaUIGameManager.head.narrator.OnPlayerExecuted(gameState, () =>
-                                    action_Mafia_Server_StartNight(), dead);
+                                {
+                                    action = packetAction;
+                                    turnObject = packetTurnObject;
+                                    action_Mafia_Server_StartNight();
+                                }, dead);
                             break;
 
                         case ObjectForSend.TodoEnum.Mafia_Server_SendNightActResult:
