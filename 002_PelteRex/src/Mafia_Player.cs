@@ -343,7 +343,7 @@ public class Mafia_Player
                 break;
             case (MafiaLogic.GameState.Night):
                 // At night only the Bad team hears and speaks. Everyone else loses the speaker,
-                // and their mic is left unchanged.
+                // and their mic is turned off.
                 if (this.Team == MafiaLogic.GameTeams.Bad)
                 {
                     this._microphoneActivity = defaultMicrophoneActivity;
@@ -355,6 +355,7 @@ public class Mafia_Player
                 }
                 else
                 {
+                    this._microphoneActivity = false;
                     this._speakerActivity = false;
                     this.State = PlayerGameState.none;
                 }
