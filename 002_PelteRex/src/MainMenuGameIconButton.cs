@@ -77,17 +77,13 @@ public class MainMenuGameIconButton : PanelBase
                 // below relies on Unity's overloaded equality, which reports a destroyed object as
                 // null. Without it, the code after the await would touch destroyed components.
                 byte[] ima = await SelvoroManager.Instance.appApi.DownloadImageAsync(gameListForShow.Icon);
-                if (ima == null)
-                {
-                    return;
-                }
                 
                 //must check for excuted 
                 if (this==null)
                 {
                     return;
                 }
-                var imageSprite = Utility.ByteToSprite(ima);
+                var imageSprite = ima != null ? Utility.ByteToSprite(ima) : null;
                 if (imageSprite != null)
                 {
                     if (gameImageIcon != null)
@@ -119,10 +115,6 @@ public class MainMenuGameIconButton : PanelBase
                 // This is the same destroyed-tile rule as for the icon: the await can outlive the
                 // tile, so the check below must stay after it.
                 byte[] ima = await SelvoroManager.Instance.appApi.DownloadImageAsync(gameListForShow.Banner);
-                if (ima == null)
-                {
-                    return;
-                }
                 
                 //must check for excuted 
                 if (this==null)
@@ -130,7 +122,7 @@ public class MainMenuGameIconButton : PanelBase
                     return;
                 }
 
-                var imageSprite = Utility.ByteToSprite(ima);
+                var imageSprite = ima != null ? Utility.ByteToSprite(ima) : null;
                 if (imageSprite != null)
                 {
                     if (gameImageBanner != null)
