@@ -2251,7 +2251,7 @@ public class MediaStreamController : BaseSocketObserver
             CurrentState == VoiceState.Reconnecting ||
             CurrentState == VoiceState.RequestingJoinInfo;
 
-        if (CanPublish || voiceActive)
+        if (voiceActive)
         {
             StartLocalCapture();
 
@@ -2263,8 +2263,8 @@ public class MediaStreamController : BaseSocketObserver
 
         MuteLocalTrack(true);
 
-        // With no publish grant and a voice state that is not active, capture is released only
-        // once the state is fully disconnected.
+        // With a voice state that is not active, capture is released only once the state is
+        // fully disconnected.
         if (CurrentState == VoiceState.Disconnected || CurrentState == VoiceState.Disconnecting)
             StopLocalCapture();
     }
