@@ -261,8 +261,9 @@ public class MenschLogicBot
             }
             else
             {
-                // Throws if no piece can move. TakeDice passes the turn in that case, so the Turn
-                // check should return -1 before this line.
+                // If no piece can move, TakeDice passes the turn, but after a 6 the turn stays with
+                // this player, so nothing is moved here.
+                if (AllowedNuts.Count == 0) { return -1; }
                 SelectedNut = AllowedNuts[0];
             }
             AllowedNuts.Clear();
