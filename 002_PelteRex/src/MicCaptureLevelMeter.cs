@@ -58,9 +58,9 @@ public sealed class MicCaptureLevelMeter : MonoBehaviour
         {
             // Any trailing samples that do not fill a whole frame are left untouched.
             int frames = dest.Length / channels;
-            // Starts reading delaySamples behind the write head, e.g. write 100 and delay 5760 in
-            // a 96000 ring reads from 90340.
-            int idx = _write - delaySamples;
+            // Starts reading delaySamples (at least one block) behind the write head, e.g. write
+            // 100 and delay 5760 in a 96000 ring reads from 90340.
+            int idx = _write - Mathf.Min(Mathf.Max(delaySamples, frames), _ring.Length - 1);
             if (idx < 0) idx += _ring.Length;
 
             for (int f = 0; f < frames; f++)
