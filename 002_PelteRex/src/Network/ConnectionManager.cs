@@ -176,6 +176,10 @@ namespace Network
                     _reconnectFailureReported = false;
                     _consecutiveTokenFailures = 0;
                 }
+                else if (_reconnectStartedAt <= 0f)
+                {
+                    _reconnectStartedAt = Time.realtimeSinceStartup;
+                }
                 _state.SetState(ConnectionState.Reconnecting);
             }
             OnReconnectStarted?.Invoke();
