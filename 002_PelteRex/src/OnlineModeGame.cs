@@ -73,7 +73,7 @@ public class OnlineModeGame : MonoBehaviour
 
     void HideReconnect()
     {
-        if (isAnimating) return;
+        if (!reconnectPanel.activeSelf) return;
         isAnimating = true;
 
         SelvoroLog.Log("HidePanel");
