@@ -41,9 +41,12 @@ public class PanelGameRoom : MonoBehaviour
                 imgGameIcon.sprite = defaultGameIcon;
         }
 
-        // Replaces the manager's level with this panel's own fresh UserGameLevel. The wins, played
-        // and level shown come from that object, not from the level read above.
-        gamesManager.gameLevel = gameLevel;
+        // Uses the manager's level when it holds one; otherwise gives the manager this panel's own
+        // fresh UserGameLevel. The wins, played and level shown come from that object.
+        if (userGameLevel != null)
+            gameLevel = userGameLevel;
+        else
+            gamesManager.gameLevel = gameLevel;
         txtWin.text = string.Format("Win: {0}", gameLevel.Winner);
         txtPlayed.text = string.Format("Played: {0}", gameLevel.Played);
 
