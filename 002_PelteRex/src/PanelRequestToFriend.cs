@@ -99,7 +99,7 @@ public class PanelRequestToFriend : MonoBehaviour
                 case (byte)FriendStatusEnum.PendingReciver:
                     btnRejectRequest.gameObject.SetActive(false);
                     btnRequest.gameObject.SetActive(true);
-                    btnRequest.interactable = false;
+                    btnRequest.interactable = true;
                     btnRejectRequest.gameObject.SetActive(true);
                     btnRejectRequest.interactable = true;
                     buttonText.text = requestButtonText;
