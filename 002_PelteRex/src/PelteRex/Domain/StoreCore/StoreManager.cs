@@ -132,7 +132,12 @@ namespace PelteRex.Domain.StoreCore
             {
                 initializeTask = InitializeInternalAsync();
             }
-            return initializeTask;
+            var task = initializeTask;
+            if (task.Status == TaskStatus.RanToCompletion && !task.Result.Success)
+            {
+                initializeTask = null;
+            }
+            return task;
         }
 
         private async Task<StoreOperationResult<bool>> InitializeInternalAsync()
