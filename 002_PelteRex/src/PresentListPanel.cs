@@ -67,10 +67,10 @@ public class PresentListPanel : PanelBase {
         // Falls back to the active game's room only when Init was not called first.
         if(currentRoom == null && SelvoroManager.Instance.gamesManager.ActiveGame.room != null) {
             currentRoom = SelvoroManager.Instance.gamesManager.ActiveGame.room;
-            if(currentRoom.Presents != null) {
-                currentPresent = currentRoom.Presents.Where(x => x.RoomId == currentRoom.Id && x.UserId == SelvoroManager.Instance.userData.user.Id).ToList().FirstOrDefault();
-                UpdateUiLocal();
-            }
+        }
+        if(currentRoom != null && currentRoom.Presents != null) {
+            currentPresent = currentRoom.Presents.Where(x => x.RoomId == currentRoom.Id && x.UserId == SelvoroManager.Instance.userData.user.Id).ToList().FirstOrDefault();
+            UpdateUiLocal();
         }
     }
 
@@ -130,6 +130,8 @@ public class PresentListPanel : PanelBase {
                 roomsFromServer = Serializer.Deserialize<List<Room>>(reciveobjectForSend.objectData[0]);
                 presentFromServer = Serializer.Deserialize<List<Present>>(reciveobjectForSend.objectData[1]);
                 FillPresentData(roomsFromServer, presentFromServer);
+            } else if(roomsFromServer == null || roomsFromServer.Count == 0) {
+                return;
             }
             // The room missing from the latest server list means it is gone, so the panel closes.
             currentRoom = roomsFromServer.Where(x => x.Id == currentRoom.Id).FirstOrDefault();
