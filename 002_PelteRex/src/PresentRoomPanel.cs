@@ -454,6 +454,7 @@ public class PresentRoomPanel : PanelBase
                 if (currentPresent == null)
                 {
                     RouteUserToExitRoomFromPresent();
+                    return;
                 }
                 else if (currentPresent.EnterRoomDateTime.HasValue)
                 {
@@ -462,12 +463,14 @@ public class PresentRoomPanel : PanelBase
                         if (currentPresent.ExitRoomDateTime > currentPresent.EnterRoomDateTime)
                         {
                             RouteUserToExitRoomFromPresent();
+                            return;
                         }
                     }
                 }
                 else
                 {
                     RouteUserToExitRoomFromPresent();
+                    return;
                 }
 
                 switch (reciveobjectForSend.todo)
