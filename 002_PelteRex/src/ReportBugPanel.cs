@@ -379,7 +379,11 @@ public class ReportBugPanel : MonoBehaviour
         if (SelvoroManager.Instance.gamesManager.ActiveGame != null && SelvoroManager.Instance.gamesManager.ActiveGame.room != null && SelvoroManager.Instance.gamesManager.ActiveGame.room.Presents != null)
         {
             reportBug.IdRoom = SelvoroManager.Instance.gamesManager.ActiveGame.room.Id;
-            reportBug.IdPresent = SelvoroManager.Instance.gamesManager.ActiveGame.room.Presents.Find(present => present.UserId == reportBug.IdUser).Id;
+            var userPresent = SelvoroManager.Instance.gamesManager.ActiveGame.room.Presents.Find(present => present.UserId == reportBug.IdUser);
+            if (userPresent != null)
+            {
+                reportBug.IdPresent = userPresent.Id;
+            }
         }
         reportBug.ExtraData = contactInputField.text;
         reportBug.BundleVersionCode = Utility.GetBundleVersion();
