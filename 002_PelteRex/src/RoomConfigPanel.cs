@@ -1458,6 +1458,12 @@ public class RoomConfigPanel : PanelBase
     }
    void ConfirmReconfigButtonClick()
     {
+        if (roundNumberItem.activeSelf) GetRoundNumberItem();
+        if (maxPlayerNumberItem.activeSelf) GetMaxPlayerNumberItem();
+        if (botItem.activeSelf) GetBotItem();
+        if (chatItem.activeSelf) GetChatItem();
+        if (voiceItem.activeSelf) GetVoiceItem();
+        if (showItem.activeSelf) GetShowItem();
      
         switch (game.Id)
         {
