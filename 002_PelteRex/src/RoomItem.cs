@@ -215,8 +215,11 @@ public class RoomItem : MonoBehaviour
 		}
 		else if (num < 0)
 		{
-			// RemoveRange only takes the surplus seats out of the list; their GameObjects are not
-			// destroyed here and stay under SeatPlayerItemParent.
+			// The surplus seats' GameObjects are destroyed, then RemoveRange takes them out of the list.
+			for (int i = this.seatPlayerItems.Count + num; i < this.seatPlayerItems.Count; i++)
+			{
+				UnityEngine.Object.Destroy(this.seatPlayerItems[i].gameObject);
+			}
 			this.seatPlayerItems.RemoveRange(this.seatPlayerItems.Count + num, num * -1);
 		}
 		if (this.room != null)
