@@ -95,11 +95,11 @@ public class RoomPanel : PanelBase
 
 	public void CreatePresentAfterCreateRoom()
 	{
-		// Rooms created by this user that are still open and have a null Presents list get a
-		// present request so the creator enters their own room.
+		// Rooms created by this user that are still open and have a null or empty Presents list
+		// get a present request so the creator enters their own room.
 		for (int i = 0; i < this.roomsFromServer.Count; i++)
 		{
-			if (SelvoroManager.Instance.userData.user.Id == this.roomsFromServer[i].CreatorUserId && this.roomsFromServer[i].CloseRoomDateTime == null && this.roomsFromServer[i].Presents == null)
+			if (SelvoroManager.Instance.userData.user.Id == this.roomsFromServer[i].CreatorUserId && this.roomsFromServer[i].CloseRoomDateTime == null && (this.roomsFromServer[i].Presents == null || this.roomsFromServer[i].Presents.Count == 0))
 			{
 				SelvoroManager.Instance.socketController.CreatePresent(this.roomsFromServer[i]);
 			}
