@@ -88,14 +88,14 @@ public class ScoresSpades : MonoBehaviour
             if (king == 1)
             {
                 this.team1Score -= (200 * zarib);
-                // The display here shows a plus sign even though the score goes down.
-                PassScore(1, winScore, PassScore_team1);
+                // The display here shows a minus sign as the score goes down.
+                PassScore(-1, winScore, PassScore_team1);
                 PassScore(1, 0, PassScore_team2);
             }
             else if (king == 2)
             {
                 team2Score -= (200 * zarib);
-                PassScore(1, winScore, PassScore_team2);
+                PassScore(-1, winScore, PassScore_team2);
                 PassScore(1, 0, PassScore_team1);
             }
 
@@ -105,20 +105,20 @@ public class ScoresSpades : MonoBehaviour
     }//void kingShelam()
 
     /// <summary>
-    /// Adds 200 to the team's score; the shown gain is the team's new total rather than 200.
+    /// Adds 200 to the team's score; the shown gain is 200.
     /// </summary>
     public void kingshelemPlus(int king)
     {
         if (king == 1)
         {
             this.team1Score += 200;
-            PassScore(1, team1Score, PassScore_team1);
+            PassScore(1, 200, PassScore_team1);
             PassScore(1, 0, PassScore_team2);
         }
         else if (king == 2)
         {
             team2Score += 200;
-            PassScore(1, team2Score, PassScore_team2);
+            PassScore(1, 200, PassScore_team2);
             PassScore(1, 0, PassScore_team1);
         }
         addtoTexts();
