@@ -41,8 +41,10 @@ public class ScreenshotHandler : MonoBehaviour
 
    private string GetSaveDirectory(string folder)
 {
-    // برگرداندن ریشه درایو C:\ به همراه نام فولدر
-    return Path.Combine("C:\\", folder);
+    // روی ویندوز ریشه درایو C:\ و در سایر پلتفرم‌ها مسیر داده‌های ماندگار، به همراه نام فولدر
+    if (Application.platform == RuntimePlatform.WindowsPlayer || Application.platform == RuntimePlatform.WindowsEditor)
+        return Path.Combine("C:\\", folder);
+    return Path.Combine(Application.persistentDataPath, folder);
 }
     
     private static string GetSaveDirectoryStatic(string folder)
