@@ -24,6 +24,7 @@ public class SeatPlayerItem : MonoBehaviour
             
             if (present.IsSeat == true)
             {
+                isBot = false;
                 // if bot exist
                 if (SelvoroManager.Instance.BotList != null)
                 {
@@ -33,8 +34,8 @@ public class SeatPlayerItem : MonoBehaviour
                         // if bot is presnet bot
                         if (present.UserId == SelvoroManager.Instance.BotList[i].UserId)
                         {
-                            // isBot is never reset here, so once set it stays true for later
-                            // SetData calls on the same item.
+                            // isBot is cleared before the search, so it reflects only
+                            // the present passed to this SetData call.
                             isBot = true;
                             // get out the loop
                             break;
