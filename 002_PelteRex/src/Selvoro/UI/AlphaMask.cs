@@ -313,7 +313,7 @@ namespace Selvoro.UI
             }
 
             // Switching back to hard mode brings back an alpha that soft mode had set to 0.
-            if (showMaskGraphic && color.a < 0.001f && _softShownColorAlpha > 0.001f)
+            if (color.a < 0.001f && _softShownColorAlpha > 0.001f)
             {
                 color.a = _softShownColorAlpha;
                 _graphic.color = color;
