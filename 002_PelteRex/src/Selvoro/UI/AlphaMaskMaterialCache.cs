@@ -356,9 +356,11 @@ namespace Selvoro.UI
         private static void DestroyMaterial(Material material)
         {
             if (material == null) return;
-            // Object.Destroy is not allowed in edit mode, so there it logs an error rather than
-            // freeing the copy.
-            Object.Destroy(material);
+            // Object.Destroy is not allowed in edit mode, so there the copy is freed immediately.
+            if (Application.isPlaying)
+                Object.Destroy(material);
+            else
+                Object.DestroyImmediate(material);
         }
 
         public static void Clear()
