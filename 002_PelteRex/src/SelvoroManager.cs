@@ -287,6 +287,7 @@ public class SelvoroManager : MonoBehaviour
     }
     void OnDestroy()
     {
+        if (instance != this) return;
         // Kills every DOTween tween globally, not only the ones this object owns.
         DOTween.KillAll();
     }
