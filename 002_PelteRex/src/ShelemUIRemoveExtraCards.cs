@@ -115,7 +115,7 @@ public class ShelemUIRemoveExtraCards : MonoBehaviour
     /// </summary>
     public bool RefreshCards(List<ShelemUICard> newCards)
     {
-        if (cards.Any(c => !newCards.Contains(c)))
+        if (cards.Any(c => !newCards.Contains(c)) || newCards.Any(c => !cards.Contains(c)))
         {
             var king = ShelemUIManager.Instance.players.Find(p => p.isKing);
 
