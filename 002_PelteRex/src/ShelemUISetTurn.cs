@@ -42,6 +42,7 @@ public class ShelemUISetTurn : MonoBehaviour
         // For example a seat direction of -90 with 5 turns gives -90 - 1800 = -1890 degrees.
         TargetDirection += (-360) * (RandomNumberOfTurns);
 
+        Arrow.rotation = Quaternion.identity;
         Vector3 targetRot = new Vector3(Arrow.rotation.x, Arrow.rotation.y, TargetDirection);
 
         // WorldAxisAdd adds the angle to the arrow's current rotation instead of setting it
