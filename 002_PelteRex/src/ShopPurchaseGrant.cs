@@ -426,8 +426,9 @@ public static class ShopPurchaseGrant
         if(string.IsNullOrEmpty(sku))
             return null;
 
-        var shopItem = ShopCatalogFilter.ForActiveStore(SelvoroManager.Instance?.userData?.mainUnitShopItem)
-            ?.FirstOrDefault(x => x != null && x.ProductId == sku);
+        var activeItems = ShopCatalogFilter.ForActiveStore(SelvoroManager.Instance?.userData?.mainUnitShopItem);
+        var shopItem = activeItems?.FirstOrDefault(x => x != null && x.ProductId == sku)
+            ?? activeItems?.FirstOrDefault(x => x != null && !string.IsNullOrEmpty(result.Sku) && x.ProductId == result.Sku);
         if(shopItem != null)
             return shopItem;
 
@@ -436,6 +437,8 @@ public static class ShopPurchaseGrant
         {
             return SelvoroManager.Instance?.userData?.mainUnitShopItem?.FirstOrDefault(x => x != null && x.Id == fakeId);
         }
-        return SelvoroManager.Instance?.userData?.mainUnitShopItem?.FirstOrDefault(x => x != null && x.ProductId == sku);
+        var allItems = SelvoroManager.Instance?.userData?.mainUnitShopItem;
+        return allItems?.FirstOrDefault(x => x != null && x.ProductId == sku)
+            ?? allItems?.FirstOrDefault(x => x != null && !string.IsNullOrEmpty(result.Sku) && x.ProductId == result.Sku);
     }
 }
