@@ -772,7 +772,8 @@ public class SimpleShopManager : MonoBehaviour
                 y += spacing;
         }
 
-        root.sizeDelta = new Vector2(root.sizeDelta.x, y);
+        if (!rows.Contains(root))
+            root.sizeDelta = new Vector2(root.sizeDelta.x, y);
         SelvoroLog.Log($"[ShopSpecial] layout stack done rows={rows.Count} totalHeight={y:0.##} spacing={spacing:0.##}");
         return y;
     }
