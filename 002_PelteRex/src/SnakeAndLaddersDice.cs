@@ -85,6 +85,9 @@ public class SnakeAndLaddersDice : MonoBehaviour
         Glow.SetActive(false);
 
         Black_Background.SetActive(false); Blocker.SetActive(true);
+        // For another client's token, StartDiceAnimation has already taken the dice.
+        if (!SnakeAndLaddersManager.Head.players[SnakeAndLaddersManager.Head.turn].IsOwner)
+            return;
         List<int> GetTarget = SnakeAndLaddersManager.Head.network.TargetCellsIndex;
         if (GetTarget[0] == 6)
         {
