@@ -131,6 +131,9 @@ public class SnakeAndLaddersPlayer : MonoBehaviour
     {
         Movelist.Clear();
         Movelist.Add(NextCell);
+        MyCell.MyPlayers.Remove(this);
+        MyCell.SetPlayersTransform();
+        MyCell.CheckonePlayerinCell();
         MyCell = NextCell;
         MyCell.MyPlayers.Add(this);
 
