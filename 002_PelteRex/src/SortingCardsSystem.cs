@@ -108,9 +108,9 @@ public class SortingCardsSystem : MonoBehaviour
             List<PassoreCard> newCardsProvider = new List<PassoreCard>();
             foreach (var card in MyPlayer.Cards)
             {
-                // This check is true only when the card's parent has no parent of its own, so the
-                // second test adds nothing.
-                if (card.trans.parent.parent == null && card.trans.parent.parent != CardsParent)
+                // This check is true when the card has no parent or its parent is not a slot
+                // under CardsParent.
+                if (card.trans.parent == null || card.trans.parent.parent != CardsParent)
                 {
                     newCardsProvider.Add(card);
                 }
