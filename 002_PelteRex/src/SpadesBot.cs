@@ -7,8 +7,7 @@ public class SpadesBot : MonoBehaviour
     public bool Power;
     public SpadesPlayers player;
     /// <summary>
-    /// Plays one random active card after half a second. With no active cards, the index is 0 into
-    /// an empty list and the call fails.
+    /// Plays one random active card after half a second. With no active cards, nothing is played.
     /// </summary>
     public IEnumerator Play()
     {
@@ -27,7 +26,7 @@ public class SpadesBot : MonoBehaviour
             }
             int pick = UnityEngine.Random.Range(0, cards.Count);
             yield return new WaitForSeconds(0.5f);
-            if (cards[pick] != null)
+            if (cards.Count > 0 && cards[pick] != null)
             {
                 cards[pick].OnClick();
             }
