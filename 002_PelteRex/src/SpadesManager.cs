@@ -123,7 +123,7 @@ public class SpadesManager : MonoBehaviour
             {
                 // The 100x factor makes any trump card outscore every non-trump card, whose values
                 // are at most 13.
-                PassoreCards[i].Score = PassoreCards[i].Score * 100;
+                PassoreCards[i].Score = PassoreCards[i].Cardvalue * 100;
                 PassoreCards[i].ishokme = true;
                 PassoreCards[i].mode = gamehokme;
             }
