@@ -93,7 +93,7 @@ public class SpadesPlayers : MonoBehaviour
         List<SpadesCard> haschack = new List<SpadesCard>();
         foreach (SpadesCard card in Cards)
         {
-            if (card.mode == chackmode)
+            if (card.mode == chackmode && chackmode != SpadesCard.CardMode.none)
             {
                 haschack.Add(card);
             }
