@@ -86,7 +86,7 @@ public class SpadesStarterPlayer : MonoBehaviour
         SpadesManager._head.PlayerTurnIndex = King.index;
         SpadesManager._head.StarterPlayer.Crown.enabled = true;
         // Seats 0 and 2 form team1, and seats 1 and 3 form team2.
-        if (Player_Index == 0 || Player_Index == 2)
+        if (King.index == 0 || King.index == 2)
         {
             SpadesManager._head.HokmeKing = SpadesManager.king.team1;
         }
