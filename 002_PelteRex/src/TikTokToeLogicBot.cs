@@ -167,10 +167,9 @@ public class TikTokToeLogicBot
                             playercells.RemoveAt(0);
                             MiniMaxnumberlist.Add(depth);
                         }
-                        // depth is raised once per tried cell, so later siblings are searched with
-                        // a larger depth and less depth left.
-                        depth++;
-                        bestscore = Math.Max(MiniMax(Board, playercells, enemycells, depth, false), bestscore);
+                        // Each tried cell is searched one level deeper than this node, so all
+                        // siblings get the same depth left.
+                        bestscore = Math.Max(MiniMax(Board, playercells, enemycells, depth + 1, false), bestscore);
                         Board[i] = 2;
                         playercells.Clear();
                         playercells.AddRange(botcells);
@@ -196,8 +195,7 @@ public class TikTokToeLogicBot
                         enemycells.RemoveAt(0);
                         MiniMaxnumberlist.Add(depth);
                     }
-                    depth++;
-                    bestscore = Math.Min(MiniMax(Board, playercells, enemycells, depth, true), bestscore);
+                    bestscore = Math.Min(MiniMax(Board, playercells, enemycells, depth + 1, true), bestscore);
                     Board[i] = 2;
                     enemycells.Clear();
                     enemycells.AddRange(humancells);
