@@ -87,13 +87,18 @@ public class TopPanel : MonoBehaviour
 
     public void SetLayout(int layoutInedx)
     {
-        // Only a nonzero index changes the layout, and it switches to the basic top. Index 0
-        // leaves the current layout as it is.
+        // A nonzero index switches to the basic top. Index 0
+        // switches back to the home top.
         if (layoutInedx != 0)
         {
             HomeTop.SetActive(false);
             BasicTop.SetActive(true);
             SetPanelTitle();
+        }
+        else
+        {
+            BasicTop.SetActive(false);
+            HomeTop.SetActive(true);
         }
     }
 
