@@ -25,6 +25,9 @@ public class TutorialController
     private Tween highlightFadeTween;
     private Tween overlayFadeTween;
 
+    // True while the overlay fades in before the first step or fades out after completion.
+    private bool stepsLocked;
+
     public TutorialController(TutorialConfig config, TutorialView view, TutorialState state, MonoBehaviour runner)
     {
         this.config = config;
@@ -196,7 +199,12 @@ public class TutorialController
 
         // The first step only appears once the overlay fade-in ends, 0.5 seconds later, or at once
         // when there is no overlay.
-        ShowOverlay(() => ShowStep(tutorial.steps[0]));
+        stepsLocked = true;
+        ShowOverlay(() =>
+        {
+            stepsLocked = false;
+            ShowStep(tutorial.steps[0]);
+        });
     }
 
     private void ShowStep(TutorialStep step)
@@ -278,7 +286,7 @@ public class TutorialController
 
     public void NextStep()
     {
-        if (!state.IsActive || state.CurrentTutorial == null)
+        if (!state.IsActive || state.CurrentTutorial == null || stepsLocked)
             return;
 
         ClearHighlights();
@@ -308,6 +316,7 @@ public class TutorialController
 
         // Marked at once, while IsActive stays true until the overlay fade-out ends, so no new
         // tutorial can start during the fade.
+        stepsLocked = true;
         MarkTutorialCompleted(state.CurrentTutorialID);
 
         HideOverlay(() =>
