@@ -251,12 +251,12 @@ public class UnoSortingCardsSystem : MonoBehaviour
         }
     }
     /// <summary>
-    /// Without overlap the gap is zero. With overlap, every point past 6 adds a negative gap of
-    /// -(CardsSize + gap so far)/(n-1).
+    /// Without overlap the gap is zero. With overlap, every point past MaxCardsParentXSize adds a
+    /// negative gap of -(CardsSize + gap so far)/(n-1).
     /// </summary>
     private void _CalculateSpacing()
     {
-        int MaxAccessToChangeGap = 6;
+        int MaxAccessToChangeGap = MaxCardsParentXSize;
         float NewGap = 0;
 
         if (!IsCardsParentFullSize)
