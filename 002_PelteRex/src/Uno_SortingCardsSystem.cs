@@ -227,7 +227,7 @@ public class Uno_SortingCardsSystem:MonoBehaviour
 
         private void _CalculateSpacing()
         {
-            int MaxCardNumberToStartSpacing = 6;
+            int MaxCardNumberToStartSpacing = MaxCardsParentXSize;
             float HandParentYSize = 0;
             if (IsCardsParentFullSize==false)
             {
@@ -235,7 +235,7 @@ public class Uno_SortingCardsSystem:MonoBehaviour
             }else if (IsCardsParentFullSize)
             {
                 // The negative spacing is accumulated step by step, so the overlap grows with each
-                // point beyond six. Example with size 176 and 7 points: the spacing is -176/6,
+                // point beyond the max count. Example with size 176, max 6 and 7 points: the spacing is -176/6,
                 // about -29.3, and the step is about 146.7.
                 for (int i =(MaxCardNumberToStartSpacing + 1); i <=MyPlayer.HandPoints.Count ; i++)
                 {
