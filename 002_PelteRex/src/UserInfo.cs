@@ -137,8 +137,6 @@ public class UserInfo : MonoBehaviour
             userStatus.SetStatus(user);
         }
 
-        userStatus.SetStatus(user);
-
         userGem.SetGem(user.UserGem);
 
         userStar.SetLevel(user.UserLevel);
@@ -198,7 +196,10 @@ public class UserInfo : MonoBehaviour
 
         }
         // The data panel ends hidden whether or not a record was found.
-        panelUserData.SetActive(false);
+        if (panelUserData != null)
+        {
+            panelUserData.SetActive(false);
+        }
     }
 
     public void FriendState(Friend friend)
