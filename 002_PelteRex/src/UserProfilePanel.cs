@@ -257,8 +257,8 @@ public class UserProfilePanel : PanelBase
     private void PreparingCreateUserProfileGameItem()
     {
         DestroyUserProfileGameItemObject();
-        // Game levels are taken from the local player's data, not from the displayed user.
-        CreateUserProfileGameItem(SelvoroManager.Instance.userData.user.UserGameLevel);
+        // Game levels are taken from the displayed user.
+        CreateUserProfileGameItem(user.UserGameLevel);
     }
 
     /// <summary>
