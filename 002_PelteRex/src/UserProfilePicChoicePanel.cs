@@ -25,8 +25,9 @@ public class UserProfilePicChoicePanel : PanelBase
     {
         // 1) Auto-assign if forgot in Inspector
         if (controller == null)
-            controller = GetComponent<ProfilePicturesController>() ??
-                         GetComponentInChildren<ProfilePicturesController>(true);
+            controller = GetComponent<ProfilePicturesController>();
+        if (controller == null)
+            controller = GetComponentInChildren<ProfilePicturesController>(true);
 
         if (controller == null)
             SelvoroLog.Error("[UserProfilePicChoicePanel] Assign ProfilePicturesController.", this);
