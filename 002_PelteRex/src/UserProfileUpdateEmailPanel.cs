@@ -236,9 +236,9 @@ public class UserProfileUpdateEmailPanel : PanelBase
                 emailGetOtpButton.interactable = !requestInFlight;
             }
 
-            // On a 1105 cooldown the verify deadline is never set, so it is already past and the
-            // loop ends at the first tick. This resets the UI and re-enables sending at once.
-            if (verifyLeft.TotalSeconds <= 0)
+            // On a 1105 cooldown the verify deadline may already be past, so the loop ends only
+            // once the cooldown has also run out. This resets the UI and re-enables sending.
+            if (verifyLeft.TotalSeconds <= 0 && cooldownLeft.TotalSeconds <= 0)
             {
                 // کد منقضی شده
                 ResetOtpUi();
