@@ -101,11 +101,15 @@ public class UserProfileUpdatePhoneNumberPanel : PanelBase
             AnalyticsManager.LogEvent("lottery_phone_otp_request_failed");
 
             var code = AuthV2Error.GetCode(result);
-            // Error 1105 still starts a 120 s cooldown, but the verify deadline is left as it was,
-            // so the loop may end at once if no earlier code is pending.
+            // Error 1105 still starts a 120 s cooldown; the verify deadline is extended to at least
+            // the retry time so the loop runs through the whole cooldown.
             if (code == 1105)
             {
                 otpRetryAt = DateTime.UtcNow.AddSeconds(120);
+                if (otpVerifyDeadline < otpRetryAt)
+                {
+                    otpVerifyDeadline = otpRetryAt;
+                }
                 StartOtpTimer();
             }
             else
