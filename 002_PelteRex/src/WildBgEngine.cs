@@ -638,7 +638,7 @@ public static class WildBgEngine
             if (node.Op == "HardSigmoid")
             {
                 // Applies the standard HardSigmoid defaults when the node omits these attributes.
-                if (!sawAlpha) node.Alpha = 0.16666667f;
+                if (!sawAlpha) node.Alpha = 0.2f;
                 if (!sawBeta) node.Beta = 0.5f;
             }
             return node;
@@ -699,11 +699,12 @@ public static class WildBgEngine
                 if (wire == 1) { i += 8; continue; }
                 if (wire != 2) break;
                 int len = (int)Var(b, ref i);
-                // Dims can arrive packed as a length-delimited block; this reads them as 8-byte
+                // Dims can arrive packed as a length-delimited block; this reads them as varint
                 // values.
-                if (field == 1 && len % 8 == 0)
+                if (field == 1)
                 {
-                    for (int j = 0; j < len; j += 8) t.Dims.Add(BitConverter.ToInt64(b, i + j));
+                    int j = i;
+                    while (j < i + len && j < b.Length) t.Dims.Add((long)Var(b, ref j));
                 }
                 else if (field == 8) name = Encoding.UTF8.GetString(b, i, len);
                 else if (field == 9 && len % 4 == 0) t.Values = Floats(b, i, len / 4);
