@@ -405,8 +405,8 @@ public class backgamon_dicemanager : MonoBehaviour
     }
 
     /// <summary>
-    /// Same steps as the offline undo, driven by data from the network, except that the killer flag
-    /// on the returned piece is left as it is.
+    /// Same steps as the offline undo, driven by data from the network, including clearing the
+    /// killer flag on the returned piece.
     /// </summary>
     public void DoUndo_In_OnlineMode(BackgamonLogic_Undo_Data UndoData)
     {
@@ -460,6 +460,7 @@ public class backgamon_dicemanager : MonoBehaviour
             if (!Active_Dices.Contains(dice))
                 Active_Dices.Add(dice);
             StartCoroutine(SetDicesStateAfterUndo(dice));
+            pass_line.nuts.Last().Killer = false;
             Selected_Nut.RemoveAt(Selected_Nut.Count - 1);
             Pass_Line.RemoveAt(Pass_Line.Count - 1);
             Front_Line.RemoveAt(Front_Line.Count - 1);
