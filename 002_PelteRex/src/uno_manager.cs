@@ -108,15 +108,15 @@ public class uno_manager : MonoBehaviour
             Destroy(network.gameObject);
             players[0].Timer.gameObject.SetActive(false);
         }
-        else if (GameMode == Uno_Modes.GameMode.Online)
+
+        SetPlayerNumbers();
+        SortingGameUi();
+        if (GameMode == Uno_Modes.GameMode.Online)
         {
             // Online, the slider of the seat whose index equals the starter chair becomes the
             // first timer driven by TimerLineBar.
             TempTimer = players.Find(p => p.index == SelvoroManager.Instance.gamesManager.ActiveRoom.StarterChairNum.Value).Timer;
         }
-
-        SetPlayerNumbers();
-        SortingGameUi();
         PlayMusic(musicAudioClip);
     }
     public void FixedUpdate()
