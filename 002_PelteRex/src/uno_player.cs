@@ -219,14 +219,14 @@ public class uno_player : MonoBehaviour
         SortingList.AddRange(SortingList4);
         SortingList.AddRange(cards.Where(x => x.color == Uno_Modes.CardColor.All).ToList().OrderBy(x => x.value)); 
 			
-        // EmptyPoints is used as a queue of free slots. This needs at least as many hand points as
-        // cards, or EmptyPoints[0] throws.
-        EmptyPoints.AddRange(HandPoints);
+        // A copy of HandPoints is used as a queue of free slots. This needs at least as many hand
+        // points as cards, or FreePoints[0] throws.
+        List<RectTransform> FreePoints = new List<RectTransform>(HandPoints);
         for (int i = 0; i < SortingList.Count; i++)
         {
             
-            SortingList[i].MoveCardToTarget(EmptyPoints[0],Ease.Flash,0.3f);
-            EmptyPoints.Remove(EmptyPoints[0]);
+            SortingList[i].MoveCardToTarget(FreePoints[0],Ease.Flash,0.3f);
+            FreePoints.Remove(FreePoints[0]);
         }
         SortingList1.Clear();
         SortingList2.Clear();
@@ -435,6 +435,7 @@ public class uno_player : MonoBehaviour
             uno_card card = uno_manager.head.cards[AddedItems[i]];
             needToAddList.Add(card);
         }
+        cards.AddRange(needToAddList);
         AddRangeCards(needToAddList);
         needToAddList.Clear();
 
