@@ -139,6 +139,7 @@ public class uno_startturn : MonoBehaviour
         TargetPosition += (360 * number);
         SelvoroLog.Log("__ After Rotate Aded Pos : " + TargetPosition.ToString());
 
+        TargetPosition -= Arrow.eulerAngles.z;
         var target = new Vector3(Arrow.rotation.x, Arrow.rotation.y, TargetPosition);
 
         // WorldAxisAdd adds this angle to the current one rather than setting an absolute angle,
