@@ -171,6 +171,7 @@ public class uno_table : MonoBehaviour
         //The last card on the table is not added
         tableStorageCards.AddRange(tableCards);
         tableStorageCards.Remove(tableCards.Last());
+        tableCards.RemoveRange(0, tableCards.Count - 1);
 
         //Move cards to the card factory
         foreach (var item in tableStorageCards)
