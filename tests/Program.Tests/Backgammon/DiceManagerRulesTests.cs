@@ -139,6 +139,25 @@ namespace Program.Tests.Backgammon
         }
 
         [Fact]
+        public void BearingOff_ADieOnlyTheHittingCheckerCouldUseCannotMove_SoTheTurnCanEnd()
+        {
+            // White at home: 14 on 22, 1 on 18; a black blot on 20, black's other 14 on 0.
+            // 2-4: 18->20 hits; the 4 would bear that checker off, which a checker that has just hit may not do.
+            var g = new BackgamonLogic(1);
+            g.board_lines.ForEach(l => { l.nuts.Clear(); l.line_Mode = BackgamonLogic.Nutmode.none; });
+            g.nutcreator.ResetNuts(g.board_lines, new List<int> { 20, 0, 22, 22, 0, 22, 0, 0, 22, 18 },
+                new List<int> { 1, 1, 5, 3, 5, 5, 3, 5, 1, 1 }, new List<int> { 1, 1, 0, 0, 1, 0, 1, 1, 0, 0 });
+            g.SetTurn();
+            var dm = g.dice_manager;
+            Assert.True(dm.ClickDice(0, 2, 4));
+            Assert.True(dm.MoveNut(0, 18));
+            Assert.Single(g.dead_lines[1].nuts);
+            Assert.False(dm.MoveNut(1, 20));
+            Assert.True(dm.ClickDone(0));
+            Assert.Equal(1, g.turn);
+        }
+
+        [Fact]
         public void BothDiceMustBePlayed_AMoveThatStrandsTheOtherDieIsRefused()
         {
             // White: 13 stuck on 23, singles on 2 and 10; black blocks 3 and 17 (and sits on 5, 12).
