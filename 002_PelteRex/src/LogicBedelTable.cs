@@ -27,13 +27,14 @@ public class LogicBedelTable
     }
 
     /// <summary>
-    /// Returns 403 when the card is not active or it is not its owner's turn, -1 while the trick
-    /// has fewer than 4 cards, and otherwise the index of the trick winner.
+    /// Returns 403 when the card is not active, it is not its owner's turn or the card is no longer
+    /// in its owner's hand, -1 while the trick has fewer than 4 cards, and otherwise the index of
+    /// the trick winner.
     /// </summary>
     public int PutCardOnTable(int listindex)
     {
         LogicBedelCard logicBedelCard = server.Cards[listindex];
-        if (logicBedelCard.isActive && server.Turn == logicBedelCard.Myplayer.index)
+        if (logicBedelCard.isActive && server.Turn == logicBedelCard.Myplayer.index && logicBedelCard.Myplayer.Cards.Contains(logicBedelCard))
         {
             logicBedelCard.Myplayer.Cards.Remove(logicBedelCard);
             tablecards.Add(logicBedelCard);
