@@ -36,6 +36,7 @@ namespace Program.Tests.Cards
             Assert.Equal(1, hokm.table.team_1_dast);
             Assert.Equal(2, hokm.UserTurn);
             Assert.Equal(2, hokm.Histories.Last().winner);
+            Assert.Equal(403, hokm.table.PutCardOnTable(40));                  // the winner's card of the last trick is not played again
         }
 
         [Theory]
@@ -75,6 +76,7 @@ namespace Program.Tests.Cards
             Assert.Equal(-1, bedel.table.PutCardOnTable(4));                   // no Ghishniz: a Del
             Assert.Equal(1, bedel.table.PutCardOnTable(49));                   // the Pik queen; seat 1's Ghishniz 10 wins
             Assert.Equal(1 + 13, bedel.Players[1].Score);
+            Assert.Equal(403, bedel.table.PutCardOnTable(21));                 // the winner's card of the last trick is not played again
         }
 
         [Theory]
@@ -87,6 +89,7 @@ namespace Program.Tests.Cards
             var seat = new SpadesPlayers { TargetDast = bid, Dastvalue = taken };
             Assert.Equal(score, new ScoresSpades().SetTeamScore(seat));
         }
+
     
         [Fact]
         public void Shelem_the_top_bidder_is_king_takes_the_six_extra_cards_and_declares_trump_with_the_first_card()
