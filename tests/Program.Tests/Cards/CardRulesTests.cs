@@ -90,6 +90,15 @@ namespace Program.Tests.Cards
             Assert.Equal(score, new ScoresSpades().SetTeamScore(seat));
         }
 
+        [Fact]
+        public void Spades_a_trump_chosen_again_keeps_its_score()
+        {
+            var spades = new SpadesManager();
+            var ace = new SpadesCard { mode = SpadesCard.CardMode.Pik, Cardvalue = 13, Score = 13 };
+            spades.PassoreCards.Add(ace);
+            for (int round = 0; round < 3; round++) spades.NormalHokm((int)SpadesCard.CardMode.Pik);
+            Assert.Equal(1300, ace.Score);
+        }
     
         [Fact]
         public void Shelem_the_top_bidder_is_king_takes_the_six_extra_cards_and_declares_trump_with_the_first_card()
