@@ -101,6 +101,19 @@ namespace Program.Tests.Cards
         }
     
         [Fact]
+        public void Uno_a_refilled_draw_pile_keeps_each_card_in_one_place()
+        {
+            var uno = new UnoLogic(2);
+            uno.GiveStartCards(7);
+            while (uno.table.tableStorageCards.Count > 0) uno.table.PlayerTakeCard(uno.turn);   // the draw pile runs out
+            LogicUnoCard card = uno.players[uno.turn].cards.First(c => c.active);
+            Assert.True(uno.table.SendCardOnTable(card.index, true));                           // the played pile refills it
+            Assert.Equal(new[] { card }, uno.table.tableCards);
+            var places = uno.players.SelectMany(p => p.cards).Concat(uno.table.tableCards).Concat(uno.table.tableStorageCards);
+            Assert.Equal(Enumerable.Range(0, 104), places.Select(c => c.index).OrderBy(i => i));
+        }
+
+        [Fact]
         public void Shelem_the_top_bidder_is_king_takes_the_six_extra_cards_and_declares_trump_with_the_first_card()
         {
             var shelem = new ShelemLogic();
