@@ -852,9 +852,8 @@ namespace Network
         /// <summary>
         /// Builds the state code the server routes on: the game type's base, a multiple of 200,
         /// plus a request-kind suffix. Game ids come in pairs sharing one base, so 1 and 2 both
-        /// give 1200 + suffix; with suffix 1 the result is 1201, with 10 it is 1210. Ids 19-22 and
-        /// 27-28 ignore the suffix and always send the bare base, for example 3000 for game 19. Any
-        /// id outside 1-34, including 0, yields 0.
+        /// give 1200 + suffix; with suffix 1 the result is 1201, with 10 it is 1210. Any id outside
+        /// 1-34, including 0, yields 0.
         /// </summary>
         private int GenerateStateFromGameIdAndLastTwoDigits(int gameId, int lastTwoDigits)
         {
@@ -878,18 +877,16 @@ namespace Network
                 case 16: return 2600 + lastTwoDigits;
                 case 17: return 2800 + lastTwoDigits;
                 case 18: return 2800 + lastTwoDigits;
-                // The suffix is dropped here, so chat, sticker and viewer requests for these games
-                // carry the same state as room requests.
-                case 19: return 3000 + 0;
-                case 20: return 3000 + 0;
-                case 21: return 3200 + 0;
-                case 22: return 3200 + 0;
+                case 19: return 3000 + lastTwoDigits;
+                case 20: return 3000 + lastTwoDigits;
+                case 21: return 3200 + lastTwoDigits;
+                case 22: return 3200 + lastTwoDigits;
                 case 23: return 3400 + lastTwoDigits;
                 case 24: return 3400 + lastTwoDigits;
                 case 25: return 3600 + lastTwoDigits;
                 case 26: return 3600 + lastTwoDigits;
-                case 27: return 3800 + 0;
-                case 28: return 3800 + 0;
+                case 27: return 3800 + lastTwoDigits;
+                case 28: return 3800 + lastTwoDigits;
                 case 29: return 4000 + lastTwoDigits;
                 case 30: return 4000 + lastTwoDigits;
                 case 31: return 4200 + lastTwoDigits;
