@@ -28,9 +28,12 @@ namespace Program.Tests.Lobby
             // Dooz is offered offline only: its online entry leaves the catalog.
             JsonArray games = server.State.Catalog["game"]["Games"].AsArray();
             games.Remove(games.First(g => (string)g["Name"] == "Dooz" && (int)g["GameMode"] == 32));
+            // Mensch is coming soon; the server has no art for it, and its tile still shows it closed to play.
+            foreach (var g in games.Where(g => (string)g["Name"] == "Mensch")) g["State"] = (int)GameState.Soon;
             Boot(server);
             PlayToMainMenu();
             Assert.True(EngineHost.RunUntil(() => Tile("Dooz") && Tile("Backgammon"), Frames));
+            Assert.True(EngineHost.RunUntil(() => Tile("Mensch") && !Tile("Mensch").button.interactable, Frames));
             var info = Panel<PanelGameInfo>();
             foreach (var (name, online) in new[] { ("Dooz", false), ("Backgammon", true) })
             {
