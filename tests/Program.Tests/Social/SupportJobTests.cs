@@ -60,6 +60,27 @@ namespace Program.Tests.Social
             Assert.True(Logged("Update Request Sended"));
         }
 
+        // A chat opened on this visit is polled too: the operator's answer shows without leaving the tab.
+        [Fact]
+        public void C8_a_newly_opened_support_chat_shows_the_operators_answer()
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            MainMenuPanel menu = Menu();
+            menu.menuButton.onClick.Invoke();
+            menu.menuItemSupportButton.onClick.Invoke();
+            GoftinoManager chat = menu.supportPanel.GetComponent<GoftinoManager>();
+            Assert.True(EngineHost.RunUntil(() => SelvoroManager.Instance.userData.localData.goftinodata?.chatId is { Length: > 0 }, Frames));
+            EngineHost.RunUntil(() => false, 30);
+            JsonObject opened = Assert.Single(Chats());
+            lock (server.State.SupportChats)
+                opened["messages"].AsArray().Add(new JsonObject { ["message_id"] = "op1", ["sender"] = new JsonObject { ["from"] = "operator", ["id"] = "operator" },
+                    ["date"] = DateTime.UtcNow.ToString("o"), ["content"] = "hello", ["type"] = "text", ["is_seen"] = false });
+            EngineHost.FixedStep = 0.5f;
+            try { Assert.True(EngineHost.RunUntil(() => Bubbles(chat) == 2, Frames)); }
+            finally { EngineHost.FixedStep = 0f; }
+        }
+
         [Fact]
         public void C8_a_bug_report_from_the_side_menu_reaches_the_server_with_its_category()
         {
