@@ -63,5 +63,30 @@ namespace Program.Tests.Social
                 && Locked(s => s.Rooms.Values.Any(r => r.GameId == 7 && r.Seated.Contains(Me))), Frames));
             Assert.False(lottery.gameObject.activeSelf);
         }
+
+        // The detail closed by the back key while its intro plays, then opened again: its parts come back to their places.
+        [Fact]
+        public void C6_the_event_closed_during_its_intro_and_opened_again_lays_out_as_before()
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            LotteryListDisplay banner = UnityEngine.Object.FindFirstObjectByType<LotteryListDisplay>();
+            Field<Button>(banner, "detailButton").onClick.Invoke();
+            LotteryEventController lottery = UnityEngine.Object.FindFirstObjectByType<LotteryEventController>();
+            RectTransform header = Field<RectTransform>(lottery, "headerSection"), joystick = Field<RectTransform>(lottery, "leftJoystick");
+            // The back key closes its open overlays first (help, history), then the detail.
+            for (int i = 0; i < 3 && lottery.gameObject.activeSelf; i++)
+            {
+                Input.PressKey(KeyCode.Escape);
+                EngineHost.Step();
+            }
+            Assert.False(lottery.gameObject.activeSelf);
+            Field<Button>(banner, "detailButton").onClick.Invoke();
+            EngineHost.FixedStep = 0.1f;
+            try { EngineHost.RunUntil(() => false, 30); }
+            finally { EngineHost.FixedStep = 0f; }
+            Assert.Equal(Vector2.zero, header.anchoredPosition);
+            Assert.Equal(Vector2.zero, joystick.anchoredPosition);
+        }
     }
 }
