@@ -269,6 +269,8 @@ namespace Program.Tests.BoardGames
             EngineHost.RunUntil(() => false, 200);
             Assert.Equal(13, m.players[other].MyCell.Cellindex);
             Assert.Equal(m.cells[13].MyTrans.localPosition, m.players[other].trans.localPosition);
+            // The ladder's foot no longer holds the pawn.
+            Assert.DoesNotContain(m.players[other], m.cells[3].MyPlayers);
             Assert.Equal(0, m.players[me].MyCell.Cellindex);
         }
 
