@@ -474,6 +474,22 @@ namespace Program.Tests.BoardGames
         }
 
         [Fact]
+        public void G14_mafia_online_the_mafias_shot_is_marked_in_a_game_dealt_without_a_negotiator()
+        {
+            MafiaUIGameManager m = MafiaMatch(Mafia_Player.PlayerRole.Mafia, Mafia_Player.PlayerRole.Citizen, Mafia_Player.PlayerRole.Citizen,
+                Mafia_Player.PlayerRole.Armored, Mafia_Player.PlayerRole.Sniper, Mafia_Player.PlayerRole.Reporter, Mafia_Player.PlayerRole.Detective,
+                Mafia_Player.PlayerRole.Doctor, Mafia_Player.PlayerRole.Citizen, Mafia_Player.PlayerRole.Godfather);
+            MafiaServer(4323, new MafiaAction { DayCount = 1, GameState = 5, GunmanMafia = 0, PlayersSnapshot = Seats(new[] { 9 }, 9, s => s.State = Mafia_Player.PlayerGameState.Killed) });
+            Assert.True(EngineHost.RunUntil(() => m.nightPanel.activeSelf && m.network.MafiaGunman == 0, Frames));
+            MafiaUIGetPlayerEffect seat5 = m.players[4].mafiaUIGetPlayerEffect;
+            GameStart.Tap(seat5.gameObject);
+            Assert.True(EngineHost.RunUntil(() => ClientSent(4324), Frames));
+            MafiaServer(4325, new MafiaAction { DayCount = 1, ActResult = new NightActionResult { Effect = NightEffect.Killed, ActorRole = Mafia_Player.PlayerRole.Mafia,
+                actorIndex = 0, IsActDone = true, ActResult = true, MafiaNightAct = MafiaLogic.MafiaNightAct.Shoot, TargetsIndex = new List<byte> { 4 } } });
+            Assert.True(EngineHost.RunUntil(() => seat5.Mode == MafiaUIGetPlayerEffect.GetPlayerEffectModes.SelectedWithCancel, Frames));
+        }
+
+        [Fact]
         public void G14_mafia_rules_on_the_device_answer_the_clients_posts()
         {
             Boot(Serve());
