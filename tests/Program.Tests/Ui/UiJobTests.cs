@@ -107,6 +107,9 @@ namespace Program.Tests.Ui
             Assert.True(EngineHost.RunUntil(() => SoundManager.Instance.IsMusicPlaying && SoundManager.Instance.CurrentMusicItem != null, Frames));
             menu.menuButton.onClick.Invoke();
             Assert.Contains(SoundManager.Instance.GetComponentsInChildren<AudioSource>(), a => a.isPlaying && a.clip.name == "ButtonClick");
+            // Taps at once each sound from their own source, also past the pool's first five.
+            for (int tap = 0; tap < 6; tap++) menu.menuButton.onClick.Invoke();
+            Assert.Equal(7, SoundManager.Instance.GetComponentsInChildren<AudioSource>().Count(a => a.isPlaying && a.clip.name == "ButtonClick"));
             menu.menuItemSoundOffButton.onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => ServerUser("SoundEffect", false), Frames));
             OpenSettings(menu).BtnSoundSetting.onClick.Invoke();
