@@ -167,6 +167,10 @@ namespace Program.Tests.Ui
             RTLTMPro.RTLTextMeshPro text = Child<RTLTMPro.RTLTextMeshPro>(tutorial, "dialogBox/dialogText");
             Button next = Child<Button>(tutorial, "dialogBox/nextButton");
             string[] steps = File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "Tutorials", "welcome.csv")).Skip(1).ToArray();
+            // A key pressed while the overlay fades in, before the first step shows, moves no step.
+            Assert.True(EngineHost.RunUntil(() => TutorialManager.Instance.IsTutorialActive, Frames));
+            Input.PressKey(KeyCode.Space);
+            EngineHost.Step();
             foreach (string step in steps)
             {
                 // The step types itself out; the first tap shows it whole, the second goes on.
