@@ -9,7 +9,7 @@ using UnityEngine;
 /// State-first coordinator for profile pictures MVP.
 /// Owns the source-of-truth list, exposes FA messages to future UI, and talks only to ProfilePicturesApi.
 ///
-/// No TextMeshPro, UIKit, JumboM, MonoPopup, UICenterPosController, or SessionStats here (Phase 2A).
+/// No TextMeshPro, UIKit, JumboM, MonoPopup, UICenterPosController, or SessionStats here.
 /// </summary>
 public class ProfilePicturesController : MonoBehaviour
 {
