@@ -100,7 +100,7 @@ public class UserProfileUpdateEmailPanel : PanelBase
         {
             ShowMessage(emailMessageText, AuthV2Error.ToFa(result));
 
-            if (AuthV2Error.GetCode(result) == 1105)
+            if (AuthV2Error.GetCode(result) == AuthV2ErrorCodes.OtpCooldown)
             {
                 // COOLDOWN
                 otpRetryAt = DateTime.UtcNow.AddSeconds(120);

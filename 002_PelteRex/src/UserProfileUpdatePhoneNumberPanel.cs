@@ -103,7 +103,7 @@ public class UserProfileUpdatePhoneNumberPanel : PanelBase
             var code = AuthV2Error.GetCode(result);
             // Error 1105 still starts a 120 s cooldown; the verify deadline is extended to at least
             // the retry time so the loop runs through the whole cooldown.
-            if (code == 1105)
+            if (code == AuthV2ErrorCodes.OtpCooldown)
             {
                 otpRetryAt = DateTime.UtcNow.AddSeconds(120);
                 if (otpVerifyDeadline < otpRetryAt)
