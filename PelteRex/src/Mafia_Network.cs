@@ -157,6 +157,7 @@ public class Mafia_Network : MonoBehaviour
 
                 var packetAction = action;
                 var packetTurnObject = turnObject;
+                Action WithThisPacket(Action next) => () => { action = packetAction; turnObject = packetTurnObject; next(); };
 
                 // The room id comes from ActiveRoom first, then ActiveGame.room. Without either,
                 // the message cannot be matched to a room and is skipped.
@@ -280,10 +281,8 @@ public class Mafia_Network : MonoBehaviour
                             // continuation, so it runs only after the night report finishes or is
                             // skipped.
                             ShowLastNightEvents(action.IsNegotiated, action.DeadPlayersAtNight, dayCount,
-                                action.showInquiryAccess, () =>
+                                action.showInquiryAccess, WithThisPacket(() =>
                                 {
-                                    action = packetAction;
-                                    turnObject = packetTurnObject;
                                     MafiaUIGameManager.head.panelSetplayersRole.EndFirstShowRole();
                                     if (action.Turn != null)
                                         MafiaUIGameManager.head.panelDialogManager.Fillboardlogs(action.Turn,
@@ -291,13 +290,8 @@ public class Mafia_Network : MonoBehaviour
 
                                     MafiaUIGameManager.head.DecidedForStates(gameState);
 
-                                    MafiaUIGameManager.head.narrator.TalkNarrator(gameState, () =>
-                                    {
-                                        action = packetAction;
-                                        turnObject = packetTurnObject;
-                                        action_Mafia_Server_DailyTalking();
-                                    });
-                                });
+                                    MafiaUIGameManager.head.narrator.TalkNarrator(gameState, WithThisPacket(action_Mafia_Server_DailyTalking));
+                                }));
                             break;
 
                         case ObjectForSend.TodoEnum.Mafia_Client_MicrophoneActivity:
@@ -389,12 +383,7 @@ public class Mafia_Network : MonoBehaviour
                             // The voting timer and UI start only after the narrator has spoken for
                             // the new state. gameState is already set, so the narrator reads the
                             // voting state.
-                            MafiaUIGameManager.head.narrator.TalkNarrator(gameState, () =>
-                            {
-                                action = packetAction;
-                                turnObject = packetTurnObject;
-                                action_Mafia_Server_SetTurnToVotting();
-                            });
+                            MafiaUIGameManager.head.narrator.TalkNarrator(gameState, WithThisPacket(action_Mafia_Server_SetTurnToVotting));
                             break;
 
                         // Votting
@@ -427,12 +416,7 @@ public class Mafia_Network : MonoBehaviour
                             snapshots.Clear();
                             snapshots.AddRange(action.PlayersSnapshot);
 
-                            MafiaUIGameManager.head.narrator.TalkNarrator(gameState, () =>
-                            {
-                                action = packetAction;
-                                turnObject = packetTurnObject;
-                                action_Mafia_Server_TalkAccussedPlayer();
-                            });
+                            MafiaUIGameManager.head.narrator.TalkNarrator(gameState, WithThisPacket(action_Mafia_Server_TalkAccussedPlayer));
                             break;
 
                         case ObjectForSend.TodoEnum.Mafia_Server_TalkDeadPlayer:
@@ -446,12 +430,7 @@ public class Mafia_Network : MonoBehaviour
                             snapshots.Clear();
                             snapshots.AddRange(action.PlayersSnapshot);
 
-                            MafiaUIGameManager.head.narrator.TalkNarrator(gameState, () =>
-                            {
-                                action = packetAction;
-                                turnObject = packetTurnObject;
-                                action_Mafia_Server_TalkDeadPlayer();
-                            });
+                            MafiaUIGameManager.head.narrator.TalkNarrator(gameState, WithThisPacket(action_Mafia_Server_TalkDeadPlayer));
                             break;
 
                         case ObjectForSend.TodoEnum.Mafia_Server_StartNight:
@@ -471,12 +450,7 @@ public class Mafia_Network : MonoBehaviour
                             if (action.IsArmoredLostHisSheild)
 
                             {
-                                MafiaUIGameManager.head.narrator.OnAromreManExecuted(() =>
-                                {
-                                    action = packetAction;
-                                    turnObject = packetTurnObject;
-                                    action_Mafia_Server_StartNight();
-                                });
+                                MafiaUIGameManager.head.narrator.OnAromreManExecuted(WithThisPacket(action_Mafia_Server_StartNight));
 
                                 MafiaUIGameManager.head.panelTargetResult.ShowPopularPanel("بازیکن زره پوش است", "بازیکن مورد نظر زره پوش بود و از بازی خارج نشد",
                                 MafiaUIGameManager.head.players
@@ -490,19 +464,9 @@ public class Mafia_Network : MonoBehaviour
                             // stay after this check.
                             var dead = IsAnyoneDead();
                             if (dead == -1)
-                                MafiaUIGameManager.head.narrator.TalkNarrator(gameState, () =>
-                                {
-                                    action = packetAction;
-                                    turnObject = packetTurnObject;
-                                    action_Mafia_Server_StartNight();
-                                });
+                                MafiaUIGameManager.head.narrator.TalkNarrator(gameState, WithThisPacket(action_Mafia_Server_StartNight));
                             else
-                                MafiaUIGameManager.head.narrator.OnPlayerExecuted(gameState, () =>
-                                {
-                                    action = packetAction;
-                                    turnObject = packetTurnObject;
-                                    action_Mafia_Server_StartNight();
-                                }, dead);
+                                MafiaUIGameManager.head.narrator.OnPlayerExecuted(gameState, WithThisPacket(action_Mafia_Server_StartNight), dead);
                             break;
 
                         case ObjectForSend.TodoEnum.Mafia_Server_SendNightActResult:
