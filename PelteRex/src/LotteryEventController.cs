@@ -904,18 +904,22 @@ public class LotteryEventController : MonoBehaviour, IHardwareBackHandler
         }
     }
 
+    /// <summary>
+    /// The position recorded on the first reset: the intro offsets from it, so a killed intro does not
+    /// shift the starting point of the next one.
+    /// </summary>
+    private Vector2 IntroBasePosition(RectTransform part)
+    {
+        if (!introBasePositions.TryGetValue(part, out var basePosition))
+            introBasePositions[part] = basePosition = part.anchoredPosition;
+        return basePosition;
+    }
+
     private void ResetSection(RectTransform section, CanvasGroup canvasGroup)
     {
         if (section != null)
         {
-            // Offsets from the position recorded on the first reset, so a killed intro does not
-            // shift the starting point of the next one.
-            if (!introBasePositions.TryGetValue(section, out var basePosition))
-            {
-                basePosition = section.anchoredPosition;
-                introBasePositions[section] = basePosition;
-            }
-            section.anchoredPosition = basePosition - new Vector2(0f, sectionMoveOffset);
+            section.anchoredPosition = IntroBasePosition(section) - new Vector2(0f, sectionMoveOffset);
             section.localScale = Vector3.one * 0.98f;
         }
 
@@ -931,12 +935,7 @@ public class LotteryEventController : MonoBehaviour, IHardwareBackHandler
             return;
 
         float direction = isLeft ? -1f : 1f;
-        if (!introBasePositions.TryGetValue(element, out var basePosition))
-        {
-            basePosition = element.anchoredPosition;
-            introBasePositions[element] = basePosition;
-        }
-        element.anchoredPosition = basePosition + new Vector2(direction * sideMoveOffset, -20f);
+        element.anchoredPosition = IntroBasePosition(element) + new Vector2(direction * sideMoveOffset, -20f);
         element.localScale = Vector3.one * bannerPopScale;
 
         // A CanvasGroup is added on demand so fading works on banner parts that lack one.
