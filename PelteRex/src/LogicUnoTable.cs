@@ -89,11 +89,9 @@ public class LogicUnoTable
     /// </summary>
     public void BorZadan()
     {
-        LogicUnoCard top = tableCards.Last();
         tableStorageCards.AddRange(tableCards);
-        tableStorageCards.Remove(top);
-        tableCards.Clear();
-        tableCards.Add(top);
+        tableStorageCards.Remove(tableCards.Last());
+        tableCards.RemoveRange(0, tableCards.Count - 1);
     }
     /// <summary>
     /// Draws the pending count, or 1 if none, at most once per turn. For example, a pending 6 with
