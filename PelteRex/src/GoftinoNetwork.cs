@@ -70,7 +70,6 @@ public class GoftinoNetwork : MonoBehaviour
 
             if (request.result == UnityWebRequest.Result.Success)
             {
-                success = true;
                 returnMessage = ("Message Sent: " + request.downloadHandler.text);
 
                 // Parsing runs only on a transport-level success, so a body of the wrong shape
@@ -130,25 +129,24 @@ public class GoftinoNetwork : MonoBehaviour
 
         if (request.result == UnityWebRequest.Result.Success)
         {
-            success = true;
             returnmessage = ("Message Sent: " + request.downloadHandler.text);
             serverResponse = Serializer.Deserialize<Server_create_chat_Response>(request.downloadHandler.text);
             success = serverResponse != null && serverResponse.data != null;
 
             if (success)
             {
-            // The ids are saved to disk before the in-memory fields are set from the same object,
-            // so both always hold the same pair.
-            SelvoroManager.Instance.userData.localData.goftinodata = new LocalData.GoftinoData()
-            {
-                userId = serverResponse.data.user_id,
-                chatId = serverResponse.data.chat_id
-            };
+                // The ids are saved to disk before the in-memory fields are set from the same object,
+                // so both always hold the same pair.
+                SelvoroManager.Instance.userData.localData.goftinodata = new LocalData.GoftinoData()
+                {
+                    userId = serverResponse.data.user_id,
+                    chatId = serverResponse.data.chat_id
+                };
 
-            SelvoroManager.Instance.fileManagerController.fileManager.SaveLocalDataOnFile(SelvoroManager.Instance.userData.localData);
+                SelvoroManager.Instance.fileManagerController.fileManager.SaveLocalDataOnFile(SelvoroManager.Instance.userData.localData);
 
-            userId = SelvoroManager.Instance.userData.localData.goftinodata.userId;
-            chatId = SelvoroManager.Instance.userData.localData.goftinodata.chatId;
+                userId = SelvoroManager.Instance.userData.localData.goftinodata.userId;
+                chatId = SelvoroManager.Instance.userData.localData.goftinodata.chatId;
             }
           
         }
