@@ -609,7 +609,10 @@ public class GameResultPopup : MonoBehaviour
         if (gameResult.IsLottery)
             return true;
 
-        // prizeGameResults is not null-checked here, unlike in FillPrizeTexts.
+        // A null prize list, as in FillPrizeTexts, holds no ticket prize.
+        if (gameResult.prizeGameResults == null)
+            return false;
+
         foreach (var prize in gameResult.prizeGameResults)
         {
             if (prize == null)

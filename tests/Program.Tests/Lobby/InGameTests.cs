@@ -78,6 +78,10 @@ namespace Program.Tests.Lobby
                 gems.Add(main.diamondLabelText.text);
                 return coins.Contains((Wallet(1) - 120).ToString()) && gems.Contains((Wallet(2) - 5).ToString()) && main.diamondLabelText.text == Wallet(2).ToString();
             }, Frames));
+            // A result the server sends with no prize list shows its popup too, with no amounts.
+            SelvoroManager.Instance.userData.SetGameResult(new List<GameResult> { new GameResult { UserId = me, GameState = GameResult.State.Lose, prizeGameResults = null } });
+            Assert.True(EngineHost.RunUntil(() => result.gameResultLosePopup.activeInHierarchy, Frames));
+            Assert.Equal("_", result.losePopupCoinText.text);
             if (online) Assert.True(EngineHost.RunUntil(() => { lock (server.State.Gate) return !server.State.Rooms.Values.Any(r => r.Members.Contains(me)); }, Frames));
         }
 
