@@ -473,6 +473,7 @@ public class CoinMiningView : MonoBehaviour
             return;
         }
 
+        boostText.text = FormatLtrTime(Mathf.CeilToInt((float)remainingBoost.TotalSeconds));
         boostText.gameObject.SetActive(true);
     }
 

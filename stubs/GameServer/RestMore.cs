@@ -156,9 +156,11 @@ namespace GameServer
             var m = S.Mining.GetValueOrDefault(me) ?? (S.Mining[me] = new JsonObject { ["lastClaimAt"] = Now });
             var since = DateTime.Parse(m["lastClaimAt"].ToString()).ToUniversalTime();
             long coins = Math.Min(cap, (long)((S.UtcNow - since).TotalHours * rate));
+            // A boost the state holds (its extra rate until its end) is answered as is.
+            int boost = (int?)m["boostExtraRate"] ?? 0;
             return new JsonObject
             {
-                ["cap"] = cap, ["rateCoinsPerHour"] = rate, ["effectiveRateCoinsPerHour"] = rate, ["boostExtraRate"] = 0, ["currentCoins"] = coins, ["canClaim"] = coins > 0, ["isFull"] = coins >= cap,
+                ["cap"] = cap, ["rateCoinsPerHour"] = rate, ["effectiveRateCoinsPerHour"] = rate + boost, ["boostExtraRate"] = boost, ["boostExpiresAt"] = Clone(m["boostExpiresAt"]), ["currentCoins"] = coins, ["canClaim"] = coins > 0, ["isFull"] = coins >= cap,
                 ["lastClaimAt"] = Clone(m["lastClaimAt"]), ["secondsToNextCoin"] = 3600 / rate, ["secondsToFull"] = (int)Math.Max(0, (cap - coins) * 3600 / rate), ["serverUtcNow"] = Now, ["claimedAmount"] = claimed
             };
         }

@@ -18,7 +18,8 @@ namespace Program.Tests.Social
         {
             Boot(Serve());
             PlayToMainMenu();
-            Locked(s => s.Mining[Me] = new JsonObject { ["lastClaimAt"] = DateTime.UtcNow.AddHours(-2).ToString("o") });
+            Locked(s => s.Mining[Me] = new JsonObject { ["lastClaimAt"] = DateTime.UtcNow.AddHours(-2).ToString("o"), ["boostExtraRate"] = 30,
+                ["boostExpiresAt"] = DateTime.UtcNow.AddMinutes(90).ToString("o") });
             MainMenuPanel menu = UiManager.Instance.Panels.OfType<MainMenuPanel>().Single();
             menu.dailyRewardButton.onClick.Invoke();
             EngineHost.Step();
@@ -37,6 +38,10 @@ namespace Program.Tests.Social
             var mining = rewards.miningCoinPanel.GetComponent<CoinMiningView>();
             UnityEngine.UI.Button claim = ButtonOf(mining, "claimButton");
             Assert.True(EngineHost.RunUntil(() => claim.interactable, Frames));
+            // The boost's timer counts down the time left of its window.
+            var boost = mining.GetComponentsInChildren<RTLTMPro.RTLTextMeshPro>(true).First(t => t.name == "boostText");
+            Assert.True(boost.gameObject.activeSelf);
+            Assert.StartsWith("\u202A01:2", boost.text);
             before = Coins();
             // The claimable pulse ends at the button's own size.
             EngineHost.RunUntil(() => false, 30);
