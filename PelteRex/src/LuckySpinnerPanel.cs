@@ -301,7 +301,7 @@ using DG.Tweening;
         /// </summary>
         public async void SpinButtonClick()
         {
-            if (luckySpinnerAmount > 0)
+            if (luckySpinnerAmount > 0 && currentLuckySpinner != null)
             {
                 UserLuckySpinner userLuckySpinner = new UserLuckySpinner();
                 userLuckySpinner.UserId = SelvoroManager.Instance.userData.user.Id;
@@ -386,7 +386,7 @@ using DG.Tweening;
                 spinButton.image.color = spinTextDeactiveColor;
                 spinText.color = spinTextDeactiveColor;
                 PopupManager.Instance.ShowToast("لطفا تا زمان تمام شدن تایمر منتظر بمون", 2f);
-                SelvoroLog.Error("luckySpinnerButton LuckSpinner Amount is 0");
+                SelvoroLog.Error("luckySpinnerButton LuckSpinner Amount is 0 or no spinner is active");
             }
         }
         private void CollectPrizeOnCompleteSpinRound(UserLuckySpinner resultUserLuckySpinner, int luckySpinnerElementIndex)

@@ -91,6 +91,25 @@ namespace Program.Tests.Social
 
             rewards.luckyWheelPanelCloseButton.onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => !menu.dailyRewardPanel.activeSelf, Frames));
+
+            // At the next launch no spinner is on any more: the wheel opens, and the spin left asks to wait and stays unspent.
+            Locked(s => s.Catalog["spinner"]["Spinners"][0]["EndDateTime"] = DateTime.UtcNow.AddDays(-1).ToString("o"));
+            Locked(s => s.Wallets[Me].First(w => w["IdMainUnit"].GetValue<int>() == 6)["Amount"] = 1L);
+            GameStart.Unload();
+            Boot(server);
+            PlayToMainMenu();
+            menu = UiManager.Instance.Panels.OfType<MainMenuPanel>().Single();
+            menu.dailyRewardButton.onClick.Invoke();
+            EngineHost.Step();
+            rewards = menu.dailyRewardPanel.GetComponent<DailyRewardPanel>();
+            GameStart.Tap(rewards.luckyWheelButton.gameObject);
+            wheel = rewards.luckyWheelPanel.GetComponent<LuckySpinnerPanel>();
+            EngineHost.Step();
+            Assert.True(wheel.isActiveAndEnabled);
+            Assert.Equal("1x", wheel.luckySpinnerValueText.text);
+            wheel.spinButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Toasted("لطفا تا زمان تمام شدن تایمر منتظر بمون"), Frames));
+            Assert.Equal(1, Locked(s => Unit(s.Wallets[Me], 6)));
         }
 
         static long Unit(JsonArray wallet, int unit) => wallet.First(w => w["IdMainUnit"].GetValue<int>() == unit)["Amount"].GetValue<long>();
