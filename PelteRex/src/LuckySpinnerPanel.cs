@@ -201,9 +201,9 @@ using DG.Tweening;
                 spinText.color = spinTextActiveColor;
 
             }
-            // Fills exactly 8 wheel slots. It needs at least 8 elements and 8 details. Details are
+            // Fills up to 8 wheel slots, one a detail. It needs at least 8 elements. Details are
             // sorted by Priority, so slot i shows the i-th detail.
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < 8 && i < currentLuckySpinnerDetail.Count; i++)
             {
                 //deta sati k darim az serveri mian
                 luckySpinnerElement[i].luckySpinnerDetailId = currentLuckySpinnerDetail[i].Id ?? default;

@@ -110,6 +110,10 @@ namespace Program.Tests.Social
             wheel.spinButton.onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => Toasted("لطفا تا زمان تمام شدن تایمر منتظر بمون"), Frames));
             Assert.Equal(1, Locked(s => Unit(s.Wallets[Me], 6)));
+            // The open wheel still shows the spins the server's wallet update brings.
+            string wallet = Locked(s => { s.Wallets[Me].First(w => w["IdMainUnit"].GetValue<int>() == 6)["Amount"] = 2L; return s.Wallets[Me].ToJsonString(); });
+            server.SendAsync(Me, Newtonsoft.Json.JsonConvert.SerializeObject(new { todo = 211, state = new int[0], objectDataType = new[] { "List`1" }, objectData = new[] { wallet } })).Wait();
+            Assert.True(EngineHost.RunUntil(() => wheel.luckySpinnerValueText.text == "2x", Frames));
         }
 
         static long Unit(JsonArray wallet, int unit) => wallet.First(w => w["IdMainUnit"].GetValue<int>() == unit)["Amount"].GetValue<long>();
