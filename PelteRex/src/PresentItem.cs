@@ -218,8 +218,7 @@ public class PresentItem : MonoBehaviour {
         HandlePresentSeatSate();
     }
     /// <summary>
-    /// A seated chair held by someone else does nothing on click; only the owner can stand up from
-    /// it.
+    /// A seated chair stands up on click for its owner, and for the room admin whoever holds it.
     /// </summary>
     private void HandlePresentSeatSate() {
         if(present == null) {
@@ -230,7 +229,7 @@ public class PresentItem : MonoBehaviour {
         if(present.IsSeat.HasValue) {
             if(present.IsSeat.Value == true) {
                 //kesi sit down
-                if(present.UserId == SelvoroManager.Instance.userData.user.Id) {
+                if(present.UserId == SelvoroManager.Instance.userData.user.Id || userIsAdminInThisRoom) {
                     PresentUp();
                 }
             } else {
@@ -260,7 +259,7 @@ public class PresentItem : MonoBehaviour {
         AnalyticsManager.LogEvent("SocialNetwork:MainMenuPanel:PanelPresentGame:" + SelvoroManager.Instance.gamesManager.ActiveGame.Name + ":SeatUp", null);
         var presentTemp = new Present {
             RoomId = room.Id,
-            UserId = SelvoroManager.Instance.userData.user.Id,
+            UserId = present.UserId,
             IsSeat = false,
             IsReady = false,
             ChairNumber = (byte)255,

@@ -313,10 +313,10 @@ namespace GameServer
                         ToRoom(r, 153, state, outgoing);
                         break;
                     }
-                case 155: case 156: case 157: case 158: // seat / stand up / ready / not ready
+                case 155: case 156: case 157: case 158: // seat / stand up (the admin stands up the member the present names) / ready / not ready
                     if (room == null) { outgoing.Add((userId, Reply(todo, state, 400, "NotInRoom"))); break; }
                     if (todo == 155) Rooms.Seat(room, userId, Rooms.FreeChair(_state, room, Int(SafeGet(body, "ChairNumber"))));
-                    if (todo == 156) Rooms.Seat(room, userId, 255);
+                    if (todo == 156) Rooms.Seat(room, room.OwnerId == userId && room.Members.Contains(Int(SafeGet(body, "UserId"))) ? Int(SafeGet(body, "UserId")) : userId, 255);
                     if (todo == 157 && room.Seated.Contains(userId)) room.Ready.Add(userId);
                     if (todo == 158) room.Ready.Remove(userId);
                     ToRoom(room, todo, state, outgoing);

@@ -213,6 +213,10 @@ namespace Program.Tests.Lobby
             EngineHost.Step();
             // The lobby's voice widgets: the status dot and the bridge's mute button.
             Transform lobby = Panel(PanelType.PanelPresentRoom103).transform;
+            // Another player sits in chair 1 of the player's room; the room's update on the player's seat brings it to the lobby.
+            int me = SelvoroManager.Instance.userData.user.Id, other;
+            GameServer.Room room;
+            lock (server.State.Gate) { other = (int)server.State.NewUser("device-other")["Id"]; room = server.State.Rooms.Values.First(r => r.OwnerId == me); room.Members.Add(other); room.Chairs[other] = 1; room.Seated.Add(other); room.Entered[other] = DateTime.UtcNow; }
             Seat(0).isSeatPresentButton.onClick.Invoke();
             MediaStreamController voice = MediaStreamController.Resolve();
             // Seated, the lobby asks for the voice room (520); the server's reply (521) connects the voice client.
@@ -224,6 +228,11 @@ namespace Program.Tests.Lobby
             Assert.True(mute.interactable);
             mute.onClick.Invoke();
             Assert.True(voice.IsUserLocallyMuted);
+            // The room's admin stands the other player up by the leave-seat button of that player's chair.
+            Assert.True(EngineHost.RunUntil(() => Seat(1).present?.UserId == other && Seat(1).isSeatPresentFalseButton.gameObject.activeInHierarchy, Frames));
+            Seat(1).isSeatPresentFalseButton.onClick.Invoke();
+            Assert.True(EngineHost.RunUntil(() => Seat(1).present == null, Frames));
+            lock (server.State.Gate) Assert.Equal(new[] { me }, room.Seated);
             // Standing up by the leave-seat button leaves the voice room (522).
             Seat(0).isSeatPresentFalseButton.onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => voice.CurrentState == MediaStreamController.VoiceState.Disconnected, Frames));
