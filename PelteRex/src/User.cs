@@ -66,10 +66,10 @@ public class User
     public GetOtpType getOtpType;
 
     /// <summary>
-    /// Blocks on .Result until the request completes. Called on Unity's main thread, this freezes
-    /// the frame, and a task that needs that thread to resume never completes.
+    /// The request's task, for the caller to await: blocking on it from Unity's main thread would
+    /// freeze the frame, and the request needs that thread to resume.
     /// </summary>
-    public List<UserGameLevel> GetGameLevel(int id) => SelvoroManager.Instance.userApi.GetUserGameLevels(id).Result;
+    public System.Threading.Tasks.Task<List<UserGameLevel>> GetGameLevel(int id) => SelvoroManager.Instance.userApi.GetUserGameLevels(id);
 
     /// <summary>
     /// Shallow copy: the friend lists, UserGameLevel and achivements are shared with the original,
