@@ -183,8 +183,9 @@ public class SoundManager : MonoBehaviour
         
         var item = list[Random.Range(0, list.Count)];
         
-        // Same clip already playing is left alone to avoid a restart.
-        if (musicSource.isPlaying && musicSource.clip == item.clip)
+        // Same clip already playing alone (not in a shuffle, which moves on) is left as is to
+        // avoid a restart.
+        if (musicSource.isPlaying && musicSource.clip == item.clip && musicLoop == null)
             return;
 
         StopAllMusicCoroutines();
@@ -244,6 +245,7 @@ public class SoundManager : MonoBehaviour
         
         StopAllMusicCoroutines();
         PrepareShuffle();
+        currentMusicType = MusicType.None;
         musicLoop = StartCoroutine(ShuffleMusicCoroutine());
     }
 

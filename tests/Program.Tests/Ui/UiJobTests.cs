@@ -103,8 +103,16 @@ namespace Program.Tests.Ui
             Boot(Serve());
             PlayToMainMenu();
             MainMenuPanel menu = Menu();
-            // The database's tracks: shuffled from the start, or the main menu's own when the shuffle isn't on it already.
+            // The database's tracks: shuffled from the start, then the main menu's own.
             Assert.True(EngineHost.RunUntil(() => SoundManager.Instance.IsMusicPlaying && SoundManager.Instance.CurrentMusicItem != null, Frames));
+            // A type asked for again after a shuffle of all types takes over from the shuffle, which was on that type's track.
+            AudioSource musicSource = SoundManager.Instance.GetComponent<AudioSource>();
+            SoundManager.Instance.PlayBackgroundMusic(MusicType.MainMenu, false);
+            SoundManager.Instance.PlayBackgroundMusicShuffle();
+            SoundManager.Instance.PlayBackgroundMusic(MusicType.MainMenu, false);
+            float until = Time.realtimeSinceStartup + 2.5f;
+            EngineHost.RunUntil(() => Time.realtimeSinceStartup > until, Frames);
+            Assert.True(musicSource.isPlaying && musicSource.loop && musicSource.clip.name == "MainMenu");
             menu.menuButton.onClick.Invoke();
             Assert.Contains(SoundManager.Instance.GetComponentsInChildren<AudioSource>(), a => a.isPlaying && a.clip.name == "ButtonClick");
             // Taps at once each sound from their own source, also past the pool's first five.
