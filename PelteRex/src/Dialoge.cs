@@ -23,7 +23,8 @@ public class Dialoge : MonoBehaviour
 
     /// <summary>
     /// The Animator is fetched here if Awake has not yet run. The object is activated before the
-    /// trigger is set, and the controller needs a ShowDialog trigger.
+    /// text and the trigger are set, so that a first activation's Awake does not clear the message,
+    /// and the controller needs a ShowDialog trigger.
     /// </summary>
     public void ShowDialoge(string message)
     {
@@ -31,8 +32,8 @@ public class Dialoge : MonoBehaviour
         {
             animator = GetComponent<Animator>();
         }
-        txtMessage.text = message;
         gameObject.SetActive(true);
+        txtMessage.text = message;
         animator.SetTrigger("ShowDialog");
     }
 }

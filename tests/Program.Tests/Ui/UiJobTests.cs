@@ -80,6 +80,13 @@ namespace Program.Tests.Ui
             Assert.True(EngineHost.RunUntil(() => Logged("Total: "), Frames));
             Assert.True(Logged("Failed: 0"));
             Assert.False(Logged("[FAIL]"));
+            // A dialog that starts hidden shows the message it is first given: its Awake runs on that first activation.
+            var hidden = new GameObject("Dialoge");
+            hidden.SetActive(false);
+            hidden.AddComponent<Animator>();
+            Dialoge dialoge = hidden.AddComponent<Dialoge>();
+            dialoge.ShowDialoge("خوش آمدی");
+            Assert.Equal("خوش آمدی", dialoge.txtMessage.text);
         }
 
         // The main menu's menu, its exit item: the exit dialog's "no" button once the dialog shows.
