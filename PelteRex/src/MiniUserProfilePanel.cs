@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Cysharp.Threading.Tasks;
@@ -247,9 +246,8 @@ public class MiniUserProfilePanel : PanelBase
         descriptionText.text = user.Description ?? "";
         descriptionPlaceHolderText.gameObject.SetActive(string.IsNullOrEmpty(descriptionText.text));
 
-        // Shows the level from the signed-in player's own data, not from the user shown; a missing
-        // entry or null amount reads as "0".
-        userLevelText.text = SelvoroManager.Instance.userData.userMainUnit.FirstOrDefault(x => x.Id == 5)?.Amount.GetValueOrDefault().ToString() ?? "0";
+        // Shows the level of the user shown (never the signed-in player); a null level reads as "0".
+        userLevelText.text = user.UserLevel.GetValueOrDefault().ToString();
         userLevelLine.fillAmount = 1;
 
         // Every relationship section and menu action is hidden before the switch, so exactly the

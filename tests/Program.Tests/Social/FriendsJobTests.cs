@@ -148,6 +148,7 @@ namespace Program.Tests.Social
             asker.Call("POST", "/api/v2/friends/requests", new JsonObject { ["targetUserId"] = Me });
             friend.Call("POST", "/api/v2/friends/requests", new JsonObject { ["targetUserId"] = Me });
             Locked(s => s.FriendRequests.Last()["status"] = 1);
+            Locked(s => s.Users[friend.Id]["UserLevel"] = 7);
             GameObject.Find("Canvas/BottomPanel/BtnPeopel").GetComponent<Button>().onClick.Invoke();
             var people = (PanelPeopel)UiManager.Instance.ActivePanel;
 
@@ -182,6 +183,8 @@ namespace Program.Tests.Social
             // The profile shows the friendship once loaded: mute offered, unmute not.
             Assert.True(EngineHost.RunUntil(() => mini.miniProfileCanvas.activeSelf && mini.areFriends.activeSelf
                 && mini.MuteUserButton.gameObject.activeSelf && !mini.UnMuteUserButton.gameObject.activeSelf, Frames));
+            // It shows the friend's level, not the player's.
+            Assert.Equal("7", mini.userLevelText.text);
             mini.menuButton.onClick.Invoke();
             mini.MuteUserButton.onClick.Invoke();
             Assert.True(EngineHost.RunUntil(() => mini.UnMuteUserButton.gameObject.activeSelf && !mini.MuteUserButton.gameObject.activeSelf
