@@ -243,9 +243,9 @@ public class UserProfilePanel : PanelBase
         // Account age in whole days, rounded. Registered 36.6 days ago shows "37d". This assumes
         // RegisterDateTime is UTC; a local time would shift the count by the zone offset.
         ageText.text = Math.Round((DateTime.UtcNow - user.RegisterDateTime).TotalDays,0) +"d";
-        // The level comes from the local player's unit with Id 5, not from the displayed user. A
-        // missing unit or null Amount shows "0".
-        selvoroLevelText.text = SelvoroManager.Instance.userData.userMainUnit.FirstOrDefault(x => x.Id == 5)?.Amount.GetValueOrDefault().ToString() ?? "0";
+        // Another user's level comes from the displayed user; the own level from the local player's
+        // unit with Id 5. A null level, missing unit or null Amount shows "0".
+        selvoroLevelText.text = user.Id != SelvoroManager.Instance.userData.user.Id ? user.UserLevel.GetValueOrDefault().ToString() : SelvoroManager.Instance.userData.userMainUnit.FirstOrDefault(x => x.Id == 5)?.Amount.GetValueOrDefault().ToString() ?? "0";
 
         PreparingCreateUserProfileGameItem();
     }
