@@ -321,8 +321,8 @@ public class MainMenuPanel : PanelBase
             SelvoroManager.instance?.uiManager?.PanelDictionary?[PanelType.PopupRateUs23]?.gameObject?.GetComponent<RateUsPopup>()?.CheckShowRateUsPopup();
         }
 
-        // The welcome tutorial is only queued for accounts registered more than 7 days ago.
-        if ((System.DateTime.UtcNow - SelvoroManager.instance.userData.user.RegisterDateTime).TotalDays > 7)
+        // The welcome tutorial is only queued for accounts registered less than 7 days ago.
+        if ((System.DateTime.UtcNow - SelvoroManager.instance.userData.user.RegisterDateTime).TotalDays < 7)
         {
             StartCoroutine(startTutorialWithDelay());
         }

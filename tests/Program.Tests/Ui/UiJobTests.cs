@@ -169,14 +169,9 @@ namespace Program.Tests.Ui
         }
 
         [Fact]
-        public void U5_a_returning_player_gets_the_welcome_tutorial_from_its_csv_once_a_tap_a_step()
+        public void U5_a_new_player_gets_the_welcome_tutorial_from_its_csv_once_a_tap_a_step()
         {
             Boot(Serve());
-            PlayToMainMenu();
-            int user = SelvoroManager.Instance.userData.user.Id;
-            GameStart.Unload();
-            server.State.Users[user]["RegisterDateTime"] = DateTime.UtcNow.AddDays(-30).ToString("o");
-            Boot(server);
             PlayToMainMenu();
             Transform tutorial = TutorialManager.Instance.transform;
             RTLTMPro.RTLTextMeshPro text = Child<RTLTMPro.RTLTextMeshPro>(tutorial, "dialogBox/dialogText");
