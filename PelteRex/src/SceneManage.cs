@@ -18,7 +18,7 @@ public class SceneManage {
 	/// Any scene other than the social one counts as a game scene, and the camera moves into it.
 	/// Loading the social scene instead unloads the last loaded scene.
 	/// </summary>
-	public void loadScene (string SceneName, LoadSceneMode sceneMode) {
+	public async void loadScene (string SceneName, LoadSceneMode sceneMode) {
 		if (SceneName != SocialNetworkSceneName) {
 			MediaStreamController.PrepareForGameSceneLoad();
 			// The social UI is hidden while a game runs, as on the async path (this scene loads only the next frame).
@@ -26,6 +26,10 @@ public class SceneManage {
 		}
 
 		SceneManager.LoadScene(SceneName, sceneMode);
+		// The scene loads only the next frame: waits for it, so that the camera can move into it.
+		while (!SceneManager.GetSceneByName(SceneName).isLoaded) {
+			await UniTask.Yield();
+		}
 		Scene s = SceneManager.GetSceneByName(SceneName);
 
 		if (s.IsValid()) {

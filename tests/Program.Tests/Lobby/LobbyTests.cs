@@ -100,6 +100,8 @@ namespace Program.Tests.Lobby
             }
             // Offline the player and a bot of the server's list (read again, without blocking the loop) sit ready.
             Assert.True(EngineHost.RunUntil(() => GameSceneLoaded(), Frames));
+            // The camera goes into the game's scene once it has loaded.
+            Assert.True(EngineHost.RunUntil(() => SelvoroManager.Instance.SceneManage.mainCam.gameObject.scene == SceneManager.GetSceneByName("Backgammon"), 10));
             Room room = SelvoroManager.Instance.gamesManager.ActiveRoom;
             Assert.Equal(8, room.GameId);
             Assert.Equal(new[] { me, 901 }, room.Presents.Select(p => p.UserId));
