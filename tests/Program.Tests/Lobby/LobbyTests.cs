@@ -177,8 +177,8 @@ namespace Program.Tests.Lobby
             Boot(Serve());
             PlayToMainMenu();
             CreateRoom();
-            Assert.True(EngineHost.RunUntil(() => Seat(0) && Seat(1), Frames));
-            EngineHost.Step();
+            // The chairs take their faces when the server's room update comes in: an empty chair hides its seated face.
+            Assert.True(EngineHost.RunUntil(() => Seat(0) && Seat(1) && !Seat(0).seatBackImage.activeSelf && !Seat(1).seatBackImage.activeSelf, Frames));
             // An empty chair's face: take seat and, for the room's admin, add bot; no leave seat or remove bot.
             Assert.All(new[] { Seat(0), Seat(1) }, s => Assert.Equal(new[] { true, true, false, false }, Shown(s.isSeatPresentButton, s.addBotButton, s.isSeatPresentFalseButton, s.removeBotButton)));
             int me = SelvoroManager.Instance.userData.user.Id;
@@ -199,8 +199,7 @@ namespace Program.Tests.Lobby
             MediaStreamController voice = MediaStreamController.Resolve();
             Assert.True(EngineHost.RunUntil(() => voice.CurrentState == MediaStreamController.VoiceState.Connected && !UiManager.Instance.gameObject.activeSelf, Frames));
             LeaveByMenuExit();
-            Assert.True(EngineHost.RunUntil(() => voice.CurrentState == MediaStreamController.VoiceState.Disconnected, Frames));
-            Assert.Contains(server.Received(me), m => m.Contains("\"todo\":522"));
+            Assert.True(EngineHost.RunUntil(() => voice.CurrentState == MediaStreamController.VoiceState.Disconnected && server.Received(me).Any(m => m.Contains("\"todo\":522")), Frames));
             EngineHost.RunUntil(() => false, 60);
             Assert.False(Logged("NullReferenceException"));
         }
