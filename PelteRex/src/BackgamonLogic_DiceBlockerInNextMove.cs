@@ -223,10 +223,14 @@ public class BackgamonLogic_DiceBlockerInNextMove
 
     public void block_lines_in_dices()
     {
+        // Each die is rated against its own active lines, then the selected die's lines are put
+        // back for the block.
         for (int i = 0; i < dices.Count; i++)
         {
+            dicemanager.Active_Lines(dices[i].dice, false);
             dices[i].Check_Problem_Mode();
         }
+        dicemanager.Active_Lines(dicemanager.SelectedDice.dice, false);
 
         // When both dice are fully blocked nothing is deactivated, so the player is never left
         // with no selectable line.

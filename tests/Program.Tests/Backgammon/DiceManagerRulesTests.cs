@@ -173,6 +173,21 @@ namespace Program.Tests.Backgammon
             Assert.True(dm.MoveNut(0, 2));
             Assert.True(dm.MoveNut(1, 8));
             Assert.Empty(dm.Active_Dices);
+
+            // White: 12 on 23, singles on 0, 2 and 10; black blocks 6, 8 and 17. 6-1: the 6 has only 10->16;
+            // of the 1's three moves only 10->11 strands the 6, so the 1 is rated against its own three lines.
+            g = new BackgamonLogic(1);
+            g.board_lines.ForEach(l => { l.nuts.Clear(); l.line_Mode = BackgamonLogic.Nutmode.none; });
+            g.nutcreator.ResetNuts(g.board_lines, new List<int> { 17, 23, 23, 6, 23, 0, 8, 13, 10, 2 },
+                new List<int> { 2, 5, 3, 5, 4, 1, 3, 5, 1, 1 }, new List<int> { 1, 0, 0, 1, 0, 0, 1, 1, 0, 0 });
+            g.SetTurn();
+            dm = g.dice_manager;
+            Assert.True(dm.ClickDice(0, 6, 1));
+            Assert.Equal(BackgamonLogic_Dice.DiceProblem.little_Problem, dm.Active_Dices.Single(d => d.dice == 1).problem_mode);
+            Assert.False(dm.MoveNut(1, 10));
+            Assert.True(dm.MoveNut(1, 0));
+            Assert.True(dm.MoveNut(0, 10));
+            Assert.Empty(dm.Active_Dices);
         }
     }
 }
