@@ -73,15 +73,16 @@ public class BackgamonLogic_Dice
     }
 
     /// <summary>
-    /// Full_Problem means every active line is blocked. If blockedline is non-empty but larger than
-    /// the active count, no branch matches and the previous mode is kept.
+    /// Full_Problem means every active line is blocked, or that there is no active line to play. If
+    /// blockedline is non-empty but larger than the active count, no branch matches and the previous
+    /// mode is kept.
     /// </summary>
     public void Check_Problem_Mode()
     {
         //ما میدانیم لاین های ممکن چقدر میباشند
         var PossibleValueLine = dice_manager.head.board_lines.Where(x => x.Active).ToList().Count;
         //اگر بلاک ما نسبت به لاین فعال چیزی کمتر باشد پس هیچ مشکلی وجود ندارد
-        if (blockedline.Count == 0)
+        if (blockedline.Count == 0 && PossibleValueLine > 0)
         {
             problem_mode = DiceProblem.No_Problem;
         }
@@ -89,8 +90,8 @@ public class BackgamonLogic_Dice
         {
             problem_mode = DiceProblem.little_Problem;
         }
-        //ولی اگر برابر باشند و بلاک لاین بزرگتر از صفر نیز باشد
-        else if (PossibleValueLine == blockedline.Count && blockedline.Count > 0)
+        //ولی اگر برابر باشند
+        else if (PossibleValueLine == blockedline.Count)
         {
             problem_mode = DiceProblem.Full_Problem;
         }

@@ -188,6 +188,19 @@ namespace Program.Tests.Backgammon
             Assert.True(dm.MoveNut(1, 0));
             Assert.True(dm.MoveNut(0, 10));
             Assert.Empty(dm.Active_Dices);
+
+            // White: 14 on 23, a single on 10; black blocks 11 and 17. 6-1: the 1 cannot move before or after 10->16,
+            // so only the 6 can be played, and it is; then the turn can end.
+            g = new BackgamonLogic(1);
+            g.board_lines.ForEach(l => { l.nuts.Clear(); l.line_Mode = BackgamonLogic.Nutmode.none; });
+            g.nutcreator.ResetNuts(g.board_lines, new List<int> { 11, 23, 23, 5, 23, 17, 12, 0, 23, 10 },
+                new List<int> { 2, 5, 3, 5, 5, 2, 1, 5, 1, 1 }, new List<int> { 1, 0, 0, 1, 0, 1, 1, 1, 0, 0 });
+            g.SetTurn();
+            dm = g.dice_manager;
+            Assert.True(dm.ClickDice(0, 6, 1));
+            Assert.True(dm.MoveNut(0, 10));
+            Assert.True(dm.ClickDone(0));
+            Assert.Equal(1, g.turn);
         }
     }
 }
