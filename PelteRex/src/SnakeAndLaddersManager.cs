@@ -238,8 +238,11 @@ public class SnakeAndLaddersManager : MonoBehaviour {
             Destroy(toDestroy);
         }
         MyPresent = SelvoroManager.Instance.gamesManager.ActiveRoom.Presents.Where(present => present.user.Id == SelvoroManager.Instance.userData.user.Id).First();
-        // ChairNumber indexes players directly, so chairs are expected to run 0..ready count - 1.
-        players[(int)MyPresent.ChairNumber].IsOwner = true;
+        // ChairNumber indexes players directly, so chairs are expected to run 0..ready count - 1; a
+        // viewer, not ready, owns no pawn.
+        if (MyPresent.IsReady == true) {
+            players[(int)MyPresent.ChairNumber].IsOwner = true;
+        }
         List<List<ProfileImage>> images;
         List<List<RTLTextMeshPro>> names;
 

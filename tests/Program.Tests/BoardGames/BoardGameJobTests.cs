@@ -274,6 +274,21 @@ namespace Program.Tests.BoardGames
             Assert.Equal(0, m.players[me].MyCell.Cellindex);
         }
 
+        [Fact]
+        public void G13_snakes_and_ladders_online_as_a_viewer_sees_the_seated_players()
+        {
+            Boot(Serve());
+            PlayToMainMenu();
+            Room room = WatchRunning("SnakesAndLadders", 3);
+            SnakeAndLaddersManager m = SnakeAndLaddersManager.Head;
+            // The viewer owns no pawn: each pawn goes to the ready player of its chair, and the viewer never reports ready.
+            Assert.True(m.IsViewer);
+            Assert.Equal(room.Presents.Where(p => p.IsReady == true).OrderBy(p => p.ChairNumber).Select(p => p.UserId), m.players.Select(p => p.user.Id));
+            Assert.DoesNotContain(m.players, p => p.IsOwner);
+            EngineHost.RunUntil(() => false, 100);
+            Assert.False(ClientSent(1540));
+        }
+
         // Mafia's roles in the server's seat order (the player sits at chair 0).
         Mafia_Player.PlayerRole[] mafiaRoles;
 
