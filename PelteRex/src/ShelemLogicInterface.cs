@@ -311,7 +311,7 @@ public class ShelemLogicInterface
             // Handle task cancellation
         }
     }
-    private void CancelCurrentTimer()
+    public void CancelCurrentTimer()
     {
         if(_timerCts!= null)
         {

@@ -56,6 +56,11 @@ public class ShelemNetwork : MonoBehaviour
         playersDataBeforeAction = new List<ShelemPlayerData>();
     }
 
+    private void OnDestroy()
+    {
+        _server.CancelCurrentTimer();
+    }
+
 
     #region Give Buffer and Safe according ontime disconnect over internet
 

@@ -136,6 +136,21 @@ namespace Program.Tests.Cards
             LeaveByMenuExit();
         }
 
+        [Fact]
+        public void Shelem_left_during_the_bidding_its_engine_plays_no_more_turns()
+        {
+            PlayOffline("Shelem");
+            ShelemUIManager shelem = null;
+            Assert.True(EngineHost.RunUntil(() => (shelem = ShelemUIManager.Instance) != null
+                && shelem.gameState == ShelemLogic.State.Bidding && shelem.players[0].cards.Count == 12, Frames));
+            ShelemNetwork network = shelem.network;
+            LeaveByMenuExit();
+            // Past the bid's timer (30 s), the left game's engine gives its network no next turn.
+            TurnObject turn = network.turnObject;
+            Within(31, () => false);
+            Assert.Same(turn, network.turnObject);
+        }
+
         // A card of the deck by suit and rank: ids run suit by suit (Hearts, Clubs, Diamonds, Spades), ranks 2 to Ace; 52, 53 the jokers.
         static byte Card(ShelemCard.CardType suit, int rank) => (byte)((int)suit * 13 + rank - 2);
 
