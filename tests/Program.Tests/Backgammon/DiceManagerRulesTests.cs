@@ -16,6 +16,16 @@ namespace Program.Tests.Backgammon
             return g;
         }
 
+        // White to play on a board that holds only these checkers: each line's number, count and colour (0 white, 1 black).
+        static BackgamonLogic Position(List<int> lines, List<int> counts, List<int> colours)
+        {
+            var g = new BackgamonLogic(1);
+            g.board_lines.ForEach(l => { l.nuts.Clear(); l.line_Mode = BackgamonLogic.Nutmode.none; });
+            g.nutcreator.ResetNuts(g.board_lines, lines, counts, colours);
+            g.SetTurn();
+            return g;
+        }
+
         static string Board(BackgamonLogic g) => string.Join("|", g.GetAllLinesData().SelectMany(group => group.Select(l => string.Join(",", l))));
         static int[] Dice(BackgamonLogic g) => g.dice_manager.Active_Dices.Select(d => d.dice).OrderBy(v => v).ToArray();
 
@@ -113,11 +123,8 @@ namespace Program.Tests.Backgammon
         {
             // Same counts and colours as the start layout, so each player keeps its own 15 nuts:
             // white 5 on 18, 3 on 20, 5 on 22 and 2 still on 12; black at home on 1, 3, 4, 5.
-            var g = new BackgamonLogic(1);
-            g.board_lines.ForEach(l => { l.nuts.Clear(); l.line_Mode = BackgamonLogic.Nutmode.none; });
-            g.nutcreator.ResetNuts(g.board_lines, new List<int> { 1, 18, 20, 3, 22, 4, 5, 12 },
+            var g = Position(new List<int> { 1, 18, 20, 3, 22, 4, 5, 12 },
                 new List<int> { 2, 5, 3, 5, 5, 3, 5, 2 }, new List<int> { 1, 0, 0, 1, 0, 1, 1, 0 });
-            g.SetTurn();
             var dm = g.dice_manager;
             var off = g.players[0].Vectory_line;
             Assert.True(dm.ClickDice(0, 6, 6));
@@ -143,11 +150,8 @@ namespace Program.Tests.Backgammon
         {
             // White at home: 14 on 22, 1 on 18; a black blot on 20, black's other 14 on 0.
             // 2-4: 18->20 hits; the 4 would bear that checker off, which a checker that has just hit may not do.
-            var g = new BackgamonLogic(1);
-            g.board_lines.ForEach(l => { l.nuts.Clear(); l.line_Mode = BackgamonLogic.Nutmode.none; });
-            g.nutcreator.ResetNuts(g.board_lines, new List<int> { 20, 0, 22, 22, 0, 22, 0, 0, 22, 18 },
+            var g = Position(new List<int> { 20, 0, 22, 22, 0, 22, 0, 0, 22, 18 },
                 new List<int> { 1, 1, 5, 3, 5, 5, 3, 5, 1, 1 }, new List<int> { 1, 1, 0, 0, 1, 0, 1, 1, 0, 0 });
-            g.SetTurn();
             var dm = g.dice_manager;
             Assert.True(dm.ClickDice(0, 2, 4));
             Assert.True(dm.MoveNut(0, 18));
@@ -162,11 +166,8 @@ namespace Program.Tests.Backgammon
         {
             // White: 13 stuck on 23, singles on 2 and 10; black blocks 3 and 17 (and sits on 5, 12).
             // 6-1: 10->16 leaves no 1 (16->17 and 2->3 are blocked); 2->8 leaves 8->9.
-            var g = new BackgamonLogic(1);
-            g.board_lines.ForEach(l => { l.nuts.Clear(); l.line_Mode = BackgamonLogic.Nutmode.none; });
-            g.nutcreator.ResetNuts(g.board_lines, new List<int> { 17, 23, 23, 3, 23, 12, 5, 10, 2 },
+            var g = Position(new List<int> { 17, 23, 23, 3, 23, 12, 5, 10, 2 },
                 new List<int> { 2, 5, 3, 5, 5, 3, 5, 1, 1 }, new List<int> { 1, 0, 0, 1, 0, 1, 1, 0, 0 });
-            g.SetTurn();
             var dm = g.dice_manager;
             Assert.True(dm.ClickDice(0, 6, 1));
             Assert.False(dm.MoveNut(0, 10));
@@ -176,11 +177,8 @@ namespace Program.Tests.Backgammon
 
             // White: 12 on 23, singles on 0, 2 and 10; black blocks 6, 8 and 17. 6-1: the 6 has only 10->16;
             // of the 1's three moves only 10->11 strands the 6, so the 1 is rated against its own three lines.
-            g = new BackgamonLogic(1);
-            g.board_lines.ForEach(l => { l.nuts.Clear(); l.line_Mode = BackgamonLogic.Nutmode.none; });
-            g.nutcreator.ResetNuts(g.board_lines, new List<int> { 17, 23, 23, 6, 23, 0, 8, 13, 10, 2 },
+            g = Position(new List<int> { 17, 23, 23, 6, 23, 0, 8, 13, 10, 2 },
                 new List<int> { 2, 5, 3, 5, 4, 1, 3, 5, 1, 1 }, new List<int> { 1, 0, 0, 1, 0, 0, 1, 1, 0, 0 });
-            g.SetTurn();
             dm = g.dice_manager;
             Assert.True(dm.ClickDice(0, 6, 1));
             Assert.Equal(BackgamonLogic_Dice.DiceProblem.little_Problem, dm.Active_Dices.Single(d => d.dice == 1).problem_mode);
@@ -191,11 +189,8 @@ namespace Program.Tests.Backgammon
 
             // White: 14 on 23, a single on 10; black blocks 11 and 17. 6-1: the 1 cannot move before or after 10->16,
             // so only the 6 can be played, and it is; then the turn can end.
-            g = new BackgamonLogic(1);
-            g.board_lines.ForEach(l => { l.nuts.Clear(); l.line_Mode = BackgamonLogic.Nutmode.none; });
-            g.nutcreator.ResetNuts(g.board_lines, new List<int> { 11, 23, 23, 5, 23, 17, 12, 0, 23, 10 },
+            g = Position(new List<int> { 11, 23, 23, 5, 23, 17, 12, 0, 23, 10 },
                 new List<int> { 2, 5, 3, 5, 5, 2, 1, 5, 1, 1 }, new List<int> { 1, 0, 0, 1, 0, 1, 1, 1, 0, 0 });
-            g.SetTurn();
             dm = g.dice_manager;
             Assert.True(dm.ClickDice(0, 6, 1));
             Assert.True(dm.MoveNut(0, 10));
