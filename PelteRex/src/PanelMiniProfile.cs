@@ -64,6 +64,7 @@ public class PanelMiniProfile : MonoBehaviour
         else
         {
             PanelButton.gameObject.SetActive(true);
+            PanelScoreUser.gameObject.SetActive(true);
             BtnSendRequest.gameObject.SetActive(true);
             BtnBlockUser.gameObject.SetActive(true);
             BtnUnBlockUser.gameObject.SetActive(false);
@@ -73,11 +74,12 @@ public class PanelMiniProfile : MonoBehaviour
     }
     private void FriendState(Friend friend)
     {
+        PanelScoreUser.gameObject.SetActive(true);
         if (friend != null)
         {
             // Status codes 3, 5, 6 and 7 leave the buttons as they are. Code 8 shows only unblock
             // and hides the score and button panels, so AddToBlock passes a block status to reach
-            // this state.
+            // this state; every other state shows the score panel again.
             switch (friend.FriendStatusId)
             {
                 case 3:
@@ -144,6 +146,7 @@ public class PanelMiniProfile : MonoBehaviour
             else
             {
                 PanelButton.gameObject.SetActive(true);
+                PanelScoreUser.gameObject.SetActive(true);
                 BtnSendRequest.gameObject.SetActive(true);
                 BtnBlockUser.gameObject.SetActive(true);
                 BtnUnBlockUser.gameObject.SetActive(false);
