@@ -69,7 +69,7 @@ public class UserProfileEditPanel : PanelBase
         // change event, so they fire only when the trigger's event reaches this object.
         EventTrigger.Entry nameEntry = new EventTrigger.Entry
         {
-            eventID = EventTriggerType.UpdateSelected
+            eventID = EventTriggerType.InputField
         };
         nameEntry.callback.AddListener((data) => { NameInputFieldChanged(); });
         nameEventTrigger.triggers.Add(nameEntry);
@@ -77,7 +77,7 @@ public class UserProfileEditPanel : PanelBase
 
         EventTrigger.Entry bioEntry = new EventTrigger.Entry
         {
-            eventID = EventTriggerType.UpdateSelected
+            eventID = EventTriggerType.InputField
         };
         bioEntry.callback.AddListener((data) => { BioInputFieldChanged(); });
         bioEventTrigger.triggers.Add(bioEntry);

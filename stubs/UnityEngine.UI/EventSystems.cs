@@ -117,7 +117,7 @@ namespace UnityEngine.EventSystems
     public enum EventTriggerType
     {
         PointerEnter, PointerExit, PointerDown, PointerUp, PointerClick, Drag, Drop, Scroll, UpdateSelected,
-        Select, Deselect, Move, InitializePotentialDrag, BeginDrag, EndDrag, Submit, Cancel
+        Select, Deselect, Move, InitializePotentialDrag, BeginDrag, EndDrag, Submit, Cancel, InputField
     }
 
     public class EventTrigger : MonoBehaviour, IPointerClickHandler
