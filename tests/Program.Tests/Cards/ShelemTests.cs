@@ -125,9 +125,10 @@ namespace Program.Tests.Cards
                     Assert.Equal(shelem.network.playersCards[me.id].OrderBy(i => i), me.cards.Select(c => c.id).OrderBy(i => i));
                 }
             }
-            // The game ends when a team has 400: the finish panel names the winners.
+            // The game ends when a team has 400: the finish panel names the winners. A team that takes all 12 tricks has 400 at
+            // once, so a game may end with its first round.
             Assert.True(shelem.finishGamePanel.panel.activeSelf);
-            Assert.True(rounds >= 1, "rounds " + rounds);
+            Assert.True(rounds >= 1 || Math.Max(shelem.network.team0TotalScore, shelem.network.team1TotalScore) == 400, "rounds " + rounds);
             var won = shelem.gameState;
             Assert.True(won == ShelemLogic.State.Team0Win ? shelem.network.team0TotalScore >= 400 : won == ShelemLogic.State.Team1Win && shelem.network.team1TotalScore >= 400);
             byte winner = (byte)(won - ShelemLogic.State.Team0Win);
